@@ -1,0 +1,9 @@
+namespace Engine {
+    /// <summary>
+    /// Empty base type for payment settings.
+    /// </summary>
+    public class PaymentConfig {
+        public PaymentConfig() {
+        }
+    }
+}

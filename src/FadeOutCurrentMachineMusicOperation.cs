@@ -1,0 +1,21 @@
+using System.Collections;
+using Engine.Commands;
+using UnityEngine;
+using Engine;
+using Engine.Model;
+
+public class FadeOutCurrentMachineMusicOperation : MachineViewOperation
+{
+    public FadeOutCurrentMachineMusicOperation(SimpleMachineView view) : base(view)
+    {
+        Skippable = false;
+    }
+
+    protected override IEnumerator Process()
+	{
+       // Starts the fade and returns without waiting for it to finish.
+       View.Root.StartFadeMusic();
+
+        yield break;
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using UnityEngine;
+
+public class HourlyBonusOverride
+{
+	public DateTime StartDate;
+	public DateTime EndDate;
+	public int BaseAmount;
+	public int ActiveStart;
+	public int ActiveEnd;
+	public bool IsDoubleMultiplier;
+	
+	public HourlyBonusOverride(DateTime start, DateTime end, int baseAmount, int activeStart, int activeEnd, bool isDoubleMultiplier)
+	{
+		StartDate = start;
+		EndDate = end;
+		BaseAmount = baseAmount;
+		ActiveStart = activeStart;
+		ActiveEnd = activeEnd;
+		IsDoubleMultiplier = isDoubleMultiplier;
+	}
+	
+	public bool IsActive()
+	{
+		// The check uses local time. The active window runs from hour ActiveStart up to, but not
+		// including, hour ActiveEnd, within one day. With 9 and 17 it covers 09:00 to 16:59.
+		// Windows that wrap past midnight never match.
+		if(StartDate <= System.DateTime.Now && EndDate >= System.DateTime.Now && System.DateTime.Now.Hour >= ActiveStart && System.DateTime.Now.Hour < ActiveEnd)
+			return true;
+		return false;
+	}
+	
+	public bool IsActiveFollowingDay()
+	{
+		// Only the day of the month is compared. A StartDate on the 5th of any month matches
+		// whenever tomorrow is the 5th.
+		if(System.DateTime.Now.AddDays(1).Day == StartDate.Day)
+		{
+			return true;
+		}
+		return false;
+	}
+}

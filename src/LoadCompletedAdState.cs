@@ -1,0 +1,16 @@
+/// <summary>
+/// Marker states with no behaviour; the machine just stops in them.
+/// </summary>
+public class LoadCompletedAdState : BaseState
+{
+  public LoadCompletedAdState()
+  {
+  }
+}
+
+public class LoadFailedAdState : BaseState
+{
+  public LoadFailedAdState()
+  {
+  }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class ParticleOnTouch : MonoBehaviour {
+    
+    void Start () {
+       
+    }
+    
+    void Update () {
+       
+    }
+
+
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using Talvirio.Api.Responses;
+
+namespace Talvirio.Api.Requests
+{
+    /// <summary>
+    /// Request used to get Rocket network A/B tests.
+    /// </summary>
+    public struct NetworkConfigRequest : ITalvirioRequest
+    {
+        /// <summary>
+        /// Only status 200 counts as success.
+        /// </summary>
+        public static Dictionary<int, Type> Responses = new Dictionary<int, Type>
+        {
+            {200, typeof(NetworkConfigResponse)}
+        };
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using Talvirio.Api.Responses;
+
+namespace Talvirio.Api.Requests
+{
+    public struct ServerTimeRequest : ITalvirioRequest
+    {
+        /// <summary>
+        /// Only status 200 counts as success.
+        /// </summary>
+        public static Dictionary<int, Type> Responses = new Dictionary<int, Type>
+        {
+            {200, typeof(ServerTimeResponse)}
+        };
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Talvirio.Api.Responses
+{
+    public struct DeviceRegisterResponse : ITalvirioResponse
+    {
+        public String Id { get; set; }
+
+        /// <summary>
+        /// This is the push token as stored by the server.
+        /// </summary>
+        public String PushToken { get; set; }
+    }
+}
