@@ -37,14 +37,14 @@ namespace UnityEngine
             get
             {
                 // Rows 1 and 2 of the rotation matrix R = Ry * Rx * Rz.
-                float m12 = 2f * (y * z - w * x);
-                float sx = Mathf.Clamp(-m12, -1f, 1f);
-                float ex = (float)Math.Asin(sx);
+                float m10 = 2f * (x * y + w * z), m11 = 1f - 2f * (x * x + z * z), m12 = 2f * (y * z - w * x);
+                float cx = (float)Math.Sqrt(m10 * m10 + m11 * m11);
+                float ex = (float)Math.Atan2(-m12, cx);
                 float ey, ez;
-                if (Math.Abs(sx) < 0.9999f)
+                if (cx > 1e-4f)
                 {
                     ey = (float)Math.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y));
-                    ez = (float)Math.Atan2(2f * (x * y + w * z), 1f - 2f * (x * x + z * z));
+                    ez = (float)Math.Atan2(m10, m11);
                 }
                 else
                 {
@@ -58,7 +58,7 @@ namespace UnityEngine
 
         private static float Wrap(float degrees)
         {
-            degrees %= 360f;
+            degrees = degrees % 360f + 0f;
             return degrees < 0f ? degrees + 360f : degrees;
         }
 
