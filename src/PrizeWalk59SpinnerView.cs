@@ -5,7 +5,6 @@ using Holoville.HOTween.Plugins;
 using System;
 using System.Collections;
 using UnityEngine;
-using tk2dRuntime;
 public class PrizeWalk59SpinnerView : PrizeWalk59ElementView
 {
 	public float PointerSpinDuration = 2f;

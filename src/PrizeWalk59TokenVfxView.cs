@@ -1,4 +1,3 @@
-using tk2dRuntime;
 public class PrizeWalk59TokenVfxView : PrizeWalk59ElementView
 {
 	public tk2dTextMesh NumberText;

@@ -5,7 +5,6 @@ using Holoville.HOTween.Plugins;
 using System;
 using System.Collections;
 using UnityEngine;
-using tk2dRuntime;
 /// <summary>
 /// Board token that shows a credit value and plays resolve, deactivate and disappear effects.
 /// </summary>
