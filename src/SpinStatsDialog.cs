@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
-using Holoville.HOTween.Core.Easing;
 using Holoville.HOTween.Plugins;
 using Holoville.HOTween.Plugins.Core;
 
