@@ -1,0 +1,69 @@
+// Stand-in for the Unity engine: Application, with the folders the host sets (EngineHost), plain values
+// for the player, OpenURL recorded and Quit flagged for the host.
+using System;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        WebGLPlayer = 17
+    }
+
+    public enum NetworkReachability
+    {
+        NotReachable = 0,
+        ReachableViaCarrierDataNetwork = 1,
+        ReachableViaLocalAreaNetwork = 2
+    }
+
+    public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+    public static class Application
+    {
+        public static string persistentDataPath => EngineHost.PersistentDataPath;
+
+        public static string streamingAssetsPath => EngineHost.StreamingAssetsPath;
+
+        public static string dataPath => EngineHost.DataPath;
+
+        public static RuntimePlatform platform => RuntimePlatform.Android;
+
+        public static string version => "1.0";
+
+        public static string unityVersion => "2018.4.36f1";
+
+        public static bool isPlaying => true;
+
+        public static bool isEditor => false;
+
+        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+
+        public static int targetFrameRate { get; set; } = -1;
+
+        public static event LogCallback logMessageReceived;
+
+        internal static void RaiseLog(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
+
+        /// <summary>Opens nothing: the URL is recorded in EngineHost.OpenedUrls.</summary>
+        public static void OpenURL(string url) => EngineHost.OpenedUrls.Add(url);
+
+        public static void Quit()
+        {
+            EngineHost.QuitRequested = true;
+            Runtime.Quit();
+        }
+
+        public static void LoadLevel(string name) => Runtime.LoadScene(name, false);
+
+        public static AsyncOperation LoadLevelAsync(string levelName) => Runtime.LoadSceneAsync(levelName, false);
+
+        public static AsyncOperation LoadLevelAdditiveAsync(string levelName) => Runtime.LoadSceneAsync(levelName, true);
+    }
+}

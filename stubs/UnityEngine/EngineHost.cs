@@ -1,0 +1,62 @@
+// Stand-in for the Unity engine: EngineHost, the host's side of the stand-in (the only public API that
+// Unity does not have): the folders, the scenes by name, and the frame loop that the host drives.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class EngineHost
+    {
+        /// <summary>The folder Resources.Load reads from.</summary>
+        public static string ResourcesFolder { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        public static string PersistentDataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "PersistentData");
+
+        public static string StreamingAssetsPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+
+        public static string DataPath { get; set; } = AppContext.BaseDirectory;
+
+        /// <summary>The simulated time step of one frame.</summary>
+        public static float FrameTime { get; set; } = 1f / 30f;
+
+        /// <summary>The URLs the game asked Application.OpenURL to open.</summary>
+        public static List<string> OpenedUrls { get; } = new List<string>();
+
+        /// <summary>Set when the game calls Application.Quit.</summary>
+        public static bool QuitRequested { get; set; }
+
+        /// <summary>Registers the builder of a scene: it creates the scene's objects when the game loads it.</summary>
+        public static void RegisterScene(string name, Action build)
+        {
+            if (!Runtime.scenes.ContainsKey(name))
+            {
+                Runtime.sceneOrder.Add(name);
+            }
+            Runtime.scenes[name] = build;
+        }
+
+        /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, Invokes, LateUpdate, end of frame.</summary>
+        public static void Frame() => Runtime.Frame();
+
+        /// <summary>Runs frames until the given simulated (unscaled) time has passed.</summary>
+        public static void RunFor(float seconds)
+        {
+            float end = Time.unscaledTime + seconds - FrameTime * 0.5f;
+            while (Time.unscaledTime < end && !QuitRequested)
+            {
+                Frame();
+            }
+        }
+
+        /// <summary>Destroys every object and clears the runtime state (time, coroutines, caches, URLs);
+        /// keeps the folders, the frame time and the registered scenes.</summary>
+        public static void Reset()
+        {
+            Runtime.Reset();
+            Resources.ClearCache();
+            OpenedUrls.Clear();
+            QuitRequested = false;
+        }
+    }
+}

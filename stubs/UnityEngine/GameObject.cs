@@ -1,0 +1,260 @@
+// Stand-in for the Unity engine: GameObject, a named node of the hierarchy holding components, with
+// Unity's activation rules (activeSelf, activeInHierarchy, Awake/OnEnable/OnDisable on change).
+using System;
+using System.Collections.Generic;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        internal bool selfActive = true;
+        internal bool isAsset;
+        internal Scene ownScene;
+        readonly Transform ownTransform;
+
+        public GameObject() : this("New Game Object")
+        {
+        }
+
+        public GameObject(string name) : this(name, null)
+        {
+        }
+
+        public GameObject(string name, params Type[] components)
+        {
+            this.name = name;
+            isAsset = Runtime.assetMode > 0;
+            ownTransform = new Transform();
+            ownTransform.owner = this;
+            this.components.Add(ownTransform);
+            ownScene = Runtime.activeScene;
+            Runtime.Register(this);
+            if (components != null)
+            {
+                foreach (Type type in components)
+                {
+                    AddComponent(type);
+                }
+            }
+        }
+
+        public Transform transform => ownTransform;
+
+        public GameObject gameObject => this;
+
+        public string tag { get; set; } = "Untagged";
+
+        public int layer { get; set; }
+
+        public Scene scene => ownTransform.root.gameObject.ownScene;
+
+        public bool activeSelf => selfActive;
+
+        public bool activeInHierarchy => !isAsset && !destroyed && selfActive && (ownTransform.parent == null || ownTransform.parent.gameObject.activeInHierarchy);
+
+        public void SetActive(bool value)
+        {
+            if (selfActive == value)
+            {
+                return;
+            }
+            selfActive = value;
+            Runtime.RefreshTree(this);
+        }
+
+        public bool CompareTag(string tag) => this.tag == tag;
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type componentType)
+        {
+            Component c = (Component)Activator.CreateInstance(componentType, true);
+            c.owner = this;
+            components.Add(c);
+            foreach (object attr in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                RequireComponent required = (RequireComponent)attr;
+                foreach (Type t in new[] { required.m_Type0, required.m_Type1, required.m_Type2 })
+                {
+                    if (t != null && GetComponent(t) == null)
+                    {
+                        AddComponent(t);
+                    }
+                }
+            }
+            if (c is MonoBehaviour m)
+            {
+                Runtime.Added(m);
+            }
+            return c;
+        }
+
+        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+
+        public Component GetComponent(Type type)
+        {
+            foreach (Component c in components)
+            {
+                if (type.IsInstanceOfType(c) && !c.destroyed)
+                {
+                    return c;
+                }
+            }
+            return null;
+        }
+
+        public Component GetComponent(string type)
+        {
+            foreach (Component c in components)
+            {
+                if (c.GetType().Name == type && !c.destroyed)
+                {
+                    return c;
+                }
+            }
+            return null;
+        }
+
+        public T[] GetComponents<T>()
+        {
+            List<T> found = new List<T>();
+            Collect(this, typeof(T), false, true, found);
+            return found.ToArray();
+        }
+
+        public Component[] GetComponents(Type type)
+        {
+            List<Component> found = new List<Component>();
+            Collect(this, type, false, true, found);
+            return found.ToArray();
+        }
+
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+
+        public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
+
+        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
+
+        public Component GetComponentInChildren(Type type, bool includeInactive)
+        {
+            List<Component> found = new List<Component>();
+            Collect(this, type, true, includeInactive, found);
+            return found.Count > 0 ? found[0] : null;
+        }
+
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            List<T> found = new List<T>();
+            Collect(this, typeof(T), true, includeInactive, found);
+            return found.ToArray();
+        }
+
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
+        {
+            List<Component> found = new List<Component>();
+            Collect(this, type, true, includeInactive, found);
+            return found.ToArray();
+        }
+
+        public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
+
+        public Component GetComponentInParent(Type type)
+        {
+            for (Transform t = ownTransform; t != null; t = t.parent)
+            {
+                if (t.gameObject.activeInHierarchy)
+                {
+                    Component c = t.gameObject.GetComponent(type);
+                    if (c != null)
+                    {
+                        return c;
+                    }
+                }
+            }
+            return null;
+        }
+
+        static void Collect<T>(GameObject go, Type type, bool deep, bool includeInactive, List<T> found)
+        {
+            if (!includeInactive && !go.activeInHierarchy)
+            {
+                return;
+            }
+            foreach (Component c in go.components)
+            {
+                if (type.IsInstanceOfType(c) && !c.destroyed)
+                {
+                    found.Add((T)(object)c);
+                }
+            }
+            if (deep)
+            {
+                foreach (Transform child in go.ownTransform.children)
+                {
+                    Collect(child.gameObject, type, true, includeInactive, found);
+                }
+            }
+        }
+
+        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+
+        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+
+        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+
+        /// <summary>Calls the method of that name on every MonoBehaviour of this GameObject.</summary>
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = false;
+            foreach (Component c in components.ToArray())
+            {
+                if (c is MonoBehaviour m && !m.destroyed)
+                {
+                    received |= Runtime.CallByName(m, methodName, value);
+                }
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
+        }
+
+        /// <summary>Finds an active GameObject by name, or by a path of names ("Root/Child").</summary>
+        public static GameObject Find(string name)
+        {
+            if (string.IsNullOrEmpty(name))
+            {
+                return null;
+            }
+            bool rooted = name.StartsWith("/");
+            string[] parts = name.TrimStart('/').Split('/');
+            foreach (GameObject go in Runtime.objects)
+            {
+                if (go.name != parts[0] || !go.activeInHierarchy || go.destroyed || (rooted && go.transform.parent != null))
+                {
+                    continue;
+                }
+                Transform t = go.transform;
+                for (int i = 1; i < parts.Length && t != null; i++)
+                {
+                    t = t.Find(parts[i]);
+                }
+                if (t != null && t.gameObject.activeInHierarchy)
+                {
+                    return t.gameObject;
+                }
+            }
+            return null;
+        }
+    }
+
+    public enum SendMessageOptions
+    {
+        RequireReceiver = 0,
+        DontRequireReceiver = 1
+    }
+}

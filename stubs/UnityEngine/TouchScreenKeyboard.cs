@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine: TouchScreenKeyboard; no on-screen keyboard is ever shown.
+namespace UnityEngine
+{
+    public sealed class TouchScreenKeyboard
+    {
+        public static bool visible => false;
+    }
+}
