@@ -1943,7 +1943,7 @@ public class UILogic : MonoBehaviour
 			Vector3 targetScale = new Vector3(scale, scale, zoomItem.transform.localScale.z);
 			
 			HOTween.To(zoomItem.transform, scaleSpeed, new TweenParms().Prop("localScale", targetScale).Ease(EaseType.EaseInBack).OnComplete(
-			delegate
+			delegate()
 			{
 				zoomItem.SetActive(setActive);
 				zoomItem.transform.localScale = originalScale;

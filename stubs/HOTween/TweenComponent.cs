@@ -156,16 +156,6 @@ namespace Holoville.HOTween
 
         internal abstract void Collect(object target, bool nested, List<Tweener> found);
     }
-}
-
-namespace Holoville.HOTween.Core
-{
-    public static class TweenDelegate
-    {
-        public delegate void TweenCallback();
-
-        public delegate void TweenCallbackWParms(TweenEvent callbackData);
-    }
 
     public class TweenEvent
     {
@@ -177,5 +167,15 @@ namespace Holoville.HOTween.Core
             this.tween = tween;
             this.parms = parms;
         }
+    }
+}
+
+namespace Holoville.HOTween.Core
+{
+    public static class TweenDelegate
+    {
+        public delegate void TweenCallback();
+
+        public delegate void TweenCallbackWParms(TweenEvent callbackData);
     }
 }
