@@ -120,8 +120,9 @@ namespace Holoville.HOTween
         /// <summary>Brings every tween begun by this time to it, in order of start, so later ones win.</summary>
         void Render(float time)
         {
-            foreach (var (start, tween) in items)
+            for (int i = 0; i < items.Count; i++)
             {
+                var (start, tween) = items[i];
                 float t = time - start - tween.delay;
                 if (tween.killed || t < 0 || tween.complete && t >= tween.FullDuration)
                 {
