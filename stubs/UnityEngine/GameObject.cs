@@ -52,6 +52,13 @@ namespace UnityEngine
 
         public bool activeSelf => selfActive;
 
+        [Obsolete("Use SetActive, activeSelf or activeInHierarchy.")]
+        public bool active
+        {
+            get => activeInHierarchy;
+            set => SetActive(value);
+        }
+
         public bool activeInHierarchy => !isAsset && !destroyed && selfActive && (ownTransform.parent == null || ownTransform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)

@@ -87,6 +87,9 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t) => Runtime.Destroy(obj, t);
 
+        [Obsolete("Use Destroy.")]
+        public static void DestroyObject(Object obj) => Runtime.Destroy(obj, 0f);
+
         public static void DestroyImmediate(Object obj) => Runtime.DestroyNow(obj);
 
         public static void DontDestroyOnLoad(Object target) => Runtime.DontDestroyOnLoad(target);

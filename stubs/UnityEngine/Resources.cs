@@ -3,11 +3,13 @@
 // sounds AudioClips, images Texture2Ds). A prefab with no file is a blank placeholder GameObject named
 // like the path's last part, carrying the MonoBehaviour of that name where one exists, its serialized
 // fields filled as Unity leaves them; other assets with no file (AudioClip, Texture2D, Material, ...) are
-// blank. An untyped load with no file is a prefab, or an AudioClip when the path lies in an Audio folder.
+// blank. An untyped load with no file is a prefab, or in an Audio folder an AudioClip (an AudioMixer when
+// the name ends in Mixer).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using UnityEngine.Audio;
 
 namespace UnityEngine
 {
@@ -121,7 +123,7 @@ namespace UnityEngine
             }
             if (type == typeof(Object))
             {
-                type = path.Contains("Audio/") ? typeof(AudioClip) : typeof(GameObject);
+                type = !path.Contains("Audio/") ? typeof(GameObject) : name.EndsWith("Mixer") ? typeof(AudioMixer) : typeof(AudioClip);
             }
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {

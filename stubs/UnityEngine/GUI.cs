@@ -1,0 +1,158 @@
+// Stand-in for the Unity engine: the immediate-mode GUI (GUI, GUILayout, GUIStyle, Gizmos) and the old
+// GUIText/GUITexture components, inert: nothing is drawn and no GUI button is ever pressed; styles and
+// components keep their values.
+namespace UnityEngine
+{
+    public sealed class GUIStyleState
+    {
+        public Color textColor { get; set; } = Color.black;
+
+        public Texture2D background { get; set; }
+    }
+
+    public class GUIStyle
+    {
+        public GUIStyleState normal { get; set; } = new GUIStyleState();
+
+        public int fontSize { get; set; }
+
+        public bool wordWrap { get; set; }
+
+        public float fixedWidth { get; set; }
+
+        public float fixedHeight { get; set; }
+
+        public TextAnchor alignment { get; set; }
+    }
+
+    public sealed class GUISkin : Object
+    {
+        public GUIStyle box { get; set; } = new GUIStyle();
+
+        public GUIStyle button { get; set; } = new GUIStyle();
+
+        public GUIStyle label { get; set; } = new GUIStyle();
+
+        public GUIStyle textArea { get; set; } = new GUIStyle();
+
+        public GUIStyle textField { get; set; } = new GUIStyle();
+
+        public GUIStyle horizontalScrollbar { get; set; } = new GUIStyle();
+
+        public GUIStyle horizontalScrollbarThumb { get; set; } = new GUIStyle();
+
+        public GUIStyle verticalScrollbar { get; set; } = new GUIStyle();
+
+        public GUIStyle verticalScrollbarThumb { get; set; } = new GUIStyle();
+    }
+
+    public sealed class GUILayoutOption
+    {
+        internal GUILayoutOption()
+        {
+        }
+    }
+
+    public static class GUI
+    {
+        public static GUISkin skin { get; set; } = new GUISkin();
+
+        public static Color color { get; set; } = Color.white;
+
+        public static Color backgroundColor { get; set; } = Color.white;
+
+        public static void Box(Rect position, string text)
+        {
+        }
+
+        public static bool Button(Rect position, string text) => false;
+
+        public static void DrawTexture(Rect position, Texture image)
+        {
+        }
+    }
+
+    public static class GUILayout
+    {
+        public static GUILayoutOption Width(float width) => new GUILayoutOption();
+
+        public static GUILayoutOption Height(float height) => new GUILayoutOption();
+
+        public static void BeginArea(Rect screenRect)
+        {
+        }
+
+        public static void EndArea()
+        {
+        }
+
+        public static void BeginHorizontal(params GUILayoutOption[] options)
+        {
+        }
+
+        public static void EndHorizontal()
+        {
+        }
+
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) => scrollPosition;
+
+        public static void EndScrollView()
+        {
+        }
+
+        public static bool Button(string text, params GUILayoutOption[] options) => false;
+
+        public static void Label(string text, params GUILayoutOption[] options)
+        {
+        }
+
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
+        {
+        }
+
+        public static string TextField(string text, params GUILayoutOption[] options) => text;
+
+        public static string TextArea(string text, params GUILayoutOption[] options) => text;
+
+        public static void Space(float pixels)
+        {
+        }
+
+        public static void FlexibleSpace()
+        {
+        }
+    }
+
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+
+        public static void DrawLine(Vector3 from, Vector3 to)
+        {
+        }
+
+        public static void DrawSphere(Vector3 center, float radius)
+        {
+        }
+
+        public static void DrawWireSphere(Vector3 center, float radius)
+        {
+        }
+    }
+
+    public sealed class GUIText : Behaviour
+    {
+        public string text { get; set; } = "";
+
+        public Material material { get; set; } = new Material();
+    }
+
+    public sealed class GUITexture : Behaviour
+    {
+        public Texture texture { get; set; }
+
+        public Color color { get; set; } = new Color(0.5f, 0.5f, 0.5f, 0.5f);
+
+        public Rect pixelInset { get; set; }
+    }
+}
