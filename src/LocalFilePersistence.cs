@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Bugsnag;
 using Engine;
 using Newtonsoft.Json;
 using Serialization;

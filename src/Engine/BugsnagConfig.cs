@@ -1,4 +1,4 @@
-using Bugsnag;
+using static Bugsnag;
 
 namespace Engine {
     /// <summary>
