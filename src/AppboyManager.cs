@@ -1,5 +1,4 @@
 using Appboy;
-using Com.Android.Vending.Billing;
 
 /// <summary>
 /// Lazy singleton; every call does nothing unless an AppboyConfig exists for the platform.

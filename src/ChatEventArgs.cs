@@ -1,5 +1,4 @@
 using System;
-using SendBirdUI;
 
 /// <summary>
 /// Event data for a chat message, tagged with the chat it belongs to.

@@ -1,4 +1,3 @@
-using Com.Android.Vending.Billing;
 using SendBird;
 using System;
 using System.Collections.Generic;

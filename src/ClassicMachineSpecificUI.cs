@@ -1,7 +1,6 @@
 using Engine;
 using Holoville.HOTween;
 using Holoville.HOTween.Plugins.Core;
-using SimpleJSON;
 
 using System;
 using System.Collections.Generic;

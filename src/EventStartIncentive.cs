@@ -1,7 +1,6 @@
 using System;
 using Engine;
 using System.Runtime.CompilerServices;
-using RedBlueGames;
 using UnityEngine;
 
 public class EventStartIncentive : NotifIncentive

@@ -8,7 +8,6 @@ using UnityEngine;
 using Holoville.HOTween;
 using Engine;
 using UnityEngine.UI;
-using Parse;
 using System.Linq;
 using DigitalRuby.FastLineRenderer;
 using Kings;
