@@ -9,7 +9,7 @@ namespace UnityEngine.Networking
         private byte[] body;
         private string contentType;
 
-        public bool isDone { get; private set; }
+        internal bool isDone { get; private set; }
 
         // null when no body was received.
         public byte[] data => GetData();

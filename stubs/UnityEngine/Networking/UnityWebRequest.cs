@@ -47,7 +47,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
 
         // Seconds; 0 waits as long as the exchange takes.
         public int timeout { get; set; }
@@ -120,10 +119,7 @@ namespace UnityEngine.Networking
             {
                 downloadHandler?.Dispose();
             }
-            if (disposeUploadHandlerOnDispose)
-            {
-                uploadHandler?.Dispose();
-            }
+            uploadHandler?.Dispose();
         }
 
         private HttpRequestMessage BuildMessage()

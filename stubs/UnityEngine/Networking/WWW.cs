@@ -23,7 +23,6 @@ namespace UnityEngine
 
         public override bool keepWaiting => !request.isDone;
 
-        public string url => request.url;
         public bool isDone => request.isDone;
         public float progress => request.downloadProgress;
 
