@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: UnityWebRequest, real HTTP through HttpClient. The exchange runs on the
-// thread pool; its result is applied on the main thread when the request is next looked at (isDone, which
-// the coroutine runner polls each frame). When the environment variable GAME_SERVER_URL is set, every
+// thread pool; its result is applied on the main thread when the request is next looked at (isDone; the
+// operation SendWebRequest returns looks at it at the start of each frame). When the environment variable GAME_SERVER_URL is set, every
 // request goes to that base URL with its own path and query, and its original URL in X-Original-Url.
 using System;
 using System.Collections.Generic;
