@@ -49,7 +49,19 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
 
-        internal static void RaiseLog(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
+        internal static void RaiseLog(string condition, string stackTrace, LogType type)
+        {
+            try
+            {
+                logMessageReceived?.Invoke(condition, stackTrace, type);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Exception in a log handler: " + e);
+            }
+        }
+
+        internal static void Reset() => logMessageReceived = null;
 
         /// <summary>Opens nothing: the URL is recorded in EngineHost.OpenedUrls.</summary>
         public static void OpenURL(string url) => EngineHost.OpenedUrls.Add(url);

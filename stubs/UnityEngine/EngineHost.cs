@@ -55,6 +55,7 @@ namespace UnityEngine
         {
             Runtime.Reset();
             Resources.ClearCache();
+            Application.Reset();
             OpenedUrls.Clear();
             QuitRequested = false;
         }

@@ -8,7 +8,7 @@ namespace UnityEngine
     public class Object
     {
         static int nextId;
-        readonly int instanceId = ++nextId;
+        readonly int instanceId = System.Threading.Interlocked.Increment(ref nextId);
         string objectName;
         internal bool destroyed;
 

@@ -21,6 +21,7 @@ namespace UnityEngine
         internal static bool endOfFrame;
         static int deferDepth;
         static int sceneHandle;
+        static bool loadingScenes;
         static readonly List<(string name, bool additive)> pendingScenes = new List<(string, bool)>();
         static readonly List<MonoBehaviour> deferred = new List<MonoBehaviour>();
         static readonly List<Object> toDestroy = new List<Object>();
@@ -395,15 +396,31 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Queues a scene load: done at the frame's end, or at once when no frame or load runs.</summary>
         internal static void LoadScene(string name, bool additive)
         {
-            if (inFrame)
+            pendingScenes.Add((name, additive));
+            if (!inFrame && !loadingScenes)
             {
-                pendingScenes.Add((name, additive));
+                LoadPendingScenes();
             }
-            else
+        }
+
+        static void LoadPendingScenes()
+        {
+            loadingScenes = true;
+            try
             {
-                LoadSceneNow(name, additive);
+                while (pendingScenes.Count > 0)
+                {
+                    var next = pendingScenes[0];
+                    pendingScenes.RemoveAt(0);
+                    LoadSceneNow(next.name, next.additive);
+                }
+            }
+            finally
+            {
+                loadingScenes = false;
             }
         }
 
@@ -550,12 +567,7 @@ namespace UnityEngine
                         DestroyNow(o);
                     }
                 }
-                while (pendingScenes.Count > 0)
-                {
-                    var next = pendingScenes[0];
-                    pendingScenes.RemoveAt(0);
-                    LoadSceneNow(next.name, next.additive);
-                }
+                LoadPendingScenes();
                 objects.RemoveAll(g => g.destroyed);
                 behaviours.RemoveAll(m => m.destroyed);
             }
@@ -612,6 +624,7 @@ namespace UnityEngine
             pendingOps.Clear();
             invokes.Clear();
             pendingScenes.Clear();
+            loadingScenes = false;
             Coroutines.Clear();
             activeScene = default;
             Time.Reset();
