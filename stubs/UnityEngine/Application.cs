@@ -27,7 +27,15 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static string persistentDataPath => EngineHost.PersistentDataPath;
+        /// <summary>The host's save folder, made if missing (Unity's always exists).</summary>
+        public static string persistentDataPath
+        {
+            get
+            {
+                System.IO.Directory.CreateDirectory(EngineHost.PersistentDataPath);
+                return EngineHost.PersistentDataPath;
+            }
+        }
 
         public static string streamingAssetsPath => EngineHost.StreamingAssetsPath;
 

@@ -36,7 +36,9 @@ namespace UnityEngine
             Runtime.scenes[name] = build;
         }
 
-        /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, Invokes, LateUpdate, end of frame.</summary>
+        /// <summary>Runs one frame: time advances by FrameTime; Start for new behaviours, FixedUpdate, Update,
+        /// coroutines, Invokes due, Start for behaviours made in the frame, LateUpdate, end-of-frame
+        /// coroutines, destruction, scene loads.</summary>
         public static void Frame() => Runtime.Frame();
 
         /// <summary>Runs frames until the given simulated (unscaled) time has passed.</summary>

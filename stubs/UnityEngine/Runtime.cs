@@ -514,17 +514,7 @@ namespace UnityEngine
                     p.op.Complete();
                 }
                 MonoBehaviour[] snapshot = behaviours.ToArray();
-                foreach (MonoBehaviour m in snapshot)
-                {
-                    if (!m.started && m.onEnableCalled && !m.destroyed && !m.dying)
-                    {
-                        m.started = true;
-                        if (CallLifecycle(m, "Start") is IEnumerator routine)
-                        {
-                            Coroutines.Start(m, routine, null);
-                        }
-                    }
-                }
+                StartNew(snapshot);
                 Each(snapshot, "FixedUpdate");
                 Each(snapshot, "Update");
                 Coroutines.Resume(false);
@@ -547,6 +537,9 @@ namespace UnityEngine
                         CallByName(i.target, i.method, null);
                     }
                 }
+                // Behaviours made during this frame start before LateUpdate, and get it.
+                snapshot = behaviours.ToArray();
+                StartNew(snapshot);
                 Each(snapshot, "LateUpdate");
                 endOfFrame = true;
                 Coroutines.Resume(true);
@@ -575,6 +568,21 @@ namespace UnityEngine
             {
                 inFrame = false;
                 endOfFrame = false;
+            }
+        }
+
+        static void StartNew(MonoBehaviour[] snapshot)
+        {
+            foreach (MonoBehaviour m in snapshot)
+            {
+                if (!m.started && m.onEnableCalled && !m.destroyed && !m.dying)
+                {
+                    m.started = true;
+                    if (CallLifecycle(m, "Start") is IEnumerator routine)
+                    {
+                        Coroutines.Start(m, routine, null);
+                    }
+                }
             }
         }
 
