@@ -27,7 +27,15 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static string persistentDataPath => EngineHost.PersistentDataPath;
+        /// <summary>The host's save folder, made if missing (Unity's always exists).</summary>
+        public static string persistentDataPath
+        {
+            get
+            {
+                System.IO.Directory.CreateDirectory(EngineHost.PersistentDataPath);
+                return EngineHost.PersistentDataPath;
+            }
+        }
 
         public static string streamingAssetsPath => EngineHost.StreamingAssetsPath;
 
@@ -49,7 +57,19 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
 
-        internal static void RaiseLog(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
+        internal static void RaiseLog(string condition, string stackTrace, LogType type)
+        {
+            try
+            {
+                logMessageReceived?.Invoke(condition, stackTrace, type);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Exception in a log handler: " + e);
+            }
+        }
+
+        internal static void Reset() => logMessageReceived = null;
 
         /// <summary>Opens nothing: the URL is recorded in EngineHost.OpenedUrls.</summary>
         public static void OpenURL(string url) => EngineHost.OpenedUrls.Add(url);
