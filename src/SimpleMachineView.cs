@@ -1132,7 +1132,7 @@ public class SimpleMachineView : SimpleMachineFeature
     if (progressiveManager == null)
     {
       ScalingProgressiveManager scalingProgressiveManager = new ScalingProgressiveManager();
-      foreach (ScalingProgressive scalingProgressive in config.ScalingProgressives)
+      foreach (Engine.ScalingProgressive scalingProgressive in config.ScalingProgressives)
       {
         ScalingProgressiveData progressiveData = new ScalingProgressiveData();
         progressiveData.ID = scalingProgressive.Level;

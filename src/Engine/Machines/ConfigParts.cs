@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+
+namespace Engine
+{
+    /// <summary>
+    /// A symbol several cells tall or wide, with the strips it may land on per reel.
+    /// </summary>
+    public class SuperSymbol
+    {
+        public string Name { get; set; }
+        public int Size { get; set; }
+        public List<WeightedReelLayout> ReelWeights { get; set; } = new List<WeightedReelLayout>();
+
+        internal void Resolve(Dictionary<string, Symbol> symbols)
+        {
+            foreach (WeightedSymbol stop in ReelWeights.SelectMany(r => r))
+            {
+                stop.Symbol = symbols[stop.SymbolName];
+            }
+        }
+    }
+
+    /// <summary>
+    /// Messages shown for a win between Minimum and Maximum times the bet.
+    /// </summary>
+    public class WinMessageConfig
+    {
+        public double Minimum { get; set; }
+        public double Maximum { get; set; }
+        public List<string> Messages { get; set; }
+    }
+
+    /// <summary>
+    /// The sound of a win between MinWin and MaxWin times the bet.
+    /// </summary>
+    public class WinSound
+    {
+        public double MinWin { get; set; }
+        public double MaxWin { get; set; }
+        public string SoundName { get; set; }
+    }
+
+    /// <summary>
+    /// The trail of a persistent-state machine: NumItems steps.
+    /// </summary>
+    public class TrailConfig
+    {
+        public int NumItems { get; set; }
+
+        /// <summary>
+        /// The symbol that moves the trail one step each time it lands.
+        /// </summary>
+        public string SymbolName { get; set; }
+    }
+
+    /// <summary>
+    /// A progressive jackpot of a machine, as its config gives it.
+    /// </summary>
+    public class ScalingProgressive
+    {
+        public int Level { get; set; }
+        public bool Scalable { get; set; }
+        public float ResetValue { get; set; }
+        public float CapValue { get; set; }
+        public float MinTime { get; set; }
+        public float MaxTime { get; set; }
+        public float MinBet { get; set; }
+    }
+
+    public class ProgressiveJackpotConfig
+    {
+        public string Machine { get; set; }
+        public double MinBet { get; set; }
+        public double GrandJackpotCap { get; set; }
+    }
+
+    /// <summary>
+    /// A game of several single-line machines side by side.
+    /// </summary>
+    public class MultiMachineConfig
+    {
+        public string Name { get; set; }
+        public List<string> Machines { get; set; } = new List<string>();
+
+        public string[] GetMachineNames()
+        {
+            return Machines.ToArray();
+        }
+    }
+
+    public class FlushVFXConfig
+    {
+    }
+
+    public class FlushSpawnDatum
+    {
+    }
+
+    public class FlushVFXResult
+    {
+        public List<FlushSpawnDatum> FlushSpawnData { get; set; } = new List<FlushSpawnDatum>();
+    }
+}

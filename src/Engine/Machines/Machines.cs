@@ -1,0 +1,171 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace Engine
+{
+    /// <summary>
+    /// A machine of one line, the middle row (unless the config names lines). Its buckets are the
+    /// results it can give: each line payout, and a loss.
+    /// </summary>
+    public class SingleLineSlotMachine : SlotMachine
+    {
+        public class PayoutBucket
+        {
+            /// <summary>
+            /// The win of the bucket, null for a loss.
+            /// </summary>
+            public Winning Payout { get; set; }
+        }
+
+        public SingleLineSlotMachine(SingleLineSlotConfig config) : this(config, null)
+        {
+        }
+
+        public SingleLineSlotMachine(SingleLineSlotConfig config, List<ISlotFeatureParams> featureParams)
+            : base(config, null, featureParams)
+        {
+            if (config.Paylines.Count == 0)
+            {
+                config.Paylines.Add(new Payline(0, Enumerable.Repeat(config.VisibleSymbolsPerReel / 2, config.ReelCount).ToList(), config.VisibleSymbolsPerReel));
+            }
+            Buckets = config.Payouts.Where(p => !(p is ScatterPayout))
+                .Select(p => new PayoutBucket { Payout = new WinningLine { Payout = p, Payline = config.Paylines[0] } })
+                .ToList();
+            Buckets.Add(new PayoutBucket());
+        }
+
+        public List<PayoutBucket> Buckets { get; private set; }
+    }
+
+    /// <summary>
+    /// A ways-pay machine.
+    /// </summary>
+    public class HybridIndependentReelMachine : SlotMachine
+    {
+        public HybridIndependentReelMachine(SlotConfig config, List<ISlotFeature> slotFeatures, List<ISlotFeatureParams> featureParams)
+            : base(config, slotFeatures, featureParams)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A ways-pay machine whose reels are hidden behind the config's strips (HiddenReels).
+    /// </summary>
+    public class HybridIndependentReelBonusMachine : HybridIndependentReelMachine
+    {
+        public HybridIndependentReelBonusMachine(SlotConfig config, List<ISlotFeature> slotFeatures, List<ISlotFeatureParams> featureParams)
+            : base(config, slotFeatures, featureParams)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A machine with a trail: each trail symbol landed moves TrailPosition a step; past the
+    /// trail's end it starts again. The position is kept with the user, per machine.
+    /// </summary>
+    public class PersistentStateMachine : SlotMachine
+    {
+        public PersistentStateMachine(SlotConfig config, List<ISlotFeature> slotFeatures, List<ISlotFeatureParams> featureParams)
+            : base(config, slotFeatures, featureParams)
+        {
+        }
+
+        public TrailConfig Trail
+        {
+            get { return Config.Trail; }
+        }
+
+        public int TrailPosition { get; private set; }
+
+        public override Spin Spin(double betAmount, User user, SpinOptions spinOptions)
+        {
+            Spin spin = base.Spin(betAmount, user, spinOptions);
+            string key = Config.Name + "_TrailPosition";
+            int position = (int)user.GetResource(key).Count;
+            if (position >= Trail.NumItems)
+            {
+                position = 0;
+            }
+            position += spin.Result.MachineSymbols.Sum(reel => reel.Count(s => s.Name == Trail.SymbolName));
+            TrailPosition = System.Math.Min(position, Trail.NumItems);
+            user.SetResource(key, TrailPosition);
+            return spin;
+        }
+    }
+
+    /// <summary>
+    /// The config of a machine that takes one of its bet resource a play and pays nothing itself
+    /// (the player's choice grants the resource of another machine).
+    /// </summary>
+    public class ConsumeOneConfig : MachineConfig
+    {
+        public ConsumeOneConfig(Stream stream) : base(stream)
+        {
+        }
+    }
+
+    public class ConsumeOneResourceMachine : ISlotMachine
+    {
+        private readonly List<ISlotFeature> features = new List<ISlotFeature>();
+
+        public ConsumeOneResourceMachine(ConsumeOneConfig config)
+        {
+            MachineConfig = config;
+        }
+
+        public ConsumeOneConfig MachineConfig { get; private set; }
+
+        public SlotConfig Config
+        {
+            get { return null; }
+        }
+
+        public Spin Spin(double betAmount, User user, SpinOptions spinOptions)
+        {
+            var result = new SpinResult { SpinCost = new Resource { Name = GetBetResourceName(), Count = -1 } };
+            user.UpdateResource(new Resource { Name = result.SpinCost.Name, Count = -1 });
+            return new Spin(betAmount, spinOptions, result);
+        }
+
+        public bool CanSpin(double cost, User user)
+        {
+            return user.GetResource(GetBetResourceName()).Count >= 1;
+        }
+
+        public T GetFeature<T>() where T : class, ISlotFeature
+        {
+            return features.OfType<T>().FirstOrDefault();
+        }
+
+        public void AddFeature(ISlotFeature feature)
+        {
+            features.Add(feature);
+        }
+
+        public string GetMachineIdentifier()
+        {
+            return MachineConfig.MachineCategory;
+        }
+
+        public string GetSubmachineName()
+        {
+            return MachineConfig.MachineCategory;
+        }
+
+        public string GetBetResourceName()
+        {
+            return MachineConfig.BetResource;
+        }
+
+        public bool ShouldAutoSpinInTransition()
+        {
+            return false;
+        }
+
+        public List<Winning> GetWinningsForStop(List<int> stops)
+        {
+            return new List<Winning>();
+        }
+    }
+}
