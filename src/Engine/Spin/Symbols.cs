@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Engine
 {
@@ -62,8 +63,10 @@ namespace Engine
 
     /// <summary>
     /// One stop of a reel strip: a symbol and how many virtual stops it takes. A tall symbol fills
-    /// TotalPieces consecutive stops, this one being piece SubPiecePosition (1-based).
+    /// TotalPieces consecutive stops, this one being piece SubPiecePosition (1-based). In JSON a
+    /// stop of weight 1 may be written as the symbol's name alone.
     /// </summary>
+    [JsonConverter(typeof(WeightedSymbolConverter))]
     public class WeightedSymbol
     {
         [JsonIgnore]
@@ -75,6 +78,38 @@ namespace Engine
         public int Weight { get; set; } = 1;
         public int TotalPieces { get; set; }
         public int SubPiecePosition { get; set; }
+    }
+
+    public class WeightedSymbolConverter : JsonConverter
+    {
+        public override bool CanWrite
+        {
+            get { return false; }
+        }
+
+        public override bool CanConvert(Type objectType)
+        {
+            return objectType == typeof(WeightedSymbol);
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            var stop = new WeightedSymbol();
+            if (reader.TokenType == JsonToken.String)
+            {
+                stop.SymbolName = (string)reader.Value;
+            }
+            else
+            {
+                serializer.Populate(JObject.Load(reader).CreateReader(), stop);
+            }
+            return stop;
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            throw new NotSupportedException();
+        }
     }
 
     /// <summary>
