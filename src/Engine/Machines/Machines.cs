@@ -5,8 +5,8 @@ using System.Linq;
 namespace Engine
 {
     /// <summary>
-    /// A machine of one line, the middle row (unless the config names lines). Its buckets are the
-    /// results it can give: each line payout, and a loss.
+    /// A machine of one line. Its buckets are the results it can give: each line payout, and a
+    /// loss.
     /// </summary>
     public class SingleLineSlotMachine : SlotMachine
     {
@@ -25,10 +25,6 @@ namespace Engine
         public SingleLineSlotMachine(SingleLineSlotConfig config, List<ISlotFeatureParams> featureParams)
             : base(config, null, featureParams)
         {
-            if (config.Paylines.Count == 0)
-            {
-                config.Paylines.Add(new Payline(0, Enumerable.Repeat(config.VisibleSymbolsPerReel / 2, config.ReelCount).ToList(), config.VisibleSymbolsPerReel));
-            }
             Buckets = config.Payouts.Where(p => !(p is ScatterPayout))
                 .Select(p => new PayoutBucket { Payout = new WinningLine { Payout = p, Payline = config.Paylines[0] } })
                 .ToList();

@@ -199,12 +199,16 @@ namespace Engine
     }
 
     /// <summary>
-    /// A config whose reels are one line: each stop of the strip pays as a whole.
+    /// A config of one line: the middle row, unless the config names its line.
     /// </summary>
     public class SingleLineSlotConfig : SlotConfig
     {
         public SingleLineSlotConfig(Stream stream) : base(stream)
         {
+            if (Paylines.Count == 0)
+            {
+                Paylines.Add(new Payline(0, Enumerable.Repeat(VisibleSymbolsPerReel / 2, ReelCount).ToList(), VisibleSymbolsPerReel));
+            }
         }
 
         public bool AllowDuplicateResultsForLosses { get; set; }
