@@ -1,3 +1,4 @@
+using Engine;
 using Appboy;
 using Com.Android.Vending.Billing;
 

@@ -588,7 +588,7 @@ public partial class ClassicMachineSpecificUI : BaseMachineSpecificUI
                 }
 
                 // The count comes from the user's resource store, so it can change between spins.
-                double freeSpinCount = Engine.UserManager.Instance.User.GetResource("mailFreespins").Count;
+                double freeSpinCount = UserManager.Instance.User.GetResource("mailFreespins").Count;
 
                 // Only a positive even count of "mailFreespins" shows FREE; odd counts keep the
                 // numeric bet.

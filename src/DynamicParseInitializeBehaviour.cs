@@ -1,3 +1,4 @@
+using Engine;
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;

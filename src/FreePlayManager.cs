@@ -127,7 +127,7 @@ public class FreePlayManager
             return false;
         }
 
-        Resource resource = UserManager.Instance.User.GetResource("FreePlayActivationCounter");
+        Engine.Resource resource = UserManager.Instance.User.GetResource("FreePlayActivationCounter");
         if (resource == null)
         {
             UserManager.Instance.User.SetResource("FreePlayActivationCounter", 0.0);

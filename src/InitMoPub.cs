@@ -1,3 +1,4 @@
+using Engine;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;

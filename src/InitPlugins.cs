@@ -1,3 +1,4 @@
+using Engine;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using Engine;
 using Talvirio;
 using Assets.Payments;
 using UnityEngine;

@@ -1,3 +1,4 @@
+using Engine;
 /// <summary>
 /// Base for the show flow; the helpers below only choose the next state for the machine.
 /// </summary>

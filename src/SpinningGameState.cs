@@ -157,7 +157,7 @@ public class SpinningGameState : SlotsGameState
         {
             // If no "Default" bet exists, the error is logged but defaultBet is still read on the
             // next line.
-            MachineBet defaultBet = ConfigManager.Instance.MachineBets.Find(m => m.Names.Contains("Default"));
+            Engine.Config.MachineBet defaultBet = ConfigManager.Instance.MachineBets.Find(m => m.Names.Contains("Default"));
             if (defaultBet == null)
             {
                 Debug.LogError("default machine bets are not set for this game in config.txt");

@@ -324,8 +324,8 @@ public class StatsManager {
 			VIPConfig vipConfig = PlatformConstants.GetConfig<VIPConfig>();
 			if (vipConfig != null)
 			{
-				sessionStats["vipTier"] = Engine.VIPUserEx.GetVIPTierIndex(user,vipConfig.Tiers);
-				sessionStats["vipPoints"] = Engine.VIPUserEx.GetVIPPoints(user);
+				sessionStats["vipTier"] = VIPUserEx.GetVIPTierIndex(user,vipConfig.Tiers);
+				sessionStats["vipPoints"] = VIPUserEx.GetVIPPoints(user);
 			}
 
 			List<GameEvent> eligibleEvents = GameEventManager.Instance.GetEligibleEvents();

@@ -52,7 +52,7 @@ public class VIPCardBorder : MonoBehaviour
 		}
 
 		// check if current user is nonvip
-		if (currentTier.Name == Engine.VIPUserEx.VIPLevelNone)
+		if (currentTier.Name == VIPUserEx.VIPLevelNone)
 		{
 			if (BecomeVIPText != null)
 			{

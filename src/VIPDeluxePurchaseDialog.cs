@@ -174,7 +174,7 @@ public class VIPDeluxePurchaseDialog : VIPPurchaseDialog
                                         new Dictionary<string, object>()
                                         {
                                             {"source", source},
-                                            {"playerLevel", Engine.UserManager.Instance.User.Level.LevelNum.ToString()},
+                                            {"playerLevel", UserManager.Instance.User.Level.LevelNum.ToString()},
                                             {"page", this.Page},
                                             {"featuredClick", featured},
                                             {"activeEvents", activeEvents},
@@ -344,7 +344,7 @@ public class VIPDeluxePurchaseDialog : VIPPurchaseDialog
 
     private TimeSpan getRemainingBonusTime()
     {
-        var user = Engine.UserManager.Instance.User;
+        var user = UserManager.Instance.User;
         // E.g. last collected 10:00 with 60 minutes gives 11:00; at 10:45, 15 minutes remain. It
         // goes negative once due. DateTime.Now is local time, so LastCollection must be local too.
         DateTime nextBonus = user.LastCollection + TimeSpan.FromMinutes((double)user.DailyBonusMinuteDuration);

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using Engine.Config;
+
+namespace Engine
+{
+    /// <summary>
+    /// The player's state in one challenge.
+    /// </summary>
+    public class ChallengeData
+    {
+        public string Key;
+        public string ChallengeName;
+        public double Progress;
+        public int GoalTier;
+        public bool Completed;
+        public DateTime? CompletedTime;
+        public double CooldownTime;
+        public DateTime? NextCoolTimeDate;
+        public bool Redeemed;
+        public bool Failed;
+        public string Badge;
+        public Resource Reward;
+    }
+
+    /// <summary>
+    /// The player's state in the running mission.
+    /// </summary>
+    public class MissionData
+    {
+        public double Progress;
+        public double Goal;
+        public int SpinsCompleted;
+        public DateTime? FirstSpinTime;
+        public bool Failed;
+    }
+
+    /// <summary>
+    /// A store purchase that may not have been consumed yet, kept to grant it when the store
+    /// reports it again.
+    /// </summary>
+    public class LeftOverPurchase
+    {
+        public string Name;
+        public float Price;
+        public List<Resource> ResourceGrants;
+    }
+
+    /// <summary>
+    /// The player's progress along a machine's progression track.
+    /// </summary>
+    public class MachineProgressionData
+    {
+        public int CurrentStage;
+        public double Progress;
+        public double GoalAmount;
+        public int TrophiesRewarded;
+        public double CurrentTrophyRewardAmount;
+    }
+
+    /// <summary>
+    /// A Facebook friend of the player, with the invite bounty state.
+    /// </summary>
+    public class FBFriend
+    {
+        public string ID;
+        public string Name;
+        public string FirstName;
+        public string LastName;
+        public string Gender;
+        public bool Installed;
+        public DateTime? LastInvite;
+        public string InstallBounty;
+        public bool CollectedInstallBounty;
+        public bool CollectedInviteBounty;
+    }
+
+    /// <summary>
+    /// The player's machine tournaments by id, the player's tournament identity, medals won (gold,
+    /// silver, red, yellow, blue) and past results, newest first.
+    /// </summary>
+    public class TournamentCollection
+    {
+        /// <summary>
+        /// Share of each bet that feeds the tournament's reward pool.
+        /// </summary>
+        public const double PoolShareOfBet = 0.1;
+
+        public Dictionary<string, RTTournaments.Tournament> Tournaments = new Dictionary<string, RTTournaments.Tournament>();
+        public TournamentPlayer UserPlayer = new TournamentPlayer();
+        public List<int> Stats = new List<int>();
+        public List<TournamentHistory> History = new List<TournamentHistory>();
+        public List<string> Settled = new List<string>();
+
+        /// <summary>
+        /// Medal of a zero-based place: 1st, 2nd, 3rd, 4th-20th, 21st-50th, else none (-1).
+        /// </summary>
+        public static int MedalIndex(int place)
+        {
+            if (place < 0) return -1;
+            if (place < 3) return place;
+            if (place < 20) return 3;
+            if (place < 50) return 4;
+            return -1;
+        }
+    }
+
+    public class TournamentHistory
+    {
+        public int Place;
+        public double Prize;
+        public string Game;
+        public DateTime Date;
+    }
+}
