@@ -92,7 +92,7 @@ namespace Engine
     /// </summary>
     public class LockedReelsConfig
     {
-        public double SpinDelay { get; set; }
+        public float SpinDelay { get; set; }
         public string EndCondition { get; set; }
         public bool BigWinEnabled { get; set; }
     }

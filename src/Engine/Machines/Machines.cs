@@ -159,9 +159,9 @@ namespace Engine
             return false;
         }
 
-        public List<Winning> GetWinningsForStop(List<int> stops)
+        public Winning[] GetWinningsForStop(List<int> stops)
         {
-            return new List<Winning>();
+            return new Winning[0];
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Engine
         /// <summary>
         /// The wins the given stops would pay at a bet of 1.
         /// </summary>
-        List<Winning> GetWinningsForStop(List<int> stops);
+        Winning[] GetWinningsForStop(List<int> stops);
     }
 
     /// <summary>
@@ -180,9 +180,9 @@ namespace Engine
             return Config.AutoSpinInTransition;
         }
 
-        public List<Winning> GetWinningsForStop(List<int> stops)
+        public Winning[] GetWinningsForStop(List<int> stops)
         {
-            return Evaluate(stops, 1, null);
+            return Evaluate(stops, 1, null).ToArray();
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace Engine
     /// </summary>
     public class MergeMegaReelDisplayMechanic : DisplayMechanic
     {
-        public List<int> ReelsToMerge { get; set; }
+        public int[] ReelsToMerge { get; set; }
         public int ReelToDisplay { get; set; }
         public int CurrentSpin { get; set; }
         public int MaxSpins { get; set; }
