@@ -164,12 +164,20 @@ namespace Engine
     {
     }
 
+    public class RacingContender
+    {
+        /// <summary>
+        /// Where the contender finished, 1 for first.
+        /// </summary>
+        public int Placement { get; set; }
+    }
+
     /// <summary>
     /// A race the player bets on: the contender chosen, and whether it reached the goal.
     /// </summary>
     public class RacingFeature : ISlotFeature
     {
-        public int ChosenContender { get; set; }
+        public RacingContender ChosenContender { get; set; }
         public bool GoalReached { get; set; }
 
         public void OnSpin(SlotMachine machine, SpinResult result, User user, SpinOptions options)
