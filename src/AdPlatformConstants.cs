@@ -28,7 +28,7 @@ public class AdPlatformConstants
 
 		AdPlatformConfigs = new List<object>
 		{
-		    new AdjustPlatformConfig(adjustSandboxAppTokens.First(), adjustSandboxToken.First(), adjustSandboxEvents),
+		    new AdjustPlatformConfig(adjustSandboxAppTokens.First(), adjustSandboxToken.First(), adjustSandboxEvents[0], adjustSandboxEvents[1], adjustSandboxEvents[2], adjustSandboxEvents[3], adjustSandboxEvents[4], adjustSandboxEvents[5], adjustSandboxEvents[6]),
 			new ChartboostConfig("YOUR_CHARTBOOST_DEFAULT_APP_ID", "YOUR_CHARTBOOST_DEFAULT_APP_SIGNATURE"),
 			new AdMobConfig("YOUR_ADMOB_AD_UNIT_ID_1", "YOUR_ADMOB_AD_UNIT_ID_2", "YOUR_ADMOB_APP_ID", null),
             new MoPubConfig(chartboostProdAppId, chartboostProdAppSigns, chartboostStagingAppId, chartboostStagingAppSigns),

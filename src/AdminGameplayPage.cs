@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Engine;
-using Engine.Util;
 using UnityEngine;
 using System.Text;
 

@@ -6,8 +6,6 @@ using Talvirio.Api;
 using Talvirio.Api.Responses;
 using Facebook.Unity;
 using Tournaments;
-using Trigger;
-using Trigger.Params;
 using UnityEngine;
 
 class IncentiveManager
@@ -887,7 +885,7 @@ class IncentiveManager
     return sb.ToString();
   }
 
-  public List<NotificationConfig> GetTriggeredNotifications<T, U>(U triggerParams) where T : Trigger.Trigger where U : TriggerParams {
+  public List<NotificationConfig> GetTriggeredNotifications<T, U>(U triggerParams) where T : Trigger where U : TriggerParams {
     List<NotificationConfig> notifConfigs = new List<NotificationConfig>();
     foreach (NotificationConfig config in NotificationConfigs) {
       if ((config.Trigger is T) && config.Trigger.IsValid(triggerParams) && Condition.AreConditionsValid(config.Conditions)) {
@@ -897,7 +895,7 @@ class IncentiveManager
     return notifConfigs;
   }
 
-  public void ScheduleTriggeredNotifications<T, U>(U triggerParams) where T : Trigger.Trigger where U : TriggerParams {
+  public void ScheduleTriggeredNotifications<T, U>(U triggerParams) where T : Trigger where U : TriggerParams {
     List<NotificationConfig> notifConfigs = Instance.GetTriggeredNotifications<T, U>(triggerParams);
     List<Engine.Incentive> incentives = User.PendingIncentives.FindAll(i => i is ConfiguredIncentive);
     foreach (Engine.Incentive incentive in incentives) {

@@ -3,7 +3,6 @@ using Engine;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
 using System.Collections.Generic;
-using Engine.Util;
 
 public class MailboxFreespinUI : MonoBehaviour
 {

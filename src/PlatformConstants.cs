@@ -1,6 +1,5 @@
 using Talvirio.Api;
 using Engine;
-using Engine.World.ID;
 using System.Collections.Generic;
 using Engine.ZENDESK;
 

@@ -1,6 +1,5 @@
 using System;
 using Engine;
-using Engine.Util;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
