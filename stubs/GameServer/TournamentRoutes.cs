@@ -39,25 +39,13 @@ namespace GameServer
             {
                 return null;
             }
-            string user = r.Query["UserId"] ?? r.Str("UserId");
-            if (string.IsNullOrEmpty(user))
-            {
-                return Error(400, "No UserId");
-            }
+            string user = r.Query["UserId"] ?? r.Str("UserId") ?? "";
             DateTime now = DateTime.UtcNow;
             for (int tier = 0; tier < Tiers.Length; tier++)
             {
                 Advance(tier, now);
             }
 
-            if (r.Is("POST", "rt", "join"))
-            {
-                m_entrants[user] = new JsonObject
-                {
-                    ["Name"] = r.Str("Name"), ["FBId"] = r.Str("FBId"), ["VIPLevel"] = (int)r.Num("VIPTier"), ["Payer"] = r.Str("Payer"), ["GameVersion"] = r.Str("GameVersion"),
-                };
-                return List(user, now, m_rounds);
-            }
             if (r.Is("GET", "rt", "tournaments"))
             {
                 return List(user, now, m_rounds);
@@ -66,6 +54,18 @@ namespace GameServer
             {
                 var round = m_rounds.FirstOrDefault(t => t.Id == r[2]);
                 return round == null ? Error(404, "No such tournament") : List(user, now, new[] { round });
+            }
+            if (user.Length == 0)
+            {
+                return Error(400, "No UserId");
+            }
+            if (r.Is("POST", "rt", "join"))
+            {
+                m_entrants[user] = new JsonObject
+                {
+                    ["Name"] = r.Str("Name"), ["FBId"] = r.Str("FBId"), ["VIPLevel"] = (int)r.Num("VIPTier"), ["Payer"] = r.Str("Payer"), ["GameVersion"] = r.Str("GameVersion"),
+                };
+                return List(user, now, m_rounds);
             }
             if (r.Is("GET", "rt", "weekly"))
             {
