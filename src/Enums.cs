@@ -1,4 +1,5 @@
 using Engine;
+using Talvirio.Plugins.Transactions;
 using System;
 using System.Collections.Generic;
 

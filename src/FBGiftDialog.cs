@@ -1,7 +1,5 @@
 using Talvirio;
-using Talvirio.AssetBundles;
 using CardScreenPresenters;
-using RTTournaments.Models.SweepstakesEvent;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using System.Text;
 using Talvirio.Api;
 using Talvirio.Api.Responses;
 using Facebook.Unity;
-using Tournaments;
 using Trigger;
 using Trigger.Params;
 using UnityEngine;

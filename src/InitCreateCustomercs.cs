@@ -1,4 +1,5 @@
 using Talvirio.Api.Responses;
+using Talvirio.Plugins.Transactions;
 using UnityEngine;
 
 public class InitCreateCustomercs

@@ -1,5 +1,6 @@
 using System.Collections;
 using Talvirio.Api.Responses;
+using Talvirio.Plugins.Transactions;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using Engine;
 using System.Collections.Generic;
-using Com.WeldaRix.RT;
 using System;
 
 public class LoadUser : IInitStep {

@@ -3,6 +3,7 @@ using System.Collections;
 
 using Engine;
 using RTTournaments;
+using Tournament = RTTournaments.Tournament;
 
 using UnityEngine;
 using UnityEngine.Networking;

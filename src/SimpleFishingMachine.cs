@@ -505,7 +505,7 @@ public class SimpleFishingMachine : SimpleMachineFeature
             if (m_creditReward.Name == "Credits")
             {
                 // Tournaments: Since the machine won, we count it as an instance eligible to qualify for a tournament (since we wrapped a spin around the feature)
-                RTTournaments.RTTournamentManager.Instance.TryPostResults((int)UserManager.Instance.User.BetAmount, (long)m_creditReward.Count);
+                RTTournamentManager.Instance.TryPostResults((int)UserManager.Instance.User.BetAmount, (long)m_creditReward.Count);
             }
         }));
 

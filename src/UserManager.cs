@@ -6,6 +6,7 @@ using System.Linq;
 using Talvirio;
 using Talvirio.Api;
 using Talvirio.Api.Responses;
+using Talvirio.Plugins.Transactions;
 using Engine;
 using Engine.Machines.EightLiners;
 using Facebook.Unity;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using Talvirio.Plugins.Transactions;
 using UnityEngine;
 using UnityEngine.Audio;
 

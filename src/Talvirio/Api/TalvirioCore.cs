@@ -5,8 +5,6 @@ using System.Linq;
 using System.Text;
 using Talvirio.Api.Requests;
 using Engine;
-using Engine.Core.DynamicNetworks;
-using Engine.Util;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;

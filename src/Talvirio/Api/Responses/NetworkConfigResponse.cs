@@ -1,6 +1,5 @@
 using System;
 using Talvirio.Api.Requests;
-using Talvirio.Api.Responses.Parameter;
 
 namespace Talvirio.Api.Responses
 {
