@@ -638,7 +638,7 @@ public class UserManager {
 		}
 	}
 
-	public double SetBet( double betAmount, double anteAmount ) {
+	public double SetBet( double betAmount, double anteAmount = 0 ) {
 		this.User.SetBet( betAmount, anteAmount );
 
 		if( this.GetExperiment( "DefaultBet" ) == 1 ) {

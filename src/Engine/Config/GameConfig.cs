@@ -230,6 +230,16 @@ namespace Engine
             if (place < 50) return PercentRewardTopFifty;
             return 0;
         }
+
+        /// <summary>
+        /// The medal of a zero-based place, in the same bands: gold, silver, red, yellow, blue, or
+        /// none (-1).
+        /// </summary>
+        public static int MedalIndex(int place)
+        {
+            if (place < 0 || place >= 50) return -1;
+            return place < 3 ? place : place < 20 ? 3 : 4;
+        }
     }
 
     internal static class ConfigFile

@@ -74,42 +74,4 @@ namespace Engine
         public bool CollectedInstallBounty;
         public bool CollectedInviteBounty;
     }
-
-    /// <summary>
-    /// The player's machine tournaments by id, the player's tournament identity, medals won (gold,
-    /// silver, red, yellow, blue) and past results, newest first.
-    /// </summary>
-    public class TournamentCollection
-    {
-        /// <summary>
-        /// Share of each bet that feeds the tournament's reward pool.
-        /// </summary>
-        public const double PoolShareOfBet = 0.1;
-
-        public Dictionary<string, RTTournaments.Tournament> Tournaments = new Dictionary<string, RTTournaments.Tournament>();
-        public TournamentPlayer UserPlayer = new TournamentPlayer();
-        public List<int> Stats = new List<int>();
-        public List<TournamentHistory> History = new List<TournamentHistory>();
-        public List<string> Settled = new List<string>();
-
-        /// <summary>
-        /// Medal of a zero-based place: 1st, 2nd, 3rd, 4th-20th, 21st-50th, else none (-1).
-        /// </summary>
-        public static int MedalIndex(int place)
-        {
-            if (place < 0) return -1;
-            if (place < 3) return place;
-            if (place < 20) return 3;
-            if (place < 50) return 4;
-            return -1;
-        }
-    }
-
-    public class TournamentHistory
-    {
-        public int Place;
-        public double Prize;
-        public string Game;
-        public DateTime Date;
-    }
 }

@@ -16,6 +16,11 @@ namespace Engine
         public const string ExpResource = "Exp";
         public const double DailyBonusBaseMinutes = 60;
 
+        /// <summary>
+        /// Share of each bet that feeds a machine tournament's reward pool.
+        /// </summary>
+        public const double TournamentPoolShareOfBet = 0.1;
+
         private Level level;
 
         public User()
@@ -440,9 +445,9 @@ namespace Engine
             return TournamentCollection.Tournaments.ContainsKey(id);
         }
 
-        public RTTournaments.Tournament GetTournamentForMachine(string id)
+        public Tournament GetTournamentForMachine(string id)
         {
-            RTTournaments.Tournament tournament;
+            Tournament tournament;
             return TournamentCollection.Tournaments.TryGetValue(id, out tournament) ? tournament : null;
         }
 
@@ -483,7 +488,9 @@ namespace Engine
                 return;
             }
             tournament.UserCurrentScore += win;
-            tournament.CurrentRewardPool += bet * TournamentCollection.PoolShareOfBet;
+            tournament.UserCurrentSpend += bet;
+            tournament.UserCurrentSpins++;
+            tournament.CurrentRewardPool += bet * TournamentPoolShareOfBet;
             if (win > 0)
             {
                 tournament.HasWonOneSpin = true;
@@ -491,21 +498,21 @@ namespace Engine
         }
 
         /// <summary>
-        /// Ids of the tournaments that ended and are not settled yet.
+        /// Ids of the tournaments that have ended (TournamentManager drops each once completed).
         /// </summary>
         public List<string> UpdateTournaments()
         {
-            return TournamentCollection.Tournaments.Keys.Where(id => HasTournamantExpired(id) && !TournamentCollection.Settled.Contains(id)).ToList();
+            return TournamentCollection.Tournaments.Keys.Where(HasTournamantExpired).ToList();
         }
 
         /// <summary>
-        /// Settles an ended tournament once: credits by place from the pool (shares from the
-        /// machine's TournamentConfig), a medal, a line of history. Returns the credits granted.
+        /// Settles an ended tournament: credits by place from the pool (shares from the machine's
+        /// TournamentConfig), a medal, a line of history. Returns the credits granted.
         /// </summary>
         public double GrantTournamentReward(string id)
         {
             var tournament = GetTournamentForMachine(id);
-            if (tournament == null || TournamentCollection.Settled.Contains(id))
+            if (tournament == null)
             {
                 return 0;
             }
@@ -513,8 +520,7 @@ namespace Engine
             TournamentConfig config = GameConfig.Instance.GetTournamentConfigForMachine(id);
             double reward = config == null ? 0 : Math.Ceiling(tournament.CurrentRewardPool * config.GetRewardShare(place));
             UpdateResource(new Resource { Name = CreditsResource, Count = reward });
-            TournamentCollection.Settled.Add(id);
-            int medal = TournamentCollection.MedalIndex(place);
+            int medal = TournamentConfig.MedalIndex(place);
             if (medal >= 0)
             {
                 while (TournamentCollection.Stats.Count <= medal)
@@ -523,7 +529,7 @@ namespace Engine
                 }
                 TournamentCollection.Stats[medal]++;
             }
-            TournamentCollection.History.Insert(0, new TournamentHistory { Place = place, Prize = reward, Game = id, Date = DateTime.Now });
+            TournamentCollection.History.Insert(0, new TournamentHistoryEntry { Place = place, Prize = reward, Game = id, Date = DateTime.Now });
             return reward;
         }
 
