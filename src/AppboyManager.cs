@@ -1,6 +1,5 @@
 using Engine;
 using Appboy;
-using Com.Android.Vending.Billing;
 
 /// <summary>
 /// Lazy singleton; every call does nothing unless an AppboyConfig exists for the platform.

@@ -8,7 +8,7 @@ namespace UnityEngine
     public class Object
     {
         static int nextId;
-        readonly int instanceId = ++nextId;
+        readonly int instanceId = System.Threading.Interlocked.Increment(ref nextId);
         string objectName;
         internal bool destroyed;
 
@@ -86,6 +86,9 @@ namespace UnityEngine
         public static void Destroy(Object obj) => Runtime.Destroy(obj, 0f);
 
         public static void Destroy(Object obj, float t) => Runtime.Destroy(obj, t);
+
+        [Obsolete("Use Destroy.")]
+        public static void DestroyObject(Object obj) => Runtime.Destroy(obj, 0f);
 
         public static void DestroyImmediate(Object obj) => Runtime.DestroyNow(obj);
 
