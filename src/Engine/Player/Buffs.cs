@@ -79,7 +79,7 @@ namespace Engine
     }
 
     /// <summary>
-    /// The buffs on the user.
+    /// The buffs on the user, and the free spin multipliers picked.
     /// </summary>
     public class BuffManager
     {
@@ -112,18 +112,24 @@ namespace Engine
         public void ClearBuffs(string machineName, string betResource)
         {
             ActiveBuffs.RemoveAll(b => b.IsValidFor(machineName, betResource));
+            FreeSpinMultiplier.Remove(machineName);
         }
 
         /// <summary>
-        /// Picks the multiplier of the coming free spins, kept as the resource
-        /// "machineName_FreeSpinMultiplier" until the free spins are over.
+        /// The multiplier picked for the coming free spins of each machine.
+        /// </summary>
+        public Dictionary<string, int> FreeSpinMultiplier = new Dictionary<string, int>();
+
+        /// <summary>
+        /// Picks the multiplier of the coming free spins of the machine; the others are the values
+        /// not picked.
         /// </summary>
         public void BuildBuffForMultiplierFreespins(string machineName, out string pickedValue, out List<string> unpickedValues)
         {
             int picked = FreeSpinMultipliers[new Random().Next(FreeSpinMultipliers.Length)];
             pickedValue = picked + "x";
             unpickedValues = FreeSpinMultipliers.Where(m => m != picked).Select(m => m + "x").ToList();
-            UserManager.Instance.User.SetResource(machineName + "_FreeSpinMultiplier", picked);
+            FreeSpinMultiplier[machineName] = picked;
         }
     }
 }
