@@ -2,7 +2,7 @@ using System;
 
 namespace Talvirio.Api.Responses
 {
-    public struct DeviceRegisterResponse : ITalvirioResponse
+    public class DeviceRegisterResponse : ITalvirioResponse
     {
         public String Id { get; set; }
 

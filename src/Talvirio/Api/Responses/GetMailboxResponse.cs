@@ -4,7 +4,7 @@ using Talvirio.Api.Requests;
 
 namespace Talvirio.Api.Responses
 {
-    public struct GetMailboxResponse : ITalvirioResponse
+    public class GetMailboxResponse : ITalvirioResponse
     {
         public List<MailResult> messages { get; set; }
     }

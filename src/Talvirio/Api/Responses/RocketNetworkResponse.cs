@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 namespace Talvirio.Api.Responses
 {
     // Rocket network response
-    public struct RocketNetworkResponse : ITalvirioResponse
+    public class RocketNetworkResponse : ITalvirioResponse
     {
         public string Id { get; set; }
         public string CannonicalId { get; set; }

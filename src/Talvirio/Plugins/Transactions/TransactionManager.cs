@@ -64,7 +64,7 @@ namespace Talvirio.Plugins.Transactions
             // callback is never called.
             if (!BlockingCommitMutex)
             {
-                Unity.UnityRunner.Instance.StartCoroutine(AsyncCommitEx(transactionCommitResult));
+                UnityRunner.Instance.StartCoroutine(AsyncCommitEx(transactionCommitResult));
             }
         }
 
@@ -84,7 +84,7 @@ namespace Talvirio.Plugins.Transactions
 
                 var transactionCommitResult = GetEmptyCommitResult(callback);
                 transactionCommitResult.WriteTransactionsQueued(ActiveTransactions);
-                Unity.UnityRunner.Instance.StartCoroutine(BlockingCommitEx(transactionCommitResult));
+                UnityRunner.Instance.StartCoroutine(BlockingCommitEx(transactionCommitResult));
             }
         }
         
