@@ -89,6 +89,11 @@ public abstract class tk2dBaseSprite : MonoBehaviour
         return SetSprite(spriteName);
     }
 
+    /// <summary>Rebuilds the sprite's mesh; nothing is drawn here, so there is none to build.</summary>
+    public void Build()
+    {
+    }
+
     /// <summary>Local bounds of the sprite, scaled.</summary>
     public virtual Bounds GetBounds()
     {

@@ -7,6 +7,13 @@ public class tk2dSpriteCollectionData : MonoBehaviour
 {
     public tk2dSpriteDefinition[] spriteDefinitions = new tk2dSpriteDefinition[0];
     public Material material;
+    public string spriteCollectionName = "";
+
+    /// <summary>The number of sprites.</summary>
+    public int Count
+    {
+        get { return spriteDefinitions.Length; }
+    }
 
     public int GetSpriteIdByName(string name)
     {

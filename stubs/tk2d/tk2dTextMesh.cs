@@ -94,8 +94,19 @@ public class tk2dTextMesh : MonoBehaviour
 
     public void Commit()
     {
-        formattedText = _maxChars > 0 && _text.Length > _maxChars ? _text.Substring(0, _maxChars) : _text;
+        formattedText = Format();
         dirty = false;
+    }
+
+    /// <summary>The characters the text shows, line breaks not counted.</summary>
+    public int NumDrawnCharacters()
+    {
+        return Format().Replace("\n", "").Length;
+    }
+
+    private string Format()
+    {
+        return _maxChars > 0 && _text.Length > _maxChars ? _text.Substring(0, _maxChars) : _text;
     }
 
     private void LateUpdate()

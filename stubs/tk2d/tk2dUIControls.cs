@@ -12,7 +12,7 @@ public class tk2dUIBaseItemControl : MonoBehaviour
     {
         if (sendMessageTarget != null && !string.IsNullOrEmpty(methodName))
         {
-            sendMessageTarget.SendMessage(methodName, param, SendMessageOptions.DontRequireReceiver);
+            sendMessageTarget.SendMessage(methodName, param);
         }
     }
 }

@@ -55,7 +55,7 @@ public class tk2dUIItem : MonoBehaviour
         }
         if (sendMessageTarget != null && !string.IsNullOrEmpty(methodName))
         {
-            sendMessageTarget.SendMessage(methodName, this, SendMessageOptions.DontRequireReceiver);
+            sendMessageTarget.SendMessage(methodName, this);
         }
     }
 }

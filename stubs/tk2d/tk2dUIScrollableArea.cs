@@ -54,7 +54,7 @@ public class tk2dUIScrollableArea : MonoBehaviour
                 }
                 if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnScrollMethodName))
                 {
-                    sendMessageTarget.SendMessage(SendMessageOnScrollMethodName, this, SendMessageOptions.DontRequireReceiver);
+                    sendMessageTarget.SendMessage(SendMessageOnScrollMethodName, this);
                 }
             }
         }

@@ -34,7 +34,7 @@ public class tk2dUITextInput : MonoBehaviour
             }
             if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnTextChangeMethodName))
             {
-                sendMessageTarget.SendMessage(SendMessageOnTextChangeMethodName, this, SendMessageOptions.DontRequireReceiver);
+                sendMessageTarget.SendMessage(SendMessageOnTextChangeMethodName, this);
             }
         }
     }
