@@ -696,9 +696,9 @@ public class UserManager {
 	}
 
 	/// <summary>
-	/// The instant argument is not used; every call writes to all persistence backends.
+	/// The forceSave argument is not used; every call writes to all persistence backends.
 	/// </summary>
-	public void Save( bool instant = true ) {
+	public void Save( bool forceSave = true ) {
 		if( this.User == null ) {
 			return;
 		}
