@@ -64,19 +64,6 @@ public enum CellState {
 
 public delegate void ChatEventHandler(object sender, ChatEventArgs e);
 
-public enum ClickAction
-{
-    Close,
-    Purchase,
-    Help,
-    Map,
-    Support,
-    QuickAutospin,
-    TermOfService,
-    Marquee,
-    Favorites
-}
-
 public enum ConnectionState
 {
 	/// <summary>

@@ -932,5 +932,6 @@ public enum ClickAction
     Support,
     Purchase,
     Help,
-    Close
+    Close,
+    QuickAutospin
 }
