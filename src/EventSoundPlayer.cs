@@ -18,7 +18,7 @@ public class EventSoundPlayer : MonoBehaviour
     private bool WildIsReady = true;
     public AudioClip WildWinSound;
 
-	[Range(0, 1)]
+	[UnityEngine.Range(0, 1)]
 	public float VolumeDropRatio;
 
 	public float DropDelay;

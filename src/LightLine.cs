@@ -13,7 +13,7 @@ public class LightLine : MonoBehaviour
 
     public float Delay;
 
-    [Range(0.1f, 20f)]
+    [UnityEngine.Range(0.1f, 20f)]
     public float Spacing = 1;
 
     public int Speed = 5;
