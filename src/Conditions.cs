@@ -1,6 +1,3 @@
-using Engine.ABTesting;
-using Engine.GiftSystem;
-using Engine.Network.GiftSystem;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

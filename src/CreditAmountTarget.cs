@@ -3,7 +3,6 @@ using System.Collections;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
 using Holoville.HOTween.Plugins.Core;
-using ScratchCardAsset;
 using System;
 using UnityEngine.Audio;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Engine;
-using Engine.Utility;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -1,5 +1,4 @@
 using Talvirio;
-using CardScreenPresenters;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Engine;
-using Engine.Logic;
 
 public class FreeSpinCalendarItem : CalendarItem
 {

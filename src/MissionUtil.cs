@@ -1,6 +1,5 @@
 using System;
 using Engine;
-using engine.Missions;
 using UnityEngine;
 using IComparable = System.IComparable;
 

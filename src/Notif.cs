@@ -1,7 +1,6 @@
 using System;
 using Engine;
 using UnityEngine;
-using NUtil;
 using Debug = UnityEngine.Debug;
 
 /// <summary>

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Talvirio;
-using Talvirio.Platform;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
 using Talvirio.Api.Responses;
-using Talvirio.Platform.PlatformConstantsTypes;
 using Assets.Payments;
 
 public class OutOfCreditsDialogV2 : DialogView

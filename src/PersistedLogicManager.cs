@@ -1,7 +1,6 @@
 using Talvirio;
 using Assets.SlotMachineLogic;
 using Engine;
-using SlotMachines.Data;
 using System;
 using System.Collections;
 using System.Collections.Generic;

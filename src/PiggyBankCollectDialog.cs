@@ -43,14 +43,14 @@ public class PiggyBankCollectDialog : DialogView
 		double quantity = PiggyBankPackage.GetGrantValue("Credits");
 		DescriptionText.text = Util.CreditFormat( quantity );
 
-		float originalPrice = Talvirio.Platform.PurchaseUtils.CalculateOriginalPrice("Credits", (float)quantity);
+		float originalPrice = PurchaseUtils.CalculateOriginalPrice("Credits", (float)quantity);
 
 		if ( ValueObject != null && ValueText != null)
 		{
 			if ( PiggyBankPackage.Price < originalPrice )
 			{
 				ValueObject.SetActive(true);
-				ValueText.text = Talvirio.Platform.PurchaseUtils.SimplePriceFormat(originalPrice, true);
+				ValueText.text = PurchaseUtils.SimplePriceFormat(originalPrice, true);
 			}
 			else
 			{

@@ -1,7 +1,6 @@
 using Talvirio.Api;
 using Engine;
 using System.Collections.Generic;
-using Engine.ZENDESK;
 
 using System.Linq;
 

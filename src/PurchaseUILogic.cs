@@ -1,5 +1,3 @@
-using BuildConstants;
-using DataBuildConstants;
 using System;
 using UnityEngine;
 

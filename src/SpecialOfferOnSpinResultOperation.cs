@@ -1,12 +1,6 @@
 using System.Collections;
 using Engine;
-using SpecialOffers;
-using SpecialOffers.Popup;
-using SpecialOffers.Triggered.Dialog;
-using SpecialOffers.Triggered.Payer;
-using SpecialOffers.Triggered;
 using UnityEngine.Networking;
-using UnityWrappersShared;
 
 /// <summary>
 /// Offers a special deal after a spin when the low-credits trigger matches the player's credits.

@@ -1,6 +1,5 @@
 using Talvirio;
 using Engine;
-using Engine.Utility;
 using System;
 using System.Collections.Generic;
 using com.adjust.sdk;
@@ -9,7 +8,6 @@ using MiniJSON;
 using UnityEngine;
 using Json = MiniJSON.Json;
 using Object = System.Object;
-using RocketMachine.UI;
 using System.Linq;
 
 /// <summary>

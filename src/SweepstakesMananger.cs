@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.SlotMachineLogic;
 using Engine;
-using Engine.Promos;
 using UnityEngine;
 
 /// <summary>

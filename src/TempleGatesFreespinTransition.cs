@@ -1,4 +1,3 @@
-using Engine.Logic;
 using UnityEngine;
 
 public class TempleGatesFreespinTransition : MonoBehaviour

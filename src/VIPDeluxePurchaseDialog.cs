@@ -155,7 +155,7 @@ public class VIPDeluxePurchaseDialog : VIPPurchaseDialog
 
         bool featured = true;
 
-        var activeEvents = Engine.GameEventManager.Instance.ActivePromotionEvents(true);
+        var activeEvents = GameEventManager.Instance.ActivePromotionEvents(true);
 
         var activeEventNames = new List<string>();
 
@@ -170,7 +170,7 @@ public class VIPDeluxePurchaseDialog : VIPPurchaseDialog
         // Empty when there is no modifier or it has no promo.
         string primarySale = SaleMod == null ? string.Empty : (SaleMod.SalePagePromo == null ? string.Empty : SaleMod.SalePagePromo);
 
-        Engine.StatsManager.Instance.LogEvent("buyPageView",
+        StatsManager.Instance.LogEvent("buyPageView",
                                         new Dictionary<string, object>()
                                         {
                                             {"source", source},

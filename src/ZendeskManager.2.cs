@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using System;
 using System.Text.RegularExpressions;
-using Engine.Utility;
 
 public class ZDArticle
 {
