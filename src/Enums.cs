@@ -52,7 +52,7 @@ public enum CardSuit {
 
 public enum CarouselType
 {
-    UnlockedMachine, XPromo, Sales, NextLevel, RateApp, WatchToEarn, Challenges, Machine, Purchase, BuyPage, Email, Sweepstakes, UpgradeApp, Generic
+    UnlockedMachine, XPromo, Sales, NextLevel, RateApp, WatchToEarn, Challenges, Machine, Purchase, BuyPage, Email, Sweepstakes, UpgradeApp, Generic, CrossPromo
 }
 
 public enum CellState {
@@ -73,8 +73,8 @@ public enum ConnectionState
 	INTERNET_AVAILABLE_CELL,
 	INTERNET_AVAILABLE_WIFI,
 	INTERNET_AVAILABLE_UNKNOWN,
-	INTERNET_UNAVAILABLE_CELL,
-	INTERNET_UNAVAILABLE_WIFI,
+	INTERNET_DISRUPTED_CELL,
+	INTERNET_DISRUPTED_WIFI,
 	NETWORK_UNAVAILABLE
 }
 
@@ -156,6 +156,7 @@ public interface IGame
 }
 
 public enum InterventionType {
+	None,
 	Sale,
 	XP,
 	RTP,
@@ -341,6 +342,7 @@ public enum MachineEventTriggerSeverity {
 }
 
 public enum MailboxStatus {
+	NonInitialized,
 	Error,
 	Timeout,
 	Success
@@ -441,14 +443,14 @@ public enum ThirdPartyInitState {
 	/// this state.
 	/// </summary>
 	UNITIAlIZED,
-	INITIALIZING,
+	REQUESTING,
 	INIT_SUCCESS,
 	INIT_TIMEOUT,
-	INIT_ERROR,
-	REFRESHING,
+	INIT_FAIL,
+	REFRESH_REQUESTING,
 	REFRESH_SUCCESS,
 	REFRESH_TIMEOUT,
-	REFRESH_ERROR
+	REFRESH_FAIL
 }
 
 public delegate void TransactionManagerCallback(TransactionAction result);
