@@ -9,6 +9,18 @@ public class CalendarCell : MonoBehaviour
 
 	public int CurrentState;
 
+	/// <summary>
+	/// Values of CurrentState, in the order of CellStates (as the global CellState: missed, unlocked,
+	/// active, locked); 2 is the selected cell that can be collected.
+	/// </summary>
+	public static class CellState
+	{
+		public const int INVALID_WITH_CHECKMARK = 0;
+		public const int BUFF_ACTIVE_WITH_CHECKMARK = 1;
+		public const int BUFF_ACTIVE_WITHOUT_CHECKMARK = 2;
+		public const int STATIC = 3;
+	}
+
 	private UILogic UI;
 
 	public tk2dSprite[] CellStateIcons;

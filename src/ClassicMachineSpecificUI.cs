@@ -8,6 +8,27 @@ using UnityEngine;
 
 public partial class ClassicMachineSpecificUI : BaseMachineSpecificUI
 {
+    /// <summary>
+    /// States of SpinImageButton, by index.
+    /// </summary>
+    public enum SpinButtonState
+    {
+        SPINBUTTON_DEFAULT,
+        SPINBUTTON_FREE,
+        SPINBUTTON_AUTOSPIN,
+        INSPECIAL
+    }
+
+    /// <summary>
+    /// SpinImageButton states under the names SimpleMachineView checks: both are the autospin state,
+    /// in which the button stops the spinning.
+    /// </summary>
+    public static class EnumButtonStates
+    {
+        public const int Spinning = (int)SpinButtonState.SPINBUTTON_AUTOSPIN;
+        public const int SpinToStop = (int)SpinButtonState.SPINBUTTON_AUTOSPIN;
+    }
+
     [Header("CLASSIC UI ELEMENTS")]
     public MultiStateImageButton SpinImageButton;
     public tk2dUIItem BetMaxButton;
