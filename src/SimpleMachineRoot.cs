@@ -1720,8 +1720,7 @@ public class SimpleMachineRoot : MonoBehaviour
 
             double currBet = UserManager.Instance.User.BetAmount;
 
-            // Max bet steps one tier with changeLevel set; how far that moves depends on
-            // SlotLogic.AdjustBet.
+            // changeLevel jumps straight to the highest valid bet.
             this.Logic.AdjustBet(1, changeLevel: true);
 
             double newBet = UserManager.Instance.User.BetAmount;

@@ -346,7 +346,9 @@ public class SlotLogic {
     /// Adjusts the bet in a certain direction (-1 for lower, +1 for higher) by a single index within the betsList.
     /// </summary>
     /// <param name="direction">-1 or 1</param>
-    public void AdjustBet(int direction, double current = 0, bool maxBet = false, bool fromButtonPress = true) {
+    /// <param name="changeLevel">jumps to the highest (direction 1) or lowest (-1) valid bet</param>
+    /// <param name="newLevel">true for a bet button press (OnBetChange), false otherwise (OnBetChangedAutomatically)</param>
+    public void AdjustBet(int direction = 0, double current = 0, bool changeLevel = false, bool newLevel = true) {
         if (current <= 0) {
             current = UserManager.Instance.User.BetPlusAnteAmount;
         }
@@ -366,9 +368,9 @@ public class SlotLogic {
             }
         }
 
-        if (maxBet && direction == 1) {
+        if (changeLevel && direction == 1) {
             index = bets.Count - 1;
-        } else if (maxBet && direction == -1) {
+        } else if (changeLevel && direction == -1) {
             index = 0;
         } else {
             index = index + direction;
@@ -432,7 +434,7 @@ public class SlotLogic {
         // store.
         UserManager.Instance.SetBet(newBet.BetAmount, newBet.AnteAmount);
 
-        if (fromButtonPress) {
+        if (newLevel) {
             if (OnBetChange != null) {
                 OnBetChange(current, newPlusAnte, canDecreaseBet, canIncreaseBet);
             }
