@@ -971,7 +971,7 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
         }
     }
 
-    public virtual void UpdateBetButton(bool canIncrease, bool canDecrease)
+    public virtual void UpdateBetButton(bool canIncrease = true, bool canDecrease = true)
     {
         tk2dSlicedSprite addSprite = BetAddButton.GetComponentInChildren<tk2dSlicedSprite>();
         tk2dSlicedSprite subSprite = BetSubtractButton.GetComponentInChildren<tk2dSlicedSprite>();
@@ -1472,7 +1472,7 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
         yield return null;
     }
 
-    public void SpinBetDoober(int count)
+    public void SpinBetDoober(int count = 5)
     {
         if (UserManager.Instance.GetExperiment("PiggyBank") == 1)
         {

@@ -986,7 +986,7 @@ public class UILogic : MonoBehaviour
 		return dialog;
 	}
 
-	public GenericTextDialog ShowGenericTextDialog(string text, Action actionCallback, Action action2Callback = null, bool showHeader = true, bool playSound = true,  bool showXButton = false)
+	public GenericTextDialog ShowGenericTextDialog(string text, Action actionCallback = null, Action action2Callback = null, bool showHeader = true, bool playSound = true,  bool showXButton = false)
 	{
 		var dialog = DialogManager.CreateDialog<GenericTextDialog>("GenericTextDialog");
 		dialog.Init(text, actionCallback, action2Callback, showHeader, playSound, showXButton);
@@ -1002,7 +1002,7 @@ public class UILogic : MonoBehaviour
 		return dialog;
 	}
 
-	public GenericDialog ShowGenericDialog(string title, string text, Action actionCallback, bool showXButton = false, bool closeOnAction = true)
+	public GenericDialog ShowGenericDialog(string title, string text, Action actionCallback = null, bool showXButton = false, bool closeOnAction = true)
 	{
 		var dialog = DialogManager.CreateAndQueueDialog<GenericDialog>("GenericDialog");
 		dialog.Init(title, text, actionCallback, showXButton, closeOnAction);
@@ -1173,7 +1173,7 @@ public class UILogic : MonoBehaviour
 		return dialog;
 	}
 	
-	public VIP2Dialog ShowVIP2Dialog(Action OnClose, bool skipQueue = false)
+	public VIP2Dialog ShowVIP2Dialog(Action OnClose = null, bool skipQueue = false)
 	{
 		User usr = UserManager.Instance.User;
 		VIPTier vipLevelConfig = usr.GetVIPTierConfig();
@@ -1245,7 +1245,7 @@ public class UILogic : MonoBehaviour
 		UserManager.Instance.User.SetFlag("Ftue_Has_Ended");
 	}
 
-	public void ShowLevelUpDialog(Level newLevel, bool hasNewBet, double newBet)
+	public void ShowLevelUpDialog(Level newLevel, bool hasNewBet = false, double newBet = 0)
 	{
 		// This only works with a level-up dialog already in the scene; when none exists, the
 		// completion handler runs at once.
