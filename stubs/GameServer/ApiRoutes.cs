@@ -1,6 +1,6 @@
 // Stand-in for the game's server: the API routes under /1/, /2/ and /admin/ (accounts, devices, users,
 // mailbox, incentive links, marquee, promo codes, customers' credits, config, time, purchases, and the
-// per-machine tournament players and results).
+// per-machine tournament players and results), and the save-file upload.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,6 +47,7 @@ namespace GameServer
         private readonly Dictionary<string, JsonObject> m_marquee = new Dictionary<string, JsonObject>();
         private readonly Dictionary<string, JsonObject> m_players = new Dictionary<string, JsonObject>();
         private readonly Dictionary<string, Dictionary<string, JsonObject>> m_brackets = new Dictionary<string, Dictionary<string, JsonObject>>();
+        private readonly Dictionary<string, string> m_uploads = new Dictionary<string, string>();
         private readonly SortedSet<string> m_configVersions = new SortedSet<string>();
         private JsonObject m_config;
 
@@ -96,6 +97,17 @@ namespace GameServer
             if (root == "admin" && r.Is("GET", "admin", "config", "getVersionList"))
             {
                 return Json(new JsonObject { ["VersionList"] = new JsonArray(m_configVersions.Select(v => (JsonNode)v).ToArray()) });
+            }
+            if (r.Form != null && r.Is("POST", ""))
+            {
+                // A save file sent for support, kept under its key.
+                var key = System.Text.RegularExpressions.Regex.Match(r.Form, "name=\"key\"\r\n\r\n([^\r]*)");
+                if (!key.Success)
+                {
+                    return Error(400, "No key");
+                }
+                m_uploads[key.Groups[1].Value] = r.Form;
+                return Json(new JsonObject { ["key"] = key.Groups[1].Value });
             }
             if (root != "1")
             {

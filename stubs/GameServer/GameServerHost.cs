@@ -90,6 +90,7 @@ namespace GameServer
         public string[] Path;
         public NameValueCollection Query;
         public JsonObject Body;
+        public string Form;
         public string Session;
         public string AppId;
 
@@ -181,7 +182,11 @@ namespace GameServer
                 AppId = raw.Headers["x-rocket-app-id"],
             };
             string text = new StreamReader(raw.InputStream, Encoding.UTF8).ReadToEnd();
-            if (text.Trim().Length > 0)
+            if (raw.ContentType != null && raw.ContentType.StartsWith("multipart/form-data"))
+            {
+                request.Form = text;
+            }
+            else if (text.Trim().Length > 0)
             {
                 request.Body = JsonNode.Parse(text, new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject;
             }
@@ -196,7 +201,7 @@ namespace GameServer
         {
             if (request.Method == "GET" && m_content != null && request.Path.Length > 0)
             {
-                string root = Path.GetFullPath(m_content);
+                string root = Path.GetFullPath(m_content).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 foreach (string candidate in new[] { Path.Combine(request.Path), request.Path[request.Path.Length - 1] })
                 {
                     string file = Path.GetFullPath(Path.Combine(root, candidate));
