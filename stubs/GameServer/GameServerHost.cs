@@ -1,6 +1,6 @@
 // Stand-in for the game's server: a plain HTTP server on 127.0.0.1 that answers every route the game
 // calls (accounts, devices, mailbox, incentive links, promo codes, customers' credits, config, server
-// time, purchase verification, tournaments, content files) from its own in-memory state.
+// time, purchase verification, tournaments, support tickets, content files) from its own in-memory state.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -93,6 +93,7 @@ namespace GameServer
         public string Form;
         public string Session;
         public string AppId;
+        public string Authorization;
 
         public string this[int i] { get { return i < Path.Length ? Path[i] : null; } }
 
@@ -151,7 +152,7 @@ namespace GameServer
                 var request = Read(context.Request);
                 lock (m_lock)
                 {
-                    reply = Route(request) ?? RouteTournaments(request) ?? Content(request);
+                    reply = Route(request) ?? RouteTournaments(request) ?? RouteHelpdesk(request) ?? Content(request);
                 }
             }
             catch (Exception e)
@@ -180,6 +181,7 @@ namespace GameServer
                 Query = raw.QueryString,
                 Session = raw.Headers["x-rocket-session-id"],
                 AppId = raw.Headers["x-rocket-app-id"],
+                Authorization = raw.Headers["Authorization"],
             };
             string text = new StreamReader(raw.InputStream, Encoding.UTF8).ReadToEnd();
             if (raw.ContentType != null && raw.ContentType.StartsWith("multipart/form-data"))
