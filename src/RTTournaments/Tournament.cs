@@ -118,7 +118,10 @@ namespace RTTournaments
         public CreditClaim[] Claims { get; set; }
     }
 
-    public class CreditClaim
+    /// <summary>
+    /// A prize to claim; the service answers a claim with it once, and refuses it after.
+    /// </summary>
+    public class CreditClaim : ITalvirioResponse
     {
         public string Id { get; set; }
         public long Amount { get; set; }

@@ -21,7 +21,7 @@ namespace RTTournaments
 
         private static readonly Dictionary<int, Type> ListResponses = new Dictionary<int, Type> { {(int)HttpStatusCode.OK, typeof(TournamentList)} };
         private static readonly Dictionary<int, Type> WeeklyResponses = new Dictionary<int, Type> { {(int)HttpStatusCode.OK, typeof(WeeklyLeaderboardData)} };
-        private static readonly Dictionary<int, Type> ClaimResponses = new Dictionary<int, Type> { {(int)HttpStatusCode.NoContent, typeof(NoContentResponse)} };
+        private static readonly Dictionary<int, Type> ClaimResponses = new Dictionary<int, Type> { {(int)HttpStatusCode.OK, typeof(CreditClaim)} };
 
         /// <summary>
         /// The tournaments by bet range.
@@ -52,10 +52,10 @@ namespace RTTournaments
             {
                 IsConnected = true;
                 UnityRunner.Instance.StartCoroutine(Poll(++m_connection));
-                if (OnConnected != null) OnConnected(true);
+                OnConnected?.Invoke(true);
             }, error =>
             {
-                if (OnConnected != null) OnConnected(false);
+                OnConnected?.Invoke(false);
             });
         }
 
@@ -96,7 +96,7 @@ namespace RTTournaments
             }
             Send("/weekly", TalvirioVerb.Get, new PlayerRequest { UserId = m_userId }, WeeklyResponses, response =>
             {
-                if (OnWeeklyLeaderboardPosition != null) OnWeeklyLeaderboardPosition((WeeklyLeaderboardData)response);
+                OnWeeklyLeaderboardPosition?.Invoke((WeeklyLeaderboardData)response);
             }, error => { });
         }
 
@@ -140,7 +140,7 @@ namespace RTTournaments
             }
             IsConnected = false;
             m_tournaments.Clear();
-            if (OnDisconnected != null) OnDisconnected();
+            OnDisconnected?.Invoke();
         }
 
         private void Apply(ITalvirioResponse response)
@@ -160,23 +160,23 @@ namespace RTTournaments
                 known.CopyFrom(fresh);
                 if (started)
                 {
-                    if (OnTournamentStarted != null) OnTournamentStarted(known);
+                    OnTournamentStarted?.Invoke(known);
                 }
-                else if (OnTournamentUpdated != null)
+                else
                 {
-                    OnTournamentUpdated(known);
+                    OnTournamentUpdated?.Invoke(known);
                 }
             }
             foreach (var result in list.Results)
             {
-                if (m_tournaments.TryGetValue(result.Tier, out known) && OnTournamentEnded != null)
+                if (m_tournaments.TryGetValue(result.Tier, out known))
                 {
-                    OnTournamentEnded(known, result.Position, result.WinAmount);
+                    OnTournamentEnded?.Invoke(known, result.Position, result.WinAmount);
                 }
             }
-            if (added && OnNewTournaments != null)
+            if (added)
             {
-                OnNewTournaments();
+                OnNewTournaments?.Invoke();
             }
         }
 

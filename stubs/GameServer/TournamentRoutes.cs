@@ -92,12 +92,13 @@ namespace GameServer
             if (r.Is("POST", "rt", "claims", "*"))
             {
                 var claims = (JsonArray)Weekly(user, WeekStart(now).AddDays(-7), true)["Claims"];
-                if (!claims.Any(c => (string)c["Id"] == r[2]))
+                var claim = claims.FirstOrDefault(c => (string)c["Id"] == r[2]);
+                if (claim == null)
                 {
                     return m_rtClaimed.Contains(user + "/" + r[2]) ? Error(409, "Already claimed") : Error(404, "No such claim");
                 }
                 m_rtClaimed.Add(user + "/" + r[2]);
-                return NoContent();
+                return Json(claim.DeepClone());
             }
             return null;
         }
