@@ -80,7 +80,7 @@ public class LocalMail : Mail
 
     public override void HandleDisableMail()
     {
-        StatsManager.Instance.LogEvent("LocalMailBoxDismissed", eventValues: new Dictionary<string, object>() { { "offername", ObjectId } });
+        StatsManager.Instance.LogEvent("LocalMailBoxDismissed", new Dictionary<string, object>() { { "offername", ObjectId } });
         UserManager.Instance.User.ActiveLocalMailBoxItems.RemoveAll(s => s == LocalName);
         // Marking it claimed stops SetDuration from restarting it.
         UserManager.Instance.User.LocalMailBoxItemsClaimed.Add(LocalName);
@@ -88,7 +88,7 @@ public class LocalMail : Mail
 
     public override void HandleClaimMail()
     {
-        StatsManager.Instance.LogEvent("LocalMailBoxClaimed", eventValues: new Dictionary<string, object>() { { "offername", ObjectId } });
+        StatsManager.Instance.LogEvent("LocalMailBoxClaimed", new Dictionary<string, object>() { { "offername", ObjectId } });
     }
 
     #endregion

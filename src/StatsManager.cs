@@ -92,7 +92,7 @@ public class StatsManager {
 	public void SetGender(int gender) {
 	}
 	
-	public void QuickEvent(string eventName, bool primary = false) {
+	public void QuickEvent(string eventName, bool primary = false, bool isJsonData = false) {
 		LogEvent(eventName, new Dictionary<string, object>(), false, 0, primary);
 	}
 
@@ -170,7 +170,8 @@ public class StatsManager {
 		return convertedParams;
 	}
 
-    public void LogEvent(string eventName, Dictionary<string,object> parameters, bool isTimed = false, long CLV=0, bool primary=false, double sum=0) {
+    public void LogEvent(string eventName, Dictionary<string,object> parameters = null, bool firebase = false, long CLV=0, bool primary=false, double sum=0, int numEvents = 1, bool endSession = false) {
+		parameters = parameters ?? new Dictionary<string, object>();
 		// This changes the caller's dictionary. Add throws if "sum" is already present, so a
 		// dictionary must not be passed to LogEvent twice, and it must not contain "sum".
 		parameters.Add("sum", sum);
