@@ -201,7 +201,7 @@ public interface IPayoutScalarView {
 }
 
 public interface IPersistence {
-    void SaveUser(User user, Action onComplete);
+    void SaveUser(User user, Action onComplete = null);
 	void LoadUser( Action<User> onComplete );
 }
 

@@ -379,7 +379,7 @@ public class UILogic : MonoBehaviour
 			DialogManager.CloseAllDialogs();
 
 			// Force save prior to lobby
-			UserManager.Instance.Save(force: true);
+			UserManager.Instance.Save(forceSave: true);
 
 			if (OnGotoLobby != null)
 			{
@@ -711,7 +711,7 @@ public class UILogic : MonoBehaviour
 				StatsManager.Instance.QuickEvent("UI_Menu_ReturnToMap");
 				if (OnGotoLobby != null) {
 					// Force save prior to lobby
-					UserManager.Instance.Save(force: true);
+					UserManager.Instance.Save(forceSave: true);
 					slotMachine.LoadLobby();
 				}
 			}
@@ -720,7 +720,7 @@ public class UILogic : MonoBehaviour
 			if (OnGotoLobby != null)
 			{
 				// Force save prior to lobby
-				UserManager.Instance.Save(force: true);
+				UserManager.Instance.Save(forceSave: true);
 				OnGotoLobby(this, EventArgs.Empty);
 			}
 		}
