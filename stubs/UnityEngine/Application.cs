@@ -6,14 +6,7 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        WebGLPlayer = 17
+        Android = 11
     }
 
     public enum NetworkReachability
@@ -42,8 +35,6 @@ namespace UnityEngine
         public static string dataPath => EngineHost.DataPath;
 
         public static RuntimePlatform platform => RuntimePlatform.Android;
-
-        public static string version => "1.0";
 
         public static string unityVersion => "2018.4.36f1";
 

@@ -66,18 +66,6 @@ namespace UnityEngine
         public override bool keepWaiting => predicate();
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            until = Time.realtimeSinceStartup + time;
-        }
-
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         Action<AsyncOperation> completedHandlers;

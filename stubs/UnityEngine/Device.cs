@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
         Return = 13,
         Escape = 27,
         B = 98,
@@ -18,21 +17,16 @@ namespace UnityEngine
 
     public enum DeviceOrientation
     {
-        Unknown = 0,
         Portrait = 1,
         PortraitUpsideDown = 2,
         LandscapeLeft = 3,
-        LandscapeRight = 4,
         FaceUp = 5,
         FaceDown = 6
     }
 
     public enum DeviceType
     {
-        Unknown = 0,
-        Handheld = 1,
-        Console = 2,
-        Desktop = 3
+        Handheld = 1
     }
 
     public static class Input
@@ -72,15 +66,11 @@ namespace UnityEngine
 
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args)
+        internal AndroidJavaObject()
         {
         }
 
         public T Call<T>(string methodName, params object[] args) => default;
-
-        public void Call(string methodName, params object[] args)
-        {
-        }
 
         public T GetStatic<T>(string fieldName) => default;
 
@@ -91,7 +81,7 @@ namespace UnityEngine
 
     public class AndroidJavaClass : AndroidJavaObject
     {
-        public AndroidJavaClass(string className) : base(className)
+        public AndroidJavaClass(string className)
         {
         }
     }

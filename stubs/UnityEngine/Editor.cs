@@ -1,17 +1,15 @@
 // Stand-in for the Unity engine: the namespaces that scripts import without using anything from them
-// (UnityEditor in a tk2d editor script, UnityEngine.EventSystems), each with the one type that makes
-// the namespace exist.
+// (UnityEditor in a tk2d editor script, UnityEngine.EventSystems); a namespace exists by holding a type.
 namespace UnityEditor
 {
-    public static class EditorApplication
+    internal static class NamespaceMarker
     {
-        public static bool isPlaying => true;
     }
 }
 
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler
+    internal static class NamespaceMarker
     {
     }
 }

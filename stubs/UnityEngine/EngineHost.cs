@@ -27,14 +27,7 @@ namespace UnityEngine
         public static bool QuitRequested { get; set; }
 
         /// <summary>Registers the builder of a scene: it creates the scene's objects when the game loads it.</summary>
-        public static void RegisterScene(string name, Action build)
-        {
-            if (!Runtime.scenes.ContainsKey(name))
-            {
-                Runtime.sceneOrder.Add(name);
-            }
-            Runtime.scenes[name] = build;
-        }
+        public static void RegisterScene(string name, Action build) => Runtime.scenes[name] = build;
 
         /// <summary>Runs one frame: time advances by FrameTime; Start for new behaviours, FixedUpdate, Update,
         /// coroutines, Invokes due, Start for behaviours made in the frame, LateUpdate, end-of-frame

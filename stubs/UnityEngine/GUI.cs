@@ -6,8 +6,6 @@ namespace UnityEngine
     public sealed class GUIStyleState
     {
         public Color textColor { get; set; } = Color.black;
-
-        public Texture2D background { get; set; }
     }
 
     public class GUIStyle
@@ -21,8 +19,6 @@ namespace UnityEngine
         public float fixedWidth { get; set; }
 
         public float fixedHeight { get; set; }
-
-        public TextAnchor alignment { get; set; }
     }
 
     public sealed class GUISkin : Object

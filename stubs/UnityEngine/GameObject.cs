@@ -18,26 +18,15 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name) : this(name, null)
-        {
-        }
-
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             isAsset = Runtime.assetMode > 0;
             ownTransform = new Transform();
             ownTransform.owner = this;
-            this.components.Add(ownTransform);
+            components.Add(ownTransform);
             ownScene = Runtime.activeScene;
             Runtime.Register(this);
-            if (components != null)
-            {
-                foreach (Type type in components)
-                {
-                    AddComponent(type);
-                }
-            }
         }
 
         public Transform transform => ownTransform;
@@ -47,8 +36,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
 
         public int layer { get; set; }
-
-        public Scene scene => ownTransform.root.gameObject.ownScene;
 
         public bool activeSelf => selfActive;
 
@@ -71,8 +58,6 @@ namespace UnityEngine
             Runtime.RefreshTree(this);
         }
 
-        public bool CompareTag(string tag) => this.tag == tag;
-
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type componentType)
@@ -80,15 +65,11 @@ namespace UnityEngine
             Component c = (Component)Activator.CreateInstance(componentType, true);
             c.owner = this;
             components.Add(c);
-            foreach (object attr in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                RequireComponent required = (RequireComponent)attr;
-                foreach (Type t in new[] { required.m_Type0, required.m_Type1, required.m_Type2 })
+                if (GetComponent(required.m_Type0) == null)
                 {
-                    if (t != null && GetComponent(t) == null)
-                    {
-                        AddComponent(t);
-                    }
+                    AddComponent(required.m_Type0);
                 }
             }
             if (c is MonoBehaviour m)
@@ -112,18 +93,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-            {
-                if (c.GetType().Name == type && !c.destroyed)
-                {
-                    return c;
-                }
-            }
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> found = new List<T>();
@@ -131,24 +100,11 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public Component[] GetComponents(Type type)
+        public T GetComponentInChildren<T>()
         {
-            List<Component> found = new List<Component>();
-            Collect(this, type, false, true, found);
-            return found.ToArray();
-        }
-
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
-        public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            List<Component> found = new List<Component>();
-            Collect(this, type, true, includeInactive, found);
-            return found.Count > 0 ? found[0] : null;
+            List<T> found = new List<T>();
+            Collect(this, typeof(T), true, false, found);
+            return found.Count > 0 ? found[0] : default;
         }
 
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
@@ -158,31 +114,6 @@ namespace UnityEngine
             List<T> found = new List<T>();
             Collect(this, typeof(T), true, includeInactive, found);
             return found.ToArray();
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            List<Component> found = new List<Component>();
-            Collect(this, type, true, includeInactive, found);
-            return found.ToArray();
-        }
-
-        public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
-
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = ownTransform; t != null; t = t.parent)
-            {
-                if (t.gameObject.activeInHierarchy)
-                {
-                    Component c = t.gameObject.GetComponent(type);
-                    if (c != null)
-                    {
-                        return c;
-                    }
-                }
-            }
-            return null;
         }
 
         static void Collect<T>(GameObject go, Type type, bool deep, bool includeInactive, List<T> found)
@@ -207,11 +138,7 @@ namespace UnityEngine
             }
         }
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-
         public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
 
         /// <summary>Calls the method of that name on every MonoBehaviour of this GameObject.</summary>
         public void SendMessage(string methodName, object value, SendMessageOptions options)

@@ -32,16 +32,6 @@ namespace UnityEngine
         public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
 
         /// <summary>Calls the named method after time seconds of game time.</summary>
-        public void Invoke(string methodName, float time) => Runtime.AddInvoke(this, methodName, time, -1f);
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Runtime.AddInvoke(this, methodName, time, repeatRate);
-
-        public void CancelInvoke() => Runtime.CancelInvoke(this, null);
-
-        public void CancelInvoke(string methodName) => Runtime.CancelInvoke(this, methodName);
-
-        public bool IsInvoking(string methodName) => Runtime.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
+        public void Invoke(string methodName, float time) => Runtime.AddInvoke(this, methodName, time);
     }
 }

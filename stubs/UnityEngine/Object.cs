@@ -18,8 +18,6 @@ namespace UnityEngine
             set => objectName = value;
         }
 
-        public int GetInstanceID() => instanceId;
-
         internal static bool Alive(Object o) => (object)o != null && !o.destroyed;
 
         public static implicit operator bool(Object o) => Alive(o);
@@ -90,8 +88,6 @@ namespace UnityEngine
         [Obsolete("Use Destroy.")]
         public static void DestroyObject(Object obj) => Runtime.Destroy(obj, 0f);
 
-        public static void DestroyImmediate(Object obj) => Runtime.DestroyNow(obj);
-
         public static void DontDestroyOnLoad(Object target) => Runtime.DontDestroyOnLoad(target);
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
@@ -114,7 +110,5 @@ namespace UnityEngine
             }
             return found.ToArray();
         }
-
-        public static Object[] FindObjectsOfType(Type type) => new List<Object>(Runtime.FindObjects(type)).ToArray();
     }
 }

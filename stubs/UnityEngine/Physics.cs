@@ -1,13 +1,10 @@
 // Stand-in for the Unity engine: colliders and rigidbodies as inert components that keep their values;
-// there is no physics simulation.
+// there is no physics simulation, so no force moves anything and no collision happens.
 namespace UnityEngine
 {
     public enum ForceMode
     {
-        Force = 0,
-        Impulse = 1,
-        VelocityChange = 2,
-        Acceleration = 5
+        Impulse = 1
     }
 
     public class Collider : Component
@@ -17,8 +14,6 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
-
         public Vector3 size { get; set; } = Vector3.one;
     }
 
@@ -34,7 +29,7 @@ namespace UnityEngine
 
     public class Collision2D
     {
-        public Collider2D collider { get; internal set; }
+        internal Collider2D collider;
 
         public GameObject gameObject => collider?.gameObject;
     }
@@ -45,15 +40,7 @@ namespace UnityEngine
 
         public bool useGravity { get; set; } = true;
 
-        public Vector3 velocity { get; set; }
-
         public Vector3 angularVelocity { get; set; }
-
-        public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
-
-        public void AddForce(Vector3 force, ForceMode mode)
-        {
-        }
 
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode)
         {

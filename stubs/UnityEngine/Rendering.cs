@@ -7,29 +7,19 @@ namespace UnityEngine
 {
     public enum TextAnchor
     {
-        UpperLeft = 0,
         UpperCenter = 1,
-        UpperRight = 2,
-        MiddleLeft = 3,
-        MiddleCenter = 4,
-        MiddleRight = 5,
-        LowerLeft = 6,
-        LowerCenter = 7,
-        LowerRight = 8
+        MiddleCenter = 4
     }
 
     public enum CameraClearFlags
     {
         Skybox = 1,
         SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
+        Depth = 3
     }
 
     public enum TransparencySortMode
     {
-        Default = 0,
-        Perspective = 1,
         Orthographic = 2
     }
 
@@ -37,8 +27,6 @@ namespace UnityEngine
     {
         Alpha8 = 1,
         ARGB4444 = 2,
-        RGB24 = 3,
-        RGBA32 = 4,
         ARGB32 = 5,
         RGBA4444 = 13,
         DXT1 = 10
@@ -51,45 +39,28 @@ namespace UnityEngine
         public int height { get; protected set; }
     }
 
-    /// <summary>A texture that keeps its pixels; LoadImage reads a PNG's or JPEG's size and keeps its bytes.</summary>
+    /// <summary>A texture of a size; LoadImage reads a PNG's or JPEG's size and keeps its bytes.</summary>
     public sealed class Texture2D : Texture
     {
-        Color[] pixels;
-
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
+        public Texture2D(int width, int height)
         {
+            this.width = width;
+            this.height = height;
         }
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height)
         {
-            Resize(width, height);
-            format = textureFormat;
         }
 
         internal Texture2D() : this(2, 2)
         {
         }
 
-        public TextureFormat format { get; }
-
         internal byte[] encoded;
-
-        void Resize(int w, int h)
-        {
-            width = w;
-            height = h;
-            pixels = new Color[Math.Max(0, w * h)];
-        }
 
         public void SetPixel(int x, int y, Color color)
         {
-            if (x >= 0 && y >= 0 && x < width && y < height)
-            {
-                pixels[y * width + x] = color;
-            }
         }
-
-        public Color GetPixel(int x, int y) => pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
 
         public void Apply()
         {
@@ -121,7 +92,8 @@ namespace UnityEngine
             {
                 return false;
             }
-            Resize(w, h);
+            width = w;
+            height = h;
             encoded = data;
             return true;
         }
@@ -141,13 +113,6 @@ namespace UnityEngine
             this.shader = shader;
         }
 
-        public Material(Material source)
-        {
-            shader = source.shader;
-            color = source.color;
-            mainTexture = source.mainTexture;
-        }
-
         internal Material()
         {
         }
@@ -158,11 +123,9 @@ namespace UnityEngine
 
         public Texture mainTexture { get; set; }
 
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-
-        public void SetFloat(string name, float value) => floats[name] = value;
-
-        public float GetFloat(string name) => floats.TryGetValue(name, out float value) ? value : 0f;
+        public void SetFloat(string name, float value)
+        {
+        }
     }
 
     public sealed class Camera : Behaviour
@@ -186,27 +149,16 @@ namespace UnityEngine
 
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 
-        public Color backgroundColor { get; set; }
-
-        public float depth { get; set; }
-
-        public bool orthographic { get; set; }
-
-        public float orthographicSize { get; set; } = 5f;
-
         public TransparencySortMode transparencySortMode { get; set; }
     }
 
-    /// <summary>A renderer; its bounds come from localBounds, set by whoever builds its mesh (or from the
-    /// mesh of its MeshFilter), placed by the transform.</summary>
+    /// <summary>A renderer; its bounds come from localBounds, set by whoever builds its mesh, placed by
+    /// the transform.</summary>
     public class Renderer : Component
     {
         Material material0;
-        Bounds? local;
 
         public bool enabled { get; set; } = true;
-
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
 
         public int sortingOrder { get; set; }
 
@@ -222,17 +174,7 @@ namespace UnityEngine
             set => material0 = value;
         }
 
-        public Material[] sharedMaterials
-        {
-            get => material0 == null ? new Material[0] : new[] { material0 };
-            set => material0 = value.Length > 0 ? value[0] : null;
-        }
-
-        public Bounds localBounds
-        {
-            get => local ?? GetComponent<MeshFilter>()?.sharedMesh?.bounds ?? new Bounds();
-            set => local = value;
-        }
+        public Bounds localBounds { get; set; }
 
         public Bounds bounds
         {
@@ -257,42 +199,27 @@ namespace UnityEngine
 
     public sealed class Mesh : Object
     {
-        public Bounds bounds { get; set; }
-
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-
         public Vector2[] uv { get; set; } = new Vector2[0];
-
-        public int[] triangles { get; set; } = new int[0];
     }
 
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-
-        public Mesh mesh
-        {
-            get => sharedMesh ??= new Mesh();
-            set => sharedMesh = value;
-        }
     }
 
-    /// <summary>A particle system that keeps its playing state; no particle is made, so it is alive
-    /// only while playing and looping.</summary>
+    /// <summary>A particle system that makes no particles, so none is ever alive.</summary>
     public sealed class ParticleSystem : Component
     {
-        bool playing;
-
-        public bool loop { get; set; }
-
         public bool enableEmission { get; set; } = true;
 
-        public bool isPlaying => playing;
+        public void Play()
+        {
+        }
 
-        public void Play() => playing = true;
+        public void Stop()
+        {
+        }
 
-        public void Stop() => playing = false;
-
-        public bool IsAlive() => playing && loop;
+        public bool IsAlive() => false;
     }
 }

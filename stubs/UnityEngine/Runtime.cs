@@ -14,7 +14,6 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        internal static readonly List<string> sceneOrder = new List<string>();
         internal static int assetMode;
         internal static Scene activeScene;
         internal static bool inFrame;
@@ -35,7 +34,6 @@ namespace UnityEngine
             public MonoBehaviour target;
             public string method;
             public float time;
-            public float repeat;
         }
 
         internal static void Register(GameObject go)
@@ -247,14 +245,8 @@ namespace UnityEngine
             return null;
         }
 
-        internal static void AddInvoke(MonoBehaviour m, string name, float time, float repeat) =>
-            invokes.Add(new Invocation { target = m, method = name, time = Time.time + time, repeat = repeat });
-
-        internal static void CancelInvoke(MonoBehaviour m, string name) =>
-            invokes.RemoveAll(i => i.target == (object)m && (name == null || i.method == name));
-
-        internal static bool IsInvoking(MonoBehaviour m, string name) =>
-            invokes.Exists(i => i.target == (object)m && i.method == name);
+        internal static void AddInvoke(MonoBehaviour m, string name, float time) =>
+            invokes.Add(new Invocation { target = m, method = name, time = Time.time + time });
 
         /// <summary>Completes an asynchronous operation on a later frame.</summary>
         internal static void CompleteLater(AsyncOperation op, Action done) => pendingOps.Add((op, Time.frameCount, done));
@@ -343,7 +335,7 @@ namespace UnityEngine
         static void Retire(MonoBehaviour m)
         {
             Coroutines.Stop(m, c => true);
-            CancelInvoke(m, null);
+            invokes.RemoveAll(i => i.target == (object)m);
             if (m.onEnableCalled)
             {
                 m.onEnableCalled = false;
@@ -354,7 +346,7 @@ namespace UnityEngine
                 CallLifecycle(m, "OnDestroy");
             }
             Coroutines.Stop(m, c => true);
-            CancelInvoke(m, null);
+            invokes.RemoveAll(i => i.target == (object)m);
         }
 
         internal static void DontDestroyOnLoad(Object target)
@@ -454,13 +446,8 @@ namespace UnityEngine
                     }
                 }
             }
-            Scene scene = new Scene(name, ++sceneHandle, sceneOrder.IndexOf(name));
             Scene previous = activeScene;
-            activeScene = scene;
-            if (!additive)
-            {
-                Time.levelLoadTime = Time.time;
-            }
+            activeScene = new Scene(name, ++sceneHandle);
             BeginDefer();
             try
             {
@@ -524,14 +511,7 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    if (i.repeat > 0f)
-                    {
-                        i.time += i.repeat;
-                    }
-                    else
-                    {
-                        invokes.Remove(i);
-                    }
+                    invokes.Remove(i);
                     if (Object.Alive(i.target))
                     {
                         CallByName(i.target, i.method, null);

@@ -7,8 +7,6 @@ namespace UnityEngine
 
         public static int height => 720;
 
-        public static float dpi => 160f;
-
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
     }
 

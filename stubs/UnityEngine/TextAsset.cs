@@ -7,22 +7,16 @@ namespace UnityEngine
     {
         readonly byte[] data;
 
-        public TextAsset() : this("")
-        {
-        }
-
-        public TextAsset(string text)
-        {
-            data = Encoding.UTF8.GetBytes(text);
-        }
-
         internal TextAsset(string name, byte[] bytes)
         {
             this.name = name;
             data = bytes;
         }
 
-        public string text => Encoding.UTF8.GetString(data);
+        /// <summary>The bytes as UTF-8, without a byte order mark.</summary>
+        public string text => data.Length >= 3 && data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF
+            ? Encoding.UTF8.GetString(data, 3, data.Length - 3)
+            : Encoding.UTF8.GetString(data);
 
         public byte[] bytes => data;
 

@@ -6,9 +6,7 @@ namespace UnityEngine.UI
     {
         public enum Constraint
         {
-            Flexible = 0,
-            FixedColumnCount = 1,
-            FixedRowCount = 2
+            FixedColumnCount = 1
         }
 
         public Constraint constraint { get; set; }
