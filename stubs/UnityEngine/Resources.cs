@@ -193,7 +193,8 @@ namespace UnityEngine
                     }
                     foreach (Type t in types)
                     {
-                        if (t != null && !t.IsAbstract && !t.IsGenericTypeDefinition && typeof(MonoBehaviour).IsAssignableFrom(t))
+                        if (t != null && !t.IsAbstract && !t.IsGenericTypeDefinition && typeof(MonoBehaviour).IsAssignableFrom(t)
+                            && (t.Namespace == null || !scripts.ContainsKey(t.Name)))
                         {
                             scripts[t.Name] = t;
                         }

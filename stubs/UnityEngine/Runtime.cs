@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the engine's inner loop. Keeps the live objects, calls the lifecycle
 // methods by reflection (as Unity does, public or not), runs the frame (Start, FixedUpdate, Update,
-// coroutines, Invokes, LateUpdate, end of frame, destruction, scene loads) and loads scenes.
+// coroutines, Invokes, Start of behaviours made in the frame, LateUpdate, end of frame, destruction,
+// scene loads) and loads scenes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
