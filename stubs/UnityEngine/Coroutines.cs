@@ -140,7 +140,7 @@ namespace UnityEngine
             {
                 throw new NullReferenceException("routine is null");
             }
-            if (!Object.Alive(owner) || !owner.owner.activeInHierarchy)
+            if (!Object.Alive(owner) || owner.owner == null || !owner.owner.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
