@@ -66,18 +66,6 @@ namespace UnityEngine
         public override bool keepWaiting => predicate();
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            until = Time.realtimeSinceStartup + time;
-        }
-
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         Action<AsyncOperation> completedHandlers;
@@ -152,7 +140,7 @@ namespace UnityEngine
             {
                 throw new NullReferenceException("routine is null");
             }
-            if (!Object.Alive(owner) || !owner.owner.activeInHierarchy)
+            if (!Object.Alive(owner) || owner.owner == null || !owner.owner.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
