@@ -62,7 +62,7 @@ public class AdminAdventCalendarPage : AdminPage
     {
         Rows.Add(new List<AdminElement>
             {
-                new AdminElement(AdminElementType.BUTTON, "Show Calendar", element => { ati.UI.LoadAdventCalendar(forceOpen: false, flushOnClose:true);
+                new AdminElement(AdminElementType.BUTTON, "Show Calendar", element => { ati.UI.LoadAdventCalendar(loadingPage: false, isLoadingFromAdmin: true);
                     // Rows always holds two rows after construction, so this condition is never
                     // true and the server time is not fetched from this button.
                     if (Rows.Count <= 1)

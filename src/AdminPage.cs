@@ -16,7 +16,7 @@ public class AdminElement {
 	/// <summary>
 	/// MaxWidth 0 means the button width is left to the layout.
 	/// </summary>
-	public AdminElement(AdminElementType elementType, string text, System.Action<AdminElement> handler = null, Color? bgColorOverride = null, int heightMultiplier = 1, float maxWidth = 0f) {
+	public AdminElement(AdminElementType elementType, string text = "", System.Action<AdminElement> handler = null, Color? bgColorOverride = null, int heightMultiplier = 1, float maxWidth = 0f) {
 		ElementType = elementType;
 		Text = text;
 		Handler = handler;
@@ -42,6 +42,7 @@ public abstract class AdminPage {
 	private Vector2 ScrollPosition = Vector2.zero;
 	
 	protected AdminController ati;
+	protected AdminController Controller { get { return ati; } }
 
 	public AdminPage(AdminController controller) {
 		ati = controller;

@@ -642,7 +642,7 @@ public class ChallengeManager
     /// opens, so a second call toggles it off. Otherwise the dialog type follows the loaded config
     /// key, then the experiments.
     /// </summary>
-    public void InitChallengeDialog(UILogic ui, Challenge activeChallenge, string curMachine, Action onChallengeDialogClosed = null, bool showSingle = false, bool manualOpen = false)
+    public void InitChallengeDialog(UILogic ui, Challenge activeChallenge, string curMachine = null, Action onChallengeDialogClosed = null, bool showSingle = false, bool manualOpen = false)
     {
         foreach (DialogView view in ui.DialogManager.GetCurrentDialogs())
         {

@@ -176,7 +176,7 @@ public partial class GameLogic : MonoBehaviour {
     /// Elegant fading from one slot machine to another. Definitely needs a little more love,
     /// but works for now.
     /// </summary>
-    public void Transition(TransitionTarget target, TransitionType type, TransitionDialog dialog, ScreenBehavior secondaryScreen = null) {
+    public void Transition(TransitionTarget target, TransitionType type, TransitionDialog dialog = null, ScreenBehavior secondaryScreen = null) {
         // Stops any camera tween, such as a shake, because transitions reset the camera position.
         HOTween.Kill(this.UI.Camera.transform);
 

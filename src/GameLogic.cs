@@ -457,7 +457,7 @@ public partial class GameLogic : MonoBehaviour {
     /// <summary>
     /// Used to perform the necessary cleanup when jumping from one machine directly to another.
     /// </summary>
-    public void UI_OnJumpToMachine(string machineName, string loadType, bool isHighRoller)
+    public void UI_OnJumpToMachine(string machineName, string loadType, bool isHighRoller = false)
     {
         StatsManager.Instance.LogEvent("Machine_DirectJump", new Dictionary<string, object>() { {"MachineName", machineName} });
 

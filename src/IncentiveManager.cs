@@ -466,7 +466,7 @@ class IncentiveManager
               if (uiLogic != null && uiLogic.CurrentSlotMachineUI != null)
               {
                 uiLogic.CurrentSlotMachineUI.UpdateCredits(UserManager.Instance.User.Credits);
-                uiLogic.CurrentSlotMachineUI.UpdateExp(UserManager.Instance.User.Exp, IsAnimated: false);
+                uiLogic.CurrentSlotMachineUI.UpdateExp(UserManager.Instance.User.Exp, instant: true);
               }
             };
           uiLogic.ShowGenericDialog("Congratulations!", text, callback);

@@ -467,7 +467,7 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
 			OnNewChatMessage(null, null);
 
 			if(UI.ChatUI != null && UI.ChatUI.IsChatOpen()){
-				UI.ChatUI.Open(transition: false);
+				UI.ChatUI.Open(animate: false);
 			}
 
 		}else if(VIPChatButton != null){
@@ -811,7 +811,7 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
 		if(ev.Key.Equals("AdventCalendar"))
 		{
 			yield return new WaitForSeconds((float)UI.DialogManager.GetQueuedDialogs().Count);
-			UI.LoadAdventCalendar(isLobby:true,modal: false);
+			UI.LoadAdventCalendar(loadingPage: true, isLoadingFromAdmin: false);
 			UserManager.Instance.User.Dates[ev.GetDialogSeenKey()] = DateTime.Now;
 		}
 		else if (ev.Key.Equals("3Unlocked") && ev.OverrideDialogPrefab != null && ev.OverrideDialogPrefab != string.Empty)

@@ -874,13 +874,13 @@ public class PrizeWalk59MachineView : SimpleMachineFeature {
 	        // view's music, then finalize in OnExitMachine.
 	        OperationQueue.Push(new LambdaOperation(PreExitMachine));
 	        
-	        OperationQueue.Push(new ShowTransitionOperation(Root.FindTransition("ExitBonus"), finished: null, isReversed: false));
+	        OperationQueue.Push(new ShowTransitionOperation(Root.FindTransition("ExitBonus"), feature: null, endAutoSpin: false));
 	        
-	        OperationQueue.Push(new ChangeMusicOperation(targetView: this,
-		        newMusic: currentView.GetCurrentMusic(),
-		        fadeTime: 3.0f,
-		        newMusicMixer: currentView.GetCurrentMusicMixer(),
-		        shouldLoop: currentView.ShouldLoopCurrentMusic()));
+	        OperationQueue.Push(new ChangeMusicOperation(feature: this,
+		        music: currentView.GetCurrentMusic(),
+		        durationSeconds: 3.0f,
+		        mixerGroup: currentView.GetCurrentMusicMixer(),
+		        loopMusic: currentView.ShouldLoopCurrentMusic()));
 	        
 	        OperationQueue.Push(new LambdaOperation(OnExitMachine));
 	        
@@ -909,7 +909,7 @@ public class PrizeWalk59MachineView : SimpleMachineFeature {
 		Root.UI.CurrentSlotMachineUI.StartUpdateCreditsAnimations(InitialWinningsAmount + TotalWinningsAmount, false);
 		
 		// We have to change the bet button state explicitly after this portion of the spin
-		OperationQueue.Push(new ShowBetButtonStateOperation(this, show:true));
+		OperationQueue.Push(new ShowBetButtonStateOperation(this, visible:true));
 		
 		// Over here, the player will normally get triggered to progress to the next level (or whatever else)
 		OperationQueue.Push(new ShowLevelUpOperation(Root.MainMachineView));

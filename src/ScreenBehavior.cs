@@ -33,7 +33,7 @@ public class ScreenBehavior : MonoBehaviour
     /// Shakes this object.
     /// </summary>
     /// <param name="delay">Delay.</param>
-    public void Shake(float delay)
+    public void Shake(float delay = 0f)
     {
         // Total length is delay plus four 0.1 second steps, so 0.4 seconds of movement once the
         // delay ends.

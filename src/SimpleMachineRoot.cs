@@ -744,7 +744,7 @@ public class SimpleMachineRoot : MonoBehaviour
         this.UI.UIAdjustmentsAllowed = true;
         this.UI.CurrentSlotMachineUI.UpdateCredits(UserManager.Instance.User.Credits, true, false);
         this.UI.CurrentSlotMachineUI.UpdateWin(0, false, true);
-        this.UI.CurrentSlotMachineUI.UpdateExp(UserManager.Instance.User.Exp, startAtZero: true, animationSpeed: 1f);
+        this.UI.CurrentSlotMachineUI.UpdateExp(UserManager.Instance.User.Exp, instant: true, delay: 1f);
         this.UI.CurrentSlotMachineUI.Bet = this.User.BetAmount;
 
         // set bet buttons max/min states based on level ranges

@@ -84,7 +84,7 @@ public class SimpleProgressiveBetDialog : DialogView
             logic.Bet = newBetAmount;
         }
 
-        m_machineUI.ModifyProgressiveUI(forceUpdate: true);
+        m_machineUI.ModifyProgressiveUI(showToaster: true);
 
         this.Close();
     }

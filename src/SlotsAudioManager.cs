@@ -356,7 +356,7 @@ public class SlotsAudioManager : MonoBehaviour
 	}
 	
 	// load audio clip and play it
-	public float PlaySound(string sound, string machineName, float vol = 1.0f, float startOffset = 0.0f)
+	public float PlaySound(string sound, string machineName = "", float vol = 1.0f, float startOffset = 0.0f)
 	{
 		AudioClip soundClip = GetSound(sound, machineName);
 		if(soundClip == null)

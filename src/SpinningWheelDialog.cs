@@ -69,7 +69,7 @@ public class SpinningWheelDialog : DialogView
     }
 
 	public event Action OnComplete;
-	public void Init(double credits, Action onClose)
+	public void Init(double credits, Action onClose = null)
     {
         MultiplierWheel = (UserManager.Instance.GetExperiment("WheelSale") == (int)ExperimentWrapper.WheelSale.MULT);
 

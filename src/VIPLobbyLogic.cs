@@ -117,7 +117,7 @@ public class VIPLobbyLogic : MonoBehaviour
                 else
                 {
                     VIPStatusDialogV3 vIPStatusDialog = uiLogic.DialogManager.CreateDialog<VIPStatusDialogV3>("VIPStatusDialogV3", "DialogPrefabs/");
-                    vIPStatusDialog.Init(animate: true);
+                    vIPStatusDialog.Init(showFromButton: true);
                     uiLogic.DialogManager.Queue(vIPStatusDialog);
                 }
             }

@@ -145,7 +145,7 @@ public class WatermarkBonusFeatureModifier : BaseBonusFeatureModifier
 		CreditAmountTarget winAnim = winAnimation.GetComponent<CreditAmountTarget>();
 		if (winAnim != null)
 		{
-			winAnim.Increment(winCount, immediate: false, 3f);
+			winAnim.Increment(winCount, delta: false, 3f);
 		}
 		yield return new WaitForSeconds(4f);
 	}
