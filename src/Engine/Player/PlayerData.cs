@@ -14,9 +14,9 @@ namespace Engine
         public double Progress;
         public int GoalTier;
         public bool Completed;
-        public DateTime? CompletedTime;
+        public DateTime CompletedTime;
         public double CooldownTime;
-        public DateTime? NextCoolTimeDate;
+        public DateTime NextCoolTimeDate;
         public bool Redeemed;
         public bool Failed;
         public string Badge;
@@ -52,9 +52,9 @@ namespace Engine
     public class MachineProgressionData
     {
         public int CurrentStage;
-        public double Progress;
+        public float Progress;
         public double GoalAmount;
-        public int TrophiesRewarded;
+        public List<bool> TrophiesRewarded;
         public double CurrentTrophyRewardAmount;
     }
 

@@ -81,7 +81,7 @@ namespace Engine
             return position < Symbols.Count ? Symbols[position] : Symbols[0];
         }
 
-        public Resource GetScaledPayout(double bet, User user, double multiplier, SpinOptions options = null)
+        public Resource GetScaledPayout(double bet, User user, double multiplier = 1, SpinOptions options = null)
         {
             double count = IsCredits
                 ? CalculatedScaledPayout(Amount, bet, user, multiplier, StaticPayout || FixedPayout)
