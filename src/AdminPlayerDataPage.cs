@@ -82,7 +82,7 @@ public class AdminPlayerDataPage : AdminPage
             }
         }), 
             new AdminElement(AdminElementType.BUTTON, "Reset Credits", (element) => {
-            int creds = UserManager.Instance.User.Credits;
+            double creds = UserManager.Instance.User.Credits;
             // Subtracting the whole balance leaves Credits at zero.
             UserManager.Instance.User.Credits -= creds;
             if (Controller.UI.CurrentSlotMachineUI != null)

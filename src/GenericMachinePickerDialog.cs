@@ -231,7 +231,7 @@ public class GenericMachinePickerDialog : DialogView
                 {
                     // Uses the first bet listed for the player's level on this machine; an empty
                     // list would fail here.
-                    long defaultBetForMachine = availableBets[0].BetAmount;
+                    double defaultBetForMachine = availableBets[0].BetAmount;
                     UserManager.Instance.User.SetResource("mailFreespinsBetAmountReward", defaultBetForMachine);
                 }
             }
@@ -254,7 +254,7 @@ public class GenericMachinePickerDialog : DialogView
                 List<Engine.Bet> availableBets = Util.GetBets(UserManager.Instance.User.Level.LevelNum, machineName);;
                 if (availableBets != null)
                 {
-                    long defaultBetForMachine = availableBets[0].BetAmount;
+                    double defaultBetForMachine = availableBets[0].BetAmount;
                     UserManager.Instance.User.SetResource("mailFreespinsBetAmountReward", defaultBetForMachine);
                 }
             }
