@@ -5,7 +5,6 @@ using UnityEngine.Audio;
 
 using Assets.Payments;
 
-using Assets.AARFramework;
 
 /// <summary>
 /// It can customize with project

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Engine;
-using Engine.Model;
 
 /// <summary>
 /// Collects flush spawn data from every result of the last spin and filters it into the list shared

@@ -1,10 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using Engine.Commands;
 using UnityEngine;
 using Engine;
-using Engine.Model;
-using Engine.Managers;
 
 /// <summary>
 /// Reports the spin to ChallengeManager and may open dialogs. With AutoComplete off, it finishes

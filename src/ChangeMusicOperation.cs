@@ -1,9 +1,7 @@
-using Engine.Managers;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Audio;
 using Engine;
-using Engine.Model;
 
 public class ChangeMusicOperation : MachineOperation
 {

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Engine;
-using Engine.Model;
 
 public class ClearFlushVFXOperation : MachineViewOperation
 {

@@ -1,8 +1,6 @@
 using System.Collections;
-using Engine.Commands;
 using UnityEngine;
 using Engine;
-using Engine.Model;
 
 public class ClearStickyWildOperation : MachineViewOperation
 {

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using Engine.Commands;
 using UnityEngine;
 using Engine;
-using Engine.Model;
 
 public class ClearVFXInstanceOperation : MachineViewOperation
 {

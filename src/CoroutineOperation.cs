@@ -1,5 +1,4 @@
 using System.Collections;
-using Engine.Commands;
 
 /// <summary>
 /// Operation which waits for another IEnumerator to complete. Generally used with other operations

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using RTTournaments;
 
-using Assets.AARFramework;
 /// <summary>
 /// It can customize with project
 /// </summary>

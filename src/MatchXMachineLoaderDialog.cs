@@ -2,7 +2,6 @@ using Holoville.HOTween;
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using Visible;
 
 /// <summary>
 /// Promotes a slot machine picked at random and loads it when the action button is pressed.

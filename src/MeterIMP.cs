@@ -4,7 +4,6 @@ using Engine;
 using UnityEngine;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
-using Engine.Common;
 
 
 // Experimental Meter Mark Type to create new meters easily

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DataTypes;
 
 /// <summary>
 /// Shows each of four tutorials at most once, keeping a "PersistentTutorialN" resource per tutorial

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Relentless;
 
 /// <summary>
 /// A single dialog shows waiting, success and error states; after repeated errors it offers a

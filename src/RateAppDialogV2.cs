@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Relentless;
 using System.Collections.Generic;
 
 /// <summary>

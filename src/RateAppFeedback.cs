@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Relentless;
 
 /// <summary>
 /// First-version low-rating dialog; the owner handles OK through OnOKButton.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Relentless;
 using System.Collections.Generic;
 
 /// <summary>

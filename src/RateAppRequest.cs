@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Relentless;
 
 /// <summary>
 /// First-version review request; OK opens the store through RateAppFlow, and close only cancels.

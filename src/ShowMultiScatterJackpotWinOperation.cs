@@ -1,5 +1,4 @@
 using System;
-using UI;
 using System.Collections;
 using System.Collections.Generic;
 using Holoville.HOTween.Core;

@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.SlotMachineLogic;
 using Engine;
-using SlotMachineScripts.Source.Configs;
-using SlotMachineScripts.Util.LevelUpToaster;
 using UnityEngine;
 
 /// <summary>

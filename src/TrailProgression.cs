@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
-using Engine.Machines.ClassicMachine;
 
 /// <summary>
 /// This class should be used in order to implement a progressive trail.

@@ -8,10 +8,8 @@ using Talvirio.Api;
 using Talvirio.Api.Responses;
 using Talvirio.Plugins.Transactions;
 using Engine;
-using Engine.Machines.EightLiners;
 using Facebook.Unity;
 using MiniJSON;
-using RTTournaments.Unity;
 using UnityEngine;
 using UnityEngine.Networking;
 
