@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Text;
+using GameServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The start: does the engine's part (the data and save folders, the game-server stand-in on
+/// 127.0.0.1 as the network, the scenes by name, the frames) and takes typed commands.
+/// </summary>
+public static class GameHost
+{
+    /// <summary>
+    /// Sets the folders (saves under dataPath, the player log there too), starts the game-server
+    /// stand-in and loads PreLobby.
+    /// </summary>
+    public static void Start(string dataPath)
+    {
+        Directory.CreateDirectory(dataPath);
+        EngineHost.PersistentDataPath = dataPath;
+        EngineHost.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
+        EngineHost.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+        Console.SetOut(new StreamWriter(Path.Combine(dataPath, "Player.log"), false) { AutoFlush = true });
+        GameServerHost.FreeSpinMachines = string.Join(",", Scenes.Machines);
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", GameServerHost.Start(EngineHost.ResourcesFolder));
+        Scenes.Register();
+        SceneManager.LoadScene("PreLobby");
+    }
+
+    /// <summary>
+    /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS; false for quit.
+    /// </summary>
+    public static bool Execute(string line, TextWriter screen)
+    {
+        string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        string command = words.Length > 0 ? words[0] : "";
+        string path = words.Length > 1 ? words[1] : "";
+        switch (command)
+        {
+            case "":
+                return true;
+            case "quit":
+                return false;
+            case "tree":
+                foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+                {
+                    if (t.parent == null)
+                    {
+                        Print(t, "", screen);
+                    }
+                }
+                return true;
+            case "wait":
+                EngineHost.RunFor(float.Parse(path, System.Globalization.CultureInfo.InvariantCulture));
+                return !EngineHost.QuitRequested;
+            case "click":
+                tk2dUIItem item = Find<tk2dUIItem>(path, screen);
+                if (item != null && !item.SimulateClick())
+                {
+                    screen.WriteLine("not clickable: " + path);
+                }
+                break;
+            case "type":
+                tk2dUITextInput input = Find<tk2dUITextInput>(path, screen);
+                if (input != null)
+                {
+                    input.Text = words.Length > 2 ? words[2] : "";
+                }
+                break;
+            default:
+                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, quit");
+                return true;
+        }
+        EngineHost.Frame();
+        return true;
+    }
+
+    static T Find<T>(string path, TextWriter screen) where T : Component
+    {
+        GameObject go = GameObject.Find(path);
+        T found = go == null ? null : go.GetComponent<T>();
+        if (found == null)
+        {
+            screen.WriteLine("no " + typeof(T).Name + " at " + path);
+        }
+        return found;
+    }
+
+    /// <summary>
+    /// An active object and its active children, one a line: the name, then its text, sprite or
+    /// button.
+    /// </summary>
+    static void Print(Transform t, string indent, TextWriter screen)
+    {
+        if (!t.gameObject.activeInHierarchy)
+        {
+            return;
+        }
+        StringBuilder line = new StringBuilder(indent).Append(t.name);
+        tk2dTextMesh text = t.GetComponent<tk2dTextMesh>();
+        tk2dBaseSprite sprite = t.GetComponent<tk2dBaseSprite>();
+        if (text != null && !string.IsNullOrEmpty(text.text))
+        {
+            line.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+        }
+        if (sprite != null && !string.IsNullOrEmpty(sprite.CurrentSprite.name))
+        {
+            line.Append(" [").Append(sprite.CurrentSprite.name).Append(']');
+        }
+        if (t.GetComponent<tk2dUIItem>() != null)
+        {
+            line.Append(" (button)");
+        }
+        screen.WriteLine(line);
+        foreach (Transform child in t)
+        {
+            Print(child, indent + "  ", screen);
+        }
+    }
+}
