@@ -847,6 +847,58 @@ public partial class ClassicMachineSpecificUI : BaseMachineSpecificUI
         UpdateMachineEventUI(false);
     }
 
+    /// <summary>
+    /// Refreshes the top widget (tokens held against the raffle's count, grayed while the bet is
+    /// under the event's minimum, pulsing while a round can open) or the bottom one (eligible or
+    /// not at this bet).
+    /// </summary>
+    private void UpdateMachineEventUI(bool top)
+    {
+        if (ActiveMachineEvent == null || MachineEventTop == null || MachineEventBottom == null)
+        {
+            return;
+        }
+
+        double tokens = UserManager.Instance.User.GetResource(ActiveMachineEvent.Resource).Count;
+        bool eligible = Bet >= ActiveMachineEvent.MinBet;
+        if (!top)
+        {
+            MachineEventBottomEligible.gameObject.SetActive(eligible);
+            MachineEventBottomIneligible.gameObject.SetActive(!eligible);
+            return;
+        }
+
+        MachineEventTopResourceText.text = tokens + "/" + ActiveMachineEvent.Raffle.TriggerCount;
+        tk2dBaseSprite[] sprites = { MachineEventTopResourceImage, MachineEventTopIcon, MachineEventTopMessageImage, MachineEventTopFrame };
+        for (int i = 0; i < sprites.Length; i++)
+        {
+            if (sprites[i] != null)
+            {
+                if (!MachineEventTopOriginalColors.ContainsKey(i))
+                {
+                    MachineEventTopOriginalColors[i] = sprites[i].color;
+                }
+                sprites[i].color = eligible ? MachineEventTopOriginalColors[i] : GRAY;
+            }
+        }
+
+        bool ready = ActiveMachineEvent.Raffle.IsTriggered(tokens);
+        if (ready && MachineEventReadyTween == null)
+        {
+            MachineEventTopOriginalScale = MachineEventTop.transform.localScale;
+            MachineEventReadyTween = new Sequence(new SequenceParms().Loops(-1));
+            MachineEventReadyTween.Append(HOTween.To(MachineEventTop.transform, 0.5f, new TweenParms().Prop("localScale", MachineEventTopOriginalScale * 1.1f)));
+            MachineEventReadyTween.Append(HOTween.To(MachineEventTop.transform, 0.5f, new TweenParms().Prop("localScale", MachineEventTopOriginalScale)));
+            MachineEventReadyTween.Play();
+        }
+        else if (!ready && MachineEventReadyTween != null)
+        {
+            MachineEventTop.transform.localScale = MachineEventTopOriginalScale;
+            MachineEventReadyTween.Kill();
+            MachineEventReadyTween = null;
+        }
+    }
+
     private void SetupMachineEventUI()
     {
         // The colour cache is rebuilt on every setup, even when the widgets are missing.
