@@ -2,16 +2,20 @@ using System.Collections.Generic;
 
 namespace Engine
 {
+    /// <summary>
+    /// The config names a 1x1 card Small, a 2x2 Big; the lobby page lays them out as Single and
+    /// Large.
+    /// </summary>
     public enum CardSize
     {
         Small,
-        Single,
+        Single = Small,
         Tall,
         Big,
-        Large,
+        Large = Big,
         Empty,
         DeluxeSmall,
-        DeluxeSingle,
+        DeluxeSingle = DeluxeSmall,
     }
 
     public enum ViewType
