@@ -70,6 +70,10 @@ namespace Engine
         public bool Managed { get; set; }
         public string MachineType { get; set; }
         public float SpinningSpeed { get; set; }
+        public string FreespinTransition { get; set; }
+        public float AnticiationSpinTimeBetweenEachStop { get; set; }
+        public bool StopMusicBeforeFinalReel { get; set; }
+        public bool GrantMachineXP { get; set; }
         public float BigWinDurationOverride { get; set; }
         public float MegaWinDurationOverride { get; set; }
         public float UltraWinDurationOverride { get; set; }
@@ -132,6 +136,15 @@ namespace Engine
             {
                 Bets = betsInOrder;
             }
+        }
+
+        /// <summary>
+        /// The sound of the first WinSounds tier whose [MinWin, MaxWin) holds win / bet, or null.
+        /// </summary>
+        public string GetWinSound(double win, double bet)
+        {
+            WinSound tier = WinSounds == null || bet <= 0 ? null : WinSounds.FirstOrDefault(w => win / bet >= w.MinWin && win / bet < w.MaxWin);
+            return tier == null ? null : tier.SoundName;
         }
 
         public bool IsManaged()

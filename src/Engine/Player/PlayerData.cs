@@ -32,6 +32,7 @@ namespace Engine
         public double Goal;
         public int SpinsCompleted;
         public DateTime? FirstSpinTime;
+        public ChainLayout ChainLayout;
         public bool Failed;
     }
 
