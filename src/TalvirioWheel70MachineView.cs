@@ -146,11 +146,11 @@ public class TalvirioWheel70MachineView : SimpleMachineFeature
 
         var opts = new SpinOptions();
 
-        this.SlotLogic.PrespinSetup(this.Root.Logic.Config, opts);
+        SlotLogic.PrespinSetup(this.Root.Logic.Config, opts);
 
         var result = this.BonusMachine.GetResult(user.BetAmount, user, opts);
                 
-        this.SlotLogic.PostSpinSetup(this.Root.Logic.Config, opts);
+        SlotLogic.PostSpinSetup(this.Root.Logic.Config, opts);
 
         // The queue blocks here until the spin button is pressed once, so no wheel spins before
         // the player acts.
