@@ -30,7 +30,7 @@ namespace UnityEngine
         public static void RegisterScene(string name, Action build) => Runtime.scenes[name] = build;
 
         /// <summary>Runs one frame: time advances by FrameTime; Start for new behaviours, FixedUpdate, Update,
-        /// coroutines, Invokes due, Start for behaviours made in the frame, LateUpdate, end-of-frame
+        /// coroutines, Invokes due, Start for behaviours made in the frame, LateUpdate, OnGUI, end-of-frame
         /// coroutines, destruction, scene loads.</summary>
         public static void Frame() => Runtime.Frame();
 
@@ -44,6 +44,26 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The immediate-mode GUI controls that the last frame's OnGUI drew, in order: their kind
+        /// (Box, Button, Label, TextField, TextArea) and their label or text.</summary>
+        public static IReadOnlyList<(string kind, string text)> GuiControls => GUI.shown;
+
+        /// <summary>Presses, once, the first button with this label that the next frame's OnGUI draws;
+        /// false when the last frame drew no such button.</summary>
+        public static bool ClickGui(string label)
+        {
+            GUI.clicks.Add(label);
+            return GUI.shown.Contains(("Button", label));
+        }
+
+        /// <summary>Types text into the first text field showing label that the next frame's OnGUI draws
+        /// (the field returns it); false when the last frame drew no such field.</summary>
+        public static bool TypeGui(string label, string text)
+        {
+            GUI.typed[label] = text;
+            return GUI.shown.Contains(("TextField", label));
+        }
+
         /// <summary>Destroys every object and clears the runtime state (time, coroutines, caches, URLs);
         /// keeps the folders, the frame time and the registered scenes.</summary>
         public static void Reset()
@@ -53,6 +73,8 @@ namespace UnityEngine
             Application.Reset();
             OpenedUrls.Clear();
             QuitRequested = false;
+            GUI.drawn.Clear();
+            GUI.EndFrame();
         }
     }
 }

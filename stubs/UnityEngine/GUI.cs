@@ -1,6 +1,9 @@
 // Stand-in for the Unity engine: the immediate-mode GUI (GUI, GUILayout, GUIStyle, Gizmos) and the old
-// GUIText/GUITexture components, inert: nothing is drawn and no GUI button is ever pressed; styles and
-// components keep their values.
+// GUIText/GUITexture components. Nothing is drawn: the controls drawn in a frame's OnGUI are recorded
+// for the host (EngineHost.GuiControls), and a button the host clicked, or a text field it typed into,
+// answers so in the next frame's OnGUI. Styles and components keep their values.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public sealed class GUIStyleState
@@ -57,11 +60,39 @@ namespace UnityEngine
 
         public static Color backgroundColor { get; set; } = Color.white;
 
-        public static void Box(Rect position, string text)
+        // The controls drawn since the last OnGUI pass and those of the last pass (kind, text); the
+        // clicks and typing the host asked for the next pass.
+        internal static List<(string kind, string text)> drawn = new List<(string, string)>(), shown = drawn;
+        internal static readonly List<string> clicks = new List<string>();
+        internal static readonly Dictionary<string, string> typed = new Dictionary<string, string>();
+
+        public static void Box(Rect position, string text) => drawn.Add(("Box", text));
+
+        public static bool Button(Rect position, string text) => Press(text);
+
+        /// <summary>A button, pressed (once) when the host clicked its label.</summary>
+        internal static bool Press(string text)
         {
+            drawn.Add(("Button", text));
+            return clicks.Remove(text);
         }
 
-        public static bool Button(Rect position, string text) => false;
+        /// <summary>A text field: the text the host typed into it, else its own.</summary>
+        internal static string Field(string text)
+        {
+            drawn.Add(("TextField", text));
+            return text != null && typed.Remove(text, out string value) ? value : text;
+        }
+
+        /// <summary>Ends an OnGUI pass: what it drew is shown to the host; clicks and typing it didn't use
+        /// are dropped.</summary>
+        internal static void EndFrame()
+        {
+            shown = drawn;
+            drawn = new List<(string, string)>();
+            clicks.Clear();
+            typed.Clear();
+        }
 
         public static void DrawTexture(Rect position, Texture image)
         {
@@ -96,19 +127,19 @@ namespace UnityEngine
         {
         }
 
-        public static bool Button(string text, params GUILayoutOption[] options) => false;
+        public static bool Button(string text, params GUILayoutOption[] options) => GUI.Press(text);
 
-        public static void Label(string text, params GUILayoutOption[] options)
+        public static void Label(string text, params GUILayoutOption[] options) => GUI.drawn.Add(("Label", text));
+
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => Label(text);
+
+        public static string TextField(string text, params GUILayoutOption[] options) => GUI.Field(text);
+
+        public static string TextArea(string text, params GUILayoutOption[] options)
         {
+            GUI.drawn.Add(("TextArea", text));
+            return text;
         }
-
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
-        {
-        }
-
-        public static string TextField(string text, params GUILayoutOption[] options) => text;
-
-        public static string TextArea(string text, params GUILayoutOption[] options) => text;
 
         public static void Space(float pixels)
         {

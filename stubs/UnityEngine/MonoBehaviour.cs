@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: MonoBehaviour, the base of every script. Its lifecycle methods (Awake,
-// OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, public or not) are found by reflection and
-// called by the frame loop; coroutines and Invoke run on the same loop.
+// OnEnable, Start, Update, LateUpdate, OnGUI, OnDisable, OnDestroy, public or not) are found by
+// reflection and called by the frame loop; coroutines and Invoke run on the same loop.
 using System.Collections;
 
 namespace UnityEngine

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: the engine's inner loop. Keeps the live objects, calls the lifecycle
 // methods by reflection (as Unity does, public or not), runs the frame (Start, FixedUpdate, Update,
-// coroutines, Invokes, Start of behaviours made in the frame, LateUpdate, end of frame, destruction,
-// scene loads) and loads scenes.
+// coroutines, Invokes, Start of behaviours made in the frame, LateUpdate, OnGUI, end of frame,
+// destruction, scene loads) and loads scenes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -522,6 +522,8 @@ namespace UnityEngine
                 snapshot = behaviours.ToArray();
                 StartNew(snapshot);
                 Each(snapshot, "LateUpdate");
+                Each(snapshot, "OnGUI");
+                GUI.EndFrame();
                 endOfFrame = true;
                 Coroutines.Resume(true);
                 foreach (var d in delayedDestroy.ToArray())
