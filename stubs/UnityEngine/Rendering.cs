@@ -152,8 +152,15 @@ namespace UnityEngine
         public TransparencySortMode transparencySortMode { get; set; }
     }
 
-    /// <summary>A renderer; its bounds come from localBounds, set by whoever builds its mesh, placed by
-    /// the transform.</summary>
+    /// <summary>A component that builds its GameObject's mesh (tk2d's sprites and text meshes): the
+    /// mesh's local bounds.</summary>
+    internal interface IMeshBuilder
+    {
+        Bounds MeshBounds { get; }
+    }
+
+    /// <summary>A renderer; its bounds are those of the mesh its GameObject builds (else localBounds),
+    /// placed by the transform.</summary>
     public class Renderer : Component
     {
         Material material0;
@@ -180,7 +187,7 @@ namespace UnityEngine
         {
             get
             {
-                Bounds b = localBounds;
+                Bounds b = owner.GetComponent<IMeshBuilder>()?.MeshBounds ?? localBounds;
                 Vector3 scale = transform.lossyScale;
                 return new Bounds(transform.TransformPoint(b.center),
                     new Vector3(Math.Abs(b.size.x * scale.x), Math.Abs(b.size.y * scale.y), Math.Abs(b.size.z * scale.z)));

@@ -1,8 +1,10 @@
 // Replaces 2D Toolkit (tk2d): sprites. A sprite keeps its collection, sprite id and name, colour
-// and scale; the sliced sprite its dimensions, the clipped sprite its clip rect.
+// and scale; the sliced sprite its dimensions, the clipped sprite its clip rect. Its MeshRenderer's
+// bounds are the sprite's.
 using UnityEngine;
 
-public abstract class tk2dBaseSprite : MonoBehaviour
+[RequireComponent(typeof(MeshRenderer))]
+public abstract class tk2dBaseSprite : MonoBehaviour, IMeshBuilder
 {
     [SerializeField] private tk2dSpriteCollectionData collection;
     [SerializeField] private int _spriteId;
@@ -99,6 +101,11 @@ public abstract class tk2dBaseSprite : MonoBehaviour
     {
         Bounds bounds = CurrentSprite.GetBounds();
         return new Bounds(Vector3.Scale(bounds.center, _scale), Vector3.Scale(bounds.size, _scale));
+    }
+
+    Bounds IMeshBuilder.MeshBounds
+    {
+        get { return GetBounds(); }
     }
 }
 

@@ -1,9 +1,10 @@
 // Replaces 2D Toolkit (tk2d): the text mesh and its fonts. A text mesh keeps its text, colours,
 // scale, anchor, spacing and max chars; Commit() (or the end of the frame) applies them to the
-// shown text.
+// shown text, whose estimated bounds its MeshRenderer has.
 using UnityEngine;
 
-public class tk2dTextMesh : MonoBehaviour
+[RequireComponent(typeof(MeshRenderer))]
+public class tk2dTextMesh : MonoBehaviour, IMeshBuilder
 {
     [SerializeField] private string _text = "";
     [SerializeField] private Color _color = Color.white;
@@ -136,6 +137,11 @@ public class tk2dTextMesh : MonoBehaviour
         float x = name.EndsWith("Left") ? width * 0.5f : name.EndsWith("Right") ? -width * 0.5f : 0f;
         float y = name.StartsWith("Upper") ? -height * 0.5f : name.StartsWith("Lower") ? height * 0.5f : 0f;
         return new Bounds(new Vector3(x, y, 0f), new Vector3(width, height, 0f));
+    }
+
+    Bounds IMeshBuilder.MeshBounds
+    {
+        get { return GetEstimatedMeshBoundsForString(formattedText); }
     }
 }
 
