@@ -214,12 +214,14 @@ namespace UnityEngine
         }
 
         /// <summary>Fills a placeholder's serialized fields as Unity leaves them in a prefab: strings "",
-        /// arrays and lists empty, Component and GameObject fields blank children, other assets blank.</summary>
+        /// arrays and lists empty, Component and GameObject fields blank children, other assets blank. Of
+        /// the stand-ins' fields, only the serialized Component and GameObject ones (a prefab wires them).</summary>
         internal static void FillPlaceholder(object target, GameObject owner, int depth)
         {
             foreach (FieldInfo f in Fields(target.GetType()))
             {
-                if (f.DeclaringType.Assembly == engine || f.GetValue(target) != null)
+                if (f.GetValue(target) != null || (f.DeclaringType.Assembly == engine && !((f.IsPublic || f.IsDefined(typeof(SerializeField), false))
+                    && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)))))
                 {
                     continue;
                 }
