@@ -296,7 +296,7 @@ using UnityEngine;
             if (Root.UI == null || Root.UI.CurrentSlotMachineUI == null)
                 return;
 
-            Root.Sound.Play(Engine.Sound.CreditsRollup, forceRestart:false);
+            Root.Sound.Play(Sound.CreditsRollup, forceRestart:false);
 
             Root.UI.CurrentSlotMachineUI.UpdateCreditsManual(UserManager.Instance.User.Credits
                 , 2, false);

@@ -250,7 +250,7 @@ public class SimplePickRandomMachine : SimpleMachineFeature
         if (Root.UI == null || Root.UI.CurrentSlotMachineUI == null)
             return;
 
-        Root.Sound.Play(Engine.Sound.CreditsRollup, forceRestart: false);
+        Root.Sound.Play(Sound.CreditsRollup, forceRestart: false);
 
         Root.UI.CurrentSlotMachineUI.UpdateCreditsManual(UserManager.Instance.User.Credits
             , 2, false);

@@ -121,7 +121,7 @@ public class VIPBecomeMemberDialog : DialogView
 			// null on either side leaves the other unchanged.
 			purchaseExecutor.OnClose = (System.Action)System.Delegate.Combine(purchaseExecutor.OnClose, OnPurchaseClose);
 			purchaseExecutor.OnSuccess = (System.Action)System.Delegate.Combine(purchaseExecutor.OnSuccess, OnPurchaseComplete);
-			DialogManager dialogManager = uILogic.DialogManager;
+			Assets.SlotMachineLogic.DialogManager dialogManager = uILogic.DialogManager;
 			PurchaseExecutor dialog = purchaseExecutor;
 			dialogManager.Queue(dialog);
 		}

@@ -148,7 +148,7 @@ public class VIPEducationDialog : DialogView
             purchaseExecutor.Init(Offer, "VIPEducation", string.Empty, true);
             purchaseExecutor.OnClose = (System.Action)System.Delegate.Combine(purchaseExecutor.OnClose, OnPurchaseClose);
             purchaseExecutor.OnSuccess = (System.Action)System.Delegate.Combine(purchaseExecutor.OnSuccess, OnPurchaseComplete);
-            DialogManager dialogManager = uILogic.DialogManager;
+            Assets.SlotMachineLogic.DialogManager dialogManager = uILogic.DialogManager;
             PurchaseExecutor dialog = purchaseExecutor;
             dialogManager.Queue(dialog);
         }
