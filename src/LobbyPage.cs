@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Engine;
-using IxraVel;
 
 public class LobbyPage : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using Com.Scheming.Games.HoldingsQuests.EATransaction;
 using ICSharpCode.SharpZipLib.Zip;
 using System;
 using System.Collections;
@@ -6,21 +5,11 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Networking;
-using Com.Scheming.Games.Common;
-using Com.Scheming.Platform.PefSdk;
 
 using Facebook;
 using Facebook.Unity;
 
-using Pivotal.Tournaments;
-using Pivotal.TechEvents.Unity;
-using SlotsPlayer;
-using Pivotal.Game.SlotsPlayer.Utils.Extensions;
-using Pivotal.Pef.Arguments;
-using Com.Scheming.Unity.AWS;
-using Pivotal.TechEvents;
 
-using Pivotal.Game.SlotsPlayer.Utils;
 
 
 /// <summary>

@@ -1,16 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Engine;
-using KingsUI.Util;
-using UGUIScene;
 using UnityEngine;
 using Holoville.HOTween;
 using Engine;
 using UnityEngine.UI;
 using System.Linq;
 using DigitalRuby.FastLineRenderer;
-using Kings;
 
 public class SimpleMachineView : SimpleMachineFeature
 {

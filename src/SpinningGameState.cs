@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using Engine;
-using RTI;
-using Engine.RNG;
 using UnityEngine;
 using Collapsing.Misc;
 
