@@ -203,7 +203,7 @@ public class WatermarkBonusFeatureModifier : BaseBonusFeatureModifier
 		{
 			reel.OnSymbolRotation = (Action<SimpleReelView, SimpleSymbol>)Delegate.Combine(reel.OnSymbolRotation, new Action<SimpleReelView, SimpleSymbol>(AddWatermarkToSymbol));
 			reel.OnReelStopped += PlayWatermarkSound;
-			SimpleSymbol[] symbolViews = reel.GetSymbolViews();
+			List<SimpleSymbol> symbolViews = reel.GetSymbolViews();
 			foreach (SimpleSymbol symbol in symbolViews)
 			{
 				AddWatermarkToSymbol(reel, symbol);
