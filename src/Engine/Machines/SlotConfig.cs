@@ -71,6 +71,7 @@ namespace Engine
         public string MachineType { get; set; }
         public float SpinningSpeed { get; set; }
         public string FreespinTransition { get; set; }
+        public float AnticipationSpinningSpeed { get; set; }
         public float AnticiationSpinTimeBetweenEachStop { get; set; }
         public bool StopMusicBeforeFinalReel { get; set; }
         public bool GrantMachineXP { get; set; }
