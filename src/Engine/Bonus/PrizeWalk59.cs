@@ -340,7 +340,7 @@ namespace Engine.Machine.M59.PrizeWalk
                     resolved = new PrizeWalk59ResolvedUpgradeToken();
                     multiplier += token.Value;
                     resolved.Events.Add(new PrizeWalk59IncreasedUpgradeMultiplier { Multiplier = multiplier });
-                    foreach (Element credit in tokens.Where(t => t.Type == PrizeWalk59ElementType.CreditToken))
+                    foreach (Element credit in tokens.Where(t => t.Type == PrizeWalk59ElementType.CreditToken && !replaced.Contains(t)))
                     {
                         resolved.Events.Add(new PrizeWalk59SetTokenCredits { Id = credit.Id, Value = Credits(credit) });
                     }
@@ -350,7 +350,10 @@ namespace Engine.Machine.M59.PrizeWalk
                     foreach (Element burned in tokens.Where(t => !path.Contains(t.Position)).ToList())
                     {
                         tokens.Remove(burned);
-                        removed.Add(burned);
+                        if (!replaced.Remove(burned))
+                        {
+                            removed.Add(burned);
+                        }
                         Element credit = NewToken(burned.Position, PrizeWalk59ElementType.CreditToken);
                         replaced.Add(credit);
                         resolved.Events.Add(Added(credit));
