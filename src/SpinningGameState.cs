@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using Engine;
 using UnityEngine;
-using Collapsing.Misc;
 
 /// <summary>
 /// Slot state entered when a spin starts. It charges the bet, forces an FTUE win when eligible,

@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using System.Linq;
+using Engine;
+
+/// <summary>
+/// Find-the-pair bonus: the machine turns the board over and pays the pairs found; the view shows
+/// the tiles in the order they were turned.
+/// </summary>
+public class FindPairGameState : BonusState
+{
+    public FindPairGameState()
+    {
+    }
+
+    public override void EnterState()
+    {
+        Spin spin = PlayRound((Machine as FindPairBonusMachine).Config);
+
+        var tiles = new Queue<Resource>(spin.Result.TotalPicks.Cast<PickRandomResult>().Select(p => p.Reward));
+        (View as IPickRandomBonusView).InitWinnings(tiles, new Queue<Resource>());
+
+        base.EnterState();
+    }
+}

@@ -1,0 +1,4 @@
+public enum TriggerPoint
+{
+    StartBonusEntrance, StartProgressiveEntrance, StartFreeSpinEntrance, StartFreeSpinExit, StartBonusExit, StartProgressiveExit
+}
