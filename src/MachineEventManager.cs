@@ -165,7 +165,7 @@ public class MachineEventManager
             return null;
         }
         GameObject prefab = string.IsNullOrEmpty(machineEvent.Metadata.BonusPrefab) ? null : Resources.Load<GameObject>(machineEvent.Metadata.BonusPrefab);
-        MainMachineEventBonusMachine bonus = prefab == null ? null : (UnityEngine.Object.Instantiate(prefab) as GameObject).GetComponent<MainMachineEventBonusMachine>();
+        MainMachineEventBonusMachine bonus = prefab == null ? null : UnityEngine.Object.Instantiate(prefab).GetComponent<MainMachineEventBonusMachine>();
         if (bonus == null)
         {
             FinishRound();

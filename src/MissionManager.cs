@@ -88,7 +88,8 @@ public class MissionManager
     /// </summary>
     public bool IsReadyToComplete(User user, Mission mission)
     {
-        return !IsCompleted(user, mission) && GetMissionData(user, mission).Progress >= GetMissionData(user, mission).Goal;
+        MissionData data = GetMissionData(user, mission);
+        return !IsCompleted(user, mission) && data.Progress >= data.Goal;
     }
 
     public bool IsCompleted(User user, Mission mission)
