@@ -45,7 +45,8 @@ public class MissionManager
     }
 
     /// <summary>
-    /// Makes the mission the active one, with fresh data: no progress, no spins, the timer stopped.
+    /// Makes the mission the active one, with fresh data: no progress, no spins, the timer stopped,
+    /// a chain mission's chains all whole.
     /// </summary>
     public void StartMission(Mission mission)
     {
@@ -58,6 +59,7 @@ public class MissionManager
         data.SpinsCompleted = 0;
         data.FirstSpinTime = null;
         data.Failed = false;
+        data.ChainLayout = mission is BreakChainsMission ? (mission as BreakChainsMission).Layout.DeepCopy() : null;
         Store(mission.Key, data);
         StatsManager.Instance.LogEvent("missionStart", new Dictionary<string, object> { { "mission_key", mission.Key }, { "stage", mission.Stage.ID } });
     }
@@ -186,7 +188,8 @@ public class MissionManager
 
     /// <summary>
     /// Adds the spin's progress to the active mission, when its last bet was on the mission's
-    /// machine: symbols collected, credits won, or chains broken.
+    /// machine: symbols collected, credits won, or chains broken (whose layout is kept for the
+    /// machine's next load).
     /// </summary>
     public void OnSpinResult(Spin spin, SlotConfig config, ISlotMachine machine, bool isFreeSpin)
     {
@@ -218,6 +221,7 @@ public class MissionManager
             BreakingChainsSlotFeature chains = machine == null ? null : machine.GetFeature<BreakingChainsSlotFeature>();
             if (chains != null && chains.ChainState != null)
             {
+                data.ChainLayout = chains.ChainState.DeepCopy();
                 data.Progress = chains.ChainState.Broken.Sum(column => column.Count(broken => broken));
             }
         }
