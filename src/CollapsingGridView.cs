@@ -717,7 +717,7 @@ public class CollapsingGridView : MonoBehaviour
                 {
                     if (CreditPerCellFormatter == null)
                     {
-                        formattedScore = Util.CreditFormat(score, false, decimals: Util.DecimalFormat.NoDecimals);
+                        formattedScore = Util.CreditFormat(score, false, decimalFormat: Util.DecimalFormat.NoDecimals);
                     }
                     else
                     {
@@ -751,7 +751,7 @@ public class CollapsingGridView : MonoBehaviour
                 {
                     if (CreditPerCellFormatter == null)
                     {
-                        formattedScore = Util.CreditFormat(score, false, decimals: Util.DecimalFormat.NoDecimals);
+                        formattedScore = Util.CreditFormat(score, false, decimalFormat: Util.DecimalFormat.NoDecimals);
                     }
                     else
                     {

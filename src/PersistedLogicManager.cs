@@ -524,7 +524,7 @@ public class PersistedLogicManager : MonoBehaviour
                         {
                             Debug.Log("PersistedLogicManager tournament win machine: " + updatedTournamentId);
 
-                            uiLogic.DialogManager.Queue(dialog, AlwaysShow: false);
+                            uiLogic.DialogManager.Queue(dialog, isHighPriority: false);
                             dialog.Init(placeInTournament, reward);
                         }
                     }

@@ -83,8 +83,8 @@ public class SpecialOfferDialog : DialogView
             
             if (specialOfferInstance != null)
             {
-                // rightAway false lets the offer wait behind whatever dialog is already showing.
-                UI.DialogManager.Queue(specialOfferInstance, rightAway: false);
+                // isHighPriority false lets the offer wait behind whatever dialog is already showing.
+                UI.DialogManager.Queue(specialOfferInstance, isHighPriority: false);
             }
         }
     }

@@ -1,0 +1,6 @@
+/// <summary>
+/// The toaster of a VIP tier's rewards, in its own art.
+/// </summary>
+public class VIPToasterView : ToasterView
+{
+}
