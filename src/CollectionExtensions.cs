@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// Small helpers on lists, dictionaries and numbers that the game calls as extensions.
+/// Small helpers on lists, dictionaries, numbers and strings that the game calls as extensions.
 /// </summary>
 public static class CollectionExtensions
 {
@@ -45,5 +45,10 @@ public static class CollectionExtensions
         int ones = number % 10;
         string suffix = tens >= 11 && tens <= 13 ? "th" : ones == 1 ? "st" : ones == 2 ? "nd" : ones == 3 ? "rd" : "th";
         return number + suffix;
+    }
+
+    public static bool IsNOTNullOrEmpty(this string value)
+    {
+        return !string.IsNullOrEmpty(value);
     }
 }
