@@ -1,8 +1,8 @@
 using System;
 
 /// <summary>
-/// The slot at rest: the player may drag, change bets and use the secondary UI, and the spin
-/// button starts a spin when the bet can be paid.
+/// The slot at rest: the player may drag, change bets and use the secondary UI (until the slot
+/// leaves it), and the spin button starts a spin when the bet can be paid.
 /// </summary>
 public class IdleGameState : SlotsGameState
 {
@@ -14,16 +14,14 @@ public class IdleGameState : SlotsGameState
     {
         View.DragModeEnabled = true;
         View.OnSpin += View_OnSpin;
-        if (GameLogic != null)
-        {
-            GameLogic.SecondaryUIEnabled = true;
-        }
+        GameLogic.SecondaryUIEnabled = true;
         base.EnterState();
     }
 
     public override void ExitState()
     {
         View.OnSpin -= View_OnSpin;
+        GameLogic.SecondaryUIEnabled = false;
         base.ExitState();
     }
 

@@ -47,8 +47,8 @@ public class SlotsGameState : BaseState
     }
 
     /// <summary>
-    /// Starts the next spin when the bet can be paid; otherwise the view reports that it cannot
-    /// and the slot goes idle.
+    /// Starts the next spin when the bet can be paid; otherwise autospin stops, the slot goes idle
+    /// and the view reports that the spin cannot be paid (the main slot offers more credits).
     /// </summary>
     public void AttemptSpin()
     {
@@ -61,6 +61,10 @@ public class SlotsGameState : BaseState
             GameLogic.Autospinning = false;
             StateMachine.TransitionTo(new IdleGameState());
             View.RaiseCannotAffordSpin();
+            if (!(StateMachine is AutoSpinSlotsStateMachine))
+            {
+                GameLogic.UI.DisplayOutOfCreditsDialog();
+            }
         }
     }
 }
