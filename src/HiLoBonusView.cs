@@ -17,6 +17,7 @@ public class HiLoBonusView : BonusView, IBonusView
     public tk2dSprite LoButtonSprite;
     public List<tk2dTextMesh> RewardTexts = new List<tk2dTextMesh>();
     public tk2dTextMesh WinText;
+    public AudioClip MissSound;
     public float FlipTime = 0.5f;
     public float CompleteDelay = 3f;
 
@@ -76,9 +77,9 @@ public class HiLoBonusView : BonusView, IBonusView
         {
             Card.FlipTo(false, show, false, FlipTime);
         }
-        if (!success)
+        if (!success && MissSound != null)
         {
-            SlotsAudioManager.Instance.PlaySound("HiLoMiss");
+            SlotsAudioManager.Instance.Play(MissSound);
         }
     }
 

@@ -100,7 +100,9 @@ public class SlotMachineView : ScreenBehavior, ISlotMachineView
                 Config.OverrideBets(bets.Bets);
             }
         }
-        Machine = new Engine.SlotMachine(Config, null, null);
+        Machine = Config is SingleLineSlotConfig
+            ? new SingleLineSlotMachine((SingleLineSlotConfig)Config)
+            : new Engine.SlotMachine(Config, null, null);
         MachineName = Config.Name;
         reelSpinSpeed = Config.SpinningSpeed;
         if (game.MainSlot == this)
