@@ -90,12 +90,25 @@ namespace Engine
         }
     }
 
+    /// <summary>
+    /// A flush: a run of at least MinHeight of Symbols down one reel, shown with PrefabName.
+    /// </summary>
     public class FlushVFXConfig
     {
+        public List<string> Symbols { get; set; } = new List<string>();
+        public int MinHeight { get; set; }
+        public string PrefabName { get; set; }
     }
 
+    /// <summary>
+    /// A flush found on a reel: Height rows from Row down.
+    /// </summary>
     public class FlushSpawnDatum
     {
+        public int Reel { get; set; }
+        public int Row { get; set; }
+        public int Height { get; set; }
+        public string PrefabName { get; set; }
     }
 
     public class FlushVFXResult
