@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: Application, with the folders the host sets (EngineHost), plain values
 // for the player, OpenURL recorded and Quit flagged for the host.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -76,5 +77,8 @@ namespace UnityEngine
         public static AsyncOperation LoadLevelAsync(string levelName) => Runtime.LoadSceneAsync(levelName, false);
 
         public static AsyncOperation LoadLevelAdditiveAsync(string levelName) => Runtime.LoadSceneAsync(levelName, true);
+
+        /// <summary>A scene's build index is its place in the order the host registered the scenes.</summary>
+        public static AsyncOperation LoadLevelAdditiveAsync(int index) => LoadLevelAdditiveAsync(Runtime.scenes.Keys.ElementAt(index));
     }
 }
