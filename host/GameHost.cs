@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using GameServer;
 using UnityEngine;
@@ -45,7 +46,7 @@ public static class GameHost
             case "tree":
                 foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
                 {
-                    if (t.parent == null)
+                    if (t.parent == null && t.gameObject.activeInHierarchy)
                     {
                         Print(t, "", screen);
                     }
@@ -88,16 +89,20 @@ public static class GameHost
     }
 
     /// <summary>
-    /// An active object and its active children, one a line: the name, then its text, sprite or
-    /// button.
+    /// An active object and its active children in screen order (top to bottom, left to right), one
+    /// a line: the name, then its text, sprite or button. Branches with nothing to show are left out.
     /// </summary>
     static void Print(Transform t, string indent, TextWriter screen)
     {
-        if (!t.gameObject.activeInHierarchy)
+        StringWriter below = new StringWriter();
+        foreach (Transform child in t.Cast<Transform>().OrderBy(c => -Math.Round(c.position.y, 2)).ThenBy(c => Math.Round(c.position.x, 2)))
         {
-            return;
+            if (child.gameObject.activeInHierarchy)
+            {
+                Print(child, indent + "  ", below);
+            }
         }
-        StringBuilder line = new StringBuilder(indent).Append(t.name);
+        StringBuilder line = new StringBuilder();
         tk2dTextMesh text = t.GetComponent<tk2dTextMesh>();
         tk2dBaseSprite sprite = t.GetComponent<tk2dBaseSprite>();
         if (text != null && !string.IsNullOrEmpty(text.text))
@@ -112,10 +117,10 @@ public static class GameHost
         {
             line.Append(" (button)");
         }
-        screen.WriteLine(line);
-        foreach (Transform child in t)
+        if (line.Length > 0 || below.GetStringBuilder().Length > 0)
         {
-            Print(child, indent + "  ", screen);
+            screen.WriteLine(indent + t.name + line);
+            screen.Write(below);
         }
     }
 }

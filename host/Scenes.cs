@@ -1,10 +1,14 @@
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// The game's scenes, by name, as their scene files would hold them: the root objects with the
-/// game's MonoBehaviours and the fields wired in the editor. A prefab a scene refers to is the asset
-/// of that name (Resources), an instance of one is a copy of it.
+/// game's MonoBehaviours and the fields wired in the editor, the other serialized fields as Unity
+/// loads them. A prefab a scene refers to is the asset of that name (Resources), an instance of one
+/// is a copy of it.
 /// </summary>
 public static class Scenes
 {
@@ -39,12 +43,11 @@ public static class Scenes
         PersistedLogicManager manager = Add<PersistedLogicManager>("PersistedElements");
         manager.MachineLoadingMusicSource = Add<AudioSource>("MachineLoadingMusic", manager);
         manager.AmbientMusicSource = Add<AudioSource>("AmbientMusic", manager);
-        UILogic ui = manager.UI = manager.gameObject.AddComponent<UILogic>();
+        UILogic ui = manager.UI = Add<UILogic>(manager.gameObject);
         ui.Camera = Add<Camera>("UICamera", ui);
         ui.FlipCamera = Add<Camera>("FlipCamera", ui);
         ui.ModalBG = Add<tk2dSprite>("ModalBG", ui.Camera).gameObject;
         ui.HiddenModalBG = Add<tk2dUIItem>("HiddenModalBG", ui.Camera).gameObject;
-        ui.SlotUI = new GameObject[0];
         ui.SlotMachineUIParent = Add<Transform>("SlotMachineUI", ui.Camera).gameObject;
         ui.DialogLayer = Add<Transform>("Dialogs", ui.Camera).gameObject;
         ui.BigWin = Instance<BigWin>(ui.Camera);
@@ -62,13 +65,22 @@ public static class Scenes
     {
         Camera camera = Add<Camera>("MainCamera");
         camera.tag = "MainCamera";
-        camera.gameObject.AddComponent<tk2dCamera>();
+        Add<tk2dCamera>(camera.gameObject);
         LobbyOrthoLogic lobby = Add<LobbyOrthoLogic>("Lobby");
         lobby.ScrollLeftButton = Add<tk2dUIItem>("ScrollLeft", lobby);
         lobby.ScrollRightButton = Add<tk2dUIItem>("ScrollRight", lobby);
         lobby.ScrollArea = Add<tk2dUIScrollableArea>("ScrollArea", lobby);
         lobby.PageContainer = Add<Transform>("Pages", lobby.ScrollArea);
-        lobby.LobbyPagePrefab = Resources.Load<LobbyPage>("LobbyPage");
+        LobbyPage page = Resources.Load<LobbyPage>("LobbyPage");
+        // The page's card prefabs take taps on themselves.
+        foreach (LobbyCard card in new[] { page.SingleCardPrefab, page.TallCardPrefab, page.BigCardPrefab, page.DeluxeSmallCardPrefab })
+        {
+            if (card.GetComponent<tk2dUIItem>() == null)
+            {
+                Add<tk2dUIItem>(card.gameObject);
+            }
+        }
+        lobby.LobbyPagePrefab = page;
         lobby.CreditView = Instance<CreditView>(lobby);
         lobby.LevelView = Instance<LevelView>(lobby);
     }
@@ -81,42 +93,87 @@ public static class Scenes
     }
 
     /// <summary>
-    /// A machine: its root with the config, the main view with a reel per strip, and a free-spin
-    /// view where the machine has a free-spin config.
+    /// A machine: its root with the config, the main view with a reel per strip, the animated
+    /// transitions (a step each that a win's rollup or animation may stretch; a standard win then
+    /// celebrates for five seconds), and where the machine has a free-spin config, its view, shown
+    /// in place of the main one between the transitions into and out of free spins.
     /// </summary>
     static void Machine(string name)
     {
+        MachineUI();
         SimpleMachineRoot root = Add<SimpleMachineRoot>(name);
         root.PhysicalConfigAsset = Resources.Load<TextAsset>("Machines/" + name);
         root.MainMachineView = View("Reels", root, root.PhysicalConfigAsset);
-        root.SecondaryMachines = new List<SimpleMachineRoot.SecondaryMachine>();
+        root.PrefabReferences = Add<PrefabReferences>(root.gameObject);
+        root.BigWinAnimation.Prefab = Resources.Load<GameObject>("BigWinCelebration");
+        List<SimpleTransition> transitions = new List<SimpleTransition> { Transition("EnterStandardWin", root), Transition("EnterBigWin", root) };
+        transitions[0].Steps.Add(new SimpleTransition.TransitionStep { DurationSeconds = 5f });
         TextAsset freeSpins = Resources.Load<TextAsset>("Machines/" + name + "_FreeSpin");
         if (freeSpins != null)
         {
-            root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine
-            {
-                ConfigSuffix = "_FreeSpin",
-                ConfigAsset = freeSpins,
-                View = View("FreeSpinReels", root, freeSpins),
-                MachineFeatures = new List<GenericFeatureSetupScript>()
-            });
+            SimpleMachineView view = View("FreeSpinReels", root, freeSpins);
+            root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = "_FreeSpin", ConfigAsset = freeSpins, View = view });
+            transitions.Add(Transition("EnterFreeSpin", root, view.gameObject, root.MainMachineView.gameObject));
+            transitions.Add(Transition("ExitFreeSpin", root, root.MainMachineView.gameObject, view.gameObject));
+            transitions.Add(Transition("RetriggerFreeSpin", root));
         }
-        root.Transitions = new SimpleTransition[0];
-        root.ObjectsToScale = new List<GameObject>();
-        root.Scales = new SimpleMachineRoot.ScaleOptions();
+        root.Transitions = transitions.ToArray();
+    }
+
+    /// <summary>
+    /// A transition of one step; as it plays it shows one object and hides another.
+    /// </summary>
+    static SimpleTransition Transition(string name, Component parent, GameObject show = null, GameObject hide = null)
+    {
+        SimpleTransition transition = Add<SimpleTransition>(name, parent);
+        transition.Steps.Add(new SimpleTransition.TransitionStep { Swappable = true, DurationSeconds = 1f });
+        if (show != null)
+        {
+            SetActiveOnEnableScript shown = Add<SetActiveOnEnableScript>("Show", transition);
+            shown.Target = show;
+            shown.IsActive = true;
+            Add<SetActiveOnEnableScript>("Hide", transition).Target = hide;
+        }
+        return transition;
+    }
+
+    /// <summary>
+    /// The machine UI prefab as its file holds it: image bet buttons, and no bottom UI override
+    /// (a machine sets one at run time).
+    /// </summary>
+    static void MachineUI()
+    {
+        GameObject prefab = (GameObject)Resources.Load("MachineUI/DefaultMachineSpecificUI");
+        BaseMachineSpecificUI ui = prefab.GetComponent<BaseMachineSpecificUI>();
+        ui.BottomUIOverrideGO = null;
+        if (ui.BottomUIOverride != null)
+        {
+            ui.BottomUIOverride.transform.SetParent(null);
+            ui.BottomUIOverride = null;
+        }
+        foreach (tk2dUIItem button in new[] { ui.BetAddButton, ui.BetSubtractButton })
+        {
+            if (button.GetComponent<ImageButton>() == null)
+            {
+                ImageButton image = Add<ImageButton>(button.gameObject);
+                image.ButtonObject = button;
+                image.ImageSprite = Add<tk2dSprite>(button.gameObject);
+            }
+        }
     }
 
     static SimpleMachineView View(string name, Component parent, TextAsset config)
     {
         SimpleMachineView view = Add<SimpleMachineView>(name, parent);
-        view.Reels = new List<SimpleReelView>();
+        // The reels dip a fifth of a symbol as they stop, and settle.
+        view.ReelStopCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, -0.2f), new Keyframe(0.25f, 0f));
         SimpleSymbol symbol = Resources.Load<SimpleSymbol>("SimpleSymbol");
         int reels = new Engine.SlotConfig(config.bytes).ReelCount;
         for (int i = 0; i < reels; i++)
         {
             SimpleReelView reel = Add<SimpleReelView>("Reel" + (i + 1), view);
             reel.transform.localPosition = new Vector3(i * 2f, 0f, 0f);
-            reel.Box = reel.gameObject.AddComponent<BoxCollider>();
+            reel.Box = Add<BoxCollider>(reel.gameObject);
             reel.Box.size = new Vector3(2f, 6f, 1f);
             reel.SymbolHolder = Add<Transform>("Symbols", reel);
             reel.SymbolViewPrefab = symbol;
@@ -143,7 +200,47 @@ public static class Scenes
         {
             go.transform.SetParent(parent.transform, false);
         }
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
+        return Add<T>(go);
+    }
+
+    /// <summary>
+    /// The T of the object, added where it has none, its serialized fields as a scene file loads
+    /// them.
+    /// </summary>
+    static T Add<T>(GameObject go) where T : Component
+    {
+        T component = go.GetComponent<T>() ?? go.AddComponent<T>();
+        Load(component, 0);
+        return component;
+    }
+
+    /// <summary>
+    /// Unity's part in loading a script's fields: every serialized field of the game's own types
+    /// holds a value (an empty array, list or string, a new serializable object); references to
+    /// objects are what the scene wires.
+    /// </summary>
+    static void Load(object target, int depth)
+    {
+        for (Type t = target.GetType(); t.Assembly == typeof(UILogic).Assembly; t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                Type type = f.FieldType;
+                if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(target) != null)
+                {
+                    continue;
+                }
+                object value = type == typeof(string) ? "" : type.IsArray ? Array.CreateInstance(type.GetElementType(), 0)
+                    : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(type)
+                    : type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && depth < 7 && !typeof(Object).IsAssignableFrom(type) && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type)
+                    : null;
+                if (value != null)
+                {
+                    Load(value, depth + 1);
+                    f.SetValue(target, value);
+                }
+            }
+        }
     }
 
     /// <summary>
