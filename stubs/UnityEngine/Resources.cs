@@ -2,9 +2,10 @@
 // (EngineHost.ResourcesFolder). A file is typed by its extension (text and data files are TextAssets,
 // sounds AudioClips, images Texture2Ds). A prefab with no file is a blank placeholder GameObject named
 // like the path's last part, carrying the MonoBehaviour of that name where one exists, its serialized
-// fields filled as Unity leaves them; other assets with no file (AudioClip, Texture2D, Material, ...) are
-// blank. An untyped load with no file is a prefab, or in an Audio folder an AudioClip (an AudioMixer when
-// the name ends in Mixer).
+// fields filled as Unity leaves them; a sound with no file is null, as in Unity (the game probes sound
+// variants until one is missing); other assets with no file (Texture2D, Material, ...) are blank. An
+// untyped load with no file is a prefab, or in an Audio folder a sound (an AudioMixer when the name ends in
+// Mixer).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -130,7 +131,7 @@ namespace UnityEngine
                 GameObject prefab = Placeholder(name, type == typeof(GameObject) ? null : type);
                 return type == typeof(GameObject) ? prefab : prefab.GetComponent(type);
             }
-            if (type.IsAbstract)
+            if (type.IsAbstract || type == typeof(AudioClip))
             {
                 return null;
             }
