@@ -72,13 +72,11 @@ public static class Scenes
         lobby.ScrollArea = Add<tk2dUIScrollableArea>("ScrollArea", lobby);
         lobby.PageContainer = Add<Transform>("Pages", lobby.ScrollArea);
         LobbyPage page = Resources.Load<LobbyPage>("LobbyPage");
-        // The page's card prefabs take taps on themselves.
+        // The page's card prefabs are prefabs of their own, which take taps on themselves.
         foreach (LobbyCard card in new[] { page.SingleCardPrefab, page.TallCardPrefab, page.BigCardPrefab, page.DeluxeSmallCardPrefab })
         {
-            if (card.GetComponent<tk2dUIItem>() == null)
-            {
-                Add<tk2dUIItem>(card.gameObject);
-            }
+            card.transform.SetParent(null);
+            Add<tk2dUIItem>(card.gameObject);
         }
         lobby.LobbyPagePrefab = page;
         lobby.CreditView = Instance<CreditView>(lobby);
