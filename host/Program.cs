@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Threading;
+using UnityEngine;
 
 /// <summary>
 /// dotnet run --project host [-- DATA_FOLDER]: the game, its saves (and Player.log) in
@@ -24,6 +26,10 @@ public static class Program
             }
         }
         screen.Flush();
+        // The engine's part at the end: OnApplicationQuit; then the second the game's save thread
+        // takes to write the player's last save.
+        Application.Quit();
+        Thread.Sleep(1500);
         Environment.Exit(0);
     }
 }
