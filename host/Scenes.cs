@@ -230,7 +230,8 @@ public static class Scenes
                 }
                 object value = type == typeof(string) ? "" : type.IsArray ? Array.CreateInstance(type.GetElementType(), 0)
                     : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(type)
-                    : type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && depth < 7 && !typeof(Object).IsAssignableFrom(type) && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type)
+                    : type.IsClass && !type.IsAbstract && !type.IsGenericType && type.Assembly != typeof(object).Assembly && type.IsDefined(typeof(SerializableAttribute), false)
+                        && !typeof(Object).IsAssignableFrom(type) && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null && depth < 7 ? Activator.CreateInstance(type)
                     : null;
                 if (value != null)
                 {
