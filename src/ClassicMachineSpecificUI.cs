@@ -8,6 +8,27 @@ using UnityEngine;
 
 public partial class ClassicMachineSpecificUI : BaseMachineSpecificUI
 {
+    /// <summary>
+    /// States of SpinImageButton, by index.
+    /// </summary>
+    public enum SpinButtonState
+    {
+        SPINBUTTON_DEFAULT,
+        SPINBUTTON_FREE,
+        SPINBUTTON_AUTOSPIN,
+        INSPECIAL
+    }
+
+    /// <summary>
+    /// SpinImageButton states under the names SimpleMachineView checks: both are the autospin state,
+    /// in which the button stops the spinning.
+    /// </summary>
+    public static class EnumButtonStates
+    {
+        public const int Spinning = (int)SpinButtonState.SPINBUTTON_AUTOSPIN;
+        public const int SpinToStop = (int)SpinButtonState.SPINBUTTON_AUTOSPIN;
+    }
+
     [Header("CLASSIC UI ELEMENTS")]
     public MultiStateImageButton SpinImageButton;
     public tk2dUIItem BetMaxButton;
@@ -587,7 +608,7 @@ public partial class ClassicMachineSpecificUI : BaseMachineSpecificUI
                 }
 
                 // The count comes from the user's resource store, so it can change between spins.
-                double freeSpinCount = Engine.UserManager.Instance.User.GetResource("mailFreespins").Count;
+                double freeSpinCount = UserManager.Instance.User.GetResource("mailFreespins").Count;
 
                 // Only a positive even count of "mailFreespins" shows FREE; odd counts keep the
                 // numeric bet.
@@ -824,6 +845,58 @@ public partial class ClassicMachineSpecificUI : BaseMachineSpecificUI
     {
         UpdateMachineEventUI(true);
         UpdateMachineEventUI(false);
+    }
+
+    /// <summary>
+    /// Refreshes the top widget (tokens held against the raffle's count, grayed while the bet is
+    /// under the event's minimum, pulsing while a round can open) or the bottom one (eligible or
+    /// not at this bet).
+    /// </summary>
+    private void UpdateMachineEventUI(bool top)
+    {
+        if (ActiveMachineEvent == null || MachineEventTop == null || MachineEventBottom == null)
+        {
+            return;
+        }
+
+        double tokens = UserManager.Instance.User.GetResource(ActiveMachineEvent.Resource).Count;
+        bool eligible = Bet >= ActiveMachineEvent.MinBet;
+        if (!top)
+        {
+            MachineEventBottomEligible.gameObject.SetActive(eligible);
+            MachineEventBottomIneligible.gameObject.SetActive(!eligible);
+            return;
+        }
+
+        MachineEventTopResourceText.text = tokens + "/" + ActiveMachineEvent.Raffle.TriggerCount;
+        tk2dBaseSprite[] sprites = { MachineEventTopResourceImage, MachineEventTopIcon, MachineEventTopMessageImage, MachineEventTopFrame };
+        for (int i = 0; i < sprites.Length; i++)
+        {
+            if (sprites[i] != null)
+            {
+                if (!MachineEventTopOriginalColors.ContainsKey(i))
+                {
+                    MachineEventTopOriginalColors[i] = sprites[i].color;
+                }
+                sprites[i].color = eligible ? MachineEventTopOriginalColors[i] : GRAY;
+            }
+        }
+
+        bool ready = ActiveMachineEvent.Raffle.IsTriggered(tokens);
+        if (ready && MachineEventReadyTween == null)
+        {
+            MachineEventTopOriginalScale = MachineEventTop.transform.localScale;
+            MachineEventReadyTween = new Sequence(new SequenceParms().Loops(-1));
+            MachineEventReadyTween.Append(HOTween.To(MachineEventTop.transform, 0.5f, new TweenParms().Prop("localScale", MachineEventTopOriginalScale * 1.1f)));
+            MachineEventReadyTween.Append(HOTween.To(MachineEventTop.transform, 0.5f, new TweenParms().Prop("localScale", MachineEventTopOriginalScale)));
+            MachineEventReadyTween.Play();
+        }
+        else if (!ready && MachineEventReadyTween != null)
+        {
+            MachineEventTop.transform.localScale = MachineEventTopOriginalScale;
+            MachineEventReadyTween.Kill();
+            MachineEventReadyTween = null;
+        }
     }
 
     private void SetupMachineEventUI()

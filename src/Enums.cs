@@ -1,4 +1,5 @@
 using Engine;
+using Talvirio.Plugins.Transactions;
 using System;
 using System.Collections.Generic;
 
@@ -51,7 +52,7 @@ public enum CardSuit {
 
 public enum CarouselType
 {
-    UnlockedMachine, XPromo, Sales, NextLevel, RateApp, WatchToEarn, Challenges, Machine, Purchase, BuyPage, Email, Sweepstakes, UpgradeApp, Generic
+    UnlockedMachine, XPromo, Sales, NextLevel, RateApp, WatchToEarn, Challenges, Machine, Purchase, BuyPage, Email, Sweepstakes, UpgradeApp, Generic, CrossPromo
 }
 
 public enum CellState {
@@ -63,19 +64,6 @@ public enum CellState {
 
 public delegate void ChatEventHandler(object sender, ChatEventArgs e);
 
-public enum ClickAction
-{
-    Close,
-    Purchase,
-    Help,
-    Map,
-    Support,
-    QuickAutospin,
-    TermOfService,
-    Marquee,
-    Favorites
-}
-
 public enum ConnectionState
 {
 	/// <summary>
@@ -85,8 +73,8 @@ public enum ConnectionState
 	INTERNET_AVAILABLE_CELL,
 	INTERNET_AVAILABLE_WIFI,
 	INTERNET_AVAILABLE_UNKNOWN,
-	INTERNET_UNAVAILABLE_CELL,
-	INTERNET_UNAVAILABLE_WIFI,
+	INTERNET_DISRUPTED_CELL,
+	INTERNET_DISRUPTED_WIFI,
 	NETWORK_UNAVAILABLE
 }
 
@@ -168,6 +156,7 @@ public interface IGame
 }
 
 public enum InterventionType {
+	None,
 	Sale,
 	XP,
 	RTP,
@@ -212,7 +201,7 @@ public interface IPayoutScalarView {
 }
 
 public interface IPersistence {
-    void SaveUser(User user, Action onComplete);
+    void SaveUser(User user, Action onComplete = null);
 	void LoadUser( Action<User> onComplete );
 }
 
@@ -353,6 +342,7 @@ public enum MachineEventTriggerSeverity {
 }
 
 public enum MailboxStatus {
+	NonInitialized,
 	Error,
 	Timeout,
 	Success
@@ -453,14 +443,14 @@ public enum ThirdPartyInitState {
 	/// this state.
 	/// </summary>
 	UNITIAlIZED,
-	INITIALIZING,
+	REQUESTING,
 	INIT_SUCCESS,
 	INIT_TIMEOUT,
-	INIT_ERROR,
-	REFRESHING,
+	INIT_FAIL,
+	REFRESH_REQUESTING,
 	REFRESH_SUCCESS,
 	REFRESH_TIMEOUT,
-	REFRESH_ERROR
+	REFRESH_FAIL
 }
 
 public delegate void TransactionManagerCallback(TransactionAction result);

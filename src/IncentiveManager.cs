@@ -5,9 +5,6 @@ using System.Text;
 using Talvirio.Api;
 using Talvirio.Api.Responses;
 using Facebook.Unity;
-using Tournaments;
-using Trigger;
-using Trigger.Params;
 using UnityEngine;
 
 class IncentiveManager
@@ -469,7 +466,7 @@ class IncentiveManager
               if (uiLogic != null && uiLogic.CurrentSlotMachineUI != null)
               {
                 uiLogic.CurrentSlotMachineUI.UpdateCredits(UserManager.Instance.User.Credits);
-                uiLogic.CurrentSlotMachineUI.UpdateExp(UserManager.Instance.User.Exp, IsAnimated: false);
+                uiLogic.CurrentSlotMachineUI.UpdateExp(UserManager.Instance.User.Exp, instant: true);
               }
             };
           uiLogic.ShowGenericDialog("Congratulations!", text, callback);
@@ -887,7 +884,7 @@ class IncentiveManager
     return sb.ToString();
   }
 
-  public List<NotificationConfig> GetTriggeredNotifications<T, U>(U triggerParams) where T : Trigger.Trigger where U : TriggerParams {
+  public List<NotificationConfig> GetTriggeredNotifications<T, U>(U triggerParams) where T : Trigger where U : TriggerParams {
     List<NotificationConfig> notifConfigs = new List<NotificationConfig>();
     foreach (NotificationConfig config in NotificationConfigs) {
       if ((config.Trigger is T) && config.Trigger.IsValid(triggerParams) && Condition.AreConditionsValid(config.Conditions)) {
@@ -897,7 +894,7 @@ class IncentiveManager
     return notifConfigs;
   }
 
-  public void ScheduleTriggeredNotifications<T, U>(U triggerParams) where T : Trigger.Trigger where U : TriggerParams {
+  public void ScheduleTriggeredNotifications<T, U>(U triggerParams) where T : Trigger where U : TriggerParams {
     List<NotificationConfig> notifConfigs = Instance.GetTriggeredNotifications<T, U>(triggerParams);
     List<Engine.Incentive> incentives = User.PendingIncentives.FindAll(i => i is ConfiguredIncentive);
     foreach (Engine.Incentive incentive in incentives) {

@@ -1,7 +1,6 @@
 using Talvirio;
 using Assets.SlotMachineLogic;
 using Engine;
-using SlotMachines.Data;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -525,7 +524,7 @@ public class PersistedLogicManager : MonoBehaviour
                         {
                             Debug.Log("PersistedLogicManager tournament win machine: " + updatedTournamentId);
 
-                            uiLogic.DialogManager.Queue(dialog, AlwaysShow: false);
+                            uiLogic.DialogManager.Queue(dialog, isHighPriority: false);
                             dialog.Init(placeInTournament, reward);
                         }
                     }

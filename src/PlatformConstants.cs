@@ -1,8 +1,6 @@
 using Talvirio.Api;
 using Engine;
-using Engine.World.ID;
 using System.Collections.Generic;
-using Engine.ZENDESK;
 
 using System.Linq;
 

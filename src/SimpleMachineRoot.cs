@@ -744,7 +744,7 @@ public class SimpleMachineRoot : MonoBehaviour
         this.UI.UIAdjustmentsAllowed = true;
         this.UI.CurrentSlotMachineUI.UpdateCredits(UserManager.Instance.User.Credits, true, false);
         this.UI.CurrentSlotMachineUI.UpdateWin(0, false, true);
-        this.UI.CurrentSlotMachineUI.UpdateExp(UserManager.Instance.User.Exp, startAtZero: true, animationSpeed: 1f);
+        this.UI.CurrentSlotMachineUI.UpdateExp(UserManager.Instance.User.Exp, instant: true, delay: 1f);
         this.UI.CurrentSlotMachineUI.Bet = this.User.BetAmount;
 
         // set bet buttons max/min states based on level ranges
@@ -1720,8 +1720,7 @@ public class SimpleMachineRoot : MonoBehaviour
 
             double currBet = UserManager.Instance.User.BetAmount;
 
-            // Max bet steps one tier with changeLevel set; how far that moves depends on
-            // SlotLogic.AdjustBet.
+            // changeLevel jumps straight to the highest valid bet.
             this.Logic.AdjustBet(1, changeLevel: true);
 
             double newBet = UserManager.Instance.User.BetAmount;

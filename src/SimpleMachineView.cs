@@ -1,16 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Engine;
-using KingsUI.Util;
-using UGUIScene;
 using UnityEngine;
 using Holoville.HOTween;
 using Engine;
 using UnityEngine.UI;
 using System.Linq;
 using DigitalRuby.FastLineRenderer;
-using Kings;
 
 public class SimpleMachineView : SimpleMachineFeature
 {
@@ -1131,7 +1127,7 @@ public class SimpleMachineView : SimpleMachineFeature
     if (progressiveManager == null)
     {
       ScalingProgressiveManager scalingProgressiveManager = new ScalingProgressiveManager();
-      foreach (ScalingProgressive scalingProgressive in config.ScalingProgressives)
+      foreach (Engine.ScalingProgressive scalingProgressive in config.ScalingProgressives)
       {
         ScalingProgressiveData progressiveData = new ScalingProgressiveData();
         progressiveData.ID = scalingProgressive.Level;

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using Engine;
-using RTI;
-using Engine.RNG;
 using UnityEngine;
-using Collapsing.Misc;
 
 /// <summary>
 /// Slot state entered when a spin starts. It charges the bet, forces an FTUE win when eligible,
@@ -157,7 +154,7 @@ public class SpinningGameState : SlotsGameState
         {
             // If no "Default" bet exists, the error is logged but defaultBet is still read on the
             // next line.
-            MachineBet defaultBet = ConfigManager.Instance.MachineBets.Find(m => m.Names.Contains("Default"));
+            Engine.Config.MachineBet defaultBet = ConfigManager.Instance.MachineBets.Find(m => m.Names.Contains("Default"));
             if (defaultBet == null)
             {
                 Debug.LogError("default machine bets are not set for this game in config.txt");

@@ -1,6 +1,5 @@
 using Talvirio;
 using Engine;
-using Engine.Utility;
 using System;
 using System.Collections.Generic;
 using com.adjust.sdk;
@@ -9,7 +8,6 @@ using MiniJSON;
 using UnityEngine;
 using Json = MiniJSON.Json;
 using Object = System.Object;
-using RocketMachine.UI;
 using System.Linq;
 
 /// <summary>
@@ -94,7 +92,7 @@ public class StatsManager {
 	public void SetGender(int gender) {
 	}
 	
-	public void QuickEvent(string eventName, bool primary = false) {
+	public void QuickEvent(string eventName, bool primary = false, bool isJsonData = false) {
 		LogEvent(eventName, new Dictionary<string, object>(), false, 0, primary);
 	}
 
@@ -172,7 +170,8 @@ public class StatsManager {
 		return convertedParams;
 	}
 
-    public void LogEvent(string eventName, Dictionary<string,object> parameters, bool isTimed = false, long CLV=0, bool primary=false, double sum=0) {
+    public void LogEvent(string eventName, Dictionary<string,object> parameters = null, bool firebase = false, long CLV=0, bool primary=false, double sum=0, int numEvents = 1, bool endSession = false) {
+		parameters = parameters ?? new Dictionary<string, object>();
 		// This changes the caller's dictionary. Add throws if "sum" is already present, so a
 		// dictionary must not be passed to LogEvent twice, and it must not contain "sum".
 		parameters.Add("sum", sum);
@@ -324,8 +323,8 @@ public class StatsManager {
 			VIPConfig vipConfig = PlatformConstants.GetConfig<VIPConfig>();
 			if (vipConfig != null)
 			{
-				sessionStats["vipTier"] = Engine.VIPUserEx.GetVIPTierIndex(user,vipConfig.Tiers);
-				sessionStats["vipPoints"] = Engine.VIPUserEx.GetVIPPoints(user);
+				sessionStats["vipTier"] = VIPUserEx.GetVIPTierIndex(user,vipConfig.Tiers);
+				sessionStats["vipPoints"] = VIPUserEx.GetVIPPoints(user);
 			}
 
 			List<GameEvent> eligibleEvents = GameEventManager.Instance.GetEligibleEvents();

@@ -1,12 +1,10 @@
 using System;
 using Engine;
-using Engine.Util;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
-using Engine.Machines.ClassicMachine;
 
 /// <summary>
 /// This class should be used in order to implement a progressive trail.

@@ -1,18 +1,13 @@
 using Talvirio;
 using Talvirio.Api;
 using Talvirio.Api.Responses;
-using Assets.SlotEngine;
 using Assets.SlotMachineLogic;
-using AWSWrapper;
 using Collapsing;
-using Comm;
 using Engine;
-using Engine.Sweepstakes;
 using Facebook.Unity;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
 using ICSharpCode.SharpZipLib.Zip;
-using iPhone;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -379,7 +374,7 @@ public class UILogic : MonoBehaviour
 			DialogManager.CloseAllDialogs();
 
 			// Force save prior to lobby
-			UserManager.Instance.Save(force: true);
+			UserManager.Instance.Save(forceSave: true);
 
 			if (OnGotoLobby != null)
 			{
@@ -711,7 +706,7 @@ public class UILogic : MonoBehaviour
 				StatsManager.Instance.QuickEvent("UI_Menu_ReturnToMap");
 				if (OnGotoLobby != null) {
 					// Force save prior to lobby
-					UserManager.Instance.Save(force: true);
+					UserManager.Instance.Save(forceSave: true);
 					slotMachine.LoadLobby();
 				}
 			}
@@ -720,7 +715,7 @@ public class UILogic : MonoBehaviour
 			if (OnGotoLobby != null)
 			{
 				// Force save prior to lobby
-				UserManager.Instance.Save(force: true);
+				UserManager.Instance.Save(forceSave: true);
 				OnGotoLobby(this, EventArgs.Empty);
 			}
 		}
@@ -986,7 +981,7 @@ public class UILogic : MonoBehaviour
 		return dialog;
 	}
 
-	public GenericTextDialog ShowGenericTextDialog(string text, Action actionCallback, Action action2Callback = null, bool showHeader = true, bool playSound = true,  bool showXButton = false)
+	public GenericTextDialog ShowGenericTextDialog(string text, Action actionCallback = null, Action action2Callback = null, bool showHeader = true, bool playSound = true,  bool showXButton = false)
 	{
 		var dialog = DialogManager.CreateDialog<GenericTextDialog>("GenericTextDialog");
 		dialog.Init(text, actionCallback, action2Callback, showHeader, playSound, showXButton);
@@ -1002,7 +997,7 @@ public class UILogic : MonoBehaviour
 		return dialog;
 	}
 
-	public GenericDialog ShowGenericDialog(string title, string text, Action actionCallback, bool showXButton = false, bool closeOnAction = true)
+	public GenericDialog ShowGenericDialog(string title, string text, Action actionCallback = null, bool showXButton = false, bool closeOnAction = true)
 	{
 		var dialog = DialogManager.CreateAndQueueDialog<GenericDialog>("GenericDialog");
 		dialog.Init(title, text, actionCallback, showXButton, closeOnAction);
@@ -1173,7 +1168,7 @@ public class UILogic : MonoBehaviour
 		return dialog;
 	}
 	
-	public VIP2Dialog ShowVIP2Dialog(Action OnClose, bool skipQueue = false)
+	public VIP2Dialog ShowVIP2Dialog(Action OnClose = null, bool skipQueue = false)
 	{
 		User usr = UserManager.Instance.User;
 		VIPTier vipLevelConfig = usr.GetVIPTierConfig();
@@ -1245,7 +1240,7 @@ public class UILogic : MonoBehaviour
 		UserManager.Instance.User.SetFlag("Ftue_Has_Ended");
 	}
 
-	public void ShowLevelUpDialog(Level newLevel, bool hasNewBet, double newBet)
+	public void ShowLevelUpDialog(Level newLevel, bool hasNewBet = false, double newBet = 0)
 	{
 		// This only works with a level-up dialog already in the scene; when none exists, the
 		// completion handler runs at once.

@@ -6,11 +6,10 @@ using System.Linq;
 using Talvirio;
 using Talvirio.Api;
 using Talvirio.Api.Responses;
+using Talvirio.Plugins.Transactions;
 using Engine;
-using Engine.Machines.EightLiners;
 using Facebook.Unity;
 using MiniJSON;
-using RTTournaments.Unity;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -638,7 +637,7 @@ public class UserManager {
 		}
 	}
 
-	public double SetBet( double betAmount, double anteAmount ) {
+	public double SetBet( double betAmount, double anteAmount = 0 ) {
 		this.User.SetBet( betAmount, anteAmount );
 
 		if( this.GetExperiment( "DefaultBet" ) == 1 ) {
@@ -696,9 +695,9 @@ public class UserManager {
 	}
 
 	/// <summary>
-	/// The instant argument is not used; every call writes to all persistence backends.
+	/// The forceSave argument is not used; every call writes to all persistence backends.
 	/// </summary>
-	public void Save( bool instant = true ) {
+	public void Save( bool forceSave = true ) {
 		if( this.User == null ) {
 			return;
 		}

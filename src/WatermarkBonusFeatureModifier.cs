@@ -145,7 +145,7 @@ public class WatermarkBonusFeatureModifier : BaseBonusFeatureModifier
 		CreditAmountTarget winAnim = winAnimation.GetComponent<CreditAmountTarget>();
 		if (winAnim != null)
 		{
-			winAnim.Increment(winCount, immediate: false, 3f);
+			winAnim.Increment(winCount, delta: false, 3f);
 		}
 		yield return new WaitForSeconds(4f);
 	}
@@ -203,7 +203,7 @@ public class WatermarkBonusFeatureModifier : BaseBonusFeatureModifier
 		{
 			reel.OnSymbolRotation = (Action<SimpleReelView, SimpleSymbol>)Delegate.Combine(reel.OnSymbolRotation, new Action<SimpleReelView, SimpleSymbol>(AddWatermarkToSymbol));
 			reel.OnReelStopped += PlayWatermarkSound;
-			SimpleSymbol[] symbolViews = reel.GetSymbolViews();
+			List<SimpleSymbol> symbolViews = reel.GetSymbolViews();
 			foreach (SimpleSymbol symbol in symbolViews)
 			{
 				AddWatermarkToSymbol(reel, symbol);

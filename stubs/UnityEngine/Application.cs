@@ -1,19 +1,13 @@
 // Stand-in for the Unity engine: Application, with the folders the host sets (EngineHost), plain values
 // for the player, OpenURL recorded and Quit flagged for the host.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        WebGLPlayer = 17
+        Android = 11
     }
 
     public enum NetworkReachability
@@ -42,8 +36,6 @@ namespace UnityEngine
         public static string dataPath => EngineHost.DataPath;
 
         public static RuntimePlatform platform => RuntimePlatform.Android;
-
-        public static string version => "1.0";
 
         public static string unityVersion => "2018.4.36f1";
 
@@ -85,5 +77,8 @@ namespace UnityEngine
         public static AsyncOperation LoadLevelAsync(string levelName) => Runtime.LoadSceneAsync(levelName, false);
 
         public static AsyncOperation LoadLevelAdditiveAsync(string levelName) => Runtime.LoadSceneAsync(levelName, true);
+
+        /// <summary>A scene's build index is its place in the order the host registered the scenes.</summary>
+        public static AsyncOperation LoadLevelAdditiveAsync(int index) => LoadLevelAdditiveAsync(Runtime.scenes.Keys.ElementAt(index));
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the engine's inner loop. Keeps the live objects, calls the lifecycle
 // methods by reflection (as Unity does, public or not), runs the frame (Start, FixedUpdate, Update,
-// coroutines, Invokes, LateUpdate, end of frame, destruction, scene loads) and loads scenes.
+// coroutines, Invokes, Start of behaviours made in the frame, LateUpdate, OnGUI, end of frame,
+// destruction, scene loads) and loads scenes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,7 +15,6 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        internal static readonly List<string> sceneOrder = new List<string>();
         internal static int assetMode;
         internal static Scene activeScene;
         internal static bool inFrame;
@@ -35,7 +35,6 @@ namespace UnityEngine
             public MonoBehaviour target;
             public string method;
             public float time;
-            public float repeat;
         }
 
         internal static void Register(GameObject go)
@@ -247,14 +246,8 @@ namespace UnityEngine
             return null;
         }
 
-        internal static void AddInvoke(MonoBehaviour m, string name, float time, float repeat) =>
-            invokes.Add(new Invocation { target = m, method = name, time = Time.time + time, repeat = repeat });
-
-        internal static void CancelInvoke(MonoBehaviour m, string name) =>
-            invokes.RemoveAll(i => i.target == (object)m && (name == null || i.method == name));
-
-        internal static bool IsInvoking(MonoBehaviour m, string name) =>
-            invokes.Exists(i => i.target == (object)m && i.method == name);
+        internal static void AddInvoke(MonoBehaviour m, string name, float time) =>
+            invokes.Add(new Invocation { target = m, method = name, time = Time.time + time });
 
         /// <summary>Completes an asynchronous operation on a later frame.</summary>
         internal static void CompleteLater(AsyncOperation op, Action done) => pendingOps.Add((op, Time.frameCount, done));
@@ -343,7 +336,7 @@ namespace UnityEngine
         static void Retire(MonoBehaviour m)
         {
             Coroutines.Stop(m, c => true);
-            CancelInvoke(m, null);
+            invokes.RemoveAll(i => i.target == (object)m);
             if (m.onEnableCalled)
             {
                 m.onEnableCalled = false;
@@ -354,7 +347,7 @@ namespace UnityEngine
                 CallLifecycle(m, "OnDestroy");
             }
             Coroutines.Stop(m, c => true);
-            CancelInvoke(m, null);
+            invokes.RemoveAll(i => i.target == (object)m);
         }
 
         internal static void DontDestroyOnLoad(Object target)
@@ -454,13 +447,8 @@ namespace UnityEngine
                     }
                 }
             }
-            Scene scene = new Scene(name, ++sceneHandle, sceneOrder.IndexOf(name));
             Scene previous = activeScene;
-            activeScene = scene;
-            if (!additive)
-            {
-                Time.levelLoadTime = Time.time;
-            }
+            activeScene = new Scene(name, ++sceneHandle);
             BeginDefer();
             try
             {
@@ -524,14 +512,7 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    if (i.repeat > 0f)
-                    {
-                        i.time += i.repeat;
-                    }
-                    else
-                    {
-                        invokes.Remove(i);
-                    }
+                    invokes.Remove(i);
                     if (Object.Alive(i.target))
                     {
                         CallByName(i.target, i.method, null);
@@ -541,6 +522,8 @@ namespace UnityEngine
                 snapshot = behaviours.ToArray();
                 StartNew(snapshot);
                 Each(snapshot, "LateUpdate");
+                Each(snapshot, "OnGUI");
+                GUI.EndFrame();
                 endOfFrame = true;
                 Coroutines.Resume(true);
                 foreach (var d in delayedDestroy.ToArray())
