@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+
+/// <summary>
+/// The game as a player runs it: the start (host/) in a process of its own, with a data folder of its
+/// own, driven by the start's typed commands. Each session is a new player.
+/// </summary>
+public sealed class HostSession : IDisposable
+{
+    static readonly Regex Line = new Regex("^(?<indent> *)(?<name>.*?)(?: \"(?<text>.*)\")?(?: \\[(?<sprite>[^\\]]*)\\])?(?<button> \\(button\\))?$");
+
+    readonly Process process;
+
+    public string DataFolder { get; }
+
+    public HostSession(string dataFolder = null)
+    {
+        DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
+        ProcessStartInfo start = new ProcessStartInfo("dotnet")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            UseShellExecute = false,
+            StandardOutputEncoding = Encoding.UTF8,
+        };
+        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+        start.ArgumentList.Add(DataFolder);
+        process = Process.Start(start);
+    }
+
+    /// <summary>Runs one command and gives what it printed.</summary>
+    public string Do(string command)
+    {
+        // The empty line after the command is echoed as "> " once the command is done.
+        process.StandardInput.WriteLine(command);
+        process.StandardInput.WriteLine();
+        process.StandardInput.Flush();
+        StringBuilder output = new StringBuilder();
+        bool echoed = false;
+        string line;
+        while ((line = process.StandardOutput.ReadLine()) != null && line != "> ")
+        {
+            if (echoed)
+            {
+                output.AppendLine(line);
+            }
+            echoed |= line == "> " + command;
+        }
+        if (line == null)
+        {
+            throw new InvalidOperationException("The game ended during: " + command + "\n" + output + Log);
+        }
+        return output.ToString();
+    }
+
+    public string Wait(double seconds) => Do("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
+
+    /// <summary>Taps the UI item at the path; fails the test where there is none to tap.</summary>
+    public void Click(string path)
+    {
+        string output = Do("click " + path);
+        if (output.Length > 0)
+        {
+            throw new InvalidOperationException(output + Do("tree"));
+        }
+    }
+
+    /// <summary>The active objects as `tree` shows them, by path.</summary>
+    public Dictionary<string, TreeNode> Tree()
+    {
+        Dictionary<string, TreeNode> nodes = new Dictionary<string, TreeNode>();
+        List<string> path = new List<string>();
+        foreach (string line in Do("tree").Split('\n', StringSplitOptions.RemoveEmptyEntries))
+        {
+            Match m = Line.Match(line.TrimEnd('\r'));
+            int depth = m.Groups["indent"].Length / 2;
+            path.RemoveRange(depth, path.Count - depth);
+            path.Add(m.Groups["name"].Value);
+            nodes[string.Join("/", path)] = new TreeNode(m.Groups["text"].Success ? m.Groups["text"].Value : null,
+                m.Groups["sprite"].Success ? m.Groups["sprite"].Value : null, m.Groups["button"].Success);
+        }
+        return nodes;
+    }
+
+    /// <summary>The text shown at the path, or null where nothing is shown there.</summary>
+    public string Text(string path) => Tree().TryGetValue(path, out TreeNode node) ? node.Text : null;
+
+    /// <summary>The game's log so far.</summary>
+    public string Log
+    {
+        get
+        {
+            string file = Path.Combine(DataFolder, "Player.log");
+            using FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            return new StreamReader(stream).ReadToEnd();
+        }
+    }
+
+    public void Dispose()
+    {
+        try
+        {
+            process.StandardInput.WriteLine("quit");
+            process.StandardInput.Close();
+            if (!process.WaitForExit(10000))
+            {
+                process.Kill();
+            }
+        }
+        finally
+        {
+            process.Dispose();
+        }
+    }
+}
+
+public sealed record TreeNode(string Text, string Sprite, bool Button);
