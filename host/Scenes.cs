@@ -71,14 +71,7 @@ public static class Scenes
         lobby.ScrollRightButton = Add<tk2dUIItem>("ScrollRight", lobby);
         lobby.ScrollArea = Add<tk2dUIScrollableArea>("ScrollArea", lobby);
         lobby.PageContainer = Add<Transform>("Pages", lobby.ScrollArea);
-        LobbyPage page = Resources.Load<LobbyPage>("LobbyPage");
-        // The page's card prefabs are prefabs of their own, which take taps on themselves.
-        foreach (LobbyCard card in new[] { page.SingleCardPrefab, page.TallCardPrefab, page.BigCardPrefab, page.DeluxeSmallCardPrefab })
-        {
-            card.transform.SetParent(null);
-            Add<tk2dUIItem>(card.gameObject);
-        }
-        lobby.LobbyPagePrefab = page;
+        lobby.LobbyPagePrefab = Resources.Load<LobbyPage>("LobbyPage");
         lobby.CreditView = Instance<CreditView>(lobby);
         lobby.LevelView = Instance<LevelView>(lobby);
     }
@@ -98,7 +91,6 @@ public static class Scenes
     /// </summary>
     static void Machine(string name)
     {
-        MachineUI();
         SimpleMachineRoot root = Add<SimpleMachineRoot>(name);
         root.PhysicalConfigAsset = Resources.Load<TextAsset>("Machines/" + name);
         root.MainMachineView = View("Reels", root, root.PhysicalConfigAsset);
@@ -133,31 +125,6 @@ public static class Scenes
             Add<SetActiveOnEnableScript>("Hide", transition).Target = hide;
         }
         return transition;
-    }
-
-    /// <summary>
-    /// The machine UI prefab as its file holds it: image bet buttons, and no bottom UI override
-    /// (a machine sets one at run time).
-    /// </summary>
-    static void MachineUI()
-    {
-        GameObject prefab = (GameObject)Resources.Load("MachineUI/DefaultMachineSpecificUI");
-        BaseMachineSpecificUI ui = prefab.GetComponent<BaseMachineSpecificUI>();
-        ui.BottomUIOverrideGO = null;
-        if (ui.BottomUIOverride != null)
-        {
-            ui.BottomUIOverride.transform.SetParent(null);
-            ui.BottomUIOverride = null;
-        }
-        foreach (tk2dUIItem button in new[] { ui.BetAddButton, ui.BetSubtractButton })
-        {
-            if (button.GetComponent<ImageButton>() == null)
-            {
-                ImageButton image = Add<ImageButton>(button.gameObject);
-                image.ButtonObject = button;
-                image.ImageSprite = Add<tk2dSprite>(button.gameObject);
-            }
-        }
     }
 
     static SimpleMachineView View(string name, Component parent, TextAsset config)

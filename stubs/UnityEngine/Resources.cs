@@ -2,10 +2,10 @@
 // (EngineHost.ResourcesFolder). A file is typed by its extension (text and data files are TextAssets,
 // sounds AudioClips, images Texture2Ds). A prefab with no file is a blank placeholder GameObject named
 // like the path's last part, carrying the MonoBehaviour of that name where one exists, its serialized
-// fields filled as Unity leaves them; a sound with no file is null, as in Unity (the game probes sound
-// variants until one is missing); other assets with no file (Texture2D, Material, ...) are blank. An
-// untyped load with no file is a prefab, or in an Audio folder a sound (an AudioMixer when the name ends in
-// Mixer).
+// fields filled as Unity leaves them; a prefab's file (.prefab, read by PrefabFile) fills in the rest. A
+// sound with no file is null, as in Unity (the game probes sound variants until one is missing); other
+// assets with no file (Texture2D, Material, ...) are blank. An untyped load with no file is a prefab, or
+// in an Audio folder a sound (an AudioMixer when the name ends in Mixer).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,7 +32,8 @@ namespace UnityEngine
             [".txt"] = typeof(TextAsset), [".json"] = typeof(TextAsset), [".bytes"] = typeof(TextAsset),
             [".xml"] = typeof(TextAsset), [".csv"] = typeof(TextAsset), [".html"] = typeof(TextAsset),
             [".yaml"] = typeof(TextAsset), [".wav"] = typeof(AudioClip), [".mp3"] = typeof(AudioClip),
-            [".ogg"] = typeof(AudioClip), [".png"] = typeof(Texture2D), [".jpg"] = typeof(Texture2D)
+            [".ogg"] = typeof(AudioClip), [".png"] = typeof(Texture2D), [".jpg"] = typeof(Texture2D),
+            [".prefab"] = typeof(GameObject)
         };
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
@@ -129,6 +130,10 @@ namespace UnityEngine
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 GameObject prefab = Placeholder(name, type == typeof(GameObject) ? null : type);
+                if (fileType == typeof(GameObject))
+                {
+                    PrefabFile.Apply(prefab, Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(file)));
+                }
                 return type == typeof(GameObject) ? prefab : prefab.GetComponent(type);
             }
             if (type.IsAbstract || type == typeof(AudioClip))
