@@ -74,6 +74,13 @@ public static class Scenes
         lobby.LobbyPagePrefab = Resources.Load<LobbyPage>("LobbyPage");
         lobby.CreditView = Instance<CreditView>(lobby);
         lobby.LevelView = Instance<LevelView>(lobby);
+        lobby.DailyBonusButton = Add<tk2dUIItem>("DailyBonusButton", lobby);
+        lobby.DailyBonusText = Add<tk2dTextMesh>("Text", lobby.DailyBonusButton);
+        lobby.DailyBonusImage = Add<tk2dSprite>("Image", lobby.DailyBonusButton);
+        lobby.DailyBonusEventDescription = Add<tk2dSprite>("EventDescription", lobby.DailyBonusButton);
+        lobby.RateAppPostBonusUI = Add<tk2dUIItem>("RateAppPostBonus", lobby);
+        lobby.RewardVideoPostBonusUI = Add<tk2dUIItem>("RewardVideoPostBonus", lobby);
+        lobby.FlyupTextPrefab = Resources.Load<FlyupText>("FlyupText");
     }
 
     static void Slot()

@@ -30,4 +30,23 @@ public class JobsD1Tests
         game.Wait(10);
         Assert.Equal("25,000", game.Text("Lobby/CreditView/CreditText"));
     }
+
+    [Fact]
+    public void TheHourlyBonusPaysOnceThenCountsDownToTheNext()
+    {
+        using HostSession game = NewPlayerInLobby();
+        game.Wait(7);
+        game.Click(Dialogs + "DailyBonusDialog/CollectButton");
+        game.Wait(10);
+        Assert.Equal("Ready", game.Text("Lobby/DailyBonusButton/Text"));
+        game.Click("Lobby/DailyBonusButton");
+        game.Wait(1);
+        Dictionary<string, TreeNode> tree = game.Tree();
+        Assert.Equal("+500 Credits", tree["FlyupText(Clone)"].Text);
+        Assert.Equal("25,500", tree["Lobby/CreditView/CreditText"].Text);
+        Assert.StartsWith("59:", tree["Lobby/DailyBonusButton/Text"].Text);
+        game.Click("Lobby/DailyBonusButton");
+        game.Wait(3);
+        Assert.Equal("25,500", game.Text("Lobby/CreditView/CreditText"));
+    }
 }
