@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -25,6 +26,12 @@ public static class GameHost
         Console.SetOut(new StreamWriter(Path.Combine(dataPath, "Player.log"), false) { AutoFlush = true });
         GameServerHost.FreeSpinMachines = string.Join(",", Scenes.Machines);
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", GameServerHost.Start(EngineHost.ResourcesFolder));
+        // The ad server's rewarded video units, as the game's data sets them up: the first pays the
+        // credits of the remote config's AdConfig, the second resets the hourly bonus.
+        string[] units = AdPlatformConstants.GetConfig<Engine.MoPubConfig>().RewardedVideoAdUnits;
+        var ads = (Dictionary<string, object>)Util.LoadDeserializedConfigObjectFromApp("Config")["AdConfig"];
+        MoPubAndroid.Rewards[units[0]] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "credits", Amount = Convert.ToInt32(ads["RewardedVideoAmount"]) } };
+        MoPubAndroid.Rewards[units[1]] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "dailyBonus" } };
         Scenes.Register();
         SceneManager.LoadScene("PreLobby");
     }

@@ -81,6 +81,9 @@ public static class Scenes
         lobby.RateAppPostBonusUI = Add<tk2dUIItem>("RateAppPostBonus", lobby);
         lobby.RewardVideoPostBonusUI = Add<tk2dUIItem>("RewardVideoPostBonus", lobby);
         lobby.FlyupTextPrefab = Resources.Load<FlyupText>("FlyupText");
+        RewardedVideoLobbyLogic video = Add<RewardedVideoLobbyLogic>("RewardedVideo", lobby);
+        video.Button = Add<tk2dUIItem>("Button", video);
+        video.CreditText = Add<tk2dTextMesh>("CreditText", video.Button);
     }
 
     static void Slot()

@@ -17,6 +17,23 @@ public class JobsD1Tests
         return game;
     }
 
+    /// <summary>
+    /// The data folder of a player who collected the day's bonus and spun once, which ends the
+    /// first-time flow (ads wait for its end); the session has quit.
+    /// </summary>
+    static string PlayerPastFirstSpin()
+    {
+        using HostSession game = NewPlayerInLobby();
+        game.Wait(7);
+        game.Click(Dialogs + "DailyBonusDialog/CollectButton");
+        game.Wait(10);
+        game.Click("Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)");
+        game.Wait(10);
+        game.Click("PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/SpinButton");
+        game.Wait(10);
+        return game.DataFolder;
+    }
+
     [Fact]
     public void ANewPlayerCollectsTheFirstDayOfTheDailyStreak()
     {
@@ -48,5 +65,28 @@ public class JobsD1Tests
         game.Click("Lobby/DailyBonusButton");
         game.Wait(3);
         Assert.Equal("25,500", game.Text("Lobby/CreditView/CreditText"));
+    }
+
+    [Fact]
+    public void ARewardedVideoPaysCreditsAndAnotherResetsTheHourlyBonus()
+    {
+        using HostSession game = new HostSession(PlayerPastFirstSpin());
+        game.Wait(15);
+        double credits = double.Parse(game.Text("Lobby/CreditView/CreditText"), System.Globalization.NumberStyles.Number);
+        Assert.Equal("1,000", game.Text("Lobby/RewardedVideo/Button/CreditText"));
+        game.Click("Lobby/RewardedVideo/Button");
+        game.Wait(10);
+        Dictionary<string, TreeNode> tree = game.Tree();
+        Assert.Equal("You have recieved 1000 credits!", tree[Dialogs + "GenericDialog/BodyText"].Text);
+        Assert.Equal((credits + 1000).ToString("#,0"), tree["Lobby/CreditView/CreditText"].Text);
+        game.Click(Dialogs + "GenericDialog/ActionButton");
+        game.Click("Lobby/DailyBonusButton");
+        game.Wait(1);
+        Assert.StartsWith("59:", game.Text("Lobby/DailyBonusButton/Text"));
+        game.Click("Lobby/RewardVideoPostBonus");
+        game.Wait(2);
+        tree = game.Tree();
+        Assert.Equal("You have reset your hourly bonus!", tree[Dialogs + "GenericDialog/BodyText"].Text);
+        Assert.StartsWith("00:0", tree["Lobby/DailyBonusButton/Text"].Text);
     }
 }
