@@ -6,6 +6,8 @@ using Xunit;
 public class JobsD1Tests
 {
     const string Dialogs = "PersistedElements/Dialogs/";
+    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
+    const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
 
     /// <summary>A new player in the lobby, past the terms and the sign-in offer.</summary>
     static HostSession NewPlayerInLobby()
@@ -27,9 +29,9 @@ public class JobsD1Tests
         game.Wait(7);
         game.Click(Dialogs + "DailyBonusDialog/CollectButton");
         game.Wait(10);
-        game.Click("Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)");
+        game.Click(Card);
         game.Wait(10);
-        game.Click("PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/SpinButton");
+        game.Click(MachineUI + "SpinButton");
         game.Wait(10);
         return game.DataFolder;
     }
@@ -88,5 +90,17 @@ public class JobsD1Tests
         tree = game.Tree();
         Assert.Equal("You have reset your hourly bonus!", tree[Dialogs + "GenericDialog/BodyText"].Text);
         Assert.StartsWith("00:0", tree["Lobby/DailyBonusButton/Text"].Text);
+    }
+
+    [Fact]
+    public void OpeningAMachineShowsAnInterstitialOnceTheFirstSpinIsBehind()
+    {
+        using HostSession game = new HostSession(PlayerPastFirstSpin());
+        game.Wait(15);
+        game.Click(Card);
+        game.Wait(10);
+        Assert.Contains("slot_machine_load: ShowMoPubAdState", game.Log);
+        Assert.Contains("slot_machine_load: ImpressionAdState", game.Log);
+        Assert.NotNull(game.Text(MachineUI + "CreditDisplay"));
     }
 }
