@@ -84,6 +84,10 @@ public static class Scenes
         RewardedVideoLobbyLogic video = Add<RewardedVideoLobbyLogic>("RewardedVideo", lobby);
         video.Button = Add<tk2dUIItem>("Button", video);
         video.CreditText = Add<tk2dTextMesh>("CreditText", video.Button);
+        MailboxLobbyLogic mailbox = Add<MailboxLobbyLogic>("Mailbox", lobby);
+        mailbox.InboxButton = Add<tk2dUIItem>("InboxButton", mailbox);
+        mailbox.InboxBadge = Add<UIBadge>("Badge", mailbox.InboxButton);
+        mailbox.InboxBadge.TextMesh = Add<tk2dTextMesh>("Count", mailbox.InboxBadge);
     }
 
     static void Slot()

@@ -103,4 +103,31 @@ public class JobsD1Tests
         Assert.Contains("slot_machine_load: ImpressionAdState", game.Log);
         Assert.NotNull(game.Text(MachineUI + "CreditDisplay"));
     }
+
+    [Fact]
+    public void TheMailboxListsTheMailAndCollectingAGiftPaysItAndClaimsIt()
+    {
+        using HostSession game = NewPlayerInLobby();
+        game.Wait(7);
+        game.Click(Dialogs + "DailyBonusDialog/CollectButton");
+        game.Wait(10);
+        Assert.Equal("3", game.Text("Lobby/Mailbox/InboxButton/Badge/Count"));
+        game.Click("Lobby/Mailbox/InboxButton");
+        game.Wait(3);
+        string mailbox = game.Do("tree");
+        Assert.Contains("Title \"A gift for you\"", mailbox);
+        Assert.Contains("Title \"Free spins\"", mailbox);
+        Assert.Contains("Title \"Coupon\"", mailbox);
+        // The gift comes first; its button collects.
+        game.Click(Dialogs + "MailboxDialog/ScrollArea/contentContainer/MailboxCell(Clone)/OKButton");
+        game.Wait(10);
+        Assert.Equal("35,000", game.Text("Lobby/CreditView/CreditText"));
+        Assert.Equal("2", game.Text("Lobby/Mailbox/InboxButton/Badge/Count"));
+        game.Click(Dialogs + "MailboxDialog/CloseButton");
+        game.Click("Lobby/Mailbox/InboxButton");
+        game.Wait(3);
+        mailbox = game.Do("tree");
+        Assert.DoesNotContain("A gift for you", mailbox);
+        Assert.Contains("Title \"Free spins\"", mailbox);
+    }
 }

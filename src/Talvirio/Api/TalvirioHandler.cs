@@ -91,8 +91,8 @@ namespace Talvirio.Api
             int responseCode = (int)connection.responseCode;
 
             // text is null when no body was downloaded. The error branches treat null like an
-            // empty body, but the success branch treats it as a failed parse, even when
-            // NoContentResponse is expected.
+            // empty body, and the success branch as a failed parse unless NoContentResponse is
+            // expected.
             string text = connection.downloadHandler.data == null ? null : connection.downloadHandler.text;
 
             TalvirioCore.Log("Response text length: " + (text == null ? 0 : text.Length));
@@ -190,13 +190,13 @@ namespace Talvirio.Api
                 ITalvirioResponse resultObject = null;
 
                 // Deserialize the json text into the corresponding response object.
-                if ( text != null )
+                if ( text != null || responses[ responseCode ] == typeof( NoContentResponse ) )
                 {
                     // This lookup cannot fail, because the key was already checked in the branch
                     // above.
                     Type responseType = responses[ responseCode ];
-                    // A NoContentResponse is created without parsing, so any non-null body,
-                    // including an empty one, counts as success.
+                    // A NoContentResponse is created without parsing, so any body, or none,
+                    // counts as success.
                     if ( responseType == typeof( NoContentResponse ) )
                     {
                         resultObject = new NoContentResponse();
