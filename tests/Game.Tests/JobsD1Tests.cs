@@ -1,4 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using Engine;
+using GameServer;
+using UnityEngine;
 using Xunit;
 
 // Jobs 32 to 38: the daily streak bonus, the hourly bonus, symbol upgrades, rewarded video,
@@ -129,5 +134,60 @@ public class JobsD1Tests
         mailbox = game.Do("tree");
         Assert.DoesNotContain("A gift for you", mailbox);
         Assert.Contains("Title \"Free spins\"", mailbox);
+    }
+
+    static string Text(string path) => GameObject.Find(path)?.GetComponent<tk2dTextMesh>().text;
+
+    [Fact]
+    public void AWinLandsInTheHotSeatAndALosingStreakOffersFreeSpinsAtTheBet()
+    {
+        StringWriter screen = new StringWriter();
+        TextWriter console = Console.Out;
+        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-d1-" + Guid.NewGuid().ToString("N")));
+        try
+        {
+            foreach (string command in new[] { "wait 15", "click " + Dialogs + "GDPRComplianceDialog/AcceptButton",
+                "click " + Dialogs + "FBConnectDialogue/Guest", "wait 7", "click " + Dialogs + "DailyBonusDialog/CollectButton",
+                "wait 10", "click " + Card, "wait 10" })
+            {
+                GameHost.Execute(command, screen);
+            }
+            User user = UserManager.Instance.User;
+            // A player down to 5,000 credits (free play's condition), with the remote config's
+            // hot seat; the game's QA seeds: a win of 50, then three losses.
+            user.Credits = 5000;
+            HotSeatManager.Instance.ParseConfig(new Dictionary<string, object> { { "Chance", 1.0 }, { "WinMultiplier", 2.0 }, { "Cooldown", 60.0 } });
+            SlotLogic.OverwriteSeed(5);
+            GameHost.Execute("click " + MachineUI + "SpinButton", screen);
+            GameHost.Execute("wait 8", screen);
+            Assert.Equal("+100", Text(Dialogs + "HotSeatDialog/BonusText"));
+            Assert.Equal(5050, user.Credits);
+            GameHost.Execute("click " + Dialogs + "HotSeatDialog/OKButton", screen);
+
+            SlotLogic.OverwriteSeed(12);
+            for (int i = 0; i < 3; i++)
+            {
+                GameHost.Execute("click " + MachineUI + "SpinButton", screen);
+                GameHost.Execute("wait 6", screen);
+            }
+            Assert.Equal("5", Text(Dialogs + "FreePlayDialog/SpinCountTextMesh"));
+            Assert.Equal(4750, user.Credits);
+            GameHost.Execute("click " + Dialogs + "FreePlayDialog/ActionButton", screen);
+            GameHost.Execute("wait 3", screen);
+            Assert.Equal("5", Text(MachineUI + "MailboxFreespinUI/FreespinUI/Counter"));
+            GameHost.Execute("wait 60", screen);
+            // Five spins at the bet of 100 that cost nothing and paid 200.
+            Assert.Equal(4950, user.Credits);
+            Assert.Equal(0, user.GetResource("mailFreespins").Count);
+            Assert.Null(Text(MachineUI + "MailboxFreespinUI/FreespinUI/Counter"));
+        }
+        finally
+        {
+            SlotLogic.SeedOverwrite = 0;
+            HotSeatManager.Instance.ParseConfig(new Dictionary<string, object> { { "Enabled", false } });
+            Console.SetOut(console);
+            GameServerHost.Stop();
+            EngineHost.Reset();
+        }
     }
 }

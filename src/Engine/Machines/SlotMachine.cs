@@ -83,7 +83,10 @@ namespace Engine
             LCG prng = spinOptions.PRNG ?? new LCG((uint)new Random().Next());
 
             bool credits = GetBetResourceName() == "Credits";
-            double cost = spinOptions.FreeSpin ? 0 : credits ? betAmount + spinOptions.AnteBet : 1;
+            // The free spins the mailbox or free play grants (mailFreespins) cost nothing; the
+            // client takes one off after each spin.
+            bool mailFreeSpin = credits && user.GetResource("mailFreespins").Count > 0;
+            double cost = spinOptions.FreeSpin || mailFreeSpin ? 0 : credits ? betAmount + spinOptions.AnteBet : 1;
             var result = new SpinResult { SpinCost = new Resource { Name = GetBetResourceName(), Count = -cost } };
             user.UpdateResource(new Resource { Name = result.SpinCost.Name, Count = result.SpinCost.Count });
 
