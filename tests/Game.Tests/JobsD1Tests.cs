@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using Engine;
 using GameServer;
 using UnityEngine;
@@ -24,16 +25,23 @@ public class JobsD1Tests
         return game;
     }
 
+    /// <summary>A new player in the lobby who has collected the day's bonus.</summary>
+    static HostSession PlayerPastDailyBonus()
+    {
+        HostSession game = NewPlayerInLobby();
+        game.Wait(7);
+        game.Click(Dialogs + "DailyBonusDialog/CollectButton");
+        game.Wait(10);
+        return game;
+    }
+
     /// <summary>
     /// The data folder of a player who collected the day's bonus and spun once, which ends the
     /// first-time flow (ads wait for its end); the session has quit.
     /// </summary>
     static string PlayerPastFirstSpin()
     {
-        using HostSession game = NewPlayerInLobby();
-        game.Wait(7);
-        game.Click(Dialogs + "DailyBonusDialog/CollectButton");
-        game.Wait(10);
+        using HostSession game = PlayerPastDailyBonus();
         game.Click(Card);
         game.Wait(10);
         game.Click(MachineUI + "SpinButton");
@@ -58,10 +66,7 @@ public class JobsD1Tests
     [Fact]
     public void TheHourlyBonusPaysOnceThenCountsDownToTheNext()
     {
-        using HostSession game = NewPlayerInLobby();
-        game.Wait(7);
-        game.Click(Dialogs + "DailyBonusDialog/CollectButton");
-        game.Wait(10);
+        using HostSession game = PlayerPastDailyBonus();
         Assert.Equal("Ready", game.Text("Lobby/DailyBonusButton/Text"));
         game.Click("Lobby/DailyBonusButton");
         game.Wait(1);
@@ -112,10 +117,7 @@ public class JobsD1Tests
     [Fact]
     public void TheMailboxListsTheMailAndCollectingAGiftPaysItAndClaimsIt()
     {
-        using HostSession game = NewPlayerInLobby();
-        game.Wait(7);
-        game.Click(Dialogs + "DailyBonusDialog/CollectButton");
-        game.Wait(10);
+        using HostSession game = PlayerPastDailyBonus();
         Assert.Equal("3", game.Text("Lobby/Mailbox/InboxButton/Badge/Count"));
         game.Click("Lobby/Mailbox/InboxButton");
         game.Wait(3);
@@ -138,56 +140,274 @@ public class JobsD1Tests
 
     static string Text(string path) => GameObject.Find(path)?.GetComponent<tk2dTextMesh>().text;
 
-    [Fact]
-    public void AWinLandsInTheHotSeatAndALosingStreakOffersFreeSpinsAtTheBet()
+    /// <summary>
+    /// The game in this process: a new player in the lobby, its first dialogs closed; body runs
+    /// there; the engine and server are put back.
+    /// </summary>
+    static void InLobby(Action<UILogic, LobbyOrthoLogic, User> body)
     {
-        StringWriter screen = new StringWriter();
         TextWriter console = Console.Out;
         GameHost.Start(Path.Combine(Path.GetTempPath(), "game-d1-" + Guid.NewGuid().ToString("N")));
         try
         {
-            foreach (string command in new[] { "wait 15", "click " + Dialogs + "GDPRComplianceDialog/AcceptButton",
-                "click " + Dialogs + "FBConnectDialogue/Guest", "wait 7", "click " + Dialogs + "DailyBonusDialog/CollectButton",
-                "wait 10", "click " + Card, "wait 10" })
-            {
-                GameHost.Execute(command, screen);
-            }
-            User user = UserManager.Instance.User;
-            // A player down to 5,000 credits (free play's condition), with the remote config's
-            // hot seat; the game's QA seeds: a win of 50, then three losses.
-            user.Credits = 5000;
-            HotSeatManager.Instance.ParseConfig(new Dictionary<string, object> { { "Chance", 1.0 }, { "WinMultiplier", 2.0 }, { "Cooldown", 60.0 } });
-            SlotLogic.OverwriteSeed(5);
-            GameHost.Execute("click " + MachineUI + "SpinButton", screen);
-            GameHost.Execute("wait 8", screen);
-            Assert.Equal("+100", Text(Dialogs + "HotSeatDialog/BonusText"));
-            Assert.Equal(5050, user.Credits);
-            GameHost.Execute("click " + Dialogs + "HotSeatDialog/OKButton", screen);
-
-            SlotLogic.OverwriteSeed(12);
-            for (int i = 0; i < 3; i++)
-            {
-                GameHost.Execute("click " + MachineUI + "SpinButton", screen);
-                GameHost.Execute("wait 6", screen);
-            }
-            Assert.Equal("5", Text(Dialogs + "FreePlayDialog/SpinCountTextMesh"));
-            Assert.Equal(4750, user.Credits);
-            GameHost.Execute("click " + Dialogs + "FreePlayDialog/ActionButton", screen);
-            GameHost.Execute("wait 3", screen);
-            Assert.Equal("5", Text(MachineUI + "MailboxFreespinUI/FreespinUI/Counter"));
-            GameHost.Execute("wait 60", screen);
-            // Five spins at the bet of 100 that cost nothing and paid 200.
-            Assert.Equal(4950, user.Credits);
-            Assert.Equal(0, user.GetResource("mailFreespins").Count);
-            Assert.Null(Text(MachineUI + "MailboxFreespinUI/FreespinUI/Counter"));
+            Do("wait 15");
+            UILogic ui = UnityEngine.Object.FindObjectOfType<UILogic>();
+            ui.DialogManager.CloseAllDialogs();
+            body(ui, UnityEngine.Object.FindObjectOfType<LobbyOrthoLogic>(), UserManager.Instance.User);
         }
         finally
         {
-            SlotLogic.SeedOverwrite = 0;
-            HotSeatManager.Instance.ParseConfig(new Dictionary<string, object> { { "Enabled", false } });
             Console.SetOut(console);
             GameServerHost.Stop();
             EngineHost.Reset();
         }
+    }
+
+    static void Do(params string[] commands)
+    {
+        foreach (string command in commands)
+        {
+            GameHost.Execute(command, TextWriter.Null);
+        }
+    }
+
+    /// <summary>Runs frames until done, for at most a few seconds: a server's answer takes real time.</summary>
+    static void Until(Func<bool> done)
+    {
+        for (int i = 0; i < 300 && !done(); i++)
+        {
+            Do("wait 0.1");
+            System.Threading.Thread.Sleep(10);
+        }
+    }
+
+    [Fact]
+    public void AWinLandsInTheHotSeatAndALosingStreakOffersFreeSpinsAtTheBet()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            Do("click " + Card, "wait 10");
+            // A player down to 5,000 credits (free play's condition), with the remote config's
+            // hot seat; the game's QA seeds: a win of 50, then three losses.
+            user.Credits = 5000;
+            HotSeatManager.Instance.ParseConfig(new Dictionary<string, object> { { "Chance", 1.0 }, { "WinMultiplier", 2.0 }, { "Cooldown", 60.0 } });
+            try
+            {
+                SlotLogic.OverwriteSeed(5);
+                Do("click " + MachineUI + "SpinButton", "wait 8");
+                Assert.Equal("+100", Text(Dialogs + "HotSeatDialog/BonusText"));
+                Assert.Equal(5050, user.Credits);
+                Do("click " + Dialogs + "HotSeatDialog/OKButton");
+
+                SlotLogic.OverwriteSeed(12);
+                for (int i = 0; i < 3; i++)
+                {
+                    Do("click " + MachineUI + "SpinButton", "wait 6");
+                }
+                Assert.Equal("5", Text(Dialogs + "FreePlayDialog/SpinCountTextMesh"));
+                Assert.Equal(4750, user.Credits);
+                Do("click " + Dialogs + "FreePlayDialog/ActionButton", "wait 3");
+                Assert.Equal("5", Text(MachineUI + "MailboxFreespinUI/FreespinUI/Counter"));
+                Do("wait 60");
+                // Five spins at the bet of 100 that cost nothing and paid 200.
+                Assert.Equal(4950, user.Credits);
+                Assert.Equal(0, user.GetResource("mailFreespins").Count);
+                Assert.Null(Text(MachineUI + "MailboxFreespinUI/FreespinUI/Counter"));
+            }
+            finally
+            {
+                SlotLogic.SeedOverwrite = 0;
+                HotSeatManager.Instance.ParseConfig(new Dictionary<string, object> { { "Enabled", false } });
+            }
+        });
+    }
+
+    // The rules the jobs rest on.
+
+    [Fact]
+    public void TheDailyStreakGrowsDayByDayWithWeeklyMilestonesAndStartsOverAfterAMissedDay()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            // Days since the last collect and the streak then: the day and multiplier offered.
+            foreach ((int daysAgo, int streak, string day, string multiplier) in new[] { (1, 1, "DAY 2", "x2"), (1, 13, "DAY 14", "x14"),
+                (1, 29, "DAY 30", "x30"), (2, 9, "DAY 1", "x1"), (1, 6, "DAY 7", "x7") })
+            {
+                ui.DialogManager.CloseAllDialogs();
+                user.SetDate("ConsecutiveDailyBonusLocal", DateTime.Now.AddDays(-daysAgo));
+                user.SetResource("ConsecutiveDailyBonus", streak);
+                lobby.CheckForConsecutiveDailyBonus(ui);
+                DailyBonusDialog dialog = (DailyBonusDialog)ui.DialogManager.GetCurrentDialogs()[0];
+                Assert.Equal(day, dialog.StreakText.text);
+                Assert.Equal(multiplier, dialog.MultiplierText.text);
+            }
+            // Day 7 collected: seven times the base of 5,000; nothing more is offered today.
+            double credits = user.Credits;
+            Do("wait 6", "click " + Dialogs + "DailyBonusDialog/CollectButton");
+            Assert.Equal(credits + 35000, user.Credits);
+            Assert.Equal(7, user.GetResource("ConsecutiveDailyBonus").Count);
+            lobby.CheckForConsecutiveDailyBonus(ui);
+            Assert.Empty(ui.DialogManager.GetCurrentDialogs());
+        });
+    }
+
+    [Fact]
+    public void TheHourlyBonusPaysItsAmountAndTheVIPShareOnceAnHour()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            double credits = user.Credits;
+            user.LastCollection = DateTime.Now.AddMinutes(-59);
+            lobby.CollectHourlyBonus();
+            Assert.Equal(credits, user.Credits);
+            user.LastCollection = DateTime.Now.AddMinutes(-61);
+            lobby.CollectHourlyBonus();
+            Assert.Equal(credits + 500, user.Credits);
+            // An active override sets the amount; a Silver VIP gets 150% of it more.
+            user.SetResource("VIPPoints", 500);
+            HourlyBonusOverride bonus = new HourlyBonusOverride(DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1), 2000, 0, 24, false);
+            ConfigManager.Instance.HourlyBonusOverrides.Add(bonus);
+            try
+            {
+                user.LastCollection = DateTime.Now.AddMinutes(-61);
+                lobby.CollectHourlyBonus();
+                Assert.Equal(credits + 500 + 2000 + 3000, user.Credits);
+            }
+            finally
+            {
+                ConfigManager.Instance.HourlyBonusOverrides.Remove(bonus);
+            }
+        });
+    }
+
+    [Fact]
+    public void ASymbolUpgradeChargesItsLevelsCostAndStopsShortOfTokensOrAtTheTop()
+    {
+        EngineHost.Reset();
+        User user = UserManager.Instance.User = new User();
+        SlotConfig config = new SlotConfig(Encoding.UTF8.GetBytes("{ \"Name\": \"Hourly\", \"Symbols\": [ { \"Name\": \"Cherry\" } ], \"SymbolUpgradeCosts\": [ 10, 20, 0 ] }"));
+        // Tokens given, then the level and tokens after an upgrade.
+        foreach ((int tokens, int level, int left) in new[] { (25, 1, 15), (15, 1, 15), (25, 2, 5), (100, 2, 100) })
+        {
+            user.SetResource("UpgradeTokens", tokens);
+            UserManager.Instance.UpgradeSymbol(config.Symbols[0], config, "SymbolUpgradeDialog");
+            Assert.Equal(level, user.GetResource("HourlyCherry").Count);
+            Assert.Equal(left, user.GetResource("UpgradeTokens").Count);
+        }
+    }
+
+    [Fact]
+    public void ARewardedVideoPaysOnlyWhenWatchedToTheEndAsItsAdUnitRewards()
+    {
+        // One listener for the ad events, as in a process that starts the game once.
+        MoPubManager.OnRewardedVideoReceivedRewardEvent = null;
+        MoPubManager.OnRewardedVideoClosedEvent = null;
+        InLobby((ui, lobby, user) =>
+        {
+            string[] units = AdPlatformConstants.GetConfig<MoPubConfig>().RewardedVideoAdUnits;
+            user.SetFlag("Ftue_Has_Ended");
+            AdManager.Instance.MoPubListener.LoadRewardedVideos("lobby");
+            Do("wait 1");
+            double credits = user.Credits;
+            MoPubAndroid.WatchedToEnd = false;
+            try
+            {
+                AdManager.Instance.MoPubListener.ShowRewardedVideo("lobby", units[0]);
+                Do("wait 1");
+            }
+            finally
+            {
+                MoPubAndroid.WatchedToEnd = true;
+            }
+            Assert.Equal(credits, user.Credits);
+            // Closed, the unit loads again; watched, it pays its credits.
+            AdManager.Instance.MoPubListener.ShowRewardedVideo("lobby", units[0]);
+            Do("wait 1");
+            Assert.Equal(credits + 1000, user.Credits);
+            // The daily bonus unit makes the hourly bonus due three seconds later.
+            user.LastCollection = DateTime.Now;
+            AdManager.Instance.MoPubListener.ShowRewardedVideo("lobby", units[1]);
+            Do("wait 1");
+            Assert.InRange((DateTime.Now - user.LastCollection).TotalSeconds, 3590, 3600);
+        });
+    }
+
+    [Fact]
+    public void AnInterstitialShowsOnlyToANonPayerPastTheFtueWhoseAdUnitFilled()
+    {
+        EngineHost.Reset();
+        User user = UserManager.Instance.User = new User();
+        AdStateMachine ads = new AdStateMachine();
+        ads.TriggerPlacement("slot_machine_load", "unit");
+        Assert.IsType<IdleAdState>(ads.CurrentState);
+        user.SetFlag("Ftue_Has_Ended");
+        user.Stats.PayerStatus = true;
+        ads.TriggerPlacement("slot_machine_load", "unit");
+        Assert.IsType<IdleAdState>(ads.CurrentState);
+        user.Stats.PayerStatus = false;
+        user.AdUnitLoadMap["unit"] = true;
+        ads.TriggerPlacement("slot_machine_load", "unit");
+        Assert.IsType<ShowMoPubAdState>(ads.CurrentState);
+        MoPubManager.OnInterstitialShownEvent("unit", "Interstitial");
+        Assert.IsType<IdleAdState>(ads.CurrentState);
+        // The ad shown is spent: the next placement waits for the unit to fill again.
+        ads.TriggerPlacement("slot_machine_load", "unit");
+        Assert.IsType<AttemptFillAdState>(ads.CurrentState);
+    }
+
+    [Fact]
+    public void AClaimOrHideTheServerTakesWithNoContentClearsItsNoteAndKeepsTheMailOut()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            MailboxManager mailbox = MailboxManager.Instance;
+            mailbox.RequestMail();
+            Until(() => !mailbox.IsInitializing());
+            List<Mail> mail = new List<Mail>(mailbox.GetMail());
+            Assert.Equal(3, mail.Count);
+            Mail gift = mail.Find(m => m.Type == Mail.MailType.FreeCredits);
+            Mail coupon = mail.Find(m => m.Type == Mail.MailType.Coupon);
+            // A claim as the mail's cell makes it: the note stays until the server takes it.
+            user.Strings["Mailbox_" + gift.TalvirioId] = "claim";
+            mailbox.ClaimMail(gift);
+            Until(() => !user.Strings.ContainsKey("Mailbox_" + gift.TalvirioId));
+            Assert.False(user.Strings.ContainsKey("Mailbox_" + gift.TalvirioId));
+            // A hide noted but never sent goes with the next fetch, which leaves the mail out.
+            user.Strings["Mailbox_" + coupon.TalvirioId] = "hide";
+            mailbox.RequestMail();
+            Until(() => !user.Strings.ContainsKey("Mailbox_" + coupon.TalvirioId));
+            Assert.Equal(Mail.MailType.FreeSpins, Assert.Single(mailbox.GetMail()).Type);
+            Assert.False(user.Strings.ContainsKey("Mailbox_" + coupon.TalvirioId));
+        });
+    }
+
+    [Fact]
+    public void FreePlayIsOfferedToALowPlayerAfterThreeLossesInARowOnceADay()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            FreePlayManager freePlay = FreePlayManager.Instance;
+            void Spins(params double[] wins)
+            {
+                foreach (double won in wins)
+                {
+                    freePlay.OnSpinResult(100, won);
+                }
+            }
+            Spins(50, 0, 0, 0);
+            Assert.False(ui.DialogManager.HasDialogQueued(typeof(FreePlayDialog)));
+            user.Credits = 5000;
+            Spins(50, 0, 0, 20, 0, 0);
+            Assert.False(ui.DialogManager.HasDialogQueued(typeof(FreePlayDialog)));
+            Spins(0);
+            Assert.True(ui.DialogManager.HasDialogQueued(typeof(FreePlayDialog)));
+            ui.DialogManager.CloseAllDialogs();
+            freePlay.TriggerFreePlay(5, 100);
+            Assert.Equal(5, user.GetResource("mailFreespins").Count);
+            user.SetResource("mailFreespins", 0);
+            Spins(0, 0, 0);
+            Assert.False(ui.DialogManager.HasDialogQueued(typeof(FreePlayDialog)));
+            Spins(50);
+        });
     }
 }
