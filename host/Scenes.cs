@@ -52,6 +52,7 @@ public static class Scenes
         ui.DialogLayer = Add<Transform>("Dialogs", ui).gameObject;
         ui.BigWin = Instance<BigWin>(ui.Camera);
         ui.RateAppFlow = Instance<RateAppFlow>(ui.Camera);
+        Add<ChallengeConfigTracker>(Add<GUIText>("ChallengeConfigTracker", manager).gameObject);
     }
 
     static void LobbyLoader()
@@ -88,6 +89,8 @@ public static class Scenes
         mailbox.InboxButton = Add<tk2dUIItem>("InboxButton", mailbox);
         mailbox.InboxBadge = Add<UIBadge>("Badge", mailbox.InboxButton);
         mailbox.InboxBadge.TextMesh = Add<tk2dTextMesh>("Count", mailbox.InboxBadge);
+        lobby.ChallengeButton = Add<tk2dUIItem>("ChallengeButton", lobby);
+        lobby.ChallengeCountdownText = Add<tk2dTextMesh>("ChallengeCountdown", lobby.ChallengeButton);
     }
 
     static void Slot()
