@@ -28,6 +28,7 @@ public static class Scenes
         {
             EngineHost.RegisterScene(machine, () => Machine(machine));
         }
+        EngineHost.RegisterScene("OrchardMission", () => Machine("OrchardMission"));
     }
 
     static void PreLobby()
@@ -91,6 +92,9 @@ public static class Scenes
         mailbox.InboxBadge.TextMesh = Add<tk2dTextMesh>("Count", mailbox.InboxBadge);
         lobby.ChallengeButton = Add<tk2dUIItem>("ChallengeButton", lobby);
         lobby.ChallengeCountdownText = Add<tk2dTextMesh>("ChallengeCountdown", lobby.ChallengeButton);
+        LobbyMissionLogic missions = Add<LobbyMissionLogic>("Missions", lobby);
+        missions.SecondaryResourceDisplay = Add<tk2dTextMesh>("Energy", missions);
+        missions.MissionButton = Add<tk2dUIItem>("MissionButton", missions);
     }
 
     static void Slot()

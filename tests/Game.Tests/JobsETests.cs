@@ -39,20 +39,53 @@ public class JobsETests
         game.Click(Dialogs + "TimedChallengeDialog/OkButton");
         game.Click(Card);
         game.Wait(10);
-        for (int i = 0; i < 5; i++)
+        // Five spins, fewer where free spins come (they count too); then the free spins' end.
+        for (int i = 0; i < 5 && game.Text(MachineUI + "ChallengeProgressPercent") != "100%"; i++)
         {
             game.Click(MachineUI + "SpinButton");
             game.Wait(8);
         }
-        Assert.Equal("100%", game.Text(MachineUI + "ChallengeProgressPercent"));
-        double credits = Credits(game.Text(MachineUI + "CreditDisplay"));
-
-        game.Click(MachineUI + "ChallengeUI");
-        game.Wait(1);
+        game.Wait(120);
+        // The spin that completes it opens its dialog; where free spins completed it, the next spin.
+        if (game.Text(Dialogs + "TimedChallengeDialog/OKButtonText") == null)
+        {
+            game.Click(MachineUI + "SpinButton");
+            game.Wait(8);
+        }
         Assert.Equal("Collect", game.Text(Dialogs + "TimedChallengeDialog/OKButtonText"));
+        double credits = Credits(game.Text(MachineUI + "CreditDisplay"));
         game.Click(Dialogs + "TimedChallengeDialog/OkButton");
         game.Wait(10);
-        Assert.Equal(credits + 5000, Credits(game.Text(MachineUI + "CreditDisplay")));
+        // Free spins the last spin brought may add their wins.
+        Assert.True(Credits(game.Text(MachineUI + "CreditDisplay")) >= credits + 5000);
         Assert.False(game.Tree().ContainsKey(MachineUI + "ChallengeUI"));
+    }
+
+    [Fact]
+    public void AMissionPickedInTheLobbyPlaysOnItsMachineToTheGoalAndItsStagePaysThenTheNextStageIsOffered()
+    {
+        const string Select = Dialogs + "MissionSelectDialog/";
+        using HostSession game = NewPlayerInLobby();
+        double credits = Credits(game.Text("Lobby/CreditView/CreditText"));
+        game.Click("Lobby/Missions/MissionButton");
+        game.Wait(1);
+        Assert.Equal("Collect cherries", game.Text(Select + "Description"));
+        Assert.Equal("+10,000", game.Text(Select + "CreditReward"));
+        Assert.Equal("+5", game.Text(Select + "EnergyReward"));
+        game.Click(Select + "MissionSelectWidgetRoot/MissionSelectWidget(Clone)/SelectButton");
+        game.Wait(10);
+        // The challenge's intro on a machine new to the player.
+        game.Click(Dialogs + "TimedChallengeDialog/OkButton");
+        // A cherry in every reel's window: one spin reaches the goal of three, and the machine goes
+        // back to the lobby.
+        game.Click("PersistedElements/UICamera/SlotMachineUI/MissionMachineSpecificUI(Clone)/SpinButton");
+        game.Wait(20);
+        Assert.Equal("5", game.Text("Lobby/Missions/Energy"));
+        Assert.True(Credits(game.Text("Lobby/CreditView/CreditText")) >= credits - 200 + 10000);
+
+        game.Click("Lobby/Missions/MissionButton");
+        game.Wait(1);
+        Assert.Equal("Win credits", game.Text(Dialogs + "MissionCompleteDialog/Description"));
+        Assert.Equal("+20,000", game.Text(Dialogs + "MissionCompleteDialog/CreditReward"));
     }
 }
