@@ -28,7 +28,7 @@ public static class Scenes
         {
             EngineHost.RegisterScene(machine, () => Machine(machine));
         }
-        EngineHost.RegisterScene("OrchardMission", () => Machine("OrchardMission"));
+        EngineHost.RegisterScene("Cherries", () => Machine("Cherries"));
     }
 
     static void PreLobby()
@@ -95,6 +95,9 @@ public static class Scenes
         LobbyMissionLogic missions = Add<LobbyMissionLogic>("Missions", lobby);
         missions.SecondaryResourceDisplay = Add<tk2dTextMesh>("Energy", missions);
         missions.MissionButton = Add<tk2dUIItem>("MissionButton", missions);
+        VIPLobbyLogic vip = Add<VIPLobbyLogic>(lobby.gameObject);
+        vip.VIPLoungeButton = Add<tk2dUIItem>("VIPLoungeButton", lobby);
+        vip.VIPCardView.VIPCardButton = Add<tk2dUIItem>("VIPCardButton", lobby);
     }
 
     static void Slot()

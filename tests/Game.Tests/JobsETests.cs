@@ -1,4 +1,8 @@
 using System;
+using System.IO;
+using GameServer;
+using Prime31;
+using UnityEngine;
 using Xunit;
 
 // Group E's jobs (challenges, missions, VIP, chat, tournaments, the weekly leaderboard, the piggy
@@ -23,6 +27,38 @@ public class JobsETests
         game.Click(Dialogs + "DailyBonusDialog/CollectButton");
         game.Wait(10);
         return game;
+    }
+
+    /// <summary>
+    /// A new player's game started in this process (where a test's own call reaches billing), in the
+    /// lobby past its greetings; Dispose puts back the output, the server, billing and the engine.
+    /// </summary>
+    sealed class InProcess : IDisposable
+    {
+        readonly TextWriter console = Console.Out;
+
+        public InProcess()
+        {
+            GameHost.Start(Path.Combine(Path.GetTempPath(), "game-e-" + Guid.NewGuid().ToString("N")));
+            Do("wait 15");
+            Do("click " + Dialogs + "GDPRComplianceDialog/AcceptButton");
+            Do("click " + Dialogs + "FBConnectDialogue/Guest");
+            Do("wait 6");
+            Do("click " + Dialogs + "DailyBonusDialog/CollectButton");
+            Do("wait 10");
+        }
+
+        public void Do(string command) => GameHost.Execute(command, TextWriter.Null);
+
+        public string Text(string path) => GameObject.Find(path)?.GetComponent<tk2dTextMesh>()?.text;
+
+        public void Dispose()
+        {
+            IAP.PaysPurchases = false;
+            Console.SetOut(console);
+            GameServerHost.Stop();
+            EngineHost.Reset();
+        }
     }
 
     static double Credits(string shown) => double.Parse(shown, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture);
@@ -87,5 +123,37 @@ public class JobsETests
         game.Wait(1);
         Assert.Equal("Win credits", game.Text(Dialogs + "MissionCompleteDialog/Description"));
         Assert.Equal("+20,000", game.Text(Dialogs + "MissionCompleteDialog/CreditReward"));
+    }
+
+    [Fact]
+    public void ABoughtVIPTierRaisesThePlayersStatusAndUnlocksTheVIPMachine()
+    {
+        const string VIPCard = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/TallCardPrefab(Clone)";
+        using InProcess game = new InProcess();
+        game.Do("click Lobby/VIPCardButton");
+        Assert.Equal("Bronze", game.Text(Dialogs + "VIPMemberDialog/LevelName"));
+        Assert.Equal("...of 500", game.Text(Dialogs + "VIPMemberDialog/PointsTargetText"));
+        game.Do("click " + Dialogs + "VIPMemberDialog/CloseButton");
+        game.Do("wait 2");
+
+        // The machine for Silver members and up offers the tier.
+        game.Do("click " + VIPCard);
+        Assert.Equal("SILVER VIP!", game.Text(Dialogs + "VIPEducationDialog/TitleText"));
+        Assert.Equal("+10%", game.Text(Dialogs + "VIPEducationDialog/CreditPurchases"));
+        Assert.Equal("ONLY $4.99", game.Text(Dialogs + "VIPEducationDialog/Price"));
+        IAP.PaysPurchases = true;
+        game.Do("click " + Dialogs + "VIPEducationDialog/BuyButton");
+        game.Do("wait 3");
+        Assert.Equal("+500 VIP", game.Text(Dialogs + "PurchaseExecutor/CelebrationDialog/VIPText"));
+        game.Do("click " + Dialogs + "PurchaseExecutor/CelebrationDialog/CloseButton");
+        game.Do("wait 6");
+        Assert.Equal("Silver", game.Text(Dialogs + "VIPMemberDialog/LevelName"));
+        Assert.Equal("500", game.Text(Dialogs + "VIPMemberDialog/PointsText"));
+        game.Do("click " + Dialogs + "VIPMemberDialog/CloseButton");
+        game.Do("wait 2");
+
+        game.Do("click " + VIPCard);
+        game.Do("wait 10");
+        Assert.NotNull(GameObject.Find("Cherries/Reels"));
     }
 }
