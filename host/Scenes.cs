@@ -51,9 +51,12 @@ public static class Scenes
         ui.HiddenModalBG = Add<tk2dUIItem>("HiddenModalBG", ui.Camera).gameObject;
         ui.SlotMachineUIParent = Add<Transform>("SlotMachineUI", ui.Camera).gameObject;
         ui.DialogLayer = Add<Transform>("Dialogs", ui).gameObject;
+        ui.ModalPrefab = Add<Transform>("ModalBackground", ui).gameObject;
         ui.BigWin = Instance<BigWin>(ui.Camera);
         ui.RateAppFlow = Instance<RateAppFlow>(ui.Camera);
         Add<ChallengeConfigTracker>(Add<GUIText>("ChallengeConfigTracker", manager).gameObject);
+        ui.ChatUIPrefab = Resources.Load<GameObject>("ChatUI");
+        ui.ChatUILayer = Add<Transform>("Chat", ui).gameObject;
     }
 
     static void LobbyLoader()
@@ -95,6 +98,7 @@ public static class Scenes
         LobbyMissionLogic missions = Add<LobbyMissionLogic>("Missions", lobby);
         missions.SecondaryResourceDisplay = Add<tk2dTextMesh>("Energy", missions);
         missions.MissionButton = Add<tk2dUIItem>("MissionButton", missions);
+        lobby.VIPChatButton = Add<tk2dUIItem>("VIPChatButton", lobby);
         VIPLobbyLogic vip = Add<VIPLobbyLogic>(lobby.gameObject);
         vip.VIPLoungeButton = Add<tk2dUIItem>("VIPLoungeButton", lobby);
         vip.VIPCardView.VIPCardButton = Add<tk2dUIItem>("VIPCardButton", lobby);

@@ -63,10 +63,26 @@ public class JobsETests
 
     static double Credits(string shown) => double.Parse(shown, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture);
 
+    /// <summary>
+    /// The campaign's first stage, finished: its mission's machine, a spin, back in the lobby.
+    /// </summary>
+    static void FinishFirstStage(HostSession game)
+    {
+        game.Click("Lobby/Missions/MissionButton");
+        game.Wait(1);
+        game.Click(Dialogs + "MissionSelectDialog/MissionSelectWidgetRoot/MissionSelectWidget(Clone)/SelectButton");
+        game.Wait(10);
+        game.Click("PersistedElements/UICamera/SlotMachineUI/MissionMachineSpecificUI(Clone)/SpinButton");
+        game.Wait(20);
+    }
+
     [Fact]
     public void ATimedChallengeCountsTheSpinsOnAMachineAndPaysItsRewardOnCollect()
     {
         using HostSession game = NewPlayerInLobby();
+        // The challenge is for players past the campaign's first stage.
+        Assert.False(game.Tree().ContainsKey("Lobby/ChallengeButton"));
+        FinishFirstStage(game);
         game.Click("Lobby/ChallengeButton");
         game.Wait(1);
         Assert.Equal("Spin 5 times", game.Text(Dialogs + "TimedChallengeDialog/ChallengeText"));
@@ -110,8 +126,6 @@ public class JobsETests
         Assert.Equal("+5", game.Text(Select + "EnergyReward"));
         game.Click(Select + "MissionSelectWidgetRoot/MissionSelectWidget(Clone)/SelectButton");
         game.Wait(10);
-        // The challenge's intro on a machine new to the player.
-        game.Click(Dialogs + "TimedChallengeDialog/OkButton");
         // A cherry in every reel's window: one spin reaches the goal of three, and the machine goes
         // back to the lobby.
         game.Click("PersistedElements/UICamera/SlotMachineUI/MissionMachineSpecificUI(Clone)/SpinButton");
@@ -125,18 +139,13 @@ public class JobsETests
         Assert.Equal("+20,000", game.Text(Dialogs + "MissionCompleteDialog/CreditReward"));
     }
 
-    [Fact]
-    public void ABoughtVIPTierRaisesThePlayersStatusAndUnlocksTheVIPMachine()
-    {
-        const string VIPCard = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/TallCardPrefab(Clone)";
-        using InProcess game = new InProcess();
-        game.Do("click Lobby/VIPCardButton");
-        Assert.Equal("Bronze", game.Text(Dialogs + "VIPMemberDialog/LevelName"));
-        Assert.Equal("...of 500", game.Text(Dialogs + "VIPMemberDialog/PointsTargetText"));
-        game.Do("click " + Dialogs + "VIPMemberDialog/CloseButton");
-        game.Do("wait 2");
+    const string VIPCard = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/TallCardPrefab(Clone)";
 
-        // The machine for Silver members and up offers the tier.
+    /// <summary>
+    /// The machine for Silver members and up offers the tier; the store is paid.
+    /// </summary>
+    static void BuyVIPTier(InProcess game)
+    {
         game.Do("click " + VIPCard);
         Assert.Equal("SILVER VIP!", game.Text(Dialogs + "VIPEducationDialog/TitleText"));
         Assert.Equal("+10%", game.Text(Dialogs + "VIPEducationDialog/CreditPurchases"));
@@ -147,6 +156,19 @@ public class JobsETests
         Assert.Equal("+500 VIP", game.Text(Dialogs + "PurchaseExecutor/CelebrationDialog/VIPText"));
         game.Do("click " + Dialogs + "PurchaseExecutor/CelebrationDialog/CloseButton");
         game.Do("wait 6");
+    }
+
+    [Fact]
+    public void ABoughtVIPTierRaisesThePlayersStatusAndUnlocksTheVIPMachine()
+    {
+        using InProcess game = new InProcess();
+        game.Do("click Lobby/VIPCardButton");
+        Assert.Equal("Bronze", game.Text(Dialogs + "VIPMemberDialog/LevelName"));
+        Assert.Equal("...of 500", game.Text(Dialogs + "VIPMemberDialog/PointsTargetText"));
+        game.Do("click " + Dialogs + "VIPMemberDialog/CloseButton");
+        game.Do("wait 2");
+
+        BuyVIPTier(game);
         Assert.Equal("Silver", game.Text(Dialogs + "VIPMemberDialog/LevelName"));
         Assert.Equal("500", game.Text(Dialogs + "VIPMemberDialog/PointsText"));
         game.Do("click " + Dialogs + "VIPMemberDialog/CloseButton");
@@ -155,5 +177,34 @@ public class JobsETests
         game.Do("click " + VIPCard);
         game.Do("wait 10");
         Assert.NotNull(GameObject.Find("Cherries/Reels"));
+    }
+
+    [Fact]
+    public void APayingPlayersVIPChatSignsInAndShowsTheMessageSent()
+    {
+        const string Chat = "PersistedElements/Chat/ChatUI(Clone)/";
+        using InProcess game = new InProcess();
+        BuyVIPTier(game);
+        game.Do("click " + Dialogs + "VIPMemberDialog/CloseButton");
+        // The lobby offers the chat to payers as it opens: a machine, then the menu's way back.
+        game.Do("click " + Card);
+        game.Do("wait 10");
+        game.Do("click " + MachineUI + "MenuButton");
+        game.Do("click " + Dialogs + "MenuDialog/LobbyMenuButton");
+        game.Do("wait 10");
+
+        game.Do("click Lobby/VIPChatButton");
+        game.Do("wait 3");
+        ChatUI chat = UnityEngine.Object.FindObjectOfType<UILogic>().ChatUI;
+        Assert.True(chat.IsChatOpen());
+        Assert.Equal("Admin", chat.PublicChatPage.MessageTextArea.GetMessages()[0].UserName.text);
+        game.Do("type " + Chat + "UserNameInput Ann");
+        game.Do("click " + Chat + "SignInButton");
+        game.Do("type " + Chat + "PublicChatPage/ChatMessageInput Hello all");
+        game.Do("click " + Chat + "PublicChatPage/ChatMessageButton");
+        game.Do("wait 2");
+        ChatMessage sent = chat.PublicChatPage.MessageTextArea.GetMessages()[1];
+        Assert.Equal("Ann", sent.UserName.text);
+        Assert.Equal("Hello all", sent.Message.text);
     }
 }
