@@ -77,9 +77,13 @@ namespace Engine
             return Config.BetResource;
         }
 
+        /// <summary>
+        /// A round hands on at once to the machine chosen after it: back to the reels, or on to the
+        /// bonus it won.
+        /// </summary>
         public bool ShouldAutoSpinInTransition()
         {
-            return false;
+            return true;
         }
 
         public Winning[] GetWinningsForStop(List<int> stops)
