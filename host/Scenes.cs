@@ -15,7 +15,7 @@ public static class Scenes
     /// <summary>
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
-    public static readonly string[] Machines = { "Orchard" };
+    public static readonly string[] Machines = { "Orchard", "PickBonus", "MatchThree", "CashGrab" };
 
     public static void Register()
     {
@@ -107,7 +107,70 @@ public static class Scenes
             transitions.Add(Transition("ExitFreeSpin", root, root.MainMachineView.gameObject, view.gameObject));
             transitions.Add(Transition("RetriggerFreeSpin", root));
         }
+        TextAsset bonus = Resources.Load<TextAsset>("Machines/" + name + "_Bonus");
+        if (bonus != null)
+        {
+            SimpleMachineFeature view = Bonus(Engine.MachineConfig.PeekType(new System.IO.MemoryStream(bonus.bytes)), root);
+            // Saved hidden, it wakes when the bonus shows it.
+            view.gameObject.SetActive(false);
+            root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = "_Bonus", ConfigAsset = bonus, View = view });
+            transitions.Add(Transition("EnterBonus", root, view.gameObject, root.MainMachineView.gameObject));
+            transitions.Add(Transition("ExitBonus", root, root.MainMachineView.gameObject, view.gameObject));
+            // A bonus may lead on to the free spins, which then take its place.
+            SimpleTransition enterFreeSpin = transitions.Find(t => t.name == "EnterFreeSpin");
+            if (enterFreeSpin != null)
+            {
+                Add<SetActiveOnEnableScript>("Hide", enterFreeSpin).Target = view.gameObject;
+            }
+        }
         root.Transitions = transitions.ToArray();
+    }
+
+    /// <summary>
+    /// The view of a machine's bonus round, by its config's type, shown in place of the reels
+    /// between the transitions into and out of the bonus.
+    /// </summary>
+    static SimpleMachineFeature Bonus(string type, Component root)
+    {
+        switch (type)
+        {
+            case "PickRandom":
+                // Six items to tap; a tap reveals the prize as its multiple of the bet, or the end.
+                SimplePickRandomMachine pick = Add<SimplePickRandomMachine>("Picks", root);
+                pick.PickableItems = Items<tk2dUIItem>(pick, 6, 3);
+                pick.RevealItems = Array.ConvertAll(pick.PickableItems, i => new SimplePickRandomMachine.RevealItem { Name = i.name, RevealObject = Resources.Load<GameObject>("Picks/Revealed") });
+                pick.WinPrefab = Resources.Load<GameObject>("Picks/Prize");
+                pick.LosePrefab = Resources.Load<GameObject>("Picks/End");
+                return pick;
+            case "PickMatchThreeBonus":
+                // Nine tiles; a tap turns one over.
+                SimpleMatchThreeMachine match = Add<SimpleMatchThreeMachine>("Tiles", root);
+                match.PickableLocations = Array.ConvertAll(Items<Transform>(match, 9, 3), t => t.transform);
+                match.PickableObject = Resources.Load<GameObject>("MatchThree/Tile");
+                return match;
+            case "PickIndependent":
+                // Tokens to grab as they orbit; a grab shows what it won.
+                SimpleCashGrabMachine grab = Add<SimpleCashGrabMachine>("Grab", root);
+                grab.PickableItemParent = Add<Transform>("Cyclone", grab);
+                grab.PickableItemPrefab = Resources.Load<tk2dUIItem>("CashGrab/Token");
+                grab.WinPrefab = Resources.Load<GameObject>("CashGrab/Win");
+                return grab;
+        }
+        throw new ArgumentException("no view for a bonus of type " + type);
+    }
+
+    /// <summary>
+    /// Items Item1..ItemN under the parent, in rows of a given width.
+    /// </summary>
+    static T[] Items<T>(Component parent, int count, int width) where T : Component
+    {
+        T[] items = new T[count];
+        for (int i = 0; i < count; i++)
+        {
+            items[i] = Add<T>("Item" + (i + 1), parent);
+            items[i].transform.localPosition = new Vector3(i % width * 2f, -(i / width) * 2f, 0f);
+        }
+        return items;
     }
 
     /// <summary>
