@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Engine;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The bonus families (jobs 19-25), each played from the start as a player plays it: the lobby,
+/// the machine's card, a spin that triggers the bonus (the game's QA seed, SlotLogic.SeedOverwrite,
+/// makes it land) and the player's taps, in the game's own process.
+/// </summary>
+public class JobsC1Tests
+{
+    const string UI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
+
+    static readonly StringWriter Screen = new StringWriter();
+
+    static void Do(string command) => GameHost.Execute(command, Screen);
+
+    static string Text(string path) => GameObject.Find(path)?.GetComponent<tk2dTextMesh>()?.text;
+
+    static bool Shows(string path) => GameObject.Find(path) != null;
+
+    static User Player => UserManager.Instance.User;
+
+    /// <summary>
+    /// A new player opens the lobby's card-th machine and spins once from the seed; then the test
+    /// plays on. The spins' credits, from the trigger on, are summed in won.
+    /// </summary>
+    static void Play(int card, uint seed, Action<Func<double>> test)
+    {
+        TextWriter console = Console.Out;
+        // The hot seat is a singleton that other tests configure; here it stays out of the way.
+        HotSeatManager.Instance.ParseConfig(new Dictionary<string, object> { { "Enabled", false } });
+        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-c1-" + Guid.NewGuid().ToString("N")));
+        try
+        {
+            Do("wait 15");
+            Do("click Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#" + card);
+            Do("wait 10");
+            double won = 0;
+            UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().OnSpinObserver += s => won += s.GetCreditsAwarded();
+            SlotLogic.SeedOverwrite = seed;
+            Do("click " + UI + "SpinButton");
+            test(() => won);
+        }
+        finally
+        {
+            SlotLogic.SeedOverwrite = 0;
+            Console.SetOut(console);
+            GameServerHost.Stop();
+            EngineHost.Reset();
+        }
+    }
+
+    [Fact]
+    public void ThreeScattersPlayTheFreeSpinsAndPayTheirTotal()
+    {
+        Play(1, 52, won =>
+        {
+            Assert.Equal(5, Player.GetResource("FreeSpin").Count);
+            Do("wait 8");
+            Assert.True(Shows("Orchard/FreeSpinReels") && !Shows("Orchard/Reels"));
+            Assert.Equal("4", Text(UI + "FreeSpinButtonText"));
+            Do("wait 40");
+
+            Assert.True(Shows("Orchard/Reels") && !Shows("Orchard/FreeSpinReels"));
+            Assert.Equal(0, Player.GetResource("FreeSpin").Count);
+            Assert.True(won() > 0);
+            Assert.Equal(won().ToString("#,###0"), Text(UI + "WinDisplay"));
+            Assert.Equal((20000 - 100 + won()).ToString("#,###0"), Text(UI + "CreditDisplay"));
+        });
+    }
+
+    [Fact]
+    public void APickBonusPaysThePrizesItsTapsRevealUntilTheEnd()
+    {
+        Play(2, 21, won =>
+        {
+            Do("wait 15");
+            Do("click PickBonus/Picks/Item1");
+            Do("click PickBonus/Picks/Item5");
+            Do("click PickBonus/Picks/Item3");
+            Assert.Equal(new[] { "2x", "5x", "End" }, GameObject.Find("PickBonus/Picks").GetComponentsInChildren<tk2dTextMesh>()
+                .OrderBy(t => t.transform.position.x).Select(t => t.text));
+            Assert.True(Shows("PickBonus/Picks/Item2"));
+            Do("wait 10");
+
+            Assert.True(Shows("PickBonus/Reels") && !Shows("PickBonus/Picks"));
+            Assert.Equal("700", Text(UI + "WinDisplay"));
+            Assert.Equal("20,600", Text(UI + "CreditDisplay"));
+            // The next spin is the reels' again: it is charged and earns experience.
+            Do("click " + UI + "SpinButton");
+            Assert.Equal(200, Player.Exp);
+        });
+    }
+
+    [Fact]
+    public void MatchingThreeTilesWinsTheFreeSpinsOfTheTileMatched()
+    {
+        Play(3, 2, won =>
+        {
+            Do("wait 15");
+            foreach (int tile in new[] { 1, 2, 3, 4, 5 })
+            {
+                Do("click MatchThree/Tiles/Item" + tile + "/Tile(Clone)");
+            }
+            Assert.Equal(new[] { "Gem", "Coin", "Gem", "Gem", null }, new[] { 1, 2, 3, 4, 5 }.Select(i => Text("MatchThree/Tiles/Item" + i + "/Tile(Clone)/Gem") ?? Text("MatchThree/Tiles/Item" + i + "/Tile(Clone)/Coin")));
+            Assert.Equal("Match", Text("MatchThree/Tiles/Item4/Tile(Clone)/Matched"));
+            Assert.Null(Text("MatchThree/Tiles/Item2/Tile(Clone)/Matched"));
+            Assert.Equal(10, Player.GetResource("FreeSpin").Count);
+            Do("wait 5");
+
+            Assert.True(Shows("MatchThree/FreeSpinReels") && !Shows("MatchThree/Tiles"));
+            Do("wait 60");
+            Assert.True(Shows("MatchThree/Reels"));
+            Assert.Equal(won().ToString("#,###0"), Text(UI + "WinDisplay"));
+        });
+    }
+
+    [Fact]
+    public void GrabbingTheCycloneTokensPaysTheirPresetWins()
+    {
+        Play(4, 2, won =>
+        {
+            Do("wait 15");
+            for (int i = 0; i < 5; i++)
+            {
+                Do("click CashGrab/Grab/Cyclone/Token(Clone)");
+            }
+            Assert.Equal(new[] { "100", "100", "100", "300", "300" }, GameObject.Find("CashGrab/Grab/Cyclone").transform.Cast<Transform>().Select(t => t.GetComponent<tk2dTextMesh>()?.text).Where(t => t != null).OrderBy(t => t));
+            Assert.False(Shows("CashGrab/Grab/Cyclone/Token(Clone)"));
+            Do("wait 10");
+
+            Assert.True(Shows("CashGrab/Reels"));
+            Assert.Equal("900", Text(UI + "WinDisplay"));
+            Assert.Equal("20,800", Text(UI + "CreditDisplay"));
+        });
+    }
+}
