@@ -15,7 +15,7 @@ public static class Scenes
     /// <summary>
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
-    public static readonly string[] Machines = { "Orchard", "PickBonus", "MatchThree", "CashGrab" };
+    public static readonly string[] Machines = { "Orchard", "PickBonus", "MatchThree", "CashGrab", "Cascade" };
 
     public static void Register()
     {
@@ -155,6 +155,24 @@ public static class Scenes
                 grab.PickableItemPrefab = Resources.Load<tk2dUIItem>("CashGrab/Token");
                 grab.WinPrefab = Resources.Load<GameObject>("CashGrab/Win");
                 return grab;
+            case "CollapsingReel":
+                // A grid of gems over a box, the pay scale's meter below it.
+                SimpleCollapsingMachine collapsing = Add<SimpleCollapsingMachine>("Cascade", root);
+                collapsing.Grid = Add<CollapsingGridView>("Grid", collapsing);
+                Add<BoxCollider2D>(collapsing.Grid.gameObject).size = new Vector2(10f, 10f);
+                collapsing.Grid.Symbols = new List<string> { "Ruby", "Emerald", "Sapphire", "Topaz", "Amethyst" }.ConvertAll(n => new Collapsing.SymbolPair { Name = n, Prefab = Resources.Load<Collapsing.CollapsingSymbol>("Cascade/" + n) });
+                collapsing.Grid.ScorePrefab = Resources.Load<GameObject>("Cascade/Score");
+                collapsing.Grid.FlyToScalarObject = Resources.Load<GameObject>("Cascade/Light");
+                collapsing.Grid.FlySeconds = 0.3f;
+                PayPerSymbolView meter = collapsing.PayoutScalar = Add<PayPerSymbolView>("Multiplier", collapsing);
+                meter.transform.localPosition = new Vector3(0f, -6f, 0f);
+                meter.TextTarget = Add<tk2dTextMesh>("Text", meter);
+                meter.BackingSprite = Add<tk2dSlicedSprite>("Bar", meter);
+                meter.BackingSprite.dimensions = new Vector2(10f, 1f);
+                meter.FillSprite = Add<tk2dSlicedSprite>("Fill", meter.BackingSprite);
+                meter.GlowSprite = Add<tk2dSlicedSprite>("Glow", meter.BackingSprite);
+                meter.ProgressBar = meter.BackingSprite.gameObject;
+                return collapsing;
         }
         throw new ArgumentException("no view for a bonus of type " + type);
     }

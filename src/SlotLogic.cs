@@ -817,6 +817,8 @@ public class SlotLogic {
             return new Engine.Machine.M59.PrizeWalk.PrizeWalk59BonusMachine((PrizeWalk59Config)config);
         } else if (config is TalvirioWheel70Config) {
             return new TalvirioWheel70BonusMachine((TalvirioWheel70Config)config);
+        } else if (config is Collapsing.CollapsingReelConfig) {
+            return new CollapsingReelBonusMachine((Collapsing.CollapsingReelConfig)config);
         } else {
             Debug.LogError("Failed to create machine for config");
             // A null return means the caller skips this config; the constructor filters null only

@@ -18,6 +18,35 @@ namespace Engine
         [JsonIgnore]
         public Collapsing.CollapsingSymbolConfig Config { get; set; }
     }
+
+    public partial class SpinResult
+    {
+        /// <summary>
+        /// The grid a collapsing bonus dropped, for its view.
+        /// </summary>
+        public Collapsing.CollapsingReelGameResult CollapsingResult { get; set; }
+    }
+
+    /// <summary>
+    /// A collapsing grid played as a bonus round: a spin takes one of its bet resource and drops a
+    /// grid (CollapsingReelGame), which pays as it plays; its credits are the spin's BonusWinning.
+    /// The grid's buffs last from one spin to the next.
+    /// </summary>
+    public class CollapsingReelBonusMachine : BonusRoundMachine<Collapsing.CollapsingReelConfig>
+    {
+        private readonly Collapsing.CollapsingReelGame game;
+
+        public CollapsingReelBonusMachine(Collapsing.CollapsingReelConfig config) : base(config)
+        {
+            game = new Collapsing.CollapsingReelGame(config);
+        }
+
+        protected override void Play(SpinResult result, double betAmount, User user, SpinOptions spinOptions, LCG prng)
+        {
+            result.CollapsingResult = game.Play(betAmount, user, prng);
+            result.Winnings.Add(new BonusWinning(result.CollapsingResult.TotalWin));
+        }
+    }
 }
 
 namespace Collapsing

@@ -61,12 +61,12 @@ namespace Engine
         }
 
         /// <summary>
-        /// Builds the bonus config named by type: the Engine class type + "Config", through its
-        /// constructor from a stream. Null for an unknown type.
+        /// Builds the bonus config named by type: the Engine (or Collapsing) class type + "Config",
+        /// through its constructor from a stream. Null for an unknown type.
         /// </summary>
         public static MachineConfig CreateBonusConfigBasedOnType(string type, Stream stream)
         {
-            Type configType = typeof(MachineConfig).Assembly.GetType("Engine." + type + "Config");
+            Type configType = typeof(MachineConfig).Assembly.GetType("Engine." + type + "Config") ?? typeof(MachineConfig).Assembly.GetType("Collapsing." + type + "Config");
             if (configType == null || !typeof(MachineConfig).IsAssignableFrom(configType))
             {
                 return null;
