@@ -76,6 +76,28 @@ public class JobsC1Tests
     }
 
     [Fact]
+    public void ACascadeBonusDropsGridsWhoseMatchesClearAndPayInChains()
+    {
+        Play(5, 2, won =>
+        {
+            Assert.Equal(3, Player.GetResource("Cascade").Count);
+            Do("wait 14");
+            // The first drop's matches chain on, the pay scale rising tier by tier.
+            Assert.Equal("2", Text("Cascade/Cascade/Multiplier/Text"));
+            Do("wait 6");
+            Assert.Equal("3", Text("Cascade/Cascade/Multiplier/Text"));
+            Assert.Equal(25, GameObject.Find("Cascade/Cascade/Grid").GetComponentsInChildren<Collapsing.CollapsingSymbol>().Length);
+            Assert.Equal(2, Player.GetResource("Cascade").Count);
+            Do("wait 60");
+
+            Assert.True(Shows("Cascade/Reels") && !Shows("Cascade/Cascade"));
+            Assert.Equal(2220, won());
+            Assert.Equal("2,220", Text(UI + "WinDisplay"));
+            Assert.Equal("22,120", Text(UI + "CreditDisplay"));
+        });
+    }
+
+    [Fact]
     public void APickBonusPaysThePrizesItsTapsRevealUntilTheEnd()
     {
         Play(2, 21, won =>
