@@ -15,7 +15,7 @@ public static class Scenes
     /// <summary>
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
-    public static readonly string[] Machines = { "Orchard", "PickBonus", "MatchThree", "CashGrab", "Cascade" };
+    public static readonly string[] Machines = { "Orchard", "PickBonus", "MatchThree", "CashGrab", "Cascade", "StickyWilds" };
 
     public static void Register()
     {
@@ -214,7 +214,12 @@ public static class Scenes
         // The reels dip a fifth of a symbol as they stop, and settle.
         view.ReelStopCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, -0.2f), new Keyframe(0.25f, 0f));
         SimpleSymbol symbol = Resources.Load<SimpleSymbol>("SimpleSymbol");
-        int reels = new Engine.SlotConfig(config.bytes).ReelCount;
+        Engine.SlotConfig slot = new Engine.SlotConfig(config.bytes);
+        int reels = slot.ReelCount;
+        if (slot.StickyPattern == "Wilds")
+        {
+            Add<StickyWildsFeatureView>(view.gameObject).StickyWildSymbol = Resources.Load<GameObject>("StickyWilds/Wild");
+        }
         for (int i = 0; i < reels; i++)
         {
             SimpleReelView reel = Add<SimpleReelView>("Reel" + (i + 1), view);

@@ -61,6 +61,11 @@ namespace Engine
 
         private readonly List<ISlotFeature> features = new List<ISlotFeature>();
 
+        /// <summary>
+        /// The wilds that earlier spins stuck, in their cells for this spin.
+        /// </summary>
+        private List<StickySymbolBuff> stuck = new List<StickySymbolBuff>();
+
         public SlotMachine(SlotConfig config, List<ISlotFeature> slotFeatures, List<ISlotFeatureParams> featureParams)
         {
             Config = config;
@@ -86,6 +91,8 @@ namespace Engine
             double cost = spinOptions.FreeSpin ? 0 : credits ? betAmount + spinOptions.AnteBet : 1;
             var result = new SpinResult { SpinCost = new Resource { Name = GetBetResourceName(), Count = -cost } };
             user.UpdateResource(new Resource { Name = result.SpinCost.Name, Count = result.SpinCost.Count });
+            stuck = Config.StickyPattern != "Wilds" ? new List<StickySymbolBuff>()
+                : user.BuffManager.GetValidActiveBuffs(Config.Name, GetBetResourceName()).OfType<StickySymbolBuff>().ToList();
 
             result.FinalPositions = DrawStops(prng, spinOptions);
             result.Winnings = Evaluate(result.FinalPositions, betAmount, spinOptions);
@@ -102,6 +109,7 @@ namespace Engine
 
             result.MachineSymbols = GetMachineSymbols(result.FinalPositions);
             result.AnticipationResults = GetAnticipation(result.MachineSymbols);
+            StickWilds(result.MachineSymbols, user);
 
             foreach (ISlotFeature feature in features)
             {
@@ -201,7 +209,29 @@ namespace Engine
                 }
                 window.Add(symbols);
             }
+            foreach (StickySymbolBuff sticky in stuck)
+            {
+                window[sticky.X][sticky.Y] = sticky.StuckSymbol;
+            }
             return window;
+        }
+
+        /// <summary>
+        /// Where the wilds stick (StickyPattern Wilds), each wild landed stays in its cell for the
+        /// spins after, until its buff is cleared (on leaving the free spins).
+        /// </summary>
+        private void StickWilds(MachineSymbols window, User user)
+        {
+            for (int reel = 0; reel < window.Count && Config.StickyPattern == "Wilds"; reel++)
+            {
+                for (int row = 0; row < window[reel].Count; row++)
+                {
+                    if (window[reel][row].IsWild() && !stuck.Any(b => b.X == reel && b.Y == row))
+                    {
+                        user.BuffManager.AddBuff(new StickySymbolBuff { MachineName = Config.Name, BetResource = GetBetResourceName(), X = reel, Y = row, StuckSymbol = window[reel][row] });
+                    }
+                }
+            }
         }
 
         /// <summary>
