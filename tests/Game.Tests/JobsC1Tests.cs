@@ -26,11 +26,13 @@ public class JobsC1Tests
 
     static User Player => UserManager.Instance.User;
 
+    static double Won(List<Spin> spins) => spins.Sum(s => s.GetCreditsAwarded());
+
     /// <summary>
     /// A new player opens the lobby's card-th machine and spins once from the seed; then the test
-    /// plays on. The spins' credits, from the trigger on, are summed in won.
+    /// plays on, seeing the spins from the trigger on.
     /// </summary>
-    static void Play(int card, uint seed, Action<Func<double>> test)
+    static void Play(int card, uint seed, Action<List<Spin>> test)
     {
         TextWriter console = Console.Out;
         // The hot seat is a singleton that other tests configure; here it stays out of the way.
@@ -41,11 +43,11 @@ public class JobsC1Tests
             Do("wait 15");
             Do("click Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#" + card);
             Do("wait 10");
-            double won = 0;
-            UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().OnSpinObserver += s => won += s.GetCreditsAwarded();
+            List<Spin> spins = new List<Spin>();
+            UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().OnSpinObserver += spins.Add;
             SlotLogic.SeedOverwrite = seed;
             Do("click " + UI + "SpinButton");
-            test(() => won);
+            test(spins);
         }
         finally
         {
@@ -59,7 +61,7 @@ public class JobsC1Tests
     [Fact]
     public void ThreeScattersPlayTheFreeSpinsAndPayTheirTotal()
     {
-        Play(1, 52, won =>
+        Play(1, 52, spins =>
         {
             Assert.Equal(5, Player.GetResource("FreeSpin").Count);
             Do("wait 8");
@@ -69,16 +71,39 @@ public class JobsC1Tests
 
             Assert.True(Shows("Orchard/Reels") && !Shows("Orchard/FreeSpinReels"));
             Assert.Equal(0, Player.GetResource("FreeSpin").Count);
-            Assert.True(won() > 0);
-            Assert.Equal(won().ToString("#,###0"), Text(UI + "WinDisplay"));
-            Assert.Equal((20000 - 100 + won()).ToString("#,###0"), Text(UI + "CreditDisplay"));
+            Assert.True(Won(spins) > 0);
+            Assert.Equal(Won(spins).ToString("#,###0"), Text(UI + "WinDisplay"));
+            Assert.Equal((20000 - 100 + Won(spins)).ToString("#,###0"), Text(UI + "CreditDisplay"));
+        });
+    }
+
+    [Fact]
+    public void WildsLandedInTheFreeSpinsStickUntilTheFreeSpinsEnd()
+    {
+        Play(6, 2, spins =>
+        {
+            Do("wait 50");
+            List<Spin> free = spins.Skip(1).ToList();
+            Assert.Equal(5, free.Count);
+            var wilds = free.Select(s => s.Result.MachineSymbols.SelectMany((reel, x) => reel.Select((symbol, y) => symbol.IsWild() ? x * 10 + y : -1)).Where(c => c >= 0).ToList()).ToList();
+            for (int i = 1; i < wilds.Count; i++)
+            {
+                Assert.Empty(wilds[i - 1].Except(wilds[i]));
+            }
+            Assert.Equal(wilds.Last().Count, GameObject.Find("StickyWilds/FreeSpinReels").GetComponentsInChildren<tk2dTextMesh>().Count(t => t.text == "Sticky"));
+            Assert.True(wilds.Last().Count > wilds.First().Count);
+            Do("wait 10");
+
+            Assert.True(Shows("StickyWilds/Reels") && !Shows("StickyWilds/FreeSpinReels"));
+            Assert.Empty(Player.BuffManager.ActiveBuffs);
+            Assert.Equal(Won(spins).ToString("#,###0"), Text(UI + "WinDisplay"));
         });
     }
 
     [Fact]
     public void ACascadeBonusDropsGridsWhoseMatchesClearAndPayInChains()
     {
-        Play(5, 2, won =>
+        Play(5, 2, spins =>
         {
             Assert.Equal(3, Player.GetResource("Cascade").Count);
             Do("wait 14");
@@ -91,7 +116,7 @@ public class JobsC1Tests
             Do("wait 60");
 
             Assert.True(Shows("Cascade/Reels") && !Shows("Cascade/Cascade"));
-            Assert.Equal(2220, won());
+            Assert.Equal(2220, Won(spins));
             Assert.Equal("2,220", Text(UI + "WinDisplay"));
             Assert.Equal("22,120", Text(UI + "CreditDisplay"));
         });
@@ -100,7 +125,7 @@ public class JobsC1Tests
     [Fact]
     public void APickBonusPaysThePrizesItsTapsRevealUntilTheEnd()
     {
-        Play(2, 21, won =>
+        Play(2, 21, spins =>
         {
             Do("wait 15");
             Do("click PickBonus/Picks/Item1");
@@ -123,7 +148,7 @@ public class JobsC1Tests
     [Fact]
     public void MatchingThreeTilesWinsTheFreeSpinsOfTheTileMatched()
     {
-        Play(3, 2, won =>
+        Play(3, 2, spins =>
         {
             Do("wait 15");
             foreach (int tile in new[] { 1, 2, 3, 4, 5 })
@@ -139,14 +164,14 @@ public class JobsC1Tests
             Assert.True(Shows("MatchThree/FreeSpinReels") && !Shows("MatchThree/Tiles"));
             Do("wait 60");
             Assert.True(Shows("MatchThree/Reels"));
-            Assert.Equal(won().ToString("#,###0"), Text(UI + "WinDisplay"));
+            Assert.Equal(Won(spins).ToString("#,###0"), Text(UI + "WinDisplay"));
         });
     }
 
     [Fact]
     public void GrabbingTheCycloneTokensPaysTheirPresetWins()
     {
-        Play(4, 2, won =>
+        Play(4, 2, spins =>
         {
             Do("wait 15");
             for (int i = 0; i < 5; i++)
