@@ -15,7 +15,7 @@ public static class Scenes
     /// <summary>
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
-    public static readonly string[] Machines = { "Orchard", "PickBonus", "MatchThree", "CashGrab", "Cascade", "StickyWilds" };
+    public static readonly string[] Machines = { "Orchard", "PickBonus", "MatchThree", "CashGrab", "Cascade", "StickyWilds", "WildMultipliers" };
 
     public static void Register()
     {
@@ -219,6 +219,12 @@ public static class Scenes
         if (slot.StickyPattern == "Wilds")
         {
             Add<StickyWildsFeatureView>(view.gameObject).StickyWildSymbol = Resources.Load<GameObject>("StickyWilds/Wild");
+        }
+        if (slot.WildMultipliers != null)
+        {
+            RandomWildSymbolMultiplierFeatureView multipliers = Add<RandomWildSymbolMultiplierFeatureView>(view.gameObject);
+            multipliers.AttachedMachine = view;
+            multipliers.MultiplierWildSymbols = slot.WildMultipliers.ConvertAll(m => new MultiplierWildSymbol { MultiplierType = (int)m.Multiplier, SymbolPrefab = Resources.Load<GameObject>("WildMultipliers/x" + m.Multiplier) });
         }
         for (int i = 0; i < reels; i++)
         {

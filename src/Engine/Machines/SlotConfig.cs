@@ -104,6 +104,11 @@ namespace Engine
         public List<ScalingProgressive> ScalingProgressives { get; set; } = new List<ScalingProgressive>();
 
         /// <summary>
+        /// The multipliers a wild may carry, drawn by Weight for each wild landed.
+        /// </summary>
+        public List<BonusPrize> WildMultipliers { get; set; }
+
+        /// <summary>
         /// Weighted symbols drawn by the display mechanics, one table per mechanic.
         /// </summary>
         public List<WeightedReelLayout> MechanicWeights { get; set; } = new List<WeightedReelLayout>();

@@ -110,6 +110,7 @@ namespace Engine
             result.MachineSymbols = GetMachineSymbols(result.FinalPositions);
             result.AnticipationResults = GetAnticipation(result.MachineSymbols);
             StickWilds(result.MachineSymbols, user);
+            MultiplyWilds(result, prng);
 
             foreach (ISlotFeature feature in features)
             {
@@ -214,6 +215,39 @@ namespace Engine
                 window[sticky.X][sticky.Y] = sticky.StuckSymbol;
             }
             return window;
+        }
+
+        /// <summary>
+        /// Where wilds carry multipliers (WildMultipliers), each wild landed draws one, and a line
+        /// pays times the multipliers of its wilds; the view shows them by their display mechanics.
+        /// </summary>
+        private void MultiplyWilds(SpinResult result, LCG prng)
+        {
+            if (Config.WildMultipliers == null)
+            {
+                return;
+            }
+            var wilds = new List<RandomWildSymbolMultiplierDisplayMechanic>();
+            for (int reel = 0; reel < result.MachineSymbols.Count; reel++)
+            {
+                for (int row = 0; row < result.MachineSymbols[reel].Count; row++)
+                {
+                    Symbol symbol = result.MachineSymbols[reel][row];
+                    if (symbol.IsWild())
+                    {
+                        int multiplier = (int)BonusDraw.Pick(prng, Config.WildMultipliers, m => m.Weight).Multiplier;
+                        wilds.Add(new RandomWildSymbolMultiplierDisplayMechanic { WildSymbol = new SymbolWithPosition(symbol, reel, row), Multiplier = multiplier, IsActiveInSpin = true });
+                    }
+                }
+            }
+            foreach (WinningLine line in result.Winnings.OfType<WinningLine>())
+            {
+                foreach (SymbolWithPosition symbol in line.GetWinningPaylineSymbols())
+                {
+                    line.Multiplier *= wilds.Where(w => w.WildSymbol.x == symbol.x && w.WildSymbol.y == symbol.y).Select(w => w.Multiplier).DefaultIfEmpty(1).First();
+                }
+            }
+            result.DisplayMechanics.AddRange(wilds);
         }
 
         /// <summary>
