@@ -101,6 +101,24 @@ public class JobsC1Tests
     }
 
     [Fact]
+    public void EachWildCarriesAMultiplierThatItsLinesPay()
+    {
+        Play(7, 16, spins =>
+        {
+            Do("wait 11");
+            var wilds = spins[0].Result.DisplayMechanics.OfType<RandomWildSymbolMultiplierDisplayMechanic>().ToList();
+            Assert.Equal(new[] { "x2", "x2", "x3" }, wilds.Select(w => "x" + w.Multiplier).OrderBy(m => m));
+            Assert.Equal(new[] { "x2", "x2", "x3" }, GameObject.Find("WildMultipliers/Reels").GetComponentsInChildren<tk2dTextMesh>().Select(t => t.text).OrderBy(m => m));
+            // The line through two wilds pays their six times; the third wild is on no win.
+            Assert.Equal(new[] { 1.0, 6.0 }, spins[0].Result.Winnings.Select(w => w.Multiplier).OrderBy(m => m));
+            Assert.Equal(350, Won(spins));
+            Assert.Equal("350", Text(UI + "WinDisplay"));
+            Do("wait 5");
+            Assert.Empty(GameObject.Find("WildMultipliers/Reels").GetComponentsInChildren<tk2dTextMesh>());
+        });
+    }
+
+    [Fact]
     public void ACascadeBonusDropsGridsWhoseMatchesClearAndPayInChains()
     {
         Play(5, 2, spins =>
