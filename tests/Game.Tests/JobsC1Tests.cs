@@ -29,10 +29,10 @@ public class JobsC1Tests
     static double Won(List<Spin> spins) => spins.Sum(s => s.GetCreditsAwarded());
 
     /// <summary>
-    /// A new player opens the lobby's card-th machine and spins once from the seed; then the test
-    /// plays on, seeing the spins from the trigger on.
+    /// A new player taps the machine's card in the lobby and spins once from the seed; then the
+    /// test plays on, seeing the spins from the trigger on.
     /// </summary>
-    static void Play(int card, uint seed, Action<List<Spin>> test)
+    static void Play(string machine, uint seed, Action<List<Spin>> test)
     {
         TextWriter console = Console.Out;
         // The hot seat is a singleton that other tests configure; here it stays out of the way.
@@ -41,7 +41,12 @@ public class JobsC1Tests
         try
         {
             Do("wait 15");
-            Do("click Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#" + card);
+            // The cards, as tree lists them, in screen order.
+            const string cards = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent";
+            int card = 1 + GameObject.Find(cards).transform.Cast<Transform>().Where(c => c.gameObject.activeInHierarchy && c.name == "SingleCardPrefab(Clone)")
+                .OrderBy(c => -Math.Round(c.position.y, 2)).ThenBy(c => Math.Round(c.position.x, 2))
+                .TakeWhile(c => c.GetComponent<LobbyCard>().Bundle.Name != machine).Count();
+            Do("click " + cards + "/SingleCardPrefab(Clone)#" + card);
             Do("wait 10");
             List<Spin> spins = new List<Spin>();
             UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().OnSpinObserver += spins.Add;
@@ -61,7 +66,7 @@ public class JobsC1Tests
     [Fact]
     public void ThreeScattersPlayTheFreeSpinsAndPayTheirTotal()
     {
-        Play(1, 52, spins =>
+        Play("Orchard", 52, spins =>
         {
             Assert.Equal(5, Player.GetResource("FreeSpin").Count);
             Do("wait 8");
@@ -80,7 +85,7 @@ public class JobsC1Tests
     [Fact]
     public void WildsLandedInTheFreeSpinsStickUntilTheFreeSpinsEnd()
     {
-        Play(6, 2, spins =>
+        Play("StickyWilds", 2, spins =>
         {
             Do("wait 50");
             List<Spin> free = spins.Skip(1).ToList();
@@ -103,7 +108,7 @@ public class JobsC1Tests
     [Fact]
     public void EachWildCarriesAMultiplierThatItsLinesPay()
     {
-        Play(7, 16, spins =>
+        Play("WildMultipliers", 16, spins =>
         {
             Do("wait 11");
             var wilds = spins[0].Result.DisplayMechanics.OfType<RandomWildSymbolMultiplierDisplayMechanic>().ToList();
@@ -121,7 +126,7 @@ public class JobsC1Tests
     [Fact]
     public void ACascadeBonusDropsGridsWhoseMatchesClearAndPayInChains()
     {
-        Play(5, 2, spins =>
+        Play("Cascade", 2, spins =>
         {
             Assert.Equal(3, Player.GetResource("Cascade").Count);
             Do("wait 14");
@@ -143,7 +148,7 @@ public class JobsC1Tests
     [Fact]
     public void APickBonusPaysThePrizesItsTapsRevealUntilTheEnd()
     {
-        Play(2, 21, spins =>
+        Play("PickBonus", 21, spins =>
         {
             Do("wait 15");
             Do("click PickBonus/Picks/Item1");
@@ -166,7 +171,7 @@ public class JobsC1Tests
     [Fact]
     public void MatchingThreeTilesWinsTheFreeSpinsOfTheTileMatched()
     {
-        Play(3, 2, spins =>
+        Play("MatchThree", 2, spins =>
         {
             Do("wait 15");
             foreach (int tile in new[] { 1, 2, 3, 4, 5 })
@@ -189,7 +194,7 @@ public class JobsC1Tests
     [Fact]
     public void GrabbingTheCycloneTokensPaysTheirPresetWins()
     {
-        Play(4, 2, spins =>
+        Play("CashGrab", 2, spins =>
         {
             Do("wait 15");
             for (int i = 0; i < 5; i++)
@@ -204,5 +209,78 @@ public class JobsC1Tests
             Assert.Equal("900", Text(UI + "WinDisplay"));
             Assert.Equal("20,800", Text(UI + "CreditDisplay"));
         });
+    }
+
+    // The rules these bonus families rest on, played on the engine's machines as SlotLogic spins them.
+
+    static SlotMachine Reels(string extra) => new SlotMachine(new SlotConfig(System.Text.Encoding.UTF8.GetBytes(@"{ ""Name"": ""R"", ""VisibleSymbolsPerReel"": 2, " + extra + @"
+        ""Symbols"": [ { ""Name"": ""A"" }, { ""Name"": ""B"" }, { ""Name"": ""W"", ""Type"": ""Wild"" } ],
+        ""Layout"": [ [""B"", ""A"", ""W"", ""A""], [""A"", ""W"", ""A""], [""A"", ""A""] ], ""Paylines"": [ [0, 0, 0], [1, 1, 1] ],
+        ""Payouts"": [ { ""Symbols"": [""A""], ""Count"": 3, ""Amount"": 1 } ] }")), null, null);
+
+    static SpinResult SpinAt(SlotMachine machine, User user, params int[] stops) =>
+        machine.Spin(10, user, new SpinOptions { FreeSpin = true, PRNG = new LCG(1), FinalPositionsOverride = stops.ToList() }).Result;
+
+    [Fact]
+    public void StuckWildsHoldTheirCellsAndPayUntilTheirBuffsClear()
+    {
+        var user = new User();
+        SlotMachine sticky = Reels(@"""StickyPattern"": ""Wilds"", ""BetResource"": ""FreeSpin"",");
+
+        // The first reel lands A over W, the second A over A: the wild sticks.
+        SpinAt(sticky, user, 1, 2, 0);
+        Assert.Single(user.BuffManager.ActiveBuffs);
+        // Next the first reel lands A over B: the wild held over the B lets the second line pay too.
+        SpinResult held = SpinAt(sticky, user, 3, 2, 0);
+        Assert.True(held.MachineSymbols[0][1].IsWild());
+        Assert.Equal(new[] { 0, 1 }, held.Winnings.Cast<WinningLine>().Select(w => w.Payline.Index).OrderBy(i => i));
+        user.BuffManager.ClearBuffs("R", "FreeSpin");
+        SpinResult cleared = SpinAt(sticky, user, 3, 2, 0);
+        Assert.Equal("B", cleared.MachineSymbols[0][1].Name);
+        Assert.Single(cleared.Winnings);
+
+        var other = new User();
+        SpinAt(Reels(""), other, 1, 2, 0);
+        Assert.Empty(other.BuffManager.ActiveBuffs);
+    }
+
+    [Fact]
+    public void AWildsMultiplierPaysOnlyOnTheLinesItWins()
+    {
+        var user = new User();
+        // Row 0: A A A; row 1: W W A. Every wild carries 3.
+        SpinResult result = SpinAt(Reels(@"""WildMultipliers"": [ { ""Multiplier"": 3, ""Weight"": 1 } ],"), user, 1, 0, 0);
+
+        Assert.Equal(2, result.DisplayMechanics.OfType<RandomWildSymbolMultiplierDisplayMechanic>().Count(m => m.Multiplier == 3 && m.IsActiveInSpin));
+        Assert.Equal(new[] { 1.0, 9.0 }, result.Winnings.Select(w => w.Multiplier).OrderBy(m => m));
+        Assert.Equal(100, user.Credits);
+        Assert.Empty(SpinAt(Reels(""), new User(), 1, 0, 0).DisplayMechanics);
+    }
+
+    [Fact]
+    public void ABonusRoundSpendsOneOfItsResourcePaysWhatItDrewAndHandsOn()
+    {
+        var config = (Collapsing.CollapsingReelConfig)MachineConfig.CreateBonusConfigBasedOnType("CollapsingReel", new MemoryStream(System.Text.Encoding.UTF8.GetBytes(
+            @"{ ""Type"": ""CollapsingReel"", ""BetResource"": ""Drops"", ""GridWidth"": 4, ""GridHeight"": 4, ""Symbols"": [ { ""Name"": ""a"", ""CreditPerCell"": 1 }, { ""Name"": ""b"", ""CreditPerCell"": 2 } ] }")));
+        var cascade = new CollapsingReelBonusMachine(config);
+        var user = new User();
+        user.SetResource("Drops", 1);
+
+        Spin drop = cascade.Spin(10, user, new SpinOptions { PRNG = new LCG(4) });
+        Assert.True(drop.Result.CollapsingResult.TotalWin > 0);
+        Assert.Equal(drop.Result.CollapsingResult.TotalWin, drop.GetCreditsAwarded());
+        Assert.Equal(drop.GetCreditsAwarded(), user.Credits);
+        Assert.False(cascade.CanSpin(1, user));
+        Assert.True(cascade.ShouldAutoSpinInTransition());
+
+        var grab = new PickIndependentBonusMachine((PickIndependentConfig)MachineConfig.CreateBonusConfigBasedOnType("PickIndependent", new MemoryStream(System.Text.Encoding.UTF8.GetBytes(
+            @"{ ""BetResource"": ""Grab"", ""NumPicks"": 4, ""Prizes"": [ { ""Multiplier"": 1 }, { ""Multiplier"": 5 } ] }"))));
+        var grabber = new User();
+        grabber.SetResource("Grab", 1);
+        SpinResult grabbed = grab.Spin(10, grabber, new SpinOptions { PRNG = new LCG(4) }).Result;
+        Assert.Equal(4, grabbed.WinningResources.Count);
+        Assert.All(grabbed.WinningResources, r => Assert.Contains(r.Count, new[] { 10.0, 50.0 }));
+        Assert.Equal(grabbed.WinningResources.Sum(r => r.Count), grabber.Credits);
+        Assert.Equal(0, grabber.GetResource("Grab").Count);
     }
 }
