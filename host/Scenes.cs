@@ -49,7 +49,7 @@ public static class Scenes
         ui.ModalBG = Add<tk2dSprite>("ModalBG", ui.Camera).gameObject;
         ui.HiddenModalBG = Add<tk2dUIItem>("HiddenModalBG", ui.Camera).gameObject;
         ui.SlotMachineUIParent = Add<Transform>("SlotMachineUI", ui.Camera).gameObject;
-        ui.DialogLayer = Add<Transform>("Dialogs", ui.Camera).gameObject;
+        ui.DialogLayer = Add<Transform>("Dialogs", ui).gameObject;
         ui.BigWin = Instance<BigWin>(ui.Camera);
         ui.RateAppFlow = Instance<RateAppFlow>(ui.Camera);
     }
@@ -74,6 +74,20 @@ public static class Scenes
         lobby.LobbyPagePrefab = Resources.Load<LobbyPage>("LobbyPage");
         lobby.CreditView = Instance<CreditView>(lobby);
         lobby.LevelView = Instance<LevelView>(lobby);
+        lobby.DailyBonusButton = Add<tk2dUIItem>("DailyBonusButton", lobby);
+        lobby.DailyBonusText = Add<tk2dTextMesh>("Text", lobby.DailyBonusButton);
+        lobby.DailyBonusImage = Add<tk2dSprite>("Image", lobby.DailyBonusButton);
+        lobby.DailyBonusEventDescription = Add<tk2dSprite>("EventDescription", lobby.DailyBonusButton);
+        lobby.RateAppPostBonusUI = Add<tk2dUIItem>("RateAppPostBonus", lobby);
+        lobby.RewardVideoPostBonusUI = Add<tk2dUIItem>("RewardVideoPostBonus", lobby);
+        lobby.FlyupTextPrefab = Resources.Load<FlyupText>("FlyupText");
+        RewardedVideoLobbyLogic video = Add<RewardedVideoLobbyLogic>("RewardedVideo", lobby);
+        video.Button = Add<tk2dUIItem>("Button", video);
+        video.CreditText = Add<tk2dTextMesh>("CreditText", video.Button);
+        MailboxLobbyLogic mailbox = Add<MailboxLobbyLogic>("Mailbox", lobby);
+        mailbox.InboxButton = Add<tk2dUIItem>("InboxButton", mailbox);
+        mailbox.InboxBadge = Add<UIBadge>("Badge", mailbox.InboxButton);
+        mailbox.InboxBadge.TextMesh = Add<tk2dTextMesh>("Count", mailbox.InboxBadge);
     }
 
     static void Slot()
