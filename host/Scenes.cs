@@ -101,7 +101,8 @@ public static class Scenes
     /// A machine: its root with the config, the main view with a reel per strip, the animated
     /// transitions (a step each that a win's rollup or animation may stretch; a standard win then
     /// celebrates for five seconds), and where the machine has a free-spin config, its view, shown
-    /// in place of the main one between the transitions into and out of free spins.
+    /// in place of the main one between the transitions into and out of free spins; the same for
+    /// a bonus config (Bonus).
     /// </summary>
     static void Machine(string name)
     {
