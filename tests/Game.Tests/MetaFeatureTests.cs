@@ -130,9 +130,16 @@ public class MetaFeatureTests
     {
         User user = NewPlayer(D("HotSeatConfig", D("Chance", 1.0, "WinMultiplier", 2L, "Cooldown", 60L)));
 
-        Assert.Equal(0, HotSeatManager.Instance.CheckHotSeat("Reel", 0, null));
-        Assert.Equal(1000, HotSeatManager.Instance.CheckHotSeat("Reel", 500, null));
-        Assert.Equal(1000, user.Credits);
-        Assert.Equal(0, HotSeatManager.Instance.CheckHotSeat("Reel", 500, null));
+        try
+        {
+            Assert.Equal(0, HotSeatManager.Instance.CheckHotSeat("Reel", 0, null));
+            Assert.Equal(1000, HotSeatManager.Instance.CheckHotSeat("Reel", 500, null));
+            Assert.Equal(1000, user.Credits);
+            Assert.Equal(0, HotSeatManager.Instance.CheckHotSeat("Reel", 500, null));
+        }
+        finally
+        {
+            HotSeatManager.Instance.ParseConfig(D("Enabled", false));
+        }
     }
 }
