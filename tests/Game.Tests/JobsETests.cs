@@ -39,6 +39,11 @@ public class JobsETests
 
         public InProcess()
         {
+            // The chat's singleton outlives a game run in this process: earlier runs' windows, gone
+            // now, still listen to it.
+            ChatManager.Instance.OnInit = null;
+            ChatManager.Instance.OnNewMessage = null;
+            ChatManager.Instance.OnMessageCountChanged = null;
             GameHost.Start(Path.Combine(Path.GetTempPath(), "game-e-" + Guid.NewGuid().ToString("N")));
             Do("wait 15");
             Do("click " + Dialogs + "GDPRComplianceDialog/AcceptButton");
