@@ -44,10 +44,13 @@ public static class Scenes
         PersistedLogicManager manager = Add<PersistedLogicManager>("PersistedElements");
         manager.MachineLoadingMusicSource = Add<AudioSource>("MachineLoadingMusic", manager);
         manager.AmbientMusicSource = Add<AudioSource>("AmbientMusic", manager);
+        manager.profilePicYou = Resources.Load<Texture2D>("ProfilePicYou");
+        manager.profilePicLoading = Resources.Load<Texture2D>("ProfilePicLoading");
         UILogic ui = manager.UI = Add<UILogic>(manager.gameObject);
         ui.Camera = Add<Camera>("UICamera", ui);
         ui.FlipCamera = Add<Camera>("FlipCamera", ui);
         ui.ModalBG = Add<tk2dSprite>("ModalBG", ui.Camera).gameObject;
+        Add<tk2dUIItem>(ui.ModalBG);
         ui.HiddenModalBG = Add<tk2dUIItem>("HiddenModalBG", ui.Camera).gameObject;
         ui.SlotMachineUIParent = Add<Transform>("SlotMachineUI", ui.Camera).gameObject;
         ui.DialogLayer = Add<Transform>("Dialogs", ui).gameObject;
@@ -57,6 +60,7 @@ public static class Scenes
         Add<ChallengeConfigTracker>(Add<GUIText>("ChallengeConfigTracker", manager).gameObject);
         ui.ChatUIPrefab = Resources.Load<GameObject>("ChatUI");
         ui.ChatUILayer = Add<Transform>("Chat", ui).gameObject;
+        ui.YoloTournamentWindowPrefab = Resources.Load<YoloTournamentWindow>("YoloTournamentWindow");
     }
 
     static void LobbyLoader()
@@ -102,6 +106,11 @@ public static class Scenes
         VIPLobbyLogic vip = Add<VIPLobbyLogic>(lobby.gameObject);
         vip.VIPLoungeButton = Add<tk2dUIItem>("VIPLoungeButton", lobby);
         vip.VIPCardView.VIPCardButton = Add<tk2dUIItem>("VIPCardButton", lobby);
+        WeeklyLeadersLobbyLogic leaders = Add<WeeklyLeadersLobbyLogic>("WeeklyLeaders", lobby);
+        leaders.WeeklyLeadersButton = Add<tk2dUIItem>("Button", leaders);
+        leaders.WeeklyLeadersRank = Add<tk2dTextMesh>("Rank", leaders.WeeklyLeadersButton);
+        leaders.WeeklyLeadersTimer = Add<CountdownTimer>("Timer", leaders.WeeklyLeadersButton);
+        leaders.WeeklyLeadersTimer.Text = Add<tk2dTextMesh>("Text", leaders.WeeklyLeadersTimer);
     }
 
     static void Slot()

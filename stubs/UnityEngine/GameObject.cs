@@ -2,6 +2,8 @@
 // Unity's activation rules (activeSelf, activeInHierarchy, Awake/OnEnable/OnDisable on change).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -62,7 +64,18 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
-            Component c = (Component)Activator.CreateInstance(componentType, true);
+            Component c;
+            if (componentType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            {
+                c = (Component)Activator.CreateInstance(componentType, true);
+            }
+            else
+            {
+                // A script with no parameterless constructor is made as Unity makes it: without one,
+                // its engine base's run.
+                c = (Component)RuntimeHelpers.GetUninitializedObject(componentType);
+                typeof(MonoBehaviour).GetConstructor(Type.EmptyTypes).Invoke(c, null);
+            }
             c.owner = this;
             components.Add(c);
             foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))

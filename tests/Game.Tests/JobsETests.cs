@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using GameServer;
 using Prime31;
@@ -64,6 +65,21 @@ public class JobsETests
             GameServerHost.Stop();
             EngineHost.Reset();
         }
+    }
+
+    /// <summary>
+    /// The text at the path once it is as wanted, waiting a tenth of a second at a time for at most
+    /// ten seconds: the server answers in real time, not in the game's.
+    /// </summary>
+    static string Await(HostSession game, string path, Func<string, bool> wanted)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        string text;
+        while (!wanted(text = game.Text(path)) && clock.Elapsed < TimeSpan.FromSeconds(10))
+        {
+            game.Wait(0.1);
+        }
+        return text;
     }
 
     static double Credits(string shown) => double.Parse(shown, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture);
@@ -211,5 +227,41 @@ public class JobsETests
         ChatMessage sent = chat.PublicChatPage.MessageTextArea.GetMessages()[1];
         Assert.Equal("Ann", sent.UserName.text);
         Assert.Equal("Hello all", sent.Message.text);
+    }
+
+    [Fact]
+    public void SpinsInAMachineRankThePlayerInTheRealTimeTournamentOfItsBet()
+    {
+        const string Window = "YoloTournamentWindow(Clone)/";
+        using HostSession game = NewPlayerInLobby();
+        game.Click(Card);
+        game.Wait(15);
+        Assert.Equal("1-999", Await(game, Window + "TitleText", t => t != null));
+        Assert.Equal("0", game.Text(Window + "PlayerAmount"));
+        for (int i = 0; i < 2; i++)
+        {
+            game.Click(MachineUI + "SpinButton");
+            game.Wait(8);
+        }
+        // Alone in the round: first, its pool a tenth of the bets (free spins bet too).
+        Assert.Equal("1", Await(game, Window + "PlayerAmount", t => t == "1"));
+        Assert.Equal("You", game.Text(Window + "PlayerContainer1/PlayerName"));
+        Assert.Equal("1", game.Text(Window + "PlayerContainer1/RankValue"));
+        Assert.True(Credits(game.Text(Window + "PrizePoolValue")) >= 20);
+    }
+
+    [Fact]
+    public void TheWeeklyLeaderboardShowsANewPlayerUnrankedWithTheWeeksTimeLeft()
+    {
+        using HostSession game = NewPlayerInLobby();
+        // The button shows once the board has come.
+        Assert.Equal("---", Await(game, "Lobby/WeeklyLeaders/Button/Rank", t => t != null));
+        string left = game.Text("Lobby/WeeklyLeaders/Button/Timer/Text");
+        Assert.Matches("^([0-9]+ Day [0-9]+ Hr|[0-9]{2}:[0-9]{2}:[0-9]{2}|[0-9]{2}:[0-9]{2})$", left);
+        game.Click("Lobby/WeeklyLeaders/Button");
+        Assert.Equal("Unranked", Await(game, Dialogs + "LeadersDialog/PlayerRank", t => t != null));
+        Assert.Equal("0", game.Text(Dialogs + "LeadersDialog/PlayerScore"));
+        game.Click(Dialogs + "LeadersDialog/OKButton");
+        Assert.False(game.Tree().ContainsKey(Dialogs + "LeadersDialog"));
     }
 }

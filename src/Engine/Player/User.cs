@@ -440,9 +440,12 @@ namespace Engine
 
         #region Tournaments
 
+        /// <summary>
+        /// No machine (a tournament window not set to one) has none.
+        /// </summary>
         public bool HasTournamentForMachine(string id)
         {
-            return TournamentCollection.Tournaments.ContainsKey(id);
+            return id != null && TournamentCollection.Tournaments.ContainsKey(id);
         }
 
         public Tournament GetTournamentForMachine(string id)
