@@ -61,6 +61,8 @@ public static class Scenes
         ui.ChatUIPrefab = Resources.Load<GameObject>("ChatUI");
         ui.ChatUILayer = Add<Transform>("Chat", ui).gameObject;
         ui.YoloTournamentWindowPrefab = Resources.Load<YoloTournamentWindow>("YoloTournamentWindow");
+        TicketsAwardedToaster tickets = Add<TicketsAwardedToaster>("TicketsAwardedToaster", ui.Camera);
+        tickets.DescriptionText = Add<tk2dTextMesh>("Tickets", tickets);
     }
 
     static void LobbyLoader()
@@ -106,6 +108,11 @@ public static class Scenes
         VIPLobbyLogic vip = Add<VIPLobbyLogic>(lobby.gameObject);
         vip.VIPLoungeButton = Add<tk2dUIItem>("VIPLoungeButton", lobby);
         vip.VIPCardView.VIPCardButton = Add<tk2dUIItem>("VIPCardButton", lobby);
+        ScratcherLobbyLogic scratcher = Add<ScratcherLobbyLogic>("Scratcher", lobby);
+        scratcher.ScratcherButton = Add<tk2dUIItem>("Button", scratcher);
+        PiggyBankLobbyLogic piggy = Add<PiggyBankLobbyLogic>("PiggyBank", lobby);
+        piggy.PiggyBankButton = Add<tk2dUIItem>("Button", piggy);
+        piggy.PiggyIcon = Add<tk2dSprite>("Icon", piggy.PiggyBankButton);
         WeeklyLeadersLobbyLogic leaders = Add<WeeklyLeadersLobbyLogic>("WeeklyLeaders", lobby);
         leaders.WeeklyLeadersButton = Add<tk2dUIItem>("Button", leaders);
         leaders.WeeklyLeadersRank = Add<tk2dTextMesh>("Rank", leaders.WeeklyLeadersButton);

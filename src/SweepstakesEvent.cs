@@ -126,6 +126,8 @@ public class SweepstakesEvent : PromotionEvent
 
         sweepstake.CollectEmailOnPurchase = config.ContainsKey("CollectEmailOnPurchase") ? Convert.ToBoolean(config["CollectEmailOnPurchase"]) : false;
 
+        sweepstake.TicketsAwardedAfterEmailCollected = config.ContainsKey("TicketsAwardedAfterEmailCollected") ? Convert.ToInt32(config["TicketsAwardedAfterEmailCollected"]) : 0;
+
         sweepstake.ImageURLs = config.ContainsKey("ImageURLs") ? config["ImageURLs"] as Dictionary<string, object> : null;
 
         // -1 marks a missing amount, so a config that sets CreditAmount to -1 is rejected too.

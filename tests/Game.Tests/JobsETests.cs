@@ -179,6 +179,23 @@ public class JobsETests
         game.Do("wait 6");
     }
 
+    /// <summary>
+    /// A machine (a spin in it, if asked), then the menu's way back: the lobby opens again.
+    /// </summary>
+    static void ReopenLobby(InProcess game, bool spin = false)
+    {
+        game.Do("click " + Card);
+        game.Do("wait 10");
+        if (spin)
+        {
+            game.Do("click " + MachineUI + "SpinButton");
+            game.Do("wait 8");
+        }
+        game.Do("click " + MachineUI + "MenuButtonSM");
+        game.Do("click " + Dialogs + "MenuDialog/LobbyMenuButton");
+        game.Do("wait 10");
+    }
+
     [Fact]
     public void ABoughtVIPTierRaisesThePlayersStatusAndUnlocksTheVIPMachine()
     {
@@ -207,12 +224,8 @@ public class JobsETests
         using InProcess game = new InProcess();
         BuyVIPTier(game);
         game.Do("click " + Dialogs + "VIPMemberDialog/CloseButton");
-        // The lobby offers the chat to payers as it opens: a machine, then the menu's way back.
-        game.Do("click " + Card);
-        game.Do("wait 10");
-        game.Do("click " + MachineUI + "MenuButton");
-        game.Do("click " + Dialogs + "MenuDialog/LobbyMenuButton");
-        game.Do("wait 10");
+        // The lobby offers the chat to payers as it opens.
+        ReopenLobby(game);
 
         game.Do("click Lobby/VIPChatButton");
         game.Do("wait 3");
@@ -263,5 +276,92 @@ public class JobsETests
         Assert.Equal("0", game.Text(Dialogs + "LeadersDialog/PlayerScore"));
         game.Click(Dialogs + "LeadersDialog/OKButton");
         Assert.False(game.Tree().ContainsKey(Dialogs + "LeadersDialog"));
+    }
+    [Fact]
+    public void BetsFillThePiggyBankAndBreakingItPaysItsCreditsAndEmptiesIt()
+    {
+        const string Piggy = Dialogs + "PiggyBankCollectDialog/";
+        using InProcess game = new InProcess();
+        ReopenLobby(game, true);
+        double credits = Credits(game.Text("Lobby/CreditView/CreditText"));
+
+        // Half of each bet while the bank holds under 10,000.
+        game.Do("click Lobby/PiggyBank/Button");
+        Assert.Equal("50", game.Text(Piggy + "DescriptionText"));
+        Assert.Equal("Break Now for $2.99", game.Text(Piggy + "BreakPrice"));
+        IAP.PaysPurchases = true;
+        game.Do("click " + Piggy + "OkButton");
+        game.Do("wait 3");
+        game.Do("click " + Dialogs + "PurchaseExecutor/CelebrationDialog/CloseButton");
+        game.Do("wait 6");
+        Assert.Equal(credits + 50, Credits(game.Text("Lobby/CreditView/CreditText")));
+        game.Do("click Lobby/PiggyBank/Button");
+        Assert.Equal("0", game.Text(Piggy + "DescriptionText"));
+    }
+    [Fact]
+    public void APayerGivesTheSweepstakesAnEmailAndSpinsForTicketsOnTopOfItsTickets()
+    {
+        const string Intro = Dialogs + "SweepstakesIntroWithEmail/";
+        using InProcess game = new InProcess();
+        // The sweepstakes are for the piggy bank's buyers, offered as the lobby opens.
+        ReopenLobby(game, true);
+        game.Do("click Lobby/PiggyBank/Button");
+        IAP.PaysPurchases = true;
+        game.Do("click " + Dialogs + "PiggyBankCollectDialog/OkButton");
+        game.Do("wait 3");
+        game.Do("click " + Dialogs + "PurchaseExecutor/CelebrationDialog/CloseButton");
+        ReopenLobby(game);
+        game.Do("type " + Intro + "EmailInputBox ann@mail.example");
+        game.Do("click " + Intro + "SubmitButton");
+        game.Do("wait 2");
+        Assert.NotNull(GameObject.Find(Dialogs + "SweepstakesThankYou"));
+        game.Do("click " + Dialogs + "SweepstakesThankYou/CloseButton");
+        // Five tickets for the e-mail, one a spin.
+        game.Do("click " + Card);
+        game.Do("wait 10");
+        game.Do("click " + MachineUI + "SpinButton");
+        game.Do("wait 6");
+        Assert.Equal("6", game.Text("PersistedElements/UICamera/TicketsAwardedToaster/Tickets"));
+    }
+
+    [Fact]
+    public void APayerIsGivenAScratchCardAndScratchingItPaysItsPrize()
+    {
+        const string Generic = Dialogs + "GenericDialog/";
+        using InProcess game = new InProcess();
+        // The VIP members' event gives a card, and its news opens with the lobby.
+        BuyVIPTier(game);
+        game.Do("click " + Dialogs + "VIPMemberDialog/CloseButton");
+        ReopenLobby(game);
+        Assert.Equal("A free card for our VIP members!", game.Text(Generic + "BodyText"));
+        game.Do("click " + Generic + "XButton");
+        game.Do("wait 1");
+        double credits = Credits(game.Text("Lobby/CreditView/CreditText"));
+        game.Do("click Lobby/Scratcher/Button");
+        Assert.Equal("You have 1 LuckyCard to scratch.", game.Text(Generic + "BodyText"));
+        game.Do("click " + Generic + "ActionButton");
+        game.Do("wait 2");
+        Assert.Equal("5,000 Credits", game.Text(Generic + "BodyText"));
+        game.Do("click " + Generic + "ActionButton");
+        game.Do("wait 5");
+        Assert.Equal(credits + 5000, Credits(game.Text("Lobby/CreditView/CreditText")));
+    }
+    [Fact]
+    public void APlayerSignedInWithFacebookHasTheDailyBonusDoubled()
+    {
+        const string Bonus = Dialogs + "DailyBonusDialog/";
+        using HostSession game = new HostSession();
+        game.Wait(15);
+        game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
+        game.Wait(1);
+        double credits = Credits(game.Text("Lobby/CreditView/CreditText"));
+        game.Click(Dialogs + "FBConnectDialogue/FBLogin");
+        game.Wait(6);
+        Assert.Equal("5,000", game.Text(Bonus + "BonusText"));
+        Assert.Equal("+5,000", game.Text(Bonus + "FacebookBonusText"));
+        Assert.Equal("10,000", game.Text(Bonus + "TotalText"));
+        game.Click(Bonus + "CollectButton");
+        game.Wait(10);
+        Assert.Equal(credits + 10000, Credits(game.Text("Lobby/CreditView/CreditText")));
     }
 }

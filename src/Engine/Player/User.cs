@@ -560,11 +560,12 @@ namespace Engine
         }
 
         /// <summary>
-        /// The piggy bank's credits are granted by its purchase package; this empties the bank and
-        /// counts the purchase.
+        /// Grants the piggy bank's credits (its package's module grants nothing else), empties the
+        /// bank and counts the purchase.
         /// </summary>
         public void CollectMoneyInThePiggyBank(string bankName)
         {
+            Credits += MoneyInThePiggyBank;
             MoneyInThePiggyBank = 0;
             int count;
             PiggyBanksPurchased.TryGetValue(bankName, out count);
