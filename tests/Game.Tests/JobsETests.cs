@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using Engine;
 using GameServer;
 using Prime31;
 using UnityEngine;
@@ -363,5 +365,120 @@ public class JobsETests
         game.Click(Bonus + "CollectButton");
         game.Wait(10);
         Assert.Equal(credits + 10000, Credits(game.Text("Lobby/CreditView/CreditText")));
+    }
+    // The rules under the jobs, configured through RemoteConfig as the game loads them and driven by
+    // the calls the game's machines and dialogs make.
+
+    static User NewPlayer(Dictionary<string, object> config, bool experiments = false)
+    {
+        EngineHost.Reset();
+        EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "rules-e-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(EngineHost.PersistentDataPath);
+        UserManager.Instance.User = new User();
+        _ = UnityRunner.Instance;
+        EngineHost.RunFor(0.2f);
+        RemoteConfig remote = new RemoteConfig();
+        remote.PopulateConfigData(1, config);
+        if (experiments)
+        {
+            remote.UpdateGameFromConfig();
+        }
+        return UserManager.Instance.User;
+    }
+
+    static Dictionary<string, object> D(params object[] pairs)
+    {
+        var d = new Dictionary<string, object>();
+        for (int i = 0; i < pairs.Length; i += 2)
+        {
+            d[(string)pairs[i]] = pairs[i + 1];
+        }
+        return d;
+    }
+
+    static List<object> L(params object[] items) => new List<object>(items);
+
+    [Fact]
+    public void ThePiggyBankFillsAtEachTiersRateUpToItsTopCutoffThenIsFull()
+    {
+        var experiments = UserManager.Instance.Experiments;
+        try
+        {
+            User user = NewPlayer(D(
+                "Experiments", L(D("Name", "PiggyBank", "Type", "NotSplit", "Value", 1L)),
+                "PurchaseConfig", D("BaseCreditsPerDollar", 1000L, "RoundCreditsFactor", 100L,
+                    "Packages", L(D("Name", "Pig", "PlatformId", "pig", "Price", 199L, "Type", "module", "Modules", L(D("Type", "PiggyBank")))),
+                    "PiggyBankPage", L(D("Name", "Pig"))),
+                "PiggyBanks", L(D("Name", "Pig", "ImgName", "pig", "PurchaseLimit", -1L,
+                    "Contribution", L(D("Cutoff", 1000L, "Percentage", 50L), D("Cutoff", 5000L, "Percentage", 10L))))), true);
+            PiggyBankManager piggy = PiggyBankManager.Instance;
+            // Breaking the bank (here empty) forgets the bank chosen for an earlier config.
+            piggy.CollectMoneyInThePiggyBank("Pig");
+
+            piggy.OnBet(100);
+            Assert.Equal(50, user.MoneyInThePiggyBank);
+            user.MoneyInThePiggyBank = 990;
+            piggy.OnBet(100);
+            Assert.Equal(1040, user.MoneyInThePiggyBank);
+            piggy.OnBet(100);
+            Assert.Equal(1050, user.MoneyInThePiggyBank);
+            user.MoneyInThePiggyBank = 4995;
+            piggy.OnBet(100);
+            Assert.Equal(5000, user.MoneyInThePiggyBank);
+            Assert.True(piggy.IsPiggyBankFull());
+            piggy.OnBet(100);
+            Assert.Equal(5000, user.MoneyInThePiggyBank);
+        }
+        finally
+        {
+            UserManager.Instance.Experiments = experiments;
+        }
+    }
+
+    [Fact]
+    public void SweepstakesTicketsComeOnceForAnEmailByTheTierOfAPurchasesPriceAndOnEveryNthSpin()
+    {
+        SweepstakesMananger sweeps = SweepstakesMananger.Instance;
+        sweeps.Sweepstakes = null;
+        try
+        {
+            NewPlayer(D("Sweepstakes", L(D("Name", "Draw", "CreditAmount", 1000L,
+                "Start", "2020-01-01", "End", "2099-12-31", "Drawing", "2100-01-01", "TicketsAwardedAfterEmailCollected", 5L,
+                "AwardTicketsOnPurchase", L(D("MinDollar", 1L, "MaxDollar", 4L, "TicketsReward", 1L), D("MinDollar", 5L, "MaxDollar", 100L, "TicketsReward", 2L)),
+                "AwardTicketsOnSpin", D("SpinCount", 10L, "Reward", 1L)))));
+
+            sweeps.LogEmailCollected("ann@mail.example", "test");
+            sweeps.LogEmailCollected("ann@mail.example", "test");
+            Assert.Equal(5, sweeps.GetActiveSweepstakesCount());
+            // 4.99 rounds up to the second tier: twice 4.99, rounded up.
+            sweeps.LogPurchase(499);
+            Assert.Equal(15, sweeps.GetActiveSweepstakesCount());
+            sweeps.LogPurchase(299);
+            Assert.Equal(18, sweeps.GetActiveSweepstakesCount());
+            Assert.False(sweeps.IsSpinLimitReachedForReward(9));
+            Assert.True(sweeps.IsSpinLimitReachedForReward(20));
+            Assert.Equal(1, sweeps.GetSweepstakesEntriesForSpin("Orchard"));
+        }
+        finally
+        {
+            sweeps.Sweepstakes = null;
+        }
+    }
+
+    [Fact]
+    public void AScratcherEventGivesItsFreeCardsOnceAndACardOpensOnlyWhileHeld()
+    {
+        User user = NewPlayer(D("ScratcherConfig", D(
+            "Scratchers", L(D("Key", "Gold", "Prizes", L(D("Weight", 0L, "Name", "Credits", "Count", 1L), D("Weight", 1L, "Name", "Credits", "Count", 700L)))),
+            "Events", L(D("Name", "Fest", "Scratchers", L("Gold"), "FreeGrants", L(D("Scratcher", "Gold", "Count", 1L)))))));
+        double credits = user.Credits;
+
+        ScratcherEventManager.Instance.CheckForFreeGrants();
+        ScratcherEventManager.Instance.CheckForFreeGrants();
+        Assert.Equal(1, user.GetResource("Scratcher_Gold").Count);
+        Assert.Equal(700, ScratcherManager.Instance.OpenScratcher("Gold").Count);
+        Assert.Equal(credits + 700, user.Credits);
+        Assert.Null(ScratcherManager.Instance.OpenScratcher("Gold"));
+        Assert.Equal(credits + 700, user.Credits);
     }
 }
