@@ -30,13 +30,16 @@ public static class GameHost
     }
 
     /// <summary>
-    /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS; false for quit.
+    /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS, gui (the controls the last
+    /// GUI pass drew), press LABEL, gtype TEXT NEWTEXT (a GUI button, a text field; a new line
+    /// written \n); false for quit. A press or typing is answered on the next GUI pass, drawn on the one after.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
     {
         string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         string command = words.Length > 0 ? words[0] : "";
         string path = words.Length > 1 ? words[1] : "";
+        string rest = line.Trim().Length > command.Length ? line.Trim().Substring(command.Length + 1) : "";
         switch (command)
         {
             case "":
@@ -69,13 +72,42 @@ public static class GameHost
                     input.Text = words.Length > 2 ? words[2] : "";
                 }
                 break;
+            case "gui":
+                foreach ((string kind, string text) in EngineHost.GuiControls)
+                {
+                    screen.WriteLine(kind + " \"" + text?.Replace("\n", "\\n") + "\"");
+                }
+                return true;
+            case "press":
+                string label = Unescape(rest);
+                if (!EngineHost.ClickGui(label))
+                {
+                    screen.WriteLine("no button " + rest);
+                }
+                EngineHost.Frame();
+                break;
+            case "gtype":
+                // The field's text as gui shows it (the longest that the line starts with), then the new text.
+                string field = EngineHost.GuiControls.Where(c => c.kind == "TextField" && c.text != null)
+                    .Select(c => c.text.Replace("\n", "\\n")).Where(t => rest == t || rest.StartsWith(t + " "))
+                    .OrderByDescending(t => t.Length).FirstOrDefault();
+                if (field == null)
+                {
+                    screen.WriteLine("no text field at the start of " + rest);
+                    break;
+                }
+                EngineHost.TypeGui(Unescape(field), Unescape(rest.Substring(Math.Min(rest.Length, field.Length + 1))));
+                EngineHost.Frame();
+                break;
             default:
-                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, quit");
+                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, gui, press LABEL, gtype TEXT NEWTEXT, quit");
                 return true;
         }
         EngineHost.Frame();
         return true;
     }
+
+    static string Unescape(string text) => text.Replace("\\n", "\n");
 
     static T Find<T>(string path, TextWriter screen) where T : Component
     {
