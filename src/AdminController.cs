@@ -36,7 +36,7 @@ public class AdminController
 
 	public AdminState State;
 
-	public SlotConfig MachineConfig;
+	public SlotConfig MachineConfig { get { return UI.CurrentSlotMachineUI != null ? UI.CurrentSlotMachineUI.SlotConfig : null; } }
 
 	public bool LargeAdminButton;
 
