@@ -31,8 +31,8 @@ public static class GameHost
 
     /// <summary>
     /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS, gui (the controls the last
-    /// GUI pass drew), press LABEL, gtype TEXT NEWTEXT (a GUI button, a text field; a new line
-    /// written \n); false for quit. A press or typing is answered on the next GUI pass, drawn on the one after.
+    /// GUI pass drew), press LABEL, gtype TEXT NEWTEXT (a GUI button, a text field; line breaks
+    /// written \n and \r); false for quit. A press or typing is answered on the next GUI pass, drawn on the one after.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
     {
@@ -75,7 +75,7 @@ public static class GameHost
             case "gui":
                 foreach ((string kind, string text) in EngineHost.GuiControls)
                 {
-                    screen.WriteLine(kind + " \"" + text?.Replace("\n", "\\n") + "\"");
+                    screen.WriteLine(kind + " \"" + Escape(text) + "\"");
                 }
                 return true;
             case "press":
@@ -89,7 +89,7 @@ public static class GameHost
             case "gtype":
                 // The field's text as gui shows it (the longest that the line starts with), then the new text.
                 string field = EngineHost.GuiControls.Where(c => c.kind == "TextField" && c.text != null)
-                    .Select(c => c.text.Replace("\n", "\\n")).Where(t => rest == t || rest.StartsWith(t + " "))
+                    .Select(c => Escape(c.text)).Where(t => rest == t || rest.StartsWith(t + " "))
                     .OrderByDescending(t => t.Length).FirstOrDefault();
                 if (field == null)
                 {
@@ -107,7 +107,9 @@ public static class GameHost
         return true;
     }
 
-    static string Unescape(string text) => text.Replace("\\n", "\n");
+    static string Escape(string text) => text?.Replace("\r", "\\r").Replace("\n", "\\n");
+
+    static string Unescape(string text) => text.Replace("\\r", "\r").Replace("\\n", "\n");
 
     static T Find<T>(string path, TextWriter screen) where T : Component
     {

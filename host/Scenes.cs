@@ -54,6 +54,7 @@ public static class Scenes
         ui.BigWin = Instance<BigWin>(ui.Camera);
         ui.RateAppFlow = Instance<RateAppFlow>(ui.Camera);
         Add<AdminRunner>(manager.gameObject);
+        Add<BundleTracker>(Add<GUIText>("BundleTracker", manager).gameObject);
     }
 
     static void LobbyLoader()

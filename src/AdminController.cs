@@ -151,6 +151,9 @@ public class AdminController
 			case AdminState.ADVENT_CALENDAR:
 				Pages[value] = new AdminAdventCalendarPage(this);
 				break;
+			case AdminState.MISSIONS:
+				Pages[value] = new AdminMissionPage(this);
+				break;
 			case AdminState.OFF:
 				break;
 			default:

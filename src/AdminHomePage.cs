@@ -59,7 +59,8 @@ public class AdminHomePage : AdminPage
 
         Rows.Add(new List<AdminElement>
             {
-                new AdminElement(AdminElementType.BUTTON, "Advent Calendar", element => { ati.State = AdminState.ADVENT_CALENDAR; })
+                new AdminElement(AdminElementType.BUTTON, "Advent Calendar", element => { ati.State = AdminState.ADVENT_CALENDAR; }),
+                new AdminElement(AdminElementType.BUTTON, "Missions", element => { ati.State = AdminState.MISSIONS; })
             }
         );
     }

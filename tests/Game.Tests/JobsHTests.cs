@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Engine;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+// The admin / QA overlay and its pages, as a QA user drives them: the launcher and the pages'
+// buttons and text fields (the host's gui, press and gtype).
+public class JobsHTests
+{
+    const string Launcher = @"A\nD\nM\nI\nN";
+    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
+    const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)";
+
+    /// <summary>Presses the GUI button; fails where the last frame drew none.</summary>
+    static void Press(HostSession game, string label) => Assert.Equal("", game.Do("press " + label));
+
+    static void Type(HostSession game, string field, string text) => Assert.Equal("", game.Do("gtype " + field + " " + text));
+
+    /// <summary>Opens the page from the launcher.</summary>
+    static void Open(HostSession game, string page)
+    {
+        Press(game, Launcher);
+        Press(game, page);
+    }
+
+    static HostSession InMachine()
+    {
+        HostSession game = new HostSession();
+        game.Wait(15);
+        game.Click(Card);
+        game.Wait(10);
+        return game;
+    }
+
+    [Fact]
+    public void TheLauncherOpensTheAdminPagesWhichGoBackHomeAndClose()
+    {
+        using HostSession game = new HostSession();
+        game.Wait(15);
+        Assert.Equal("Button \"A\\nD\\nM\\nI\\nN\"", game.Do("gui").Trim());
+
+        Press(game, Launcher);
+        string home = game.Do("gui");
+        Assert.Contains("Box \"Admin Page  v1.48.8\"", home);
+        foreach (string page in new[] { "Player Data", "Gameplay", "Ads", "Incentives", "Misc", "View Logs", "Scratchers", "Video Recording", "Sales", "Advent Calendar", "Missions" })
+        {
+            Assert.Contains("Button \"" + page + "\"", home);
+        }
+        Press(game, "Gameplay");
+        Assert.StartsWith("Box \"Gameplay\"", game.Do("gui"));
+        Press(game, "Back");
+        Assert.StartsWith("Box \"Admin Page", game.Do("gui"));
+        Press(game, "X");
+        Assert.Equal("Button \"A\\nD\\nM\\nI\\nN\"", game.Do("gui").Trim());
+    }
+
+    [Fact]
+    public void PlayerDataAddsTheTypedCreditsAndSetsTheTypedLevel()
+    {
+        using HostSession game = new HostSession();
+        game.Wait(15);
+        Open(game, "Player Data");
+        Type(game, "100000", "250000");
+        Press(game, "Set Credits");
+        Type(game, "20", "5");
+        Press(game, "Set User Level");
+        Press(game, "X");
+        game.Wait(10);
+
+        Assert.Equal("270,000", game.Text("Lobby/CreditView/CreditText"));
+        Assert.Equal("Level 4", game.Text("Lobby/LevelView/LevelText"));
+    }
+
+    [Fact]
+    public void GameplayOverwritesTheSeedAndForcesFreeSpins()
+    {
+        using HostSession game = InMachine();
+        Open(game, "Gameplay");
+        Assert.Contains("Orchard\\r\\nPayouts:", game.Do("gui"));
+        // The game's QA seed: four cherries from the left on the middle line.
+        Type(game, "0", "5");
+        Press(game, "Overwrite Seed");
+        Press(game, "X");
+        game.Click(MachineUI + "/SpinButton");
+        game.Wait(10);
+        Assert.Equal("50", game.Text(MachineUI + "/WinDisplay"));
+
+        Open(game, "Gameplay");
+        Press(game, "Free Spins (Off)");
+        game.Click(MachineUI + "/SpinButton");
+        game.Wait(10);
+        Assert.True(game.Tree().ContainsKey("Orchard/FreeSpinReels"));
+    }
+
+    [Fact]
+    public void VideoRecordingHidesAndShowsTheMachineUIAndOpensTheSymbolPicker()
+    {
+        using HostSession game = InMachine();
+        Open(game, "Video Recording");
+        Press(game, "Show UI");
+        Press(game, "Hide UI");
+        Assert.DoesNotContain(game.Tree().Keys, k => k.StartsWith(MachineUI));
+
+        Press(game, "Show UI");
+        Press(game, "[Enable Override Spin Results]");
+        Press(game, "Select Symbols to Override Spin Results");
+        Assert.StartsWith("Box \"Pick Symbols\"", game.Do("gui"));
+        Assert.Equal("20,000", game.Text(MachineUI + "/CreditDisplay"));
+    }
+
+    [Fact]
+    public void AdsShowsARewardedVideoThatPaysTheCreditsItsAdServerSets()
+    {
+        StringWriter screen = new StringWriter();
+        TextWriter console = Console.Out;
+        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-ads-" + Guid.NewGuid().ToString("N")));
+        try
+        {
+            string unit = AdPlatformConstants.GetConfig<MoPubConfig>().RewardedVideoAdUnits[0];
+            GameHost.Execute("wait 15", screen);
+            GameHost.Execute("click " + Card, screen);
+            GameHost.Execute("wait 10", screen);
+            // The first spin ends the first-time flow, after which ads are shown.
+            GameHost.Execute("click " + MachineUI + "/SpinButton", screen);
+            GameHost.Execute("wait 10", screen);
+            MoPubAndroid.Rewards[unit] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "credits", Amount = 500 } };
+            double credits = UserManager.Instance.User.Credits;
+            foreach (string command in new[] { "press A\\nD\\nM\\nI\\nN", "press Ads", "press Load Rewarded Ad1", "press Show Credits Rewarded Ad1", "wait 2" })
+            {
+                GameHost.Execute(command, screen);
+            }
+
+            Assert.Equal("", screen.ToString());
+            Assert.Equal(credits + 500, UserManager.Instance.User.Credits);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<tk2dTextMesh>(), t => t.text == "You have recieved 500 credits!");
+        }
+        finally
+        {
+            MoPubAndroid.Rewards.Clear();
+            Console.SetOut(console);
+            GameServerHost.Stop();
+            EngineHost.Reset();
+        }
+    }
+
+    [Fact]
+    public void IncentivesShiftsEveryPendingIncentiveAnHourEarlier()
+    {
+        using HostSession game = new HostSession();
+        game.Wait(15);
+        Open(game, "Incentives");
+        DateTime before = FirstTarget(game.Do("gui"));
+        Press(game, "Shift all incentives by 1 hour");
+
+        Assert.Equal(before - TimeSpan.FromHours(1), FirstTarget(game.Do("gui")));
+    }
+
+    static DateTime FirstTarget(string gui)
+    {
+        string text = gui.Split(" Target: ")[1];
+        return DateTime.Parse(text.Substring(0, text.IndexOf(" Expire")), System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    [Fact]
+    public void LogsListWhatTheMiscPageDidAndShowAnEntrysTrace()
+    {
+        using HostSession game = new HostSession();
+        game.Wait(15);
+        Open(game, "Misc");
+        Press(game, "Throw Exception");
+        Type(game, "ABC123", "WELCOME");
+        Press(game, "Claim Promo Code");
+        game.Wait(2);
+        Press(game, "Back");
+        Press(game, "View Logs");
+        Press(game, "Logs (Off)");
+        Press(game, "Exception: Test Exception");
+        string logs = game.Do("gui");
+
+        Assert.Contains("Button \"Promo Code: Redeem WELCOME for Credits\"", logs);
+        Assert.Contains("TextArea \"   at AdminMiscPage", logs);
+    }
+}
