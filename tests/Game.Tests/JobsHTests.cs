@@ -112,39 +112,79 @@ public class JobsHTests
         Assert.Equal("20,000", game.Text(MachineUI + "/CreditDisplay"));
     }
 
-    [Fact]
-    public void AdsShowsARewardedVideoThatPaysTheCreditsItsAdServerSets()
+    /// <summary>
+    /// The game in this process, in the lobby, for what a test's own call must set (what an outside
+    /// service or the remote config sends); run takes the host's commands, which must print nothing.
+    /// </summary>
+    static void InGame(Action<Action<string>> run)
     {
         StringWriter screen = new StringWriter();
         TextWriter console = Console.Out;
-        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-ads-" + Guid.NewGuid().ToString("N")));
+        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-admin-" + Guid.NewGuid().ToString("N")));
         try
         {
-            string unit = AdPlatformConstants.GetConfig<MoPubConfig>().RewardedVideoAdUnits[0];
             GameHost.Execute("wait 15", screen);
-            GameHost.Execute("click " + Card, screen);
-            GameHost.Execute("wait 10", screen);
-            // The first spin ends the first-time flow, after which ads are shown.
-            GameHost.Execute("click " + MachineUI + "/SpinButton", screen);
-            GameHost.Execute("wait 10", screen);
-            MoPubAndroid.Rewards[unit] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "credits", Amount = 500 } };
-            double credits = UserManager.Instance.User.Credits;
-            foreach (string command in new[] { "press A\\nD\\nM\\nI\\nN", "press Ads", "press Load Rewarded Ad1", "press Show Credits Rewarded Ad1", "wait 2" })
+            run(command =>
             {
                 GameHost.Execute(command, screen);
-            }
-
-            Assert.Equal("", screen.ToString());
-            Assert.Equal(credits + 500, UserManager.Instance.User.Credits);
-            Assert.Contains(UnityEngine.Object.FindObjectsOfType<tk2dTextMesh>(), t => t.text == "You have recieved 500 credits!");
+                Assert.Equal("", screen.ToString());
+            });
         }
         finally
         {
-            MoPubAndroid.Rewards.Clear();
             Console.SetOut(console);
             GameServerHost.Stop();
             EngineHost.Reset();
         }
+    }
+
+    static string Shown(string kind) => string.Join("\n", EngineHost.GuiControls.Where(c => c.kind == kind).Select(c => c.text));
+
+    static bool Showing(string text) => UnityEngine.Object.FindObjectsOfType<tk2dTextMesh>().Any(t => t.text == text);
+
+    static Dictionary<string, object> D(params object[] pairs)
+    {
+        var d = new Dictionary<string, object>();
+        for (int i = 0; i < pairs.Length; i += 2)
+        {
+            d[(string)pairs[i]] = pairs[i + 1];
+        }
+        return d;
+    }
+
+    static List<object> L(params object[] items) => new List<object>(items);
+
+    [Fact]
+    public void AdsShowsARewardedVideoThatPaysTheCreditsItsAdServerSets()
+    {
+        // The SDK's events outlive a game: a game started earlier in this process left its listener on them.
+        MoPubManager.OnRewardedVideoReceivedRewardEvent = null;
+        InGame(Do =>
+        {
+            string unit = AdPlatformConstants.GetConfig<MoPubConfig>().RewardedVideoAdUnits[0];
+            Do("click " + Card);
+            Do("wait 10");
+            // The first spin ends the first-time flow, after which ads are shown.
+            Do("click " + MachineUI + "/SpinButton");
+            Do("wait 10");
+            MoPubAndroid.Rewards[unit] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "credits", Amount = 500 } };
+            try
+            {
+                double credits = UserManager.Instance.User.Credits;
+                Do("press " + Launcher);
+                Do("press Ads");
+                Do("press Load Rewarded Ad1");
+                Do("press Show Credits Rewarded Ad1");
+                Do("wait 2");
+
+                Assert.Equal(credits + 500, UserManager.Instance.User.Credits);
+                Assert.True(Showing("You have recieved 500 credits!"));
+            }
+            finally
+            {
+                MoPubAndroid.Rewards.Clear();
+            }
+        });
     }
 
     [Fact]
@@ -166,6 +206,33 @@ public class JobsHTests
     }
 
     [Fact]
+    public void SalesShowsTheActiveSaleAndTheCalendarTakesTheChosenDate()
+    {
+        InGame(Do =>
+        {
+            new RemoteConfig().PopulateConfigData(2, D("PurchaseConfig", D("BaseCreditsPerDollar", 10000L, "RoundCreditsFactor", 1000L, "MainPage", L(),
+                "Sales", L(D("Name", "Weekend", "PercentExtraCredits", 0.5, "Duration", 48.0, "CoolDown", 24.0)))));
+            try
+            {
+                Do("press " + Launcher);
+                Do("press Sales");
+                Assert.Equal("Active Sale: Weekend\nDialog Cooldown: 00:30:00\nDialog Cooldown Remaining: None", Shown("TextArea"));
+
+                Do("press Back");
+                Do("press Advent Calendar");
+                Do("press +");
+                Do("press SetDate");
+                Assert.Equal(DateTime.MinValue.AddDays(1), AdventCalendarManager.Instance.OverrideDate);
+            }
+            finally
+            {
+                SaleManager.Instance.ResetSales();
+                AdventCalendarManager.Instance.UsingAminOverrideTime = false;
+            }
+        });
+    }
+
+    [Fact]
     public void LogsListWhatTheMiscPageDidAndShowAnEntrysTrace()
     {
         using HostSession game = new HostSession();
@@ -183,5 +250,46 @@ public class JobsHTests
 
         Assert.Contains("Button \"Promo Code: Redeem WELCOME for Credits\"", logs);
         Assert.Contains("TextArea \"   at AdminMiscPage", logs);
+    }
+
+    [Fact]
+    public void ScratchersGrantsAndOpensACardAndMissionsSkipsToTheTypedStage()
+    {
+        InGame(Do =>
+        {
+            new RemoteConfig().PopulateConfigData(2, D("PurchaseConfig", D("BaseCreditsPerDollar", 10000L, "RoundCreditsFactor", 1000L, "MainPage", L()),
+                "ScratcherConfig", D("Scratchers", L(D("Key", "CandyCane", "Prizes", L(D("Weight", 1L, "Name", "Credits", "Count", 5000L))))),
+                "Campaign", D("Stages", L(D("ID", 1L, "Missions", L()), D("ID", 2L, "Missions", L()), D("ID", 3L, "Missions", L())))));
+            try
+            {
+                Do("click " + Card);
+                Do("wait 10");
+                User user = UserManager.Instance.User;
+                double credits = user.Credits;
+                Do("press " + Launcher);
+                Do("press Scratchers");
+                Do("press Grant 3");
+                Do("press " + Launcher);
+                Do("press Scratchers");
+                Do("press Grant 1 & Open");
+                Do("wait 1");
+                Assert.Equal(3, user.GetResource("Scratcher_CandyCane").Count);
+                Assert.Equal(credits + 5000, user.Credits);
+                Assert.True(Showing("5,000 Credits"));
+
+                Do("press " + Launcher);
+                Do("press Missions");
+                Do("gtype  3");
+                Do("press Skip to Stage (reloads Lobby)");
+                Do("wait 10");
+                Assert.Equal(3, StageManager.Instance.GetActiveStage().ID);
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<LobbyOrthoLogic>());
+            }
+            finally
+            {
+                ScratcherManager.Instance.ParseScratchers(D("Scratchers", L()));
+                StageManager.Instance.SetStages(new List<Stage>());
+            }
+        });
     }
 }
