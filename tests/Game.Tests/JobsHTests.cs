@@ -292,4 +292,172 @@ public class JobsHTests
             }
         });
     }
+
+    // The rules the admin pages rest on, in this process.
+
+    /// <summary>
+    /// A player with the remote config's sections and the admin overlay on an object of its own,
+    /// with no UI (as the pages below need none); run gets the player.
+    /// </summary>
+    static void AdminOnly(Dictionary<string, object> config, Action<User> run)
+    {
+        EngineHost.Reset();
+        EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "admin-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(EngineHost.PersistentDataPath);
+        try
+        {
+            UserManager.Instance.User = new User();
+            // The saves' lock is made on a frame (LocalFilePersistence queues it on UnityRunner).
+            _ = UnityRunner.Instance;
+            EngineHost.RunFor(0.2f);
+            new RemoteConfig().PopulateConfigData(1, config);
+            new GameObject("Admin").AddComponent<AdminRunner>();
+            EngineHost.Frame();
+            run(UserManager.Instance.User);
+        }
+        finally
+        {
+            EngineHost.Reset();
+        }
+    }
+
+    /// <summary>Presses the GUI button (its label as the host takes it) and lets the overlay draw what follows.</summary>
+    static void Tap(string label)
+    {
+        Assert.True(EngineHost.ClickGui(label.Replace("\\n", "\n")), label);
+        EngineHost.Frame();
+        EngineHost.Frame();
+    }
+
+    [Fact]
+    public void AShiftPullsIncentivesAndTheirNotificationsEarlierButNoSoonerThanFiveSecondsAway()
+    {
+        AdminOnly(D(), _ =>
+        {
+            // A new player, whose incentives the incentive manager keeps: these two alone.
+            UserManager.Instance.NewUser();
+            User user = UserManager.Instance.User;
+            user.PendingIncentives.Clear();
+            DateTime now = DateTime.UtcNow;
+            NotifIncentive far = new NotifIncentive { TargetTime = now.AddHours(3), ExpireTime = now.AddHours(4), Notif = new Notif { TargetTime = now.AddHours(3), ForcedID = 901 } };
+            NotifIncentive near = new NotifIncentive { TargetTime = now.AddMinutes(30), ExpireTime = now.AddHours(2), Notif = new Notif { TargetTime = now.AddMinutes(30), ForcedID = 902 } };
+            user.PendingIncentives.Add(far);
+            user.PendingIncentives.Add(near);
+            try
+            {
+                Tap(Launcher);
+                Tap("Incentives");
+                Tap("Shift all incentives by 1 hour");
+
+                Assert.Equal(now.AddHours(2), far.TargetTime);
+                Assert.Equal(now.AddHours(3), far.ExpireTime);
+                Assert.InRange(ELANManager.Notifications.Single(n => n.Id == 901).DueUtc - now.AddHours(2), TimeSpan.FromSeconds(-2), TimeSpan.FromSeconds(2));
+                Assert.InRange(near.TargetTime - now, TimeSpan.FromSeconds(4), TimeSpan.FromSeconds(6));
+                Assert.Equal(TimeSpan.FromMinutes(90), near.ExpireTime - near.TargetTime);
+            }
+            finally
+            {
+                ELANManager.CancelLocalNotification(901);
+                ELANManager.CancelLocalNotification(902);
+            }
+        });
+    }
+
+    [Fact]
+    public void TheLogPageKeepsARepeatedMessageOnceUnlessExpandedAndFiltersErrors()
+    {
+        AdminOnly(D(), user =>
+        {
+            Debug.Log("Spin");
+            Debug.Log("Spin");
+            Debug.LogError("Lost");
+            Tap(Launcher);
+            Tap("View Logs");
+            Func<string[]> logs = () => EngineHost.GuiControls.Where(c => c.kind == "Button").Select(c => c.text).SkipWhile(t => t != "Email Unity Logs").Skip(1).ToArray();
+            Assert.Empty(logs());
+
+            Tap("Errors (Off)");
+            Assert.Equal(new[] { "Lost" }, logs());
+            Tap("Logs (Off)");
+            Assert.Equal(new[] { "Spin", "Lost" }, logs());
+            Tap("Collapsed Logs (On)");
+            Assert.Equal(new[] { "Spin", "Spin", "Lost" }, logs());
+        });
+    }
+
+    [Fact]
+    public void TheSalesPageCountsDownTheLobbyDialogsCooldownAndMovesOnlyOneThatRuns()
+    {
+        AdminOnly(D("PurchaseConfig", D("BaseCreditsPerDollar", 10000L, "RoundCreditsFactor", 1000L,
+            "Sales", L(D("Name", "Weekend", "PercentExtraCredits", 0.5, "Duration", 48.0, "CoolDown", 24.0)))), user =>
+        {
+            Tap(Launcher);
+            Tap("Sales");
+            Tap("Advance Cooldown 1hr");
+            Tap("Expire Cooldown");
+            Assert.False(user.SaleTimestamps.ContainsKey("Weekend_LobbyDialog"));
+
+            // As the lobby keeps it when it shows the sale's dialog.
+            user.SaleTimestamps["Weekend_LobbyDialog"] = DateTime.UtcNow.AddMinutes(-10);
+            EngineHost.Frame();
+            Assert.EndsWith("Remaining: 19 minutes", Shown("TextArea"));
+            Tap("Advance Cooldown 1hr");
+            Assert.EndsWith("Remaining: None", Shown("TextArea"));
+
+            user.SaleTimestamps["Weekend_LobbyDialog"] = DateTime.UtcNow;
+            Tap("Expire Cooldown");
+            Assert.EndsWith("Remaining: None", Shown("TextArea"));
+            Assert.InRange(DateTime.UtcNow - user.SaleTimestamps["Weekend_LobbyDialog"], TimeSpan.FromMinutes(30), TimeSpan.FromMinutes(31));
+        });
+    }
+
+    [Fact]
+    public void PlayerDataIgnoresCreditsThatAreNotANumberAndLevelsBelowTwoAndResetsCreditsToZero()
+    {
+        InGame(Do =>
+        {
+            User user = UserManager.Instance.User;
+            Do("press " + Launcher);
+            Do("press Player Data");
+            Do("gtype 100000 many");
+            Do("press Set Credits");
+            Do("gtype 20 1");
+            Do("press Set User Level");
+            Assert.Equal(20000, user.Credits);
+            Assert.Equal(0, user.Exp);
+
+            Do("press Reset Credits");
+            Assert.Equal(0, user.Credits);
+        });
+    }
+
+    [Fact]
+    public void UnlockingAllMachinesSkipsTheStagesUpToTheLastLockedUnlockStageWithoutTheirRewards()
+    {
+        InGame(Do =>
+        {
+            new RemoteConfig().PopulateConfigData(2, D("PurchaseConfig", D("BaseCreditsPerDollar", 10000L, "RoundCreditsFactor", 1000L, "MainPage", L()),
+                "Campaign", D("Stages", L(D("ID", 1L, "Rewards", L(D("Name", "Credits", "Count", 500L)), "Missions", L()),
+                    D("ID", 2L, "Type", "MachineUnlock", "Missions", L()), D("ID", 3L, "Missions", L()),
+                    D("ID", 4L, "Type", "MachineUnlock", "Missions", L()), D("ID", 5L, "Missions", L())))));
+            try
+            {
+                User user = UserManager.Instance.User;
+                Do("press " + Launcher);
+                Do("press Missions");
+                Do("gtype  two");
+                Do("press Skip to Stage (reloads Lobby)");
+                Assert.Equal(1, StageManager.Instance.GetActiveStage().ID);
+
+                Do("press Unlock All Machines (reloads Lobby)");
+                Do("wait 10");
+                Assert.Equal(5, StageManager.Instance.GetActiveStage().ID);
+                Assert.Equal(20000, user.Credits);
+            }
+            finally
+            {
+                StageManager.Instance.SetStages(new List<Stage>());
+            }
+        });
+    }
 }
