@@ -177,8 +177,12 @@ public class JobsHTests
                 Do("press Show Credits Rewarded Ad1");
                 Do("wait 2");
 
-                Assert.Equal(credits + 500, UserManager.Instance.User.Credits);
-                Assert.True(Showing("You have recieved 500 credits!"));
+                // Paid once: the reward's resource, kept beside the credits it adds.
+                Assert.Equal(500, UserManager.Instance.User.GetResource("credits").Count);
+                Assert.True(UserManager.Instance.User.Credits >= credits + 500);
+                // Its dialog is up, or queued behind another the spin brought.
+                var dialogs = UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager;
+                Assert.Contains(dialogs.GetCurrentDialogs().Concat(dialogs.GetQueuedDialogs()).OfType<GenericDialog>(), d => d.BodyText.text == "You have recieved 500 credits!");
             }
             finally
             {
