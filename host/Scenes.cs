@@ -49,10 +49,10 @@ public static class Scenes
         ui.ModalBG = Add<tk2dSprite>("ModalBG", ui.Camera).gameObject;
         ui.HiddenModalBG = Add<tk2dUIItem>("HiddenModalBG", ui.Camera).gameObject;
         ui.SlotMachineUIParent = Add<Transform>("SlotMachineUI", ui.Camera).gameObject;
-        ui.SlotUI = new[] { ui.SlotMachineUIParent };
         ui.DialogLayer = Add<Transform>("Dialogs", ui.Camera).gameObject;
         ui.BigWin = Instance<BigWin>(ui.Camera);
         ui.RateAppFlow = Instance<RateAppFlow>(ui.Camera);
+        ui.SlotUI = new[] { ui.SlotMachineUIParent };
         Add<AdminRunner>(manager.gameObject);
         Add<BundleTracker>(Add<GUIText>("BundleTracker", manager).gameObject);
     }
