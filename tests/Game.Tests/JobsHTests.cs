@@ -112,9 +112,32 @@ public class JobsHTests
         Assert.Equal("20,000", game.Text(MachineUI + "/CreditDisplay"));
     }
 
+    [Fact]
+    public void AdsShowsARewardedVideoWhoseCreditsThePlayerCollects()
+    {
+        using HostSession game = InMachine();
+        // The first spin ends the first-time flow, after which ads are shown; the QA seed makes it pay 50.
+        Open(game, "Gameplay");
+        Type(game, "0", "5");
+        Press(game, "Overwrite Seed");
+        Press(game, "X");
+        game.Click(MachineUI + "/SpinButton");
+        game.Wait(10);
+        Open(game, "Ads");
+        Press(game, "Load Rewarded Ad1");
+        Press(game, "Show Credits Rewarded Ad1");
+        Press(game, "X");
+        game.Wait(1);
+        Assert.Equal("You have recieved 1000 credits!", game.Text("PersistedElements/Dialogs/GenericDialog/BodyText"));
+
+        game.Click("PersistedElements/Dialogs/GenericDialog/ActionButton");
+        game.Wait(5);
+        Assert.Equal("20,950", game.Text(MachineUI + "/CreditDisplay"));
+    }
+
     /// <summary>
-    /// The game in this process, in the lobby, for what a test's own call must set (what an outside
-    /// service or the remote config sends); run takes the host's commands, which must print nothing.
+    /// The game in this process, in the lobby, for what a test's own call must set (what the remote
+    /// config sends); run takes the host's commands, which must print nothing.
     /// </summary>
     static void InGame(Action<Action<string>> run)
     {
@@ -153,43 +176,6 @@ public class JobsHTests
     }
 
     static List<object> L(params object[] items) => new List<object>(items);
-
-    [Fact]
-    public void AdsShowsARewardedVideoThatPaysTheCreditsItsAdServerSets()
-    {
-        // The SDK's events outlive a game: a game started earlier in this process left its listener on them.
-        MoPubManager.OnRewardedVideoReceivedRewardEvent = null;
-        InGame(Do =>
-        {
-            string unit = AdPlatformConstants.GetConfig<MoPubConfig>().RewardedVideoAdUnits[0];
-            Do("click " + Card);
-            Do("wait 10");
-            // The first spin ends the first-time flow, after which ads are shown.
-            Do("click " + MachineUI + "/SpinButton");
-            Do("wait 10");
-            MoPubAndroid.Rewards[unit] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "credits", Amount = 500 } };
-            try
-            {
-                double credits = UserManager.Instance.User.Credits;
-                Do("press " + Launcher);
-                Do("press Ads");
-                Do("press Load Rewarded Ad1");
-                Do("press Show Credits Rewarded Ad1");
-                Do("wait 2");
-
-                // Paid once: the reward's resource, kept beside the credits it adds.
-                Assert.Equal(500, UserManager.Instance.User.GetResource("credits").Count);
-                Assert.True(UserManager.Instance.User.Credits >= credits + 500);
-                // Its dialog is up, or queued behind another the spin brought.
-                var dialogs = UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager;
-                Assert.Contains(dialogs.GetCurrentDialogs().Concat(dialogs.GetQueuedDialogs()).OfType<GenericDialog>(), d => d.BodyText.text == "You have recieved 500 credits!");
-            }
-            finally
-            {
-                MoPubAndroid.Rewards.Clear();
-            }
-        });
-    }
 
     [Fact]
     public void IncentivesShiftsEveryPendingIncentiveAnHourEarlier()
