@@ -39,7 +39,8 @@ public static class GameHost
     /// <summary>
     /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS, gui (the controls the last
     /// GUI pass drew), press LABEL, gtype TEXT NEWTEXT (a GUI button, a text field; line breaks
-    /// written \n and \r); false for quit. A press or typing is answered on the next GUI pass, drawn on the one after.
+    /// written \n and \r; a press or typing is answered on the next GUI pass, drawn on the one
+    /// after); false for quit.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
     {
