@@ -171,10 +171,10 @@ public class JobsD1Tests
         }
     }
 
-    /// <summary>Runs frames until done, for at most a few seconds: a server's answer takes real time.</summary>
+    /// <summary>Runs frames until done, for at most half a minute: a server's answer takes real time.</summary>
     static void Until(Func<bool> done)
     {
-        for (int i = 0; i < 300 && !done(); i++)
+        for (int i = 0; i < 3000 && !done(); i++)
         {
             Do("wait 0.1");
             System.Threading.Thread.Sleep(10);
