@@ -12,6 +12,7 @@ using Xunit;
 /// the way SimpleMachineRoot builds a secondary machine's config (by its "Type"), the machine
 /// spun as SlotLogic spins the current machine, then the call its view makes.
 /// </summary>
+[Collection("Engine")]
 public class BonusMachineTests
 {
     private static T Config<T>(string json) where T : MachineConfig

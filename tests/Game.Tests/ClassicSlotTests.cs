@@ -10,6 +10,7 @@ using Xunit;
 /// The classic machine of GameLogic: its SlotMachineView runs a spin through the slot states,
 /// from idle through spinning, stopping and the awards back to idle.
 /// </summary>
+[Collection("Engine")]
 public class ClassicSlotTests
 {
     [Fact]

@@ -12,6 +12,7 @@ using Xunit;
 /// the machine's card, a spin that triggers the bonus (the game's QA seed, SlotLogic.SeedOverwrite,
 /// makes it land) and the player's taps, in the game's own process.
 /// </summary>
+[Collection("Engine")]
 public class JobsC1Tests
 {
     const string UI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";

@@ -9,6 +9,7 @@ using Xunit;
 
 // Jobs 32 to 38: the daily streak bonus, the hourly bonus, symbol upgrades, rewarded video,
 // interstitial ads, the mailbox, free play and the hot seat, as a player runs them.
+[Collection("Engine")]
 public class JobsD1Tests
 {
     const string Dialogs = "PersistedElements/Dialogs/";

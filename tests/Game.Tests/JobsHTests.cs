@@ -9,6 +9,7 @@ using Xunit;
 
 // The admin / QA overlay and its pages, as a QA user drives them: the launcher and the pages'
 // buttons and text fields (the host's gui, press and gtype).
+[Collection("Engine")]
 public class JobsHTests
 {
     const string Launcher = @"A\nD\nM\nI\nN";

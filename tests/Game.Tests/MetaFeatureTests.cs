@@ -7,6 +7,7 @@ using Xunit;
 
 // Sales, missions, machine events and the hot seat, configured through RemoteConfig as the game
 // loads them and driven by the calls the game's machines and dialogs make.
+[Collection("Engine")]
 public class MetaFeatureTests
 {
     static User NewPlayer(Dictionary<string, object> config)

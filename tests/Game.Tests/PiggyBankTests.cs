@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Xunit;
 
+[Collection("Engine")]
 public class PiggyBankTests
 {
     [Fact]

@@ -5,6 +5,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class StartTests
 {
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";

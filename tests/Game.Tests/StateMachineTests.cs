@@ -7,6 +7,7 @@ using Xunit;
 /// exits the current state, then makes the next one current and enters it, so a state that moves
 /// on from its EnterState is left at once, and a state that is left stops reacting.
 /// </summary>
+[Collection("Engine")]
 public class StateMachineTests
 {
     static AdStateMachine NewAdMachine(bool pastFtue)

@@ -7,13 +7,18 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-// The tests share the engine stand-in's scene and the game's singletons, so they run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+// Tests that run the game in this process share the engine stand-in's scene and the game's singletons:
+// they are one collection, run one at a time; the sessions of a game in a process of its own run beside it.
+[CollectionDefinition("Engine")]
+public class EngineCollection
+{
+}
 
 /// <summary>
 /// Dialogs as UILogic shows them: made from their prefabs, shown one at a time in the order queued,
 /// modal ones behind the modal background and the others behind the hidden one.
 /// </summary>
+[Collection("Engine")]
 public class DialogQueueTests
 {
     static UILogic NewUI()
@@ -90,6 +95,7 @@ public class DialogQueueTests
 /// The start-up pipeline as PreLobbyLogic builds it: a step starts once every step it depends on is
 /// done, and each completion is reported with the count done.
 /// </summary>
+[Collection("Engine")]
 public class InitPipelineTests
 {
     class TimedStep : IInitStep
@@ -150,6 +156,7 @@ public class InitPipelineTests
 /// <summary>
 /// Util's bet ladders and credit texts, as the game's machines, help and purchase buttons use them.
 /// </summary>
+[Collection("Engine")]
 public class UtilRuleTests
 {
     static Dictionary<string, object> Ladder(string name, params long[] betsAndLevels)
