@@ -63,6 +63,9 @@ public static class Scenes
         ui.YoloTournamentWindowPrefab = Resources.Load<YoloTournamentWindow>("YoloTournamentWindow");
         TicketsAwardedToaster tickets = Add<TicketsAwardedToaster>("TicketsAwardedToaster", ui.Camera);
         tickets.DescriptionText = Add<tk2dTextMesh>("Tickets", tickets);
+        ui.SlotUI = new[] { ui.SlotMachineUIParent };
+        Add<AdminRunner>(manager.gameObject);
+        Add<BundleTracker>(Add<GUIText>("BundleTracker", manager).gameObject);
     }
 
     static void LobbyLoader()

@@ -10,6 +10,7 @@ using Xunit;
 
 // Group E's jobs (challenges, missions, VIP, chat, tournaments, the weekly leaderboard, the piggy
 // bank, sweepstakes, scratchers, Facebook), played through the start as a player plays them.
+[Collection("Engine")]
 public class JobsETests
 {
     const string Dialogs = "PersistedElements/Dialogs/";
@@ -63,6 +64,8 @@ public class JobsETests
         public void Dispose()
         {
             IAP.PaysPurchases = false;
+            // A purchase signs the player in to the network; the next game's server knows no session.
+            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
             Console.SetOut(console);
             GameServerHost.Stop();
             EngineHost.Reset();
@@ -322,8 +325,14 @@ public class JobsETests
         game.Do("click " + Card);
         game.Do("wait 10");
         game.Do("click " + MachineUI + "SpinButton");
-        game.Do("wait 6");
-        Assert.Equal("6", game.Text("PersistedElements/UICamera/TicketsAwardedToaster/Tickets"));
+        // The toaster counts up to the total as the spin ends, for a few seconds.
+        string tickets = null;
+        for (int i = 0; i < 20 && tickets != "6"; i++)
+        {
+            game.Do("wait 0.5");
+            tickets = game.Text("PersistedElements/UICamera/TicketsAwardedToaster/Tickets");
+        }
+        Assert.Equal("6", tickets);
     }
 
     [Fact]
@@ -432,6 +441,9 @@ public class JobsETests
         finally
         {
             UserManager.Instance.Experiments = experiments;
+            // With no piggy bank page, breaking the bank leaves none chosen for the next game.
+            new RemoteConfig().PopulateConfigData(1, D("PurchaseConfig", D("BaseCreditsPerDollar", 1000L, "RoundCreditsFactor", 100L, "MainPage", L())));
+            PiggyBankManager.Instance.CollectMoneyInThePiggyBank("Pig");
         }
     }
 
