@@ -4,6 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
+using Engine;
+using GameServer;
+using UnityEngine;
 
 /// <summary>
 /// The game as a player runs it: the start (host/) in a process of its own, with a data folder of its
@@ -12,6 +15,8 @@ using System.Text.RegularExpressions;
 public sealed class HostSession : IDisposable
 {
     static readonly Regex Line = new Regex("^(?<indent> *)(?<name>.*?)(?: \"(?<text>.*)\")?(?: \\[(?<sprite>[^\\]]*)\\])?(?<button> \\(button\\))?$");
+
+    public const string Dialogs = "PersistedElements/Dialogs/";
 
     readonly Process process;
 
@@ -30,6 +35,26 @@ public sealed class HostSession : IDisposable
         start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
         start.ArgumentList.Add(DataFolder);
         process = Process.Start(start);
+    }
+
+    /// <summary>A new player in the lobby, past the terms and the sign-in offer.</summary>
+    public static HostSession NewPlayerInLobby()
+    {
+        HostSession game = new HostSession();
+        game.Wait(15);
+        game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
+        game.Click(Dialogs + "FBConnectDialogue/Guest");
+        return game;
+    }
+
+    /// <summary>A new player in the lobby who has collected the day's bonus.</summary>
+    public static HostSession PlayerPastDailyBonus()
+    {
+        HostSession game = NewPlayerInLobby();
+        game.Wait(7);
+        game.Click(Dialogs + "DailyBonusDialog/CollectButton");
+        game.Wait(10);
+        return game;
     }
 
     /// <summary>Runs one command and gives what it printed.</summary>
@@ -119,3 +144,51 @@ public sealed class HostSession : IDisposable
 }
 
 public sealed record TreeNode(string Text, string Sprite, bool Button);
+
+/// <summary>The game started in the test's own process, driven by the start's commands.</summary>
+public static class InProcess
+{
+    /// <summary>The text shown at the path, or null where nothing is shown there.</summary>
+    public static string Text(string path) => GameObject.Find(path)?.GetComponent<tk2dTextMesh>().text;
+
+    /// <summary>
+    /// The game in this process: a new player in the lobby, its first dialogs closed; body runs
+    /// there; the engine and server are put back.
+    /// </summary>
+    public static void InLobby(Action<UILogic, LobbyOrthoLogic, User> body)
+    {
+        TextWriter console = Console.Out;
+        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N")));
+        try
+        {
+            Do("wait 15");
+            UILogic ui = UnityEngine.Object.FindObjectOfType<UILogic>();
+            ui.DialogManager.CloseAllDialogs();
+            body(ui, UnityEngine.Object.FindObjectOfType<LobbyOrthoLogic>(), UserManager.Instance.User);
+        }
+        finally
+        {
+            Console.SetOut(console);
+            GameServerHost.Stop();
+            EngineHost.Reset();
+        }
+    }
+
+    public static void Do(params string[] commands)
+    {
+        foreach (string command in commands)
+        {
+            GameHost.Execute(command, TextWriter.Null);
+        }
+    }
+
+    /// <summary>Runs frames until done, for at most a few seconds: a server's answer takes real time.</summary>
+    public static void Until(Func<bool> done)
+    {
+        for (int i = 0; i < 300 && !done(); i++)
+        {
+            Do("wait 0.1");
+            System.Threading.Thread.Sleep(10);
+        }
+    }
+}

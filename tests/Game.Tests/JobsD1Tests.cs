@@ -1,39 +1,18 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text;
 using Engine;
-using GameServer;
 using UnityEngine;
 using Xunit;
+using static HostSession;
+using static InProcess;
 
 // Jobs 32 to 38: the daily streak bonus, the hourly bonus, symbol upgrades, rewarded video,
 // interstitial ads, the mailbox, free play and the hot seat, as a player runs them.
 public class JobsD1Tests
 {
-    const string Dialogs = "PersistedElements/Dialogs/";
     const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
-
-    /// <summary>A new player in the lobby, past the terms and the sign-in offer.</summary>
-    static HostSession NewPlayerInLobby()
-    {
-        HostSession game = new HostSession();
-        game.Wait(15);
-        game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
-        game.Click(Dialogs + "FBConnectDialogue/Guest");
-        return game;
-    }
-
-    /// <summary>A new player in the lobby who has collected the day's bonus.</summary>
-    static HostSession PlayerPastDailyBonus()
-    {
-        HostSession game = NewPlayerInLobby();
-        game.Wait(7);
-        game.Click(Dialogs + "DailyBonusDialog/CollectButton");
-        game.Wait(10);
-        return game;
-    }
 
     /// <summary>
     /// The data folder of a player who collected the day's bonus and spun once, which ends the
@@ -136,49 +115,6 @@ public class JobsD1Tests
         mailbox = game.Do("tree");
         Assert.DoesNotContain("A gift for you", mailbox);
         Assert.Contains("Title \"Free spins\"", mailbox);
-    }
-
-    static string Text(string path) => GameObject.Find(path)?.GetComponent<tk2dTextMesh>().text;
-
-    /// <summary>
-    /// The game in this process: a new player in the lobby, its first dialogs closed; body runs
-    /// there; the engine and server are put back.
-    /// </summary>
-    static void InLobby(Action<UILogic, LobbyOrthoLogic, User> body)
-    {
-        TextWriter console = Console.Out;
-        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-d1-" + Guid.NewGuid().ToString("N")));
-        try
-        {
-            Do("wait 15");
-            UILogic ui = UnityEngine.Object.FindObjectOfType<UILogic>();
-            ui.DialogManager.CloseAllDialogs();
-            body(ui, UnityEngine.Object.FindObjectOfType<LobbyOrthoLogic>(), UserManager.Instance.User);
-        }
-        finally
-        {
-            Console.SetOut(console);
-            GameServerHost.Stop();
-            EngineHost.Reset();
-        }
-    }
-
-    static void Do(params string[] commands)
-    {
-        foreach (string command in commands)
-        {
-            GameHost.Execute(command, TextWriter.Null);
-        }
-    }
-
-    /// <summary>Runs frames until done, for at most a few seconds: a server's answer takes real time.</summary>
-    static void Until(Func<bool> done)
-    {
-        for (int i = 0; i < 300 && !done(); i++)
-        {
-            Do("wait 0.1");
-            System.Threading.Thread.Sleep(10);
-        }
     }
 
     [Fact]

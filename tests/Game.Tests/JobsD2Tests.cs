@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Engine;
+using UnityEngine;
+using Xunit;
+using static HostSession;
+using static InProcess;
+
+// Jobs 39 to 44: the advent calendar, reminders and return rewards, reward links, promo codes,
+// rating the app and the survey, CRM interventions, as a player runs them.
+public class JobsD2Tests
+{
+    const string Calendar = Dialogs + "AdventCalendarDialog/CellGrids/CalendarCell(Clone)";
+
+    [Fact]
+    public void AReturningPlayerOpensTodaysDoorOfTheAdventCalendarForItsCredits()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            // The remote config's calendar is for players past their first day.
+            user.Stats.InstallDate = DateTime.UtcNow.AddDays(-1);
+            UnityEngine.SceneManagement.SceneManager.LoadScene("LobbyLoader");
+            Do("wait 15", "click " + Dialogs + "GDPRComplianceDialog/AcceptButton", "wait 7", "click " + Dialogs + "DailyBonusDialog/CollectButton", "wait 5");
+            Assert.Equal("1", Text(Calendar + "/Today/TextMeshDay"));
+            Assert.Equal("Advent Calendar", Text(Dialogs + "AdventCalendarDialog/TitleText"));
+            double credits = user.Credits;
+            Do("click " + Calendar, "wait 2");
+            Assert.Equal("5000 free credits!", Text(Dialogs + "CalendarCollectDialog/TitleText"));
+            Do("click " + Dialogs + "CalendarCollectDialog/ActionButton", "wait 10");
+            Assert.Equal(credits + 5000, user.Credits);
+            Assert.Equal((credits + 5000).ToString("#,0"), Text("Lobby/CreditView/CreditText"));
+            // Today's door open, the lobby shows the calendar no more today.
+            UnityEngine.SceneManagement.SceneManager.LoadScene("LobbyLoader");
+            Do("wait 20");
+            Assert.False(ui.DialogManager.HasDialogQueued(typeof(AdventCalendarDialog)));
+        });
+    }
+}
