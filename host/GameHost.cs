@@ -37,7 +37,8 @@ public static class GameHost
     }
 
     /// <summary>
-    /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS; false for quit.
+    /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS, pause, resume; false for
+    /// quit.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
     {
@@ -76,8 +77,12 @@ public static class GameHost
                     input.Text = words.Length > 2 ? words[2] : "";
                 }
                 break;
+            case "pause":
+            case "resume":
+                EngineHost.Pause(command == "pause");
+                break;
             default:
-                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, quit");
+                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, pause, resume, quit");
                 return true;
         }
         EngineHost.Frame();

@@ -44,6 +44,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The application goes to the background (true) or comes back (false): OnApplicationPause.</summary>
+        public static void Pause(bool paused) => Runtime.Pause(paused);
+
         /// <summary>The immediate-mode GUI controls that the last frame's OnGUI drew, in order: their kind
         /// (Box, Button, Label, TextField, TextArea) and their label or text.</summary>
         public static IReadOnlyList<(string kind, string text)> GuiControls => GUI.shown;

@@ -595,6 +595,17 @@ namespace UnityEngine
             }
         }
 
+        internal static void Pause(bool paused)
+        {
+            foreach (MonoBehaviour m in behaviours.ToArray())
+            {
+                if (!m.destroyed && m.awoken)
+                {
+                    CallByName(m, "OnApplicationPause", paused);
+                }
+            }
+        }
+
         internal static void Reset()
         {
             inFrame = false;

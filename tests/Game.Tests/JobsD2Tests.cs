@@ -36,4 +36,37 @@ public class JobsD2Tests
             Assert.False(ui.DialogManager.HasDialogQueued(typeof(AdventCalendarDialog)));
         });
     }
+
+    [Fact]
+    public void TheGameSchedulesItsRemindersAndAPlayerBackAfterOneIsDueGetsItsCredits()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            // The return rewards of the install, 500 credits on days 1, 2, 3, 5 and 7, and the
+            // evening's 2,000 credits, each a notification at its time.
+            Assert.Equal(5, ELANManager.Notifications.FindAll(n => n.Title == "You won 500 FREE bonus credits!").Count);
+            Assert.Contains(ELANManager.Notifications, n => n.Title == "Free Credits! Hollywood Jackpot Slots, baby!");
+            Do("click Lobby/DailyBonusButton", "wait 1");
+            Assert.Contains(ELANManager.Notifications, n => n.Title == "Your credit bonus is ready to collect!" && n.DueUtc > DateTime.UtcNow.AddMinutes(59));
+            Incentive day1 = user.PendingIncentives.Find(i => i is RetentionIncentive);
+            DateTime due = day1.TargetTime;
+            double credits = user.Credits;
+            try
+            {
+                // Away until the first day's reward is due, then back.
+                Do("pause");
+                day1.TargetTime = DateTime.UtcNow;
+                Do("resume", "wait 10");
+                Assert.Equal(credits + 500, user.Credits);
+                Assert.Equal((credits + 500).ToString("#,0"), Text("Lobby/CreditView/CreditText"));
+                Assert.Equal(4, user.PendingIncentives.FindAll(i => i is RetentionIncentive).Count);
+            }
+            finally
+            {
+                // The install's rewards are the platform's own objects, shared by the process.
+                day1.TargetTime = due;
+                day1.Collected = false;
+            }
+        });
+    }
 }
