@@ -37,8 +37,8 @@ public static class GameHost
     }
 
     /// <summary>
-    /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS, pause, resume; false for
-    /// quit.
+    /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS, pause, resume, open LINK;
+    /// false for quit.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
     {
@@ -81,8 +81,14 @@ public static class GameHost
             case "resume":
                 EngineHost.Pause(command == "pause");
                 break;
+            case "open":
+                // A link to the game tapped: the app comes back to the front, opened by it.
+                Facebook.Unity.FB.AppLinkUrl = path;
+                EngineHost.Pause(true);
+                EngineHost.Pause(false);
+                break;
             default:
-                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, pause, resume, quit");
+                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, pause, resume, open LINK, quit");
                 return true;
         }
         EngineHost.Frame();

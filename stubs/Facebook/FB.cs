@@ -1,6 +1,6 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity): a sign-in service on this machine. Init and
 // login answer on a later frame; login signs in a local player; Graph API calls answer from the
-// in-memory graph below; app links are empty, as for an app not opened from a link.
+// in-memory graph below; the app link is the link the app was opened with (AppLinkUrl), if any.
 using System;
 using System.Collections.Generic;
 
@@ -238,9 +238,12 @@ namespace Facebook.Unity
             });
         }
 
+        /// <summary>The link the app was opened with, null where it was not opened from a link.</summary>
+        public static string AppLinkUrl;
+
         public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback)
         {
-            VendorFrames.Later(() => callback(new Result(new Dictionary<string, object>())));
+            VendorFrames.Later(() => callback(new Result(new Dictionary<string, object>()) { Url = AppLinkUrl }));
         }
 
         public sealed class Mobile

@@ -69,4 +69,29 @@ public class JobsD2Tests
             }
         });
     }
+
+    [Fact]
+    public void ARewardLinkPaysItsCreditsOnceWithItsMessage()
+    {
+        string data;
+        using (HostSession game = PlayerPastDailyBonus())
+        {
+            game.Do("open HollywoodClassic://LinkId/credits5000");
+            game.Wait(3);
+            Dictionary<string, TreeNode> tree = game.Tree();
+            Assert.Equal("Congratulations!", tree[Dialogs + "GenericDialog/TitleText"].Text);
+            Assert.Equal("You collected 5,000 free credits!", tree[Dialogs + "GenericDialog/BodyText"].Text);
+            game.Click(Dialogs + "GenericDialog/ActionButton");
+            game.Wait(10);
+            Assert.Equal("30,000", game.Text("Lobby/CreditView/CreditText"));
+            data = game.DataFolder;
+        }
+        using (HostSession game = new HostSession(data))
+        {
+            game.Wait(15);
+            game.Do("open HollywoodClassic://LinkId/credits5000");
+            game.Wait(3);
+            Assert.Equal("Sorry, you've already claimed this reward.", game.Text(Dialogs + "GenericDialog/BodyText"));
+        }
+    }
 }
