@@ -177,6 +177,10 @@ public class MenuDialog : DialogView
         {
             EmailButton.OnClick += Email_OnClick;
         }
+        if (PromoCodeButton != null)
+        {
+            PromoCodeButton.OnClick += PromoCode_OnClick;
+        }
         if (InviteSMSFriendsButton != null)
         {
             InviteSMSFriendsButton.OnClick += InviteSMSFriends_OnClick;
@@ -622,6 +626,15 @@ public class MenuDialog : DialogView
         if (emailDialog != null)
             uiLogic.DialogManager.Queue(emailDialog);
 
+        this.Close();
+    }
+
+    private void PromoCode_OnClick()
+    {
+        var uiLogic = UnityEngine.Object.FindObjectOfType<UILogic>();
+        var promoCodeDialog = uiLogic.DialogManager.CreateDialog<PromoCodeDialog>("PromoCodeDialog", "DialogPrefabs/");
+        promoCodeDialog.Init(Source);
+        uiLogic.DialogManager.Queue(promoCodeDialog);
         this.Close();
     }
 

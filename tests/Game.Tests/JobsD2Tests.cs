@@ -12,6 +12,9 @@ using static InProcess;
 public class JobsD2Tests
 {
     const string Calendar = Dialogs + "AdventCalendarDialog/CellGrids/CalendarCell(Clone)";
+    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
+    const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
+    const string Promo = Dialogs + "PromoCodeDialog/";
 
     [Fact]
     public void AReturningPlayerOpensTodaysDoorOfTheAdventCalendarForItsCredits()
@@ -93,5 +96,30 @@ public class JobsD2Tests
             game.Wait(3);
             Assert.Equal("Sorry, you've already claimed this reward.", game.Text(Dialogs + "GenericDialog/BodyText"));
         }
+    }
+
+    [Fact]
+    public void APromoCodeFromTheMenuPaysItsRewardOnceAndIsRefusedAfter()
+    {
+        using HostSession game = PlayerPastDailyBonus();
+        game.Click(Card);
+        game.Wait(10);
+        void Submit()
+        {
+            game.Click(MachineUI + "MenuButton");
+            game.Click(Dialogs + "MenuDialog/PromoCodeButton");
+            game.Do("type " + Promo + "InputPage/InputBox WELCOME");
+            game.Click(Promo + "InputPage/SubmitButton");
+            game.Wait(3);
+        }
+        Submit();
+        Assert.Equal("Welcome! Here are 10,000 free credits.", game.Text(Promo + "SuccessPage/SuccessText"));
+        game.Click(Promo + "ClaimButton");
+        game.Wait(10);
+        Assert.Equal("35,000", game.Text(MachineUI + "CreditDisplay"));
+        // The code is once only.
+        Submit();
+        Assert.Equal("Sorry! This code is invalid or was already claimed.", game.Text(Promo + "FailPage/FailText"));
+        Assert.False(game.Tree().ContainsKey(Promo + "ClaimButton"));
     }
 }
