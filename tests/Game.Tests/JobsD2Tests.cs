@@ -122,4 +122,25 @@ public class JobsD2Tests
         Assert.Equal("Sorry! This code is invalid or was already claimed.", game.Text(Promo + "FailPage/FailText"));
         Assert.False(game.Tree().ContainsKey(Promo + "ClaimButton"));
     }
+
+    [Fact]
+    public void AFiveStarRatingFromTheLobbyPaysItsCreditsAndOpensTheStorePage()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            // A player in their third session, the hourly bonus just collected.
+            user.SetResource("RatingSessionDays", 3);
+            double credits = user.Credits;
+            Do("click Lobby/DailyBonusButton", "wait 1", "click Lobby/RateAppPostBonus", "wait 1");
+            Assert.Equal("Reward 10,000 Credits", Text(Dialogs + "RateAppDialog_Step1/CreditTextField"));
+            Do("click " + Dialogs + "RateAppDialog_Step1/Star5", "click " + Dialogs + "RateAppDialog_Step1/SubmitButton", "wait 1");
+            Assert.Equal(credits + 500 + 10000, user.Credits);
+            Assert.Equal("Reward 20,000 Credits", Text(Dialogs + "RateAppDialog_Step2C/CreditTextField"));
+            Do("click " + Dialogs + "RateAppDialog_Step2C/AcceptButton", "wait 10");
+            Assert.Equal((credits + 30500).ToString("#,0"), Text("Lobby/CreditView/CreditText"));
+            Assert.Equal("market://details?id=com.CalreTro.HollywoodClassic", Assert.Single(EngineHost.OpenedUrls));
+            // Rated this version, the player is asked no more.
+            Assert.False(lobby.CanShowRateApp());
+        });
+    }
 }
