@@ -16,6 +16,13 @@ public class JobsD2Tests
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
     const string Promo = Dialogs + "PromoCodeDialog/";
 
+    /// <summary>The lobby entered again, past its terms and daily bonus.</summary>
+    static void BackToTheLobby()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene("LobbyLoader");
+        Do("wait 15", "click " + Dialogs + "GDPRComplianceDialog/AcceptButton", "wait 7", "click " + Dialogs + "DailyBonusDialog/CollectButton", "wait 5");
+    }
+
     [Fact]
     public void AReturningPlayerOpensTodaysDoorOfTheAdventCalendarForItsCredits()
     {
@@ -23,8 +30,7 @@ public class JobsD2Tests
         {
             // The remote config's calendar is for players past their first day.
             user.Stats.InstallDate = DateTime.UtcNow.AddDays(-1);
-            UnityEngine.SceneManagement.SceneManager.LoadScene("LobbyLoader");
-            Do("wait 15", "click " + Dialogs + "GDPRComplianceDialog/AcceptButton", "wait 7", "click " + Dialogs + "DailyBonusDialog/CollectButton", "wait 5");
+            BackToTheLobby();
             Assert.Equal("1", Text(Calendar + "/Today/TextMeshDay"));
             Assert.Equal("Advent Calendar", Text(Dialogs + "AdventCalendarDialog/TitleText"));
             double credits = user.Credits;
@@ -141,6 +147,26 @@ public class JobsD2Tests
             Assert.Equal("market://details?id=com.CalreTro.HollywoodClassic", Assert.Single(EngineHost.OpenedUrls));
             // Rated this version, the player is asked no more.
             Assert.False(lobby.CanShowRateApp());
+        });
+    }
+
+    [Fact]
+    public void APlayerLowOnCreditsIsTargetedWithABonusOnEnteringTheLobby()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            // The remote config's intervention for the cohort of players at 10,000 credits or less.
+            user.Credits = 5000;
+            BackToTheLobby();
+            Assert.Equal("5,000", Text(Dialogs + "CRMDialog/BonusText"));
+            Assert.Equal("THANKS!", Text(Dialogs + "CRMDialog/OKButton/Content"));
+            double credits = user.Credits;
+            Do("click " + Dialogs + "CRMDialog/OKButton", "wait 10");
+            Assert.Equal((credits + 5000).ToString("#,0"), Text("Lobby/CreditView/CreditText"));
+            // Once in the cooldown: the next entry targets no more.
+            user.Credits = 5000;
+            BackToTheLobby();
+            Assert.False(ui.DialogManager.HasDialogQueued(typeof(InterventionDialog)));
         });
     }
 }
