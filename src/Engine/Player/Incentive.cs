@@ -32,11 +32,11 @@ namespace Engine
         }
 
         /// <summary>
-        /// Withdraws the incentive: it can no longer be collected.
+        /// Withdraws what the incentive has scheduled (a subclass's notification); the caller marks
+        /// it collected or drops it.
         /// </summary>
         public virtual void Clear()
         {
-            Collected = true;
         }
 
         public virtual Incentive DeepCopy()
