@@ -199,7 +199,10 @@ namespace Engine
         public double CreditRollupExponent { get; set; }
         public int DailyChallengeRequiredNum { get; set; }
         public double DailyChallengePrize { get; set; }
-        public double NPSSurveyReward { get; set; }
+        /// <summary>
+        /// Negative where the config sets none: the survey then pays its own default.
+        /// </summary>
+        public double NPSSurveyReward { get; set; } = -1;
         public double ManagedGraceDays { get; set; }
         public double ManagedUpperBandDailyBump { get; set; }
         public double ManagedUpperBandDailyBumpTime { get; set; }
