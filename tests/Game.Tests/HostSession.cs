@@ -171,6 +171,8 @@ public static class InProcess
             Console.SetOut(console);
             GameServerHost.Stop();
             EngineHost.Reset();
+            // The next game signs in to its own server.
+            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
         }
     }
 

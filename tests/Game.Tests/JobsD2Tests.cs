@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Engine;
 using UnityEngine;
 using Xunit;
@@ -47,28 +46,33 @@ public class JobsD2Tests
     }
 
     [Fact]
-    public void TheGameSchedulesItsRemindersAndAPlayerBackAfterOneIsDueGetsItsCredits()
+    public void TheGameKeepsItsRemindersScheduledAndAPlayerBackAfterOneIsDueGetsItsCredits()
     {
         InLobby((ui, lobby, user) =>
         {
-            // The return rewards of the install, 500 credits on days 1, 2, 3, 5 and 7, and the
-            // evening's 2,000 credits, each a notification at its time.
-            Assert.Equal(5, ELANManager.Notifications.FindAll(n => n.Title == "You won 500 FREE bonus credits!").Count);
-            Assert.Contains(ELANManager.Notifications, n => n.Title == "Free Credits! Hollywood Jackpot Slots, baby!");
+            // A round in the machine and back to the lobby, where the hourly bonus is collected.
+            Do("click " + Card, "wait 10");
+            ui.GotoLobby();
+            Do("wait 15");
+            ui.DialogManager.CloseAllDialogs();
             Do("click Lobby/DailyBonusButton", "wait 1");
-            Assert.Contains(ELANManager.Notifications, n => n.Title == "Your credit bonus is ready to collect!" && n.DueUtc > DateTime.UtcNow.AddMinutes(59));
             Incentive day1 = user.PendingIncentives.Find(i => i is RetentionIncentive);
             DateTime due = day1.TargetTime;
             double credits = user.Credits;
             try
             {
-                // Away until the first day's reward is due, then back.
+                // Away until the install's first return reward is due, then back.
                 Do("pause");
                 day1.TargetTime = DateTime.UtcNow;
+                ELANManager.Notifications.Find(n => n.Id == 11000).DueUtc = DateTime.UtcNow;
                 Do("resume", "wait 10");
                 Assert.Equal(credits + 500, user.Credits);
                 Assert.Equal((credits + 500).ToString("#,0"), Text("Lobby/CreditView/CreditText"));
-                Assert.Equal(4, user.PendingIncentives.FindAll(i => i is RetentionIncentive).Count);
+                // Still due: the other return rewards (days 2, 3, 5 and 7), the evening's credits
+                // and the hourly bonus, an hour on.
+                Assert.Equal(4, ELANManager.Notifications.FindAll(n => n.Title == "You won 500 FREE bonus credits!").Count);
+                Assert.Contains(ELANManager.Notifications, n => n.Title == "Free Credits! Hollywood Jackpot Slots, baby!");
+                Assert.Contains(ELANManager.Notifications, n => n.Title == "Your credit bonus is ready to collect!" && n.DueUtc > DateTime.UtcNow.AddMinutes(58));
             }
             finally
             {
@@ -167,6 +171,123 @@ public class JobsD2Tests
             user.Credits = 5000;
             BackToTheLobby();
             Assert.False(ui.DialogManager.HasDialogQueued(typeof(InterventionDialog)));
+        });
+    }
+
+    // The rules the jobs rest on.
+
+    [Fact]
+    public void AnIncentivePaysOnceBetweenItsTimeAndItsExpiryAndNeverBeforeOrAfter()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            Incentive Add(double targetHours, double expireHours, double credits)
+            {
+                Incentive incentive = new Incentive { TargetTime = DateTime.UtcNow.AddHours(targetHours), ExpireTime = DateTime.UtcNow.AddHours(expireHours),
+                    Reward = new List<Resource> { new Resource { Name = "Credits", Count = credits } } };
+                user.PendingIncentives.Add(incentive);
+                return incentive;
+            }
+            Incentive due = Add(-1, 1, 100), early = Add(1, 2, 1000), expired = Add(-2, -1, 10000);
+            double credits = user.Credits;
+            Do("pause", "resume");
+            Assert.Equal(credits + 100, user.Credits);
+            Assert.Contains(early, user.PendingIncentives);
+            Assert.DoesNotContain(due, user.PendingIncentives);
+            Assert.DoesNotContain(expired, user.PendingIncentives);
+            Do("pause", "resume");
+            Assert.Equal(credits + 100, user.Credits);
+        });
+    }
+
+    [Fact]
+    public void TheCalendarsDoorsArePastOrTodayOrLockedByTheDaysSinceItsStartAndAPastOneUnopenedIsMissed()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            int[] Doors(double days)
+            {
+                ui.DialogManager.CloseAllDialogs();
+                ui.ShowAdventCalendarDialog(DateTime.Now.AddDays(days));
+                AdventCalendarDialog calendar = (AdventCalendarDialog)ui.DialogManager.GetCurrentDialogs()[0];
+                return Array.ConvertAll(calendar.CellGrids.GetComponentsInChildren<CalendarCell>(), c => c.CurrentState);
+            }
+            Assert.Equal(new[] { CalendarCell.CellState.BUFF_ACTIVE_WITHOUT_CHECKMARK, CalendarCell.CellState.STATIC, CalendarCell.CellState.STATIC }, Doors(0.5));
+            user.SetFlag("AdventCollectedOnDay1");
+            Assert.Equal(new[] { CalendarCell.CellState.BUFF_ACTIVE_WITH_CHECKMARK, CalendarCell.CellState.INVALID_WITH_CHECKMARK, CalendarCell.CellState.BUFF_ACTIVE_WITHOUT_CHECKMARK }, Doors(2.5));
+            Assert.True(user.HasFlag("AdventMissedOnDay2"));
+            Assert.False(user.HasFlag("AdventMissedOnDay1"));
+        });
+    }
+
+    [Fact]
+    public void TheMachineSurveyFollowsAHundredSpinsPaysItsRatingOnceAndWaitsThreeDaysAfterADismissal()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            bool SurveyOnLeaving(double spins)
+            {
+                Do("click " + Card, "wait 10");
+                user.SetResource("Orchard_SpinCount", spins);
+                ui.GotoLobby();
+                Do("wait 10");
+                return ui.DialogManager.HasDialogQueued(typeof(NPSDialog));
+            }
+            Assert.False(SurveyOnLeaving(100));
+            Assert.True(SurveyOnLeaving(101));
+            Do("click " + Dialogs + "NPSDialog/XButton");
+            Assert.False(SurveyOnLeaving(150));
+            user.SetResource("NPSDismissedTime", DateTime.UtcNow.AddDays(-3).AddMinutes(-1).Subtract(DateTime.MinValue).TotalSeconds);
+            Assert.True(SurveyOnLeaving(150));
+            Do("click " + Dialogs + "NPSDialog/RadioButtons/Rate4/UIItem");
+            Assert.Equal("Collect 3,000", Text(Dialogs + "NPSDialog/RewardText"));
+            double credits = user.Credits;
+            Do("click " + Dialogs + "NPSDialog/ActionButton");
+            Assert.Equal(credits + 3000, user.Credits);
+            Assert.False(SurveyOnLeaving(200));
+        });
+    }
+
+    [Fact]
+    public void ALowRatingLeadsToTheSupportMailAndTheGameAsksAgainAWeekLaterFromTheThirdSession()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            user.SetResource("RatingSessionDays", 3);
+            Do("click Lobby/DailyBonusButton", "wait 1", "click Lobby/RateAppPostBonus", "wait 1", "click " + Dialogs + "RateAppDialog_Step1/Star3",
+                "click " + Dialogs + "RateAppDialog_Step1/SubmitButton", "wait 1", "click " + Dialogs + "RateAppDialog_Step2B/SendEmailButton");
+            Assert.StartsWith("mailto:", Assert.Single(EngineHost.OpenedUrls));
+            Assert.False(lobby.CanShowRateApp());
+            user.SetDate("LastRatingDate", DateTime.UtcNow.AddDays(-7));
+            user.SetResource("RatingSessionDays", 2);
+            Assert.False(lobby.CanShowRateApp());
+            user.SetResource("RatingSessionDays", 3);
+            Assert.True(lobby.CanShowRateApp());
+        });
+    }
+
+    [Fact]
+    public void ARewardLinkInAnotherFormPaysAndAnUnknownOneIsRefusedWithTheServersWord()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            try
+            {
+                double credits = user.Credits;
+                Do("open https://promo.example/?LinkId=credits5000&source=mail");
+                Until(() => user.Credits > credits);
+                Assert.Equal(credits + 5000, user.Credits);
+                Do("open HollywoodClassic://LinkId/summer");
+                // Back in the lobby, the day's bonus comes first.
+                ui.DialogManager.CloseAllDialogs();
+                Until(() => Text(Dialogs + "GenericDialog/BodyText") != null);
+                Assert.Equal("This link is not valid.", Text(Dialogs + "GenericDialog/BodyText"));
+                Assert.Equal(credits + 5000, user.Credits);
+            }
+            finally
+            {
+                Facebook.Unity.FB.AppLinkUrl = null;
+            }
         });
     }
 }
