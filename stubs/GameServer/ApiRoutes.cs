@@ -197,7 +197,9 @@ namespace GameServer
                 {
                     return Error(404, "Unknown promo code");
                 }
-                bool first = account.Claimed.Add("promo:" + promo["promoCode"]);
+                // A daily code is claimed once a day (UTC), any other once.
+                string day = ((string)promo["payload"]).Contains("\"Daily\"") ? ":" + DateTime.UtcNow.ToString("yyyy-MM-dd") : "";
+                bool first = account.Claimed.Add("promo:" + promo["promoCode"] + day);
                 if (first)
                 {
                     promo["claimed"] = (int)promo["claimed"] + 1;
