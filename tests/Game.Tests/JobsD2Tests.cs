@@ -290,4 +290,28 @@ public class JobsD2Tests
             }
         });
     }
+
+    [Fact]
+    public void ADailyCodeIsRefusedWithinADayOfItsLastClaimAndAnUnknownCodeGetsTheErrorPage()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            string Submit(string code)
+            {
+                Do("click " + MachineUI + "MenuButton", "click " + Dialogs + "MenuDialog/PromoCodeButton", "type " + Promo + "InputPage/InputBox " + code,
+                    "click " + Promo + "InputPage/SubmitButton");
+                Until(() => !string.IsNullOrEmpty(Text(Promo + "FailPage/FailText")));
+                string fail = Text(Promo + "FailPage/FailText");
+                Assert.Null(GameObject.Find(Promo + "ClaimButton"));
+                Do("click " + Promo + "CloseButton", "wait 1");
+                return fail;
+            }
+            Do("click " + Card, "wait 10");
+            double credits = user.Credits;
+            user.Dates["PromoCodeDAILY"] = DateTime.UtcNow.AddHours(-23);
+            Assert.Equal("Sorry! You have already claimed this promo code today.", Submit("DAILY"));
+            Assert.Equal("Sorry! Something went wrong with your promo code request. Please try again later.", Submit("SUMMER"));
+            Assert.Equal(credits, user.Credits);
+        });
+    }
 }
