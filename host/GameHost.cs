@@ -37,14 +37,17 @@ public static class GameHost
     }
 
     /// <summary>
-    /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS, pause, resume, open LINK;
-    /// false for quit.
+    /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS, gui (the controls the last
+    /// GUI pass drew), press LABEL, gtype TEXT NEWTEXT (a GUI button, a text field; line breaks
+    /// written \n and \r; a press or typing is answered on the next GUI pass, drawn on the one
+    /// after), pause, resume, open LINK; false for quit.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
     {
         string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         string command = words.Length > 0 ? words[0] : "";
         string path = words.Length > 1 ? words[1] : "";
+        string rest = line.Trim().Length > command.Length ? line.Trim().Substring(command.Length + 1) : "";
         switch (command)
         {
             case "":
@@ -87,17 +90,49 @@ public static class GameHost
                 EngineHost.Pause(true);
                 EngineHost.Pause(false);
                 break;
+            case "gui":
+                foreach ((string kind, string text) in EngineHost.GuiControls)
+                {
+                    screen.WriteLine(kind + " \"" + Escape(text) + "\"");
+                }
+                return true;
+            case "press":
+                string label = Unescape(rest);
+                if (!EngineHost.ClickGui(label))
+                {
+                    screen.WriteLine("no button " + rest);
+                }
+                EngineHost.Frame();
+                break;
+            case "gtype":
+                // The field's text as gui shows it (the longest that the line starts with), then the new text.
+                string field = EngineHost.GuiControls.Where(c => c.kind == "TextField" && c.text != null)
+                    .Select(c => Escape(c.text)).Where(t => rest == t || rest.StartsWith(t + " "))
+                    .OrderByDescending(t => t.Length).FirstOrDefault();
+                if (field == null)
+                {
+                    screen.WriteLine("no text field at the start of " + rest);
+                    break;
+                }
+                EngineHost.TypeGui(Unescape(field), Unescape(rest.Substring(Math.Min(rest.Length, field.Length + 1))));
+                EngineHost.Frame();
+                break;
             default:
-                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, pause, resume, open LINK, quit");
+                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, gui, press LABEL, gtype TEXT NEWTEXT, pause, resume,"
+                    + " open LINK, quit");
                 return true;
         }
         EngineHost.Frame();
         return true;
     }
 
+    static string Escape(string text) => text?.Replace("\r", "\\r").Replace("\n", "\\n");
+
+    static string Unescape(string text) => text.Replace("\\r", "\r").Replace("\\n", "\n");
+
     static T Find<T>(string path, TextWriter screen) where T : Component
     {
-        GameObject go = GameObject.Find(path);
+        GameObject go = path.Contains('#') ? Find(path) : GameObject.Find(path);
         T found = go == null ? null : go.GetComponent<T>();
         if (found == null)
         {
@@ -107,13 +142,39 @@ public static class GameHost
     }
 
     /// <summary>
+    /// The object at a path whose parts may read NAME#N: the N-th active child of that name, in
+    /// screen order (as tree lists them), e.g. the second of a lobby page's cards.
+    /// </summary>
+    static GameObject Find(string path)
+    {
+        int slash = path.LastIndexOf('/', path.IndexOf('#'));
+        Transform t = slash < 0 ? null : GameObject.Find(path.Substring(0, slash))?.transform;
+        foreach (string part in path.Substring(slash + 1).Split('/'))
+        {
+            string[] name = part.Split('#');
+            IEnumerable<Transform> children = t == null ? UnityEngine.Object.FindObjectsOfType<Transform>().Where(r => r.parent == null) : Ordered(t);
+            t = children.Where(c => c.name == name[0] && c.gameObject.activeInHierarchy).Skip(name.Length > 1 ? int.Parse(name[1]) - 1 : 0).FirstOrDefault();
+            if (t == null)
+            {
+                return null;
+            }
+        }
+        return t.gameObject;
+    }
+
+    static IEnumerable<Transform> Ordered(Transform t)
+    {
+        return t.Cast<Transform>().OrderBy(c => -Math.Round(c.position.y, 2)).ThenBy(c => Math.Round(c.position.x, 2));
+    }
+
+    /// <summary>
     /// An active object and its active children in screen order (top to bottom, left to right), one
     /// a line: the name, then its text, sprite or button. Branches with nothing to show are left out.
     /// </summary>
     static void Print(Transform t, string indent, TextWriter screen)
     {
         StringWriter below = new StringWriter();
-        foreach (Transform child in t.Cast<Transform>().OrderBy(c => -Math.Round(c.position.y, 2)).ThenBy(c => Math.Round(c.position.x, 2)))
+        foreach (Transform child in Ordered(t))
         {
             if (child.gameObject.activeInHierarchy)
             {

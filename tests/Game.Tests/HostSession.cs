@@ -184,10 +184,10 @@ public static class InProcess
         }
     }
 
-    /// <summary>Runs frames until done, for at most a few seconds: a server's answer takes real time.</summary>
+    /// <summary>Runs frames until done, for at most half a minute: a server's answer takes real time.</summary>
     public static void Until(Func<bool> done)
     {
-        for (int i = 0; i < 300 && !done(); i++)
+        for (int i = 0; i < 3000 && !done(); i++)
         {
             Do("wait 0.1");
             System.Threading.Thread.Sleep(10);
