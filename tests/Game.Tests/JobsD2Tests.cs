@@ -8,6 +8,7 @@ using static InProcess;
 
 // Jobs 39 to 44: the advent calendar, reminders and return rewards, reward links, promo codes,
 // rating the app and the survey, CRM interventions, as a player runs them.
+[Collection("Engine")]
 public class JobsD2Tests
 {
     const string Calendar = Dialogs + "AdventCalendarDialog/CellGrids/CalendarCell(Clone)";
