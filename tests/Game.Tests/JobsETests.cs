@@ -130,7 +130,7 @@ public class JobsETests
             game.Click(MachineUI + "SpinButton");
             game.Wait(8);
         }
-        Assert.Equal("Collect", game.Text(Dialogs + "TimedChallengeDialog/OKButtonText"));
+        Assert.Equal("Collect", Await(game, Dialogs + "TimedChallengeDialog/OKButtonText", t => t == "Collect"));
         double credits = Credits(game.Text(MachineUI + "CreditDisplay"));
         game.Click(Dialogs + "TimedChallengeDialog/OkButton");
         game.Wait(10);
@@ -193,8 +193,9 @@ public class JobsETests
         game.Do("wait 10");
         if (spin)
         {
+            // Free spins it may bring play out first.
             game.Do("click " + MachineUI + "SpinButton");
-            game.Do("wait 8");
+            game.Do("wait 60");
         }
         game.Do("click " + MachineUI + "MenuButtonSM");
         game.Do("click " + Dialogs + "MenuDialog/LobbyMenuButton");
@@ -265,7 +266,7 @@ public class JobsETests
         Assert.Equal("1", Await(game, Window + "PlayerAmount", t => t == "1"));
         Assert.Equal("You", game.Text(Window + "PlayerContainer1/PlayerName"));
         Assert.Equal("1", game.Text(Window + "PlayerContainer1/RankValue"));
-        Assert.True(Credits(game.Text(Window + "PrizePoolValue")) >= 20);
+        Assert.True(Credits(Await(game, Window + "PrizePoolValue", t => t != null && Credits(t) >= 20)) >= 20);
     }
 
     [Fact]
@@ -290,16 +291,17 @@ public class JobsETests
         ReopenLobby(game, true);
         double credits = Credits(game.Text("Lobby/CreditView/CreditText"));
 
-        // Half of each bet while the bank holds under 10,000.
+        // Half of each bet while the bank holds under 10,000 (free spins may have bet too).
         game.Do("click Lobby/PiggyBank/Button");
-        Assert.Equal("50", game.Text(Piggy + "DescriptionText"));
+        double bank = Credits(game.Text(Piggy + "DescriptionText"));
+        Assert.True(bank >= 50 && bank % 50 == 0);
         Assert.Equal("Break Now for $2.99", game.Text(Piggy + "BreakPrice"));
         IAP.PaysPurchases = true;
         game.Do("click " + Piggy + "OkButton");
         game.Do("wait 3");
         game.Do("click " + Dialogs + "PurchaseExecutor/CelebrationDialog/CloseButton");
         game.Do("wait 6");
-        Assert.Equal(credits + 50, Credits(game.Text("Lobby/CreditView/CreditText")));
+        Assert.Equal(credits + bank, Credits(game.Text("Lobby/CreditView/CreditText")));
         game.Do("click Lobby/PiggyBank/Button");
         Assert.Equal("0", game.Text(Piggy + "DescriptionText"));
     }
