@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Engine;
+using UnityEngine;
+using Xunit;
+
+// Group A's jobs (startup and lobby), played through the start as a player plays them.
+public class JobsATests
+{
+    const string Dialogs = "PersistedElements/Dialogs/";
+    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
+    const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
+
+    [Fact]
+    public void ANewPlayerReachesTheLobbyAndAReturningOneStartsWithTheCreditsSaved()
+    {
+        string data;
+        string credits;
+        using (HostSession game = new HostSession())
+        {
+            data = game.DataFolder;
+            game.Wait(15);
+            Assert.Equal("20,000", game.Text("Lobby/CreditView/CreditText"));
+            Assert.Equal("Level 1", game.Text("Lobby/LevelView/LevelText"));
+            Assert.Equal("Five reels of fruit", game.Text(Card + "/DescriptionText"));
+            game.Click(Card);
+            game.Wait(10);
+            game.Click(MachineUI + "SpinButton");
+            game.Wait(10);
+            credits = game.Text(MachineUI + "CreditDisplay");
+            Assert.NotEqual("20,000", credits);
+        }
+        using (HostSession game = new HostSession(data))
+        {
+            game.Wait(15);
+            Assert.Equal(credits, game.Text("Lobby/CreditView/CreditText"));
+        }
+    }
+
+    [Fact]
+    public void TheLobbyGreetsANewPlayerWithConsentThenConnectThenTheDailyBonus()
+    {
+        using HostSession game = new HostSession();
+        game.Wait(15);
+        Dictionary<string, TreeNode> tree = game.Tree();
+        Assert.True(tree[Dialogs + "GDPRComplianceDialog/AcceptButton"].Button);
+        Assert.DoesNotContain(Dialogs + "FBConnectDialogue", tree.Keys);
+        game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
+        game.Wait(1);
+        game.Click(Dialogs + "FBConnectDialogue/Guest");
+        game.Wait(6);
+        Assert.Equal("DAY 1", game.Text(Dialogs + "DailyBonusDialog/StreakText"));
+        Assert.Equal("5,000", game.Text(Dialogs + "DailyBonusDialog/TotalText"));
+        game.Click(Dialogs + "DailyBonusDialog/CollectButton");
+        game.Wait(10);
+        Assert.Equal("25,000", game.Text("Lobby/CreditView/CreditText"));
+    }
+}
