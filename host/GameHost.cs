@@ -30,7 +30,7 @@ public static class GameHost
     }
 
     /// <summary>
-    /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS; false for quit.
+    /// Runs one command: tree, click PATH, type PATH TEXT, scroll PATH VALUE, wait SECONDS; false for quit.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
     {
@@ -62,6 +62,14 @@ public static class GameHost
                     screen.WriteLine("not clickable: " + path);
                 }
                 break;
+            case "scroll":
+                // A swipe: the scrollable area left at VALUE (0 at its start, 1 at its end).
+                tk2dUIScrollableArea area = Find<tk2dUIScrollableArea>(path, screen);
+                if (area != null)
+                {
+                    area.Value = float.Parse(words.Length > 2 ? words[2] : "0", System.Globalization.CultureInfo.InvariantCulture);
+                }
+                break;
             case "type":
                 tk2dUITextInput input = Find<tk2dUITextInput>(path, screen);
                 if (input != null)
@@ -70,7 +78,7 @@ public static class GameHost
                 }
                 break;
             default:
-                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, quit");
+                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, scroll PATH VALUE, wait SECONDS, quit");
                 return true;
         }
         EngineHost.Frame();

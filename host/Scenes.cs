@@ -15,7 +15,7 @@ public static class Scenes
     /// <summary>
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
-    public static readonly string[] Machines = { "Orchard" };
+    public static readonly string[] Machines = { "Orchard", "Meadow" };
 
     public static void Register()
     {
@@ -72,7 +72,25 @@ public static class Scenes
         lobby.ScrollRightButton = Add<tk2dUIItem>("ScrollRight", lobby);
         lobby.ScrollArea = Add<tk2dUIScrollableArea>("ScrollArea", lobby);
         lobby.PageContainer = Add<Transform>("Pages", lobby.ScrollArea);
+        // The cards scroll sideways, five columns in view.
+        lobby.ScrollArea.contentContainer = lobby.PageContainer.gameObject;
+        lobby.ScrollArea.scrollAxes = tk2dUIScrollableArea.Axes.XAxis;
+        lobby.ScrollArea.VisibleAreaLength = 50f;
+        lobby.LobbyTab_All = Add<tk2dUIItem>("AllTab", lobby);
+        lobby.LobbyTab_Classic = Add<tk2dUIItem>("ClassicTab", lobby);
+        lobby.LobbyTab_Video = Add<tk2dUIItem>("VideoTab", lobby);
+        lobby.LobbyTab_Favorites = Add<tk2dUIItem>("FavoritesTab", lobby);
         lobby.LobbyPagePrefab = Resources.Load<LobbyPage>("LobbyPage");
+        // The carousel of banners, one in view; its fields are set before it is enabled.
+        GameObject banners = new GameObject("Carousel");
+        banners.SetActive(false);
+        banners.transform.SetParent(lobby.transform, false);
+        lobby.Carousel = Add<LobbyCarousel>(banners);
+        lobby.Carousel.ScrollArea = Add<tk2dUIScrollableArea>("ScrollArea", lobby.Carousel);
+        lobby.Carousel.ScrollArea.contentContainer = Add<Transform>("Banners", lobby.Carousel.ScrollArea).gameObject;
+        lobby.Carousel.ScrollArea.VisibleAreaLength = lobby.Carousel.Spacing;
+        lobby.Carousel.ClickableArea = Add<tk2dUIItem>("ClickableArea", lobby.Carousel);
+        banners.SetActive(true);
         lobby.CreditView = Instance<CreditView>(lobby);
         lobby.LevelView = Instance<LevelView>(lobby);
     }

@@ -9,7 +9,8 @@ using Xunit;
 public class JobsATests
 {
     const string Dialogs = "PersistedElements/Dialogs/";
-    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
+    const string Cards = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/";
+    const string Card = Cards + "SingleCardPrefab(Clone)";
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
 
     [Fact]
@@ -55,5 +56,41 @@ public class JobsATests
         game.Click(Dialogs + "DailyBonusDialog/CollectButton");
         game.Wait(10);
         Assert.Equal("25,000", game.Text("Lobby/CreditView/CreditText"));
+    }
+
+    [Fact]
+    public void TheLobbyFiltersScrollsAndKeepsFavouritesAndItsCarouselOpensAMachine()
+    {
+        using HostSession game = new HostSession();
+        game.Wait(15);
+        game.Click("Lobby/VideoTab");
+        game.Wait(1);
+        string tree = game.Do("tree");
+        Assert.DoesNotContain("Five reels of fruit", tree);
+        Assert.Contains("Flowers in bloom", tree);
+        Assert.Equal(4, tree.Split("Coming soon").Length - 1);
+        game.Click(Cards + "TallCardPrefab(Clone)/FavoritesButton");
+        // Scrolled to the end, the last column comes into view and the first leaves.
+        game.Do("scroll Lobby/ScrollArea 1");
+        game.Wait(1);
+        tree = game.Do("tree");
+        Assert.DoesNotContain("Flowers in bloom", tree);
+        Assert.Equal(5, tree.Split("Coming soon").Length - 1);
+
+        game.Click("Lobby/FavoritesTab");
+        game.Wait(1);
+        tree = game.Do("tree");
+        Assert.Contains("Flowers in bloom", tree);
+        Assert.DoesNotContain("Coming soon", tree);
+        game.Click("Lobby/ClassicTab");
+        game.Wait(1);
+        tree = game.Do("tree");
+        Assert.Contains("Five reels of fruit", tree);
+        Assert.DoesNotContain("Flowers in bloom", tree);
+
+        Assert.Equal("Orchard", game.Text("Lobby/Carousel/ScrollArea/Banners/MachineBanner(Clone)/MachineName"));
+        game.Click("Lobby/Carousel/ClickableArea");
+        game.Wait(10);
+        Assert.Contains("Orchard/Reels/Reel1", game.Tree().Keys);
     }
 }
