@@ -93,4 +93,19 @@ public class JobsATests
         game.Wait(10);
         Assert.Contains("Orchard/Reels/Reel1", game.Tree().Keys);
     }
+
+    [Fact]
+    public void ATapOnAMachinesCardDownloadsItsBundleAndOpensTheMachine()
+    {
+        using HostSession game = new HostSession();
+        game.Wait(15);
+        game.Click("Lobby/VideoTab");
+        game.Wait(1);
+        game.Click(Cards + "TallCardPrefab(Clone)");
+        game.Wait(10);
+        Dictionary<string, TreeNode> tree = game.Tree();
+        Assert.DoesNotContain("Lobby/CreditView/CreditText", tree.Keys);
+        Assert.Equal("20,000", tree[MachineUI + "CreditDisplay"].Text);
+        Assert.StartsWith("symbol_", tree["Meadow/Reels/Reel1/Symbols/SimpleSymbol(Clone)/SymbolSprite"].Sprite);
+    }
 }

@@ -14,7 +14,27 @@ namespace Engine
         public string BaseURL { get; set; }
         public string FileName { get; set; }
         public int Version { get; set; }
-        public string LoadType { get; set; }
+        private string loadType;
+
+        /// <summary>
+        /// "Local" or "Remote": the config's override for the platform the game runs on, else the
+        /// bundle's own.
+        /// </summary>
+        public string LoadType
+        {
+            get
+            {
+                Platform platform;
+                string loadTypeOverride;
+                if (LoadTypeOverrides != null && System.Enum.TryParse(BundleConfig.CurrentPlatform, out platform)
+                    && LoadTypeOverrides.TryGetValue(platform, out loadTypeOverride) && !string.IsNullOrEmpty(loadTypeOverride))
+                {
+                    return loadTypeOverride;
+                }
+                return loadType;
+            }
+            set { loadType = value; }
+        }
         public string Description { get; set; }
         public int Lobby { get; set; }
         public Dictionary<Platform, string> LoadTypeOverrides { get; set; }
