@@ -108,4 +108,27 @@ public class JobsATests
         Assert.Equal("20,000", tree[MachineUI + "CreditDisplay"].Text);
         Assert.StartsWith("symbol_", tree["Meadow/Reels/Reel1/Symbols/SimpleSymbol(Clone)/SymbolSprite"].Sprite);
     }
+
+    [Fact]
+    public void TheMenusLobbyButtonLeavesTheMachineForTheLobbyAsTheFilterLeftIt()
+    {
+        using HostSession game = new HostSession();
+        game.Wait(15);
+        game.Click("Lobby/VideoTab");
+        game.Wait(1);
+        game.Click(Cards + "TallCardPrefab(Clone)");
+        game.Wait(10);
+        game.Click(MachineUI + "SpinButton");
+        game.Wait(8);
+        string credits = game.Text(MachineUI + "CreditDisplay");
+        game.Click(MachineUI + "MenuButton");
+        game.Wait(1);
+        game.Click(Dialogs + "MenuDialog/LobbyMenuButton");
+        game.Wait(10);
+        string tree = game.Do("tree");
+        Assert.DoesNotContain("Meadow/Reels", game.Tree().Keys);
+        Assert.Contains("Flowers in bloom", tree);
+        Assert.DoesNotContain("Five reels of fruit", tree);
+        Assert.Equal(credits, game.Text("Lobby/CreditView/CreditText"));
+    }
 }
