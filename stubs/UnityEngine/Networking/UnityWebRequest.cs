@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: UnityWebRequest, real HTTP through HttpClient. The exchange runs on the
 // thread pool; its result is applied on the main thread when the request is next looked at (isDone; the
-// operation SendWebRequest returns looks at it at the start of each frame). When the environment variable GAME_SERVER_URL is set, every
+// operation SendWebRequest returns looks at it at the start of each frame), which waits for it. When the environment variable GAME_SERVER_URL is set, every
 // request goes to that base URL with its own path and query, and its original URL in X-Original-Url.
 using System;
 using System.Collections.Generic;
@@ -210,7 +210,10 @@ namespace UnityEngine.Networking
             {
                 return true;
             }
-            if (pending == null || !pending.IsCompleted)
+            // Frames here take no time of the clock, so the game's own timeouts (counted in frame
+            // time) would expire before any answer came: a request in flight is waited for, as the
+            // frames of a running game would take that time.
+            if (pending == null || !pending.Wait(TimeSpan.FromSeconds(timeout > 0 ? timeout : 10)))
             {
                 return false;
             }
