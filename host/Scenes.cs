@@ -15,7 +15,7 @@ public static class Scenes
     /// <summary>
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
-    public static readonly string[] Machines = { "Orchard", "Meadow" };
+    public static readonly string[] Machines = { "Orchard", "Meadow", "Summit" };
 
     public static void Register()
     {
@@ -53,6 +53,8 @@ public static class Scenes
         ui.DialogLayer = Add<Camera>("Dialogs", ui).gameObject;
         ui.BigWin = Instance<BigWin>(ui.Camera);
         ui.RateAppFlow = Instance<RateAppFlow>(ui.Camera);
+        MachineUnlockedToaster toaster = Add<MachineUnlockedToaster>("MachineUnlockedToaster", ui.Camera);
+        toaster.ClickArea = Add<tk2dUIItem>("ClickArea", toaster);
     }
 
     static void LobbyLoader()

@@ -28,14 +28,16 @@ public class JobsATests
             game.Click(Card);
             game.Wait(10);
             game.Click(MachineUI + "SpinButton");
-            game.Wait(10);
+            // Long enough for any free spins the spin wins.
+            game.Wait(60);
             credits = game.Text(MachineUI + "CreditDisplay");
-            Assert.NotEqual("20,000", credits);
+            Assert.Equal("$100/$5,000", game.Text(MachineUI + "LevelUI/ExpCount"));
         }
         using (HostSession game = new HostSession(data))
         {
             game.Wait(15);
             Assert.Equal(credits, game.Text("Lobby/CreditView/CreditText"));
+            Assert.Equal("$100/$5,000", game.Text("Lobby/LevelView/ExpCount"));
         }
     }
 
@@ -130,5 +132,36 @@ public class JobsATests
         Assert.Contains("Flowers in bloom", tree);
         Assert.DoesNotContain("Five reels of fruit", tree);
         Assert.Equal(credits, game.Text("Lobby/CreditView/CreditText"));
+    }
+
+    [Fact]
+    public void ALockedMachineShowsItsLevelAndOpensFromTheToasterOnceThePlayerReachesIt()
+    {
+        const string Summit = Cards + "BigCardPrefab(Clone)";
+        using HostSession game = new HostSession();
+        game.Wait(15);
+        game.Click("Lobby/ClassicTab");
+        game.Wait(1);
+        Assert.Equal("lobby_lock", game.Tree()[Summit + "/LockIcon"].Sprite);
+        game.Click(Summit);
+        game.Wait(1);
+        Assert.Equal("2", game.Text(Summit + "/BackOfCard/LevelText2"));
+        game.Wait(10);
+        Assert.DoesNotContain("Summit/Reels/Reel1", game.Tree().Keys);
+
+        // Level 2 comes with 5,000 points of play: Meadow at 200 a spin.
+        game.Click("Lobby/VideoTab");
+        game.Wait(1);
+        game.Click(Cards + "TallCardPrefab(Clone)");
+        game.Wait(10);
+        game.Click(MachineUI + "BetAddButton");
+        for (int i = 0; i < 40 && game.Text(MachineUI + "LevelUI/LevelText") != "2"; i++)
+        {
+            game.Click(MachineUI + "SpinButton");
+            game.Wait(7);
+        }
+        game.Click("PersistedElements/UICamera/MachineUnlockedToaster/ClickArea");
+        game.Wait(10);
+        Assert.Contains("Summit/Reels/Reel1", game.Tree().Keys);
     }
 }
