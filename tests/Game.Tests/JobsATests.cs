@@ -164,4 +164,34 @@ public class JobsATests
         game.Wait(10);
         Assert.Contains("Summit/Reels/Reel1", game.Tree().Keys);
     }
+
+    [Fact]
+    public void AnEventForPlayersOf25000CreditsGreetsThemWithItsDialogAndPromoCardAndPlaysItsMachine()
+    {
+        string data;
+        using (HostSession game = new HostSession())
+        {
+            data = game.DataFolder;
+            game.Wait(15);
+            game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
+            game.Wait(1);
+            game.Click(Dialogs + "FBConnectDialogue/Guest");
+            game.Wait(6);
+            Assert.DoesNotContain("GameEventDialogMachine", game.Do("tree"));
+            game.Click(Dialogs + "DailyBonusDialog/CollectButton");
+            game.Wait(5);
+        }
+        using (HostSession game = new HostSession(data))
+        {
+            game.Wait(15);
+            Dictionary<string, TreeNode> tree = game.Tree();
+            Assert.Equal("Meadow is in bloom", tree[Dialogs + "GameEventDialogMachine/ComingSoon"].Text);
+            Assert.Equal("Image", tree[Dialogs + "GameEventDialogMachine/EventImage"].Sprite);
+            // The event's promo card shows its image among the machines' cards.
+            Assert.Contains(game.Do("tree").Split('\n'), line => line.Trim() == "Image [Image]");
+            game.Click(Dialogs + "GameEventDialogMachine/ActionButton");
+            game.Wait(10);
+            Assert.Contains("Meadow/Reels/Reel1", game.Tree().Keys);
+        }
+    }
 }
