@@ -43,6 +43,8 @@ public static class Scenes
         PersistedLogicManager manager = Add<PersistedLogicManager>("PersistedElements");
         manager.MachineLoadingMusicSource = Add<AudioSource>("MachineLoadingMusic", manager);
         manager.AmbientMusicSource = Add<AudioSource>("AmbientMusic", manager);
+        // The config's debug label, found by name when the lobby takes in a newer config.
+        Add<ConfigTracker>(Add<GUIText>("ConfigTracker", manager).gameObject);
         UILogic ui = manager.UI = Add<UILogic>(manager.gameObject);
         ui.Camera = Add<Camera>("UICamera", ui);
         ui.FlipCamera = Add<Camera>("FlipCamera", ui);

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Engine;
+using GameServer;
 using UnityEngine;
 using Xunit;
 
@@ -25,11 +27,12 @@ public class JobsATests
             Assert.Equal("20,000", game.Text("Lobby/CreditView/CreditText"));
             Assert.Equal("Level 1", game.Text("Lobby/LevelView/LevelText"));
             Assert.Equal("Five reels of fruit", game.Text(Card + "/DescriptionText"));
-            game.Click(Card);
+            game.Click("Lobby/VideoTab");
+            game.Wait(1);
+            game.Click(Cards + "TallCardPrefab(Clone)");
             game.Wait(10);
             game.Click(MachineUI + "SpinButton");
-            // Long enough for any free spins the spin wins.
-            game.Wait(60);
+            game.Wait(10);
             credits = game.Text(MachineUI + "CreditDisplay");
             Assert.Equal("$100/$5,000", game.Text(MachineUI + "LevelUI/ExpCount"));
         }
@@ -192,6 +195,60 @@ public class JobsATests
             game.Click(Dialogs + "GameEventDialogMachine/ActionButton");
             game.Wait(10);
             Assert.Contains("Meadow/Reels/Reel1", game.Tree().Keys);
+        }
+    }
+
+    [Fact]
+    public void ANewPlayersSpinsWinUntilTheyAreAheadAndTheFirstLevelUpEndsTheirFirstTimeExperience()
+    {
+        StringWriter screen = new StringWriter();
+        TextWriter console = Console.Out;
+        // A server left by another test has none of the game's data.
+        GameServerHost.Stop();
+        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-ftue-" + Guid.NewGuid().ToString("N")));
+        try
+        {
+            GameHost.Execute("wait 15", screen);
+            GameHost.Execute("click Lobby/VideoTab", screen);
+            GameHost.Execute("wait 1", screen);
+            GameHost.Execute("click " + Cards + "TallCardPrefab(Clone)", screen);
+            GameHost.Execute("wait 10", screen);
+            // The first-time experience runs for the players the experiment puts in it.
+            UserManager.Instance.SetExperimentOverrideAdmin("FtueForceWin", 1);
+            User user = UserManager.Instance.User;
+            List<Spin> spins = new List<Spin>();
+            UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().OnSpinObserver += s => spins.Add(s);
+            GameHost.Execute("click " + MachineUI + "SpinButton", screen);
+            GameHost.Execute("wait 10", screen);
+            // The first spin lands where the game scripts a win; scripted wins go on while the
+            // player has 20,000 or less, and once ahead the player spins as anyone does.
+            Assert.Equal(spins[0].SpinOptions.FinalPositionsOverride, spins[0].Result.FinalPositions);
+            Assert.True(spins[0].GetCreditsAwarded() > 0);
+            Assert.False(user.HasFlag("Ftue_Has_Ended"));
+
+            GameHost.Execute("click " + MachineUI + "BetAddButton", screen);
+            for (int i = 0; i < 60 && user.Level.LevelNum < 2; i++)
+            {
+                GameHost.Execute("click " + MachineUI + "SpinButton", screen);
+                GameHost.Execute("wait 7", screen);
+            }
+            Assert.Contains(spins, s => s.SpinOptions.FinalPositionsOverride == null);
+            int count = spins.Count;
+            GameHost.Execute("click " + MachineUI + "SpinButton", screen);
+            GameHost.Execute("wait 2", screen);
+            Assert.Equal(count, spins.Count);
+            Assert.True(user.HasFlag("Ftue_Has_Ended"));
+            LevelUpDialog dialog = UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager.GetQueuedDialogs()
+                .Concat(UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager.GetCurrentDialogs()).OfType<LevelUpDialog>().Single();
+            Assert.Equal("Bet_Level_Up", dialog.name);
+            Assert.Equal("Level 2", dialog.LevelText.text);
+        }
+        finally
+        {
+            UserManager.Instance.Experiments.Remove("FtueForceWin");
+            Console.SetOut(console);
+            GameServerHost.Stop();
+            EngineHost.Reset();
         }
     }
 }
