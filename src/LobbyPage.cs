@@ -1149,10 +1149,6 @@ public class LobbyPage : MonoBehaviour
 			}
 			
 			LobbyItem lobbycard = Config[ii];
-			if (lobbycard.Name == name)
-			{
-				return tallCardOffset;
-			}
 			
 			BundleDescription bundle = bundles.FirstOrDefault(b => b.Name == lobbycard.Name);
 			
@@ -1180,6 +1176,11 @@ public class LobbyPage : MonoBehaviour
 				}
 			}
 			
+			if (lobbycard.Name == name)
+			{
+				return tallCardOffset;
+			}
+
 			switch (lobbycard.Size)
 			{
 			case CardSize.Tall:

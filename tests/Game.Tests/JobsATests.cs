@@ -198,50 +198,29 @@ public class JobsATests
         }
     }
 
-    [Fact]
-    public void ANewPlayersSpinsWinUntilTheyAreAheadAndTheFirstLevelUpEndsTheirFirstTimeExperience()
+    /// <summary>
+    /// The start in this process, for what only a test's own calls can set: commands through
+    /// Run, the engine and the server put back at the end.
+    /// </summary>
+    static void InProcess(Action<Func<string, string>> play, string server = null)
     {
         StringWriter screen = new StringWriter();
         TextWriter console = Console.Out;
         // A server left by another test has none of the game's data.
         GameServerHost.Stop();
-        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-ftue-" + Guid.NewGuid().ToString("N")));
+        if (server != null)
+        {
+            GameServerHost.Start(server);
+        }
+        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-a-" + Guid.NewGuid().ToString("N")));
         try
         {
-            GameHost.Execute("wait 15", screen);
-            GameHost.Execute("click Lobby/VideoTab", screen);
-            GameHost.Execute("wait 1", screen);
-            GameHost.Execute("click " + Cards + "TallCardPrefab(Clone)", screen);
-            GameHost.Execute("wait 10", screen);
-            // The first-time experience runs for the players the experiment puts in it.
-            UserManager.Instance.SetExperimentOverrideAdmin("FtueForceWin", 1);
-            User user = UserManager.Instance.User;
-            List<Spin> spins = new List<Spin>();
-            UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().OnSpinObserver += s => spins.Add(s);
-            GameHost.Execute("click " + MachineUI + "SpinButton", screen);
-            GameHost.Execute("wait 10", screen);
-            // The first spin lands where the game scripts a win; scripted wins go on while the
-            // player has 20,000 or less, and once ahead the player spins as anyone does.
-            Assert.Equal(spins[0].SpinOptions.FinalPositionsOverride, spins[0].Result.FinalPositions);
-            Assert.True(spins[0].GetCreditsAwarded() > 0);
-            Assert.False(user.HasFlag("Ftue_Has_Ended"));
-
-            GameHost.Execute("click " + MachineUI + "BetAddButton", screen);
-            for (int i = 0; i < 60 && user.Level.LevelNum < 2; i++)
+            play(command =>
             {
-                GameHost.Execute("click " + MachineUI + "SpinButton", screen);
-                GameHost.Execute("wait 7", screen);
-            }
-            Assert.Contains(spins, s => s.SpinOptions.FinalPositionsOverride == null);
-            int count = spins.Count;
-            GameHost.Execute("click " + MachineUI + "SpinButton", screen);
-            GameHost.Execute("wait 2", screen);
-            Assert.Equal(count, spins.Count);
-            Assert.True(user.HasFlag("Ftue_Has_Ended"));
-            LevelUpDialog dialog = UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager.GetQueuedDialogs()
-                .Concat(UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager.GetCurrentDialogs()).OfType<LevelUpDialog>().Single();
-            Assert.Equal("Bet_Level_Up", dialog.name);
-            Assert.Equal("Level 2", dialog.LevelText.text);
+                screen.GetStringBuilder().Clear();
+                GameHost.Execute(command, screen);
+                return screen.ToString();
+            });
         }
         finally
         {
@@ -250,5 +229,198 @@ public class JobsATests
             GameServerHost.Stop();
             EngineHost.Reset();
         }
+    }
+
+    static void OpenMeadow(Func<string, string> run)
+    {
+        run("wait 15");
+        run("click Lobby/VideoTab");
+        run("wait 1");
+        run("click " + Cards + "TallCardPrefab(Clone)");
+        run("wait 10");
+    }
+
+    [Fact]
+    public void ANewPlayersSpinsWinUntilTheyAreAheadAndTheFirstLevelUpEndsTheirFirstTimeExperience()
+    {
+        InProcess(run =>
+        {
+            OpenMeadow(run);
+            // The first-time experience runs for the players the experiment puts in it.
+            UserManager.Instance.SetExperimentOverrideAdmin("FtueForceWin", 1);
+            User user = UserManager.Instance.User;
+            List<Spin> spins = new List<Spin>();
+            UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().OnSpinObserver += s => spins.Add(s);
+            run("click " + MachineUI + "SpinButton");
+            run("wait 10");
+            // The first spin lands where the game scripts a win; scripted wins go on while the
+            // player has 20,000 or less, and once ahead the player spins as anyone does.
+            Assert.Equal(spins[0].SpinOptions.FinalPositionsOverride, spins[0].Result.FinalPositions);
+            Assert.True(spins[0].GetCreditsAwarded() > 0);
+            Assert.False(user.HasFlag("Ftue_Has_Ended"));
+
+            run("click " + MachineUI + "BetAddButton");
+            for (int i = 0; i < 60 && user.Level.LevelNum < 2; i++)
+            {
+                run("click " + MachineUI + "SpinButton");
+                run("wait 7");
+            }
+            Assert.Contains(spins, s => s.SpinOptions.FinalPositionsOverride == null);
+            int count = spins.Count;
+            run("click " + MachineUI + "SpinButton");
+            run("wait 2");
+            Assert.Equal(count, spins.Count);
+            Assert.True(user.HasFlag("Ftue_Has_Ended"));
+            LevelUpDialog dialog = UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager.GetQueuedDialogs()
+                .Concat(UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager.GetCurrentDialogs()).OfType<LevelUpDialog>().Single();
+            Assert.Equal("Bet_Level_Up", dialog.name);
+            Assert.Equal("Level 2", dialog.LevelText.text);
+        });
+    }
+
+    // Rules the jobs rest on.
+
+    [Fact]
+    public void WithoutTheServersConfigTheGameStartsOnItsOwnAndAMachineWithNoBundleLeavesForTheLobby()
+    {
+        // A server with none of the game's data: no config, no bundles.
+        InProcess(run =>
+        {
+            run("wait 15");
+            Assert.Contains("Five reels of fruit", run("tree"));
+            run("click Lobby/VideoTab");
+            run("wait 1");
+            run("click " + Cards + "TallCardPrefab(Clone)");
+            run("wait 10");
+            Assert.Null(UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>());
+            Assert.Contains("Flowers in bloom", run("tree"));
+        }, server: "");
+    }
+
+    [Fact]
+    public void TheLobbyPutsTwoSmallCardsToAColumnGivesTallAndBigCardsTheirOwnAndLeavesOutMachinesNotYetReleased()
+    {
+        InProcess(run =>
+        {
+            run("wait 15");
+            List<BundleDescription> bundles = ConfigManager.Instance.Bundles;
+            ConfigManager.Instance.Bundles = new List<BundleDescription>
+            {
+                new BundleDescription { Name = "A" }, new BundleDescription { Name = "B" }, new BundleDescription { Name = "C" },
+                new BundleDescription { Name = "D" }, new BundleDescription { Name = "E" },
+                new BundleDescription { Name = "F", ReleaseDate = DateTime.UtcNow.AddDays(1).ToString("o") }, new BundleDescription { Name = "G" },
+            };
+            try
+            {
+                LobbyPage page = UnityEngine.Object.FindObjectOfType<LobbyPage>();
+                page.GeneratePage(new List<LobbyItem>
+                {
+                    new LobbyItem { Name = "A" }, new LobbyItem { Name = "B" }, new LobbyItem { Name = "C" },
+                    new LobbyItem { Name = "D", Size = CardSize.Tall }, new LobbyItem { Name = "E", Size = CardSize.Big },
+                    new LobbyItem { Name = "F" }, new LobbyItem { Name = "G" },
+                });
+                // A and B; C alone, closed by the tall D; D; E; G.
+                Assert.Equal(5, page.Columns);
+                Assert.Equal(2, page.GetColumnForMachine("D"));
+                Assert.Equal(3, page.GetColumnForMachine("E"));
+            }
+            finally
+            {
+                ConfigManager.Instance.Bundles = bundles;
+            }
+        });
+    }
+
+    [Fact]
+    public void AMachinesPaidLockHoldsAtAnyLevelUntilItIsBoughtWithKeysAndTooFewKeysSpendNothing()
+    {
+        InProcess(run =>
+        {
+            OpenMeadow(run);
+            User user = UserManager.Instance.User;
+            UILogic ui = UnityEngine.Object.FindObjectOfType<UILogic>();
+            LobbyCard card = UnityEngine.Object.Instantiate(Resources.Load<LobbyCard>("LobbyCards/BigCardPrefab"));
+            BundleDescription summit = ConfigManager.Instance.Bundles.Find(b => b.Name == "Summit");
+            LobbyItem item = ConfigManager.Instance.LobbyLayout.Find(i => i.Name == "Summit");
+            card.Populate(summit, item);
+            Assert.True(card.CanShowLock());
+            item = new LobbyItem { Name = "Summit", Level = 1 };
+            card.Populate(summit, item);
+            Assert.False(card.CanShowLock());
+            card.Populate(summit, item, false, LobbyCard.CardState.Standard, new Resource { Name = "Keys", Count = 2 });
+            Assert.True(card.CanShowLock());
+
+            user.SetResource("Keys", 1);
+            UnlockMachineDialog dialog = ui.DialogManager.CreateAndQueueDialog<UnlockMachineDialog>();
+            dialog.Init(card);
+            run("wait 0.1");
+            dialog.UnlockButton.SimulateClick();
+            Assert.Equal(1, user.GetResource("Keys").Count);
+            Assert.True(ui.DialogManager.HasDialogQueued(typeof(KeyIntroDialog)));
+            Assert.True(card.CanShowLock());
+            run("wait 1");
+            UnityEngine.Object.FindObjectOfType<KeyIntroDialog>().Close();
+
+            user.SetResource("Keys", 3);
+            dialog = ui.DialogManager.CreateAndQueueDialog<UnlockMachineDialog>();
+            dialog.Init(card);
+            run("wait 0.1");
+            dialog.UnlockButton.SimulateClick();
+            Assert.Equal(1, user.GetResource("Keys").Count);
+            Assert.Equal(0, user.GetResource("MachineUnlockToken").Count);
+            Assert.Equal(1, user.GetResource("MachineUnlockCount").Count);
+            Assert.False(card.CanShowLock());
+        });
+    }
+
+    [Fact]
+    public void AnEventsDialogComesBackOnlyFourHoursAfterThePlayerSawIt()
+    {
+        InProcess(run =>
+        {
+            run("wait 15");
+            UserManager.Instance.SessionStartingCredits = 25000;
+            LobbyOrthoLogic lobby = UnityEngine.Object.FindObjectOfType<LobbyOrthoLogic>();
+            var dialogs = UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager;
+            Func<bool> shown = () => dialogs.GetQueuedDialogs().Concat(dialogs.GetCurrentDialogs()).OfType<GameEventDialog>().Any();
+            UserManager.Instance.User.Dates["Event_MeadowInBloom_DialogSeen"] = DateTime.Now.AddHours(-3.9);
+            lobby.StartCoroutine(lobby.QueueEventDialogs());
+            run("wait 5");
+            Assert.False(shown());
+            UserManager.Instance.User.Dates["Event_MeadowInBloom_DialogSeen"] = DateTime.Now.AddHours(-4.1);
+            lobby.StartCoroutine(lobby.QueueEventDialogs());
+            run("wait 5");
+            Assert.True(shown());
+        });
+    }
+
+    [Fact]
+    public void AfterItsFirstDaysTheFirstTimeExperienceScriptsAWinOnlyForAPlayerWhoCannotAffordTheNextBet()
+    {
+        InProcess(run =>
+        {
+            OpenMeadow(run);
+            UserManager.Instance.SetExperimentOverrideAdmin("FtueForceWin", 1);
+            User user = UserManager.Instance.User;
+            user.Stats.InstallDate = DateTime.UtcNow.AddDays(-10);
+            List<Spin> spins = new List<Spin>();
+            UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().OnSpinObserver += s => spins.Add(s);
+            user.Credits = 5000;
+            // Past its days, a player still at its level is told first that it has ended.
+            run("click " + MachineUI + "SpinButton");
+            run("wait 2");
+            Assert.Empty(spins);
+            var dialogs = UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager;
+            dialogs.GetQueuedDialogs().Concat(dialogs.GetCurrentDialogs()).OfType<LevelUpDialog>().Single().Close();
+            run("wait 1");
+            run("click " + MachineUI + "SpinButton");
+            run("wait 10");
+            user.Credits = 150;
+            run("click " + MachineUI + "SpinButton");
+            run("wait 10");
+            Assert.Null(spins[0].SpinOptions.FinalPositionsOverride);
+            Assert.NotNull(spins[1].SpinOptions.FinalPositionsOverride);
+            Assert.True(spins[1].GetCreditsAwarded() > 0);
+        });
     }
 }
