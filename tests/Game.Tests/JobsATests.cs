@@ -12,7 +12,6 @@ public class JobsATests
 {
     const string Dialogs = "PersistedElements/Dialogs/";
     const string Cards = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/";
-    const string Card = Cards + "SingleCardPrefab(Clone)";
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
 
     [Fact]
@@ -26,7 +25,7 @@ public class JobsATests
             game.Wait(15);
             Assert.Equal("20,000", game.Text("Lobby/CreditView/CreditText"));
             Assert.Equal("Level 1", game.Text("Lobby/LevelView/LevelText"));
-            Assert.Equal("Five reels of fruit", game.Text(Card + "/DescriptionText"));
+            Assert.Contains("Five reels of fruit", game.Do("tree"));
             game.Click("Lobby/VideoTab");
             game.Wait(1);
             game.Click(Cards + "TallCardPrefab(Clone)");

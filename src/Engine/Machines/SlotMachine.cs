@@ -61,6 +61,11 @@ namespace Engine
 
         private readonly List<ISlotFeature> features = new List<ISlotFeature>();
 
+        /// <summary>
+        /// The wilds that earlier spins stuck, in their cells for this spin.
+        /// </summary>
+        private List<StickySymbolBuff> stuck = new List<StickySymbolBuff>();
+
         public SlotMachine(SlotConfig config, List<ISlotFeature> slotFeatures, List<ISlotFeatureParams> featureParams)
         {
             Config = config;
@@ -83,9 +88,14 @@ namespace Engine
             LCG prng = spinOptions.PRNG ?? new LCG((uint)new Random().Next());
 
             bool credits = GetBetResourceName() == "Credits";
-            double cost = spinOptions.FreeSpin ? 0 : credits ? betAmount + spinOptions.AnteBet : 1;
+            // The free spins the mailbox or free play grants (mailFreespins) cost nothing; the
+            // client takes one off after each spin.
+            bool mailFreeSpin = credits && user.GetResource("mailFreespins").Count > 0;
+            double cost = spinOptions.FreeSpin || mailFreeSpin ? 0 : credits ? betAmount + spinOptions.AnteBet : 1;
             var result = new SpinResult { SpinCost = new Resource { Name = GetBetResourceName(), Count = -cost } };
             user.UpdateResource(new Resource { Name = result.SpinCost.Name, Count = result.SpinCost.Count });
+            stuck = Config.StickyPattern != "Wilds" ? new List<StickySymbolBuff>()
+                : user.BuffManager.GetValidActiveBuffs(Config.Name, GetBetResourceName()).OfType<StickySymbolBuff>().ToList();
 
             result.FinalPositions = DrawStops(prng, spinOptions);
             result.Winnings = Evaluate(result.FinalPositions, betAmount, spinOptions);
@@ -102,6 +112,8 @@ namespace Engine
 
             result.MachineSymbols = GetMachineSymbols(result.FinalPositions);
             result.AnticipationResults = GetAnticipation(result.MachineSymbols);
+            StickWilds(result.MachineSymbols, user);
+            MultiplyWilds(result, prng);
 
             foreach (ISlotFeature feature in features)
             {
@@ -201,7 +213,62 @@ namespace Engine
                 }
                 window.Add(symbols);
             }
+            foreach (StickySymbolBuff sticky in stuck)
+            {
+                window[sticky.X][sticky.Y] = sticky.StuckSymbol;
+            }
             return window;
+        }
+
+        /// <summary>
+        /// Where wilds carry multipliers (WildMultipliers), each wild landed draws one, and a line
+        /// pays times the multipliers of its wilds; the view shows them by their display mechanics.
+        /// </summary>
+        private void MultiplyWilds(SpinResult result, LCG prng)
+        {
+            if (Config.WildMultipliers == null)
+            {
+                return;
+            }
+            var wilds = new List<RandomWildSymbolMultiplierDisplayMechanic>();
+            for (int reel = 0; reel < result.MachineSymbols.Count; reel++)
+            {
+                for (int row = 0; row < result.MachineSymbols[reel].Count; row++)
+                {
+                    Symbol symbol = result.MachineSymbols[reel][row];
+                    if (symbol.IsWild())
+                    {
+                        int multiplier = (int)BonusDraw.Pick(prng, Config.WildMultipliers, m => m.Weight).Multiplier;
+                        wilds.Add(new RandomWildSymbolMultiplierDisplayMechanic { WildSymbol = new SymbolWithPosition(symbol, reel, row), Multiplier = multiplier, IsActiveInSpin = true });
+                    }
+                }
+            }
+            foreach (WinningLine line in result.Winnings.OfType<WinningLine>())
+            {
+                foreach (SymbolWithPosition symbol in line.GetWinningPaylineSymbols())
+                {
+                    line.Multiplier *= wilds.Where(w => w.WildSymbol.x == symbol.x && w.WildSymbol.y == symbol.y).Select(w => w.Multiplier).DefaultIfEmpty(1).First();
+                }
+            }
+            result.DisplayMechanics.AddRange(wilds);
+        }
+
+        /// <summary>
+        /// Where the wilds stick (StickyPattern Wilds), each wild landed stays in its cell for the
+        /// spins after, until its buff is cleared (on leaving the free spins).
+        /// </summary>
+        private void StickWilds(MachineSymbols window, User user)
+        {
+            for (int reel = 0; reel < window.Count && Config.StickyPattern == "Wilds"; reel++)
+            {
+                for (int row = 0; row < window[reel].Count; row++)
+                {
+                    if (window[reel][row].IsWild() && !stuck.Any(b => b.X == reel && b.Y == row))
+                    {
+                        user.BuffManager.AddBuff(new StickySymbolBuff { MachineName = Config.Name, BetResource = GetBetResourceName(), X = reel, Y = row, StuckSymbol = window[reel][row] });
+                    }
+                }
+            }
         }
 
         /// <summary>
