@@ -37,9 +37,9 @@ public static class GameHost
     }
 
     /// <summary>
-    /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS, gui (the controls the last
-    /// GUI pass drew), press LABEL, gtype TEXT NEWTEXT (a GUI button, a text field; line breaks
-    /// written \n and \r; a press or typing is answered on the next GUI pass, drawn on the one
+    /// Runs one command: tree, click PATH, type PATH TEXT, scroll PATH VALUE, wait SECONDS, gui (the
+    /// controls the last GUI pass drew), press LABEL, gtype TEXT NEWTEXT (a GUI button, a text field; line
+    /// breaks written \n and \r; a press or typing is answered on the next GUI pass, drawn on the one
     /// after), pause, resume, open LINK; false for quit.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
@@ -71,6 +71,14 @@ public static class GameHost
                 if (item != null && !item.SimulateClick())
                 {
                     screen.WriteLine("not clickable: " + path);
+                }
+                break;
+            case "scroll":
+                // A swipe: the scrollable area left at VALUE (0 at its start, 1 at its end).
+                tk2dUIScrollableArea area = Find<tk2dUIScrollableArea>(path, screen);
+                if (area != null)
+                {
+                    area.Value = float.Parse(words.Length > 2 ? words[2] : "0", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 break;
             case "type":
@@ -118,8 +126,8 @@ public static class GameHost
                 EngineHost.Frame();
                 break;
             default:
-                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, gui, press LABEL, gtype TEXT NEWTEXT, pause, resume,"
-                    + " open LINK, quit");
+                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, scroll PATH VALUE, wait SECONDS, gui, press LABEL, gtype TEXT NEWTEXT,"
+                    + " pause, resume, open LINK, quit");
                 return true;
         }
         EngineHost.Frame();

@@ -15,7 +15,7 @@ public static class Scenes
     /// <summary>
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
-    public static readonly string[] Machines = { "Orchard", "PickBonus", "MatchThree", "CashGrab", "Cascade", "StickyWilds", "WildMultipliers" };
+    public static readonly string[] Machines = { "Orchard", "Meadow", "Summit", "PickBonus", "MatchThree", "CashGrab", "Cascade", "StickyWilds", "WildMultipliers" };
 
     public static void Register()
     {
@@ -43,6 +43,8 @@ public static class Scenes
         PersistedLogicManager manager = Add<PersistedLogicManager>("PersistedElements");
         manager.MachineLoadingMusicSource = Add<AudioSource>("MachineLoadingMusic", manager);
         manager.AmbientMusicSource = Add<AudioSource>("AmbientMusic", manager);
+        // The config's debug label, found by name when the lobby takes in a newer config.
+        Add<ConfigTracker>(Add<GUIText>("ConfigTracker", manager).gameObject);
         UILogic ui = manager.UI = Add<UILogic>(manager.gameObject);
         ui.Camera = Add<Camera>("UICamera", ui);
         ui.FlipCamera = Add<Camera>("FlipCamera", ui);
@@ -52,6 +54,8 @@ public static class Scenes
         ui.DialogLayer = Add<Transform>("Dialogs", ui).gameObject;
         ui.BigWin = Instance<BigWin>(ui.Camera);
         ui.RateAppFlow = Instance<RateAppFlow>(ui.Camera);
+        MachineUnlockedToaster toaster = Add<MachineUnlockedToaster>("MachineUnlockedToaster", ui.Camera);
+        toaster.ClickArea = Add<tk2dUIItem>("ClickArea", toaster);
         ui.SlotUI = new[] { ui.SlotMachineUIParent };
         Add<AdminRunner>(manager.gameObject);
         Add<BundleTracker>(Add<GUIText>("BundleTracker", manager).gameObject);
@@ -74,7 +78,25 @@ public static class Scenes
         lobby.ScrollRightButton = Add<tk2dUIItem>("ScrollRight", lobby);
         lobby.ScrollArea = Add<tk2dUIScrollableArea>("ScrollArea", lobby);
         lobby.PageContainer = Add<Transform>("Pages", lobby.ScrollArea);
+        // The cards scroll sideways, five columns in view.
+        lobby.ScrollArea.contentContainer = lobby.PageContainer.gameObject;
+        lobby.ScrollArea.scrollAxes = tk2dUIScrollableArea.Axes.XAxis;
+        lobby.ScrollArea.VisibleAreaLength = 50f;
+        lobby.LobbyTab_All = Add<tk2dUIItem>("AllTab", lobby);
+        lobby.LobbyTab_Classic = Add<tk2dUIItem>("ClassicTab", lobby);
+        lobby.LobbyTab_Video = Add<tk2dUIItem>("VideoTab", lobby);
+        lobby.LobbyTab_Favorites = Add<tk2dUIItem>("FavoritesTab", lobby);
         lobby.LobbyPagePrefab = Resources.Load<LobbyPage>("LobbyPage");
+        // The carousel of banners, one in view; its fields are set before it is enabled.
+        GameObject banners = new GameObject("Carousel");
+        banners.SetActive(false);
+        banners.transform.SetParent(lobby.transform, false);
+        lobby.Carousel = Add<LobbyCarousel>(banners);
+        lobby.Carousel.ScrollArea = Add<tk2dUIScrollableArea>("ScrollArea", lobby.Carousel);
+        lobby.Carousel.ScrollArea.contentContainer = Add<Transform>("Banners", lobby.Carousel.ScrollArea).gameObject;
+        lobby.Carousel.ScrollArea.VisibleAreaLength = lobby.Carousel.Spacing;
+        lobby.Carousel.ClickableArea = Add<tk2dUIItem>("ClickableArea", lobby.Carousel);
+        banners.SetActive(true);
         lobby.CreditView = Instance<CreditView>(lobby);
         lobby.LevelView = Instance<LevelView>(lobby);
         lobby.DailyBonusButton = Add<tk2dUIItem>("DailyBonusButton", lobby);
