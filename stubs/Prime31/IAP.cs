@@ -1,6 +1,7 @@
 // Stand-in for the Prime31 billing plugins (Prime31: IAP, GoogleIAB, GoogleIABManager): a store on
 // this machine. It lists the products asked for and answers every purchase unpaid (cancelled by the
-// user), unless a test sets IAP.PaysPurchases; a paid purchase raises the receipt for verification.
+// user), unless a test sets IAP.PaysPurchases; a paid purchase stays owned until consumed and raises
+// the receipt for verification.
 using System;
 using System.Collections.Generic;
 
@@ -38,10 +39,18 @@ namespace Prime31
             VendorFrames.Later(() => completionHandler(products));
         }
 
-        /// <summary>Buys and consumes the product; the handler gets success and the receipt or the error.</summary>
+        /// <summary>
+        /// Buys the product (owned from then on) and consumes it on a later frame; the handler gets
+        /// success and the receipt or the error. A product still owned is consumed without a new payment.
+        /// </summary>
         public static void purchaseConsumableProduct(string productId, Action<bool, string> completionHandler)
         {
-            bool paid = PaysPurchases;
+            bool owned = androidPurchasedItems.Exists(p => p.productId == productId);
+            bool paid = owned || PaysPurchases;
+            if (paid && !owned)
+            {
+                androidPurchasedItems.Add(new GooglePurchase { productId = productId });
+            }
             VendorFrames.Later(() =>
             {
                 if (!paid)
@@ -49,6 +58,7 @@ namespace Prime31
                     completionHandler(false, "User cancelled");
                     return;
                 }
+                androidPurchasedItems.RemoveAll(p => p.productId == productId);
                 string receipt = MiniJSON.Json.Serialize(new Dictionary<string, object>
                 {
                     { "orderId", "local." + Guid.NewGuid().ToString("N") },

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Engine;
 using GameServer;
+using Prime31;
 using UnityEngine;
 using Xunit;
 
@@ -12,6 +14,35 @@ public class JobsFGTests
     const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
     const string Dialogs = "PersistedElements/UICamera/Dialogs/";
+
+    /// <summary>
+    /// The game started in this process, where a test's own call reaches the billing stand-in;
+    /// Dispose ends it, putting back the output, the server, billing and the engine.
+    /// </summary>
+    sealed class InProcessGame : IDisposable
+    {
+        readonly TextWriter console = Console.Out;
+        readonly StringWriter screen = new StringWriter();
+
+        public InProcessGame(string dataFolder)
+        {
+            GameHost.Start(dataFolder);
+        }
+
+        public void Do(string command) => GameHost.Execute(command, screen);
+
+        public string Text(string path) => GameObject.Find(path)?.GetComponent<tk2dTextMesh>()?.text;
+
+        public void Dispose()
+        {
+            IAP.PaysPurchases = false;
+            Console.SetOut(console);
+            GameServerHost.Stop();
+            EngineHost.Reset();
+        }
+    }
+
+    static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "game-fg-" + Guid.NewGuid().ToString("N"));
 
     static HostSession InMachine()
     {
@@ -40,5 +71,58 @@ public class JobsFGTests
         Dictionary<string, TreeNode> tree = game.Tree();
         Assert.DoesNotContain(Dialogs + "PurchaseExecutor", tree.Keys);
         Assert.Equal("20,000", tree[MachineUI + "CreditDisplay"].Text);
+    }
+
+    [Fact]
+    public void APurchasePaidButInterruptedIsGrantedAtTheNextStart()
+    {
+        string data = NewDataFolder();
+        try
+        {
+            using (InProcessGame game = new InProcessGame(data))
+            {
+                game.Do("wait 15");
+                game.Do("click " + Card);
+                game.Do("wait 10");
+                game.Do("click " + MachineUI + "AddCreditesButton");
+                IAP.PaysPurchases = true;
+                game.Do("click " + Dialogs + "VIPPurchaseDialog/Row6/BuyButton");
+                // The store has taken the payment; the game ends before it hears back.
+                Assert.Single(IAP.androidPurchasedItems);
+            }
+            using (InProcessGame game = new InProcessGame(data))
+            {
+                game.Do("wait 15");
+                User user = UserManager.Instance.User;
+                Assert.Empty(IAP.androidPurchasedItems);
+                Assert.Equal(UserManager.Instance.SessionStartingCredits + 20000, user.Credits);
+                Assert.Equal(user.Credits.ToString("#,###0"), game.Text("Lobby/CreditView/CreditText"));
+            }
+        }
+        finally
+        {
+            IAP.androidPurchasedItems.Clear();
+        }
+    }
+
+    [Fact]
+    public void OutOfCreditsTheSpinOffersTwoPackagesAndTheRefusedPurchaseLeavesTheBalance()
+    {
+        using InProcessGame game = new InProcessGame(NewDataFolder());
+        game.Do("wait 15");
+        UserManager.Instance.User.Credits = 50;
+        game.Do("click " + Card);
+        game.Do("wait 10");
+        game.Do("click " + MachineUI + "SpinButton");
+        game.Do("wait 1");
+        Assert.Equal("120,000", game.Text(Dialogs + "OutOfCreditsDialogV2/Slot1Text"));
+        Assert.Equal("$9.99", game.Text(Dialogs + "OutOfCreditsDialogV2/Slot1Button/Price"));
+        Assert.Equal("$4.99", game.Text(Dialogs + "OutOfCreditsDialogV2/Slot2Button/Price"));
+
+        game.Do("click " + Dialogs + "OutOfCreditsDialogV2/Slot1Button");
+        game.Do("wait 1");
+        Assert.Null(GameObject.Find(Dialogs + "OutOfCreditsDialogV2"));
+        Assert.Equal(PurchaseMessageDialog.DefaultErrorText, game.Text(Dialogs + "PurchaseExecutor/MessageDialog/Text"));
+        Assert.Equal("50", game.Text(MachineUI + "CreditDisplay"));
     }
 }

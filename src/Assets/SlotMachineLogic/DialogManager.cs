@@ -40,7 +40,8 @@ namespace Assets.SlotMachineLogic
         }
 
         /// <summary>
-        /// Instantiates Resources folder + prefabName under the dialog layer, hidden until its turn.
+        /// Instantiates Resources folder + prefabName under the dialog layer, active as its prefab
+        /// is (dialogs' Init finds their children before they are queued); Queue hides it until its turn.
         /// </summary>
         public T CreateDialog<T>(string prefabName, string folder = DefaultFolder) where T : DialogView
         {
@@ -52,7 +53,6 @@ namespace Assets.SlotMachineLogic
             }
             GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab);
             go.name = prefabName;
-            go.SetActive(false);
             SetParentFor(go);
             T dialog = go.GetComponent<T>() ?? go.AddComponent<T>();
             dialog.Owner = this;
