@@ -429,6 +429,7 @@ public class RemoteConfig
             this.ParseDisplaySet(purchaseConfig, "PiggyBankPage");
             this.ParseDisplaySet(purchaseConfig, "PromotionUpsellPage");
             this.ParseSales(purchaseConfig);
+            this.ParseSpecialOffers(purchaseConfig);
         }
     }
 

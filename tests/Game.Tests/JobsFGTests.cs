@@ -125,4 +125,28 @@ public class JobsFGTests
         Assert.Equal(PurchaseMessageDialog.DefaultErrorText, game.Text(Dialogs + "PurchaseExecutor/MessageDialog/Text"));
         Assert.Equal("50", game.Text(MachineUI + "CreditDisplay"));
     }
+
+    [Fact]
+    public void AfterARefusedPurchaseASpecialOfferShowsOnceWithItsExtraCredits()
+    {
+        using HostSession game = InMachine();
+        game.Click(MachineUI + "AddCreditesButton");
+        game.Click(Dialogs + "VIPPurchaseDialog/Row6/BuyButton");
+        game.Wait(1);
+        game.Click(Dialogs + "PurchaseExecutor/MessageDialog/CloseButton");
+        game.Wait(1);
+        Dictionary<string, TreeNode> offer = game.Tree();
+        Assert.Equal("50", offer[Dialogs + "SpecialOfferDialog/PercentageDiscount"].Text);
+        Assert.Equal("82,000", offer[Dialogs + "SpecialOfferDialog/CreditAmount"].Text);
+        Assert.Equal("$6", offer[Dialogs + "SpecialOfferDialog/WasDollarCost"].Text);
+        Assert.Equal("$4", offer[Dialogs + "SpecialOfferDialog/NowDollarCost"].Text);
+
+        game.Click(Dialogs + "SpecialOfferDialog/PurchaseButton");
+        game.Wait(1);
+        game.Click(Dialogs + "PurchaseExecutor/MessageDialog/CloseButton");
+        game.Wait(1);
+        Dictionary<string, TreeNode> tree = game.Tree();
+        Assert.DoesNotContain(tree.Keys, k => k.StartsWith(Dialogs));
+        Assert.Equal("20,000", tree[MachineUI + "CreditDisplay"].Text);
+    }
 }
