@@ -44,9 +44,9 @@ public class JobsFGTests
 
     static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "game-fg-" + Guid.NewGuid().ToString("N"));
 
-    static HostSession InMachine()
+    static HostSession InMachine(string dataFolder = null)
     {
-        HostSession game = new HostSession();
+        HostSession game = new HostSession(dataFolder);
         game.Wait(15);
         game.Click(Card);
         game.Wait(10);
@@ -148,5 +148,29 @@ public class JobsFGTests
         Dictionary<string, TreeNode> tree = game.Tree();
         Assert.DoesNotContain(tree.Keys, k => k.StartsWith(Dialogs));
         Assert.Equal("20,000", tree[MachineUI + "CreditDisplay"].Text);
+    }
+
+    [Fact]
+    public void TheMenuMutesAllSoundShowsTheTermsAndTheGameKeepsTheMuteAfterARestart()
+    {
+        string data = NewDataFolder();
+        using (HostSession game = InMachine(data))
+        {
+            game.Click(MachineUI + "MenuButton");
+            game.Click(Dialogs + "MenuDialog/MuteAll");
+            Dictionary<string, TreeNode> menu = game.Tree();
+            Assert.Contains(Dialogs + "MenuDialog/MuteAllGray", menu.Keys);
+            Assert.DoesNotContain(Dialogs + "MenuDialog/MuteAll", menu.Keys);
+
+            game.Click(Dialogs + "MenuDialog/TOSButton");
+            game.Wait(1);
+            Assert.DoesNotContain(Dialogs + "MenuDialog", game.Tree().Keys);
+            game.Click(Dialogs + "TermsOfService/OkButton");
+        }
+        using (HostSession game = InMachine(data))
+        {
+            game.Click(MachineUI + "MenuButton");
+            Assert.Contains(Dialogs + "MenuDialog/MuteAllGray", game.Tree().Keys);
+        }
     }
 }
