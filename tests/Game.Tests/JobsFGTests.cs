@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using Engine;
 using GameServer;
@@ -43,6 +44,21 @@ public class JobsFGTests
     }
 
     static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "game-fg-" + Guid.NewGuid().ToString("N"));
+
+    /// <summary>
+    /// The screen once something shows at the path, waiting a tenth of a second at a time: the
+    /// server's answers come in real time, not in the game's.
+    /// </summary>
+    static Dictionary<string, TreeNode> Await(HostSession game, string path)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        Dictionary<string, TreeNode> tree;
+        while (!(tree = game.Tree()).ContainsKey(path) && clock.Elapsed < TimeSpan.FromSeconds(10))
+        {
+            game.Wait(0.1);
+        }
+        return tree;
+    }
 
     static HostSession InMachine(string dataFolder = null)
     {
@@ -172,5 +188,35 @@ public class JobsFGTests
             game.Click(MachineUI + "MenuButton");
             Assert.Contains(Dialogs + "MenuDialog/MuteAllGray", game.Tree().Keys);
         }
+    }
+
+    [Fact]
+    public void SupportShowsTheFaqSendsTheQuestionAsATicketAndListsThePlayersTickets()
+    {
+        const string Faq = Dialogs + "ZendeskFAQDialog/ScrollArea/Content/";
+        const string Email = Dialogs + "ZendeskEmailDialog/";
+        using HostSession game = InMachine();
+        game.Click(MachineUI + "MenuButton");
+        game.Click(Dialogs + "MenuDialog/SupportButton");
+        Await(game, Faq + "ZendeskFAQDialogEmailCell(Clone)/EmailButton");
+        string faq = game.Do("tree");
+        Assert.Contains("Text \"Where are my purchased credits?\"", faq);
+        Assert.Contains("Text \"How do I turn the sound off?\"", faq);
+
+        game.Click(Faq + "ZendeskFAQDialogEmailCell(Clone)/EmailButton");
+        game.Do("type " + Email + "EmailInputBox player@mail.example");
+        game.Do("type " + Email + "SubjectInputBox Missing credits");
+        game.Do("type " + Email + "BodyInputBox My purchase did not arrive.");
+        game.Click(Email + "SubmitButton");
+        game.Wait(1);
+        Assert.Equal("Your email has been submitted successfully.", game.Text(Dialogs + "GenericDialog/BodyText"));
+        game.Click(Dialogs + "GenericDialog/ActionButton");
+
+        game.Click(MachineUI + "MenuButton");
+        game.Click(Dialogs + "MenuDialog/SupportButton");
+        Await(game, Faq + "ZendeskFAQDialogEmailCell(Clone)/TicketsButton");
+        game.Click(Faq + "ZendeskFAQDialogEmailCell(Clone)/TicketsButton");
+        const string Ticket = Dialogs + "ZendeskTicketsDialog/ScrollArea/Content/ZendeskTicketsDialogCell(Clone)/Text";
+        Assert.Equal("Missing credits", Await(game, Ticket)[Ticket].Text);
     }
 }
