@@ -49,7 +49,7 @@ public static class Scenes
         ui.ModalBG = Add<tk2dSprite>("ModalBG", ui.Camera).gameObject;
         ui.HiddenModalBG = Add<tk2dUIItem>("HiddenModalBG", ui.Camera).gameObject;
         ui.SlotMachineUIParent = Add<Transform>("SlotMachineUI", ui.Camera).gameObject;
-        ui.DialogLayer = Add<Transform>("Dialogs", ui.Camera).gameObject;
+        ui.DialogLayer = Add<Transform>("Dialogs", ui).gameObject;
         ui.BigWin = Instance<BigWin>(ui.Camera);
         ui.RateAppFlow = Instance<RateAppFlow>(ui.Camera);
     }

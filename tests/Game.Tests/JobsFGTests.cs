@@ -14,7 +14,7 @@ public class JobsFGTests
 {
     const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
-    const string Dialogs = "PersistedElements/UICamera/Dialogs/";
+    const string Dialogs = "PersistedElements/Dialogs/";
 
     /// <summary>
     /// The game started in this process, where a test's own call reaches the billing stand-in;
@@ -218,5 +218,26 @@ public class JobsFGTests
         game.Click(Faq + "ZendeskFAQDialogEmailCell(Clone)/TicketsButton");
         const string Ticket = Dialogs + "ZendeskTicketsDialog/ScrollArea/Content/ZendeskTicketsDialogCell(Clone)/Text";
         Assert.Equal("Missing credits", Await(game, Ticket)[Ticket].Text);
+    }
+
+    [Fact]
+    public void ANewPlayerAcceptsTheTermsInTheLobbyAndIsNotAskedAgain()
+    {
+        string data = NewDataFolder();
+        using (HostSession game = new HostSession(data))
+        {
+            game.Wait(15);
+            game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
+            game.Wait(1);
+            Assert.DoesNotContain(game.Tree().Keys, k => k.StartsWith(Dialogs + "GDPRComplianceDialog"));
+        }
+        using (HostSession game = new HostSession(data))
+        {
+            game.Wait(15);
+            // The lobby's start has shown its other dialogs, not the consent.
+            Dictionary<string, TreeNode> lobby = game.Tree();
+            Assert.Contains(lobby.Keys, k => k.StartsWith(Dialogs));
+            Assert.DoesNotContain(lobby.Keys, k => k.StartsWith(Dialogs + "GDPRComplianceDialog"));
+        }
     }
 }
