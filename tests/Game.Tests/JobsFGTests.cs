@@ -240,4 +240,27 @@ public class JobsFGTests
             Assert.DoesNotContain(lobby.Keys, k => k.StartsWith(Dialogs + "GDPRComplianceDialog"));
         }
     }
+
+    [Fact]
+    public void EachSessionsProgressIsSavedAndTheNextStartLoadsTheLatest()
+    {
+        string data = NewDataFolder();
+        string credits = "20,000";
+        string experience = null;
+        for (int session = 0; session < 2; session++)
+        {
+            using HostSession game = InMachine(data);
+            Assert.Equal(credits, game.Text(MachineUI + "CreditDisplay"));
+            game.Click(MachineUI + "SpinButton");
+            game.Wait(10);
+            credits = game.Text(MachineUI + "CreditDisplay");
+            experience = game.Text(MachineUI + "LevelUI/ExpCount");
+        }
+        using (HostSession game = new HostSession(data))
+        {
+            game.Wait(15);
+            Assert.Equal(credits, game.Text("Lobby/CreditView/CreditText"));
+            Assert.Equal(experience, game.Text("Lobby/LevelView/ExpCount"));
+        }
+    }
 }
