@@ -34,6 +34,17 @@ public class JobsFGTests
 
         public string Text(string path) => GameObject.Find(path)?.GetComponent<tk2dTextMesh>()?.text;
 
+        /// <summary>Runs the game a tenth of a second at a time until the condition holds (the server answers in real time).</summary>
+        public bool Until(Func<bool> condition)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(10))
+            {
+                Do("wait 0.1");
+            }
+            return condition();
+        }
+
         public void Dispose()
         {
             IAP.PaysPurchases = false;
@@ -262,5 +273,30 @@ public class JobsFGTests
             Assert.Equal(credits, game.Text("Lobby/CreditView/CreditText"));
             Assert.Equal(experience, game.Text("Lobby/LevelView/ExpCount"));
         }
+    }
+
+    [Fact]
+    public void ClosingTheOutOfCreditsOfferShowsASisterAppWhoseTapOpensItsStorePageUntilItsClickLimit()
+    {
+        const string Promo = Dialogs + "XPromoDialog/CrossPromoSprite";
+        using InProcessGame game = new InProcessGame(NewDataFolder());
+        game.Do("wait 15");
+        UserManager.Instance.User.Credits = 50;
+        game.Do("click " + Card);
+        game.Do("wait 10");
+        game.Do("click " + MachineUI + "SpinButton");
+        game.Do("click " + Dialogs + "OutOfCreditsDialogV2/XButton");
+        Assert.True(game.Until(() => GameObject.Find(Promo)?.GetComponent<tk2dSprite>().CurrentSprite.name == "Image"));
+
+        game.Do("click " + Promo);
+        Assert.Equal(new[] { "https://store.example/apps/poker-night?campaign=PokerNight&adgroup=Game&deep_link=HollywoodClassic%3A%2F%2F" }, EngineHost.OpenedUrls);
+        Assert.Null(GameObject.Find(Dialogs + "XPromoDialog"));
+
+        // The campaign allows one click: the next time the offer closes, no sister app shows.
+        game.Do("click " + MachineUI + "SpinButton");
+        Assert.NotNull(GameObject.Find(Dialogs + "OutOfCreditsDialogV2"));
+        game.Do("click " + Dialogs + "OutOfCreditsDialogV2/XButton");
+        game.Do("wait 1");
+        Assert.Null(GameObject.Find(Dialogs + "XPromoDialog"));
     }
 }
