@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using Engine;
 using GameServer;
+using Newtonsoft.Json;
 using Prime31;
 using UnityEngine;
 using Xunit;
@@ -27,6 +28,8 @@ public class JobsFGTests
 
         public InProcessGame(string dataFolder)
         {
+            // A server another test left running would serve no content: the start runs its own.
+            GameServerHost.Stop();
             GameHost.Start(dataFolder);
         }
 
@@ -52,6 +55,22 @@ public class JobsFGTests
             GameServerHost.Stop();
             EngineHost.Reset();
         }
+    }
+
+    /// <summary>
+    /// A new player of a game without scenes, given the remote config (JSON) as RemoteConfig loads it.
+    /// </summary>
+    static User Player(string config)
+    {
+        EngineHost.Reset();
+        EngineHost.PersistentDataPath = NewDataFolder();
+        Directory.CreateDirectory(EngineHost.PersistentDataPath);
+        UserManager.Instance.User = new User();
+        // The saves' lock is made on a frame (LocalFilePersistence queues it on UnityRunner).
+        _ = UnityRunner.Instance;
+        EngineHost.RunFor(0.2f);
+        new RemoteConfig().PopulateConfigData(1, (Dictionary<string, object>)MiniJSON.Json.Deserialize(config));
+        return UserManager.Instance.User;
     }
 
     static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "game-fg-" + Guid.NewGuid().ToString("N"));
@@ -298,5 +317,191 @@ public class JobsFGTests
         game.Do("click " + Dialogs + "OutOfCreditsDialogV2/XButton");
         game.Do("wait 1");
         Assert.Null(GameObject.Find(Dialogs + "XPromoDialog"));
+    }
+
+    [Fact]
+    public void PackagesGrantTheirRateWithTheVipBonusOrTheirSaleOrOfferBonusAndTheOfferShowsForItsTriggerOnce()
+    {
+        try
+        {
+            User user = Player(@"{ ""PurchaseConfig"": { ""BaseCreditsPerDollar"": 10000, ""RoundCreditsFactor"": 1000,
+                ""Packages"": [ { ""Name"": ""Plain"", ""PlatformId"": ""plain"", ""Price"": 499, ""Type"": ""credit"", ""BaseScaleFactor"": 0.1 },
+                    { ""Name"": ""OnSale"", ""PlatformId"": ""sale"", ""Price"": 499, ""Type"": ""sale"" },
+                    { ""Name"": ""Offered"", ""PlatformId"": ""offer"", ""Price"": 499, ""Type"": ""specialoffer"" } ],
+                ""Sales"": [ { ""Name"": ""Weekend"", ""PercentExtraCredits"": 0.5, ""Duration"": 1, ""CoolDown"": 2 } ],
+                ""SpecialOffers"": [ { ""Name"": ""SecondChance"", ""PercentExtraCredits"": 1, ""CoolDown"": 24, ""Trigger"": { ""Type"": ""BuyPageCancel"" }, ""Package"": ""Offered"" } ] } }");
+            PurchaseManager purchases = PlatformConstants.PurchaseManager;
+
+            // 4.99 at 10,000 a dollar and 10% more: 54,890, rounded to the thousand; 500 VIP points.
+            Assert.Equal(55000, purchases.GetPackageByName("Plain").GetGrantValue("Credits"));
+            Assert.Equal(500, purchases.GetPackageByName("Plain").GetGrantValue("VIPPoints"));
+            user.SetResource("VIPPoints", 500);
+            Assert.Equal(60000, purchases.GetPackageByName("Plain").GetGrantValue("Credits"));
+
+            PurchasePackage onSale = purchases.GetPackageByName("OnSale");
+            Assert.Equal(75000, onSale.GetGrantValue("Credits"));
+            Assert.Equal(699, onSale.OriginalPrice);
+
+            Assert.Equal(50000, purchases.GetPackageByName("Offered").GetGrantValue("Credits"));
+            Assert.Null(SpecialOfferManager.Instance.GetActiveOffer<BuyPageAbandonedTrigger, TriggerParams>(new TriggerParams()));
+            SpecialOffer offer = SpecialOfferManager.Instance.GetActiveOffer<BuyPageCancelTrigger, TriggerParams>(new TriggerParams());
+            Assert.Equal("SecondChance", offer.Key);
+            Assert.Equal(100000, purchases.GetPackageByName("Offered").GetGrantValue("Credits"));
+            Assert.Equal(999, purchases.GetPackageByName("Offered").OriginalPrice);
+            offer.LastViewed = DateTime.UtcNow;
+            Assert.Null(SpecialOfferManager.Instance.GetActiveOffer<BuyPageCancelTrigger, TriggerParams>(new TriggerParams()));
+        }
+        finally
+        {
+            // A config's sales stay until one with sales replaces them, and the game's has none.
+            SaleManager.Instance.ResetSales();
+            SpecialOfferManager.Instance.ResetOffers();
+        }
+    }
+
+    [Fact]
+    public void APaidPurchaseIsGrantedAtOnceUntilTheServerRefusesAReceiptThenStrictGrantingWaitsForAVerification()
+    {
+        const string Buy = Dialogs + "VIPPurchaseDialog/Row6/BuyButton";
+        List<string> events = new List<string>();
+        Action<string, Dictionary<string, object>> hook = StatsManager.Instance.LogEventHook;
+        using InProcessGame game = new InProcessGame(NewDataFolder());
+        try
+        {
+            StatsManager.Instance.LogEventHook = (name, parameters) => events.Add(name);
+            game.Do("wait 15");
+            game.Do("click " + Card);
+            game.Do("wait 10");
+            User user = UserManager.Instance.User;
+            double credits = user.Credits;
+            IAP.PaysPurchases = true;
+            game.Do("click " + MachineUI + "AddCreditesButton");
+            game.Do("click " + Buy);
+            Assert.True(game.Until(() => events.Contains("purchase_invalid")));
+            Assert.Equal(credits + 20000, user.Credits);
+            Assert.Equal(200, user.GetVIPPoints());
+            Assert.True(game.Until(() => game.Text(Dialogs + "PurchaseExecutor/CelebrationDialog/CreditsText") == "+20,000"));
+            Assert.True(user.HasFlag("HasEverFailedPurchase"));
+
+            UserManager.Instance.Experiments["StrictPurchaseGranting"] = new ExperimentData { Name = "StrictPurchaseGranting", Type = "NotSplit", Value = 1 };
+            game.Do("click " + Dialogs + "PurchaseExecutor/CelebrationDialog/CloseButton");
+            game.Do("click " + MachineUI + "AddCreditesButton");
+            game.Do("click " + Buy);
+            Assert.True(game.Until(() => events.FindAll(e => e == "purchase_invalid").Count == 2));
+            Assert.Equal(credits + 20000, user.Credits);
+            Assert.Equal(PurchaseMessageDialog.DefaultWaitingText, game.Text(Dialogs + "PurchaseExecutor/MessageDialog/Text"));
+        }
+        finally
+        {
+            StatsManager.Instance.LogEventHook = hook;
+        }
+    }
+
+    [Fact]
+    public void ALeftoverPurchaseGrantsWhatItWasBoughtWithAndAnUnknownOneIsOnlyConsumed()
+    {
+        using InProcessGame game = new InProcessGame(NewDataFolder());
+        try
+        {
+            game.Do("wait 15");
+            User user = UserManager.Instance.User;
+            double credits = user.Credits;
+            // Bought as a Gold VIP with 30% more, the store paid, and the game ended before the
+            // grant; the store also holds a product no longer sold.
+            user.PotentiallyUnconsumedSkus["hcl_credits_499"] = new LeftOverPurchase { Name = "Credits499", Price = 499,
+                ResourceGrants = new List<Resource> { new Resource { Name = "Credits", Count = 70000 } } };
+            IAP.androidPurchasedItems.Add(new GooglePurchase { productId = "hcl_credits_499" });
+            IAP.androidPurchasedItems.Add(new GooglePurchase { productId = "hcl_withdrawn_pack" });
+
+            // As when the config's packages load: the store lists them, and what it holds is consumed.
+            PlatformConstants.PurchaseManager.InitPackages();
+            game.Do("wait 1");
+            Assert.Equal(credits + 70000, user.Credits);
+            Assert.Empty(user.PotentiallyUnconsumedSkus);
+            Assert.Empty(IAP.androidPurchasedItems);
+        }
+        finally
+        {
+            IAP.androidPurchasedItems.Clear();
+        }
+    }
+
+    [Fact]
+    public void SavingAndLoadingKeepThePlayerWhole()
+    {
+        using InProcessGame game = new InProcessGame(NewDataFolder());
+        game.Do("wait 15");
+        game.Do("click " + Card);
+        game.Do("wait 10");
+        game.Do("click " + MachineUI + "SpinButton");
+        game.Do("wait 10");
+        User user = UserManager.Instance.User;
+        user.PotentiallyUnconsumedSkus["hcl_credits_199"] = new LeftOverPurchase { Name = "Credits199", Price = 199,
+            ResourceGrants = new List<Resource> { new Resource { Name = "Credits", Count = 20000 } } };
+        user.SaleTimestamps["Weekend"] = DateTime.UtcNow;
+        UserManager.Instance.AddToFavoriteMachines("Orchard", "menu");
+
+        // The save thread writes the newest save each second; no frame runs meanwhile.
+        UserManager.Instance.Save();
+        System.Threading.Thread.Sleep(2500);
+        string whole = JsonConvert.SerializeObject(user);
+        User loaded = null;
+        PlatformConstants.Persistence[0].LoadUser(u => loaded = u);
+        Assert.Equal(whole, JsonConvert.SerializeObject(loaded));
+    }
+
+    [Fact]
+    public void TheSupportMailIsSentOnlyWithAValidAddressASubjectAndABody()
+    {
+        const string Email = Dialogs + "ZendeskEmailDialog/";
+        const string FaqMail = Dialogs + "ZendeskFAQDialog/ScrollArea/Content/ZendeskFAQDialogEmailCell(Clone)/EmailButton";
+        using InProcessGame game = new InProcessGame(NewDataFolder());
+        game.Do("wait 15");
+        game.Do("click " + Card);
+        game.Do("wait 10");
+        game.Do("click " + MachineUI + "MenuButton");
+        game.Do("click " + Dialogs + "MenuDialog/SupportButton");
+        Assert.True(game.Until(() => GameObject.Find(FaqMail) != null));
+        game.Do("click " + FaqMail);
+        Collider send = GameObject.Find(Email + "SubmitButton").GetComponent<Collider>();
+        Assert.False(send.enabled);
+
+        game.Do("type " + Email + "SubjectInputBox Missing credits");
+        game.Do("type " + Email + "BodyInputBox My purchase did not arrive.");
+        foreach ((string address, bool valid) in new[] { ("player", false), ("player@mail", false), ("player@mail.c", false), ("player@mail.io", true) })
+        {
+            game.Do("type " + Email + "EmailInputBox " + address);
+            Assert.Equal(valid, send.enabled);
+        }
+        game.Do("type " + Email + "BodyInputBox");
+        Assert.False(send.enabled);
+    }
+
+    [Fact]
+    public void AForcedUpdateShowsOnItsDaysUpToItsViewsAndPaysItsBonusOnceTheGameIsUpdated()
+    {
+        string version = PlatformConstants.GAME_VERSION;
+        try
+        {
+            User user = Player(@"{ ""RetentionFeatures"": { ""ForceUpdateModal"": { ""TargetVersion"": ""1.49.0"", ""UpgradeBonus"": 50000,
+                ""ViewCount"": 2, ""ViewPattern"": ""Odd"", ""ModalText"": ""A new version is out"" } } }");
+            Assert.True(ConfigManager.Instance.CanShowForceUpdateModal(1));
+            Assert.False(ConfigManager.Instance.CanShowForceUpdateModal(2));
+            user.SetResource("ForceUpdateViews", 2);
+            Assert.False(ConfigManager.Instance.CanShowForceUpdateModal(3));
+
+            double credits = user.Credits;
+            ForceUpdate.CheckForUpdate();
+            Assert.Equal(credits, user.Credits);
+            PlatformConstants.GAME_VERSION = "1.49.0";
+            ForceUpdate.CheckForUpdate();
+            ForceUpdate.CheckForUpdate();
+            Assert.Equal(credits + 50000, user.Credits);
+            Assert.False(ConfigManager.Instance.CanShowForceUpdateModal(5) && user.HasString("TargetVersion"));
+        }
+        finally
+        {
+            PlatformConstants.GAME_VERSION = version;
+        }
     }
 }
