@@ -15,7 +15,7 @@ public static class Scenes
     /// <summary>
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
-    public static readonly string[] Machines = { "Orchard" };
+    public static readonly string[] Machines = { "Orchard", "PickBonus", "MatchThree", "CashGrab", "Cascade", "StickyWilds", "WildMultipliers" };
 
     public static void Register()
     {
@@ -52,6 +52,9 @@ public static class Scenes
         ui.DialogLayer = Add<Transform>("Dialogs", ui).gameObject;
         ui.BigWin = Instance<BigWin>(ui.Camera);
         ui.RateAppFlow = Instance<RateAppFlow>(ui.Camera);
+        ui.SlotUI = new[] { ui.SlotMachineUIParent };
+        Add<AdminRunner>(manager.gameObject);
+        Add<BundleTracker>(Add<GUIText>("BundleTracker", manager).gameObject);
     }
 
     static void LobbyLoader()
@@ -74,6 +77,20 @@ public static class Scenes
         lobby.LobbyPagePrefab = Resources.Load<LobbyPage>("LobbyPage");
         lobby.CreditView = Instance<CreditView>(lobby);
         lobby.LevelView = Instance<LevelView>(lobby);
+        lobby.DailyBonusButton = Add<tk2dUIItem>("DailyBonusButton", lobby);
+        lobby.DailyBonusText = Add<tk2dTextMesh>("Text", lobby.DailyBonusButton);
+        lobby.DailyBonusImage = Add<tk2dSprite>("Image", lobby.DailyBonusButton);
+        lobby.DailyBonusEventDescription = Add<tk2dSprite>("EventDescription", lobby.DailyBonusButton);
+        lobby.RateAppPostBonusUI = Add<tk2dUIItem>("RateAppPostBonus", lobby);
+        lobby.RewardVideoPostBonusUI = Add<tk2dUIItem>("RewardVideoPostBonus", lobby);
+        lobby.FlyupTextPrefab = Resources.Load<FlyupText>("FlyupText");
+        RewardedVideoLobbyLogic video = Add<RewardedVideoLobbyLogic>("RewardedVideo", lobby);
+        video.Button = Add<tk2dUIItem>("Button", video);
+        video.CreditText = Add<tk2dTextMesh>("CreditText", video.Button);
+        MailboxLobbyLogic mailbox = Add<MailboxLobbyLogic>("Mailbox", lobby);
+        mailbox.InboxButton = Add<tk2dUIItem>("InboxButton", mailbox);
+        mailbox.InboxBadge = Add<UIBadge>("Badge", mailbox.InboxButton);
+        mailbox.InboxBadge.TextMesh = Add<tk2dTextMesh>("Count", mailbox.InboxBadge);
     }
 
     static void Slot()
@@ -87,7 +104,8 @@ public static class Scenes
     /// A machine: its root with the config, the main view with a reel per strip, the animated
     /// transitions (a step each that a win's rollup or animation may stretch; a standard win then
     /// celebrates for five seconds), and where the machine has a free-spin config, its view, shown
-    /// in place of the main one between the transitions into and out of free spins.
+    /// in place of the main one between the transitions into and out of free spins; the same for
+    /// a bonus config (Bonus).
     /// </summary>
     static void Machine(string name)
     {
@@ -107,7 +125,88 @@ public static class Scenes
             transitions.Add(Transition("ExitFreeSpin", root, root.MainMachineView.gameObject, view.gameObject));
             transitions.Add(Transition("RetriggerFreeSpin", root));
         }
+        TextAsset bonus = Resources.Load<TextAsset>("Machines/" + name + "_Bonus");
+        if (bonus != null)
+        {
+            SimpleMachineFeature view = Bonus(Engine.MachineConfig.PeekType(new System.IO.MemoryStream(bonus.bytes)), root);
+            // Saved hidden, it wakes when the bonus shows it.
+            view.gameObject.SetActive(false);
+            root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = "_Bonus", ConfigAsset = bonus, View = view });
+            transitions.Add(Transition("EnterBonus", root, view.gameObject, root.MainMachineView.gameObject));
+            transitions.Add(Transition("ExitBonus", root, root.MainMachineView.gameObject, view.gameObject));
+            // A bonus may lead on to the free spins, which then take its place.
+            SimpleTransition enterFreeSpin = transitions.Find(t => t.name == "EnterFreeSpin");
+            if (enterFreeSpin != null)
+            {
+                Add<SetActiveOnEnableScript>("Hide", enterFreeSpin).Target = view.gameObject;
+            }
+        }
         root.Transitions = transitions.ToArray();
+    }
+
+    /// <summary>
+    /// The view of a machine's bonus round, by its config's type, shown in place of the reels
+    /// between the transitions into and out of the bonus.
+    /// </summary>
+    static SimpleMachineFeature Bonus(string type, Component root)
+    {
+        switch (type)
+        {
+            case "PickRandom":
+                // Six items to tap; a tap reveals the prize as its multiple of the bet, or the end.
+                SimplePickRandomMachine pick = Add<SimplePickRandomMachine>("Picks", root);
+                pick.PickableItems = Items<tk2dUIItem>(pick, 6, 3);
+                pick.RevealItems = Array.ConvertAll(pick.PickableItems, i => new SimplePickRandomMachine.RevealItem { Name = i.name, RevealObject = Resources.Load<GameObject>("Picks/Revealed") });
+                pick.WinPrefab = Resources.Load<GameObject>("Picks/Prize");
+                pick.LosePrefab = Resources.Load<GameObject>("Picks/End");
+                return pick;
+            case "PickMatchThreeBonus":
+                // Nine tiles; a tap turns one over.
+                SimpleMatchThreeMachine match = Add<SimpleMatchThreeMachine>("Tiles", root);
+                match.PickableLocations = Array.ConvertAll(Items<Transform>(match, 9, 3), t => t.transform);
+                match.PickableObject = Resources.Load<GameObject>("MatchThree/Tile");
+                return match;
+            case "PickIndependent":
+                // Tokens to grab as they orbit; a grab shows what it won.
+                SimpleCashGrabMachine grab = Add<SimpleCashGrabMachine>("Grab", root);
+                grab.PickableItemParent = Add<Transform>("Cyclone", grab);
+                grab.PickableItemPrefab = Resources.Load<tk2dUIItem>("CashGrab/Token");
+                grab.WinPrefab = Resources.Load<GameObject>("CashGrab/Win");
+                return grab;
+            case "CollapsingReel":
+                // A grid of gems over a box, the pay scale's meter below it.
+                SimpleCollapsingMachine collapsing = Add<SimpleCollapsingMachine>("Cascade", root);
+                collapsing.Grid = Add<CollapsingGridView>("Grid", collapsing);
+                Add<BoxCollider2D>(collapsing.Grid.gameObject).size = new Vector2(10f, 10f);
+                collapsing.Grid.Symbols = new List<string> { "Ruby", "Emerald", "Sapphire", "Topaz", "Amethyst" }.ConvertAll(n => new Collapsing.SymbolPair { Name = n, Prefab = Resources.Load<Collapsing.CollapsingSymbol>("Cascade/" + n) });
+                collapsing.Grid.ScorePrefab = Resources.Load<GameObject>("Cascade/Score");
+                collapsing.Grid.FlyToScalarObject = Resources.Load<GameObject>("Cascade/Light");
+                collapsing.Grid.FlySeconds = 0.3f;
+                PayPerSymbolView meter = collapsing.PayoutScalar = Add<PayPerSymbolView>("Multiplier", collapsing);
+                meter.transform.localPosition = new Vector3(0f, -6f, 0f);
+                meter.TextTarget = Add<tk2dTextMesh>("Text", meter);
+                meter.BackingSprite = Add<tk2dSlicedSprite>("Bar", meter);
+                meter.BackingSprite.dimensions = new Vector2(10f, 1f);
+                meter.FillSprite = Add<tk2dSlicedSprite>("Fill", meter.BackingSprite);
+                meter.GlowSprite = Add<tk2dSlicedSprite>("Glow", meter.BackingSprite);
+                meter.ProgressBar = meter.BackingSprite.gameObject;
+                return collapsing;
+        }
+        throw new ArgumentException("no view for a bonus of type " + type);
+    }
+
+    /// <summary>
+    /// Items Item1..ItemN under the parent, in rows of a given width.
+    /// </summary>
+    static T[] Items<T>(Component parent, int count, int width) where T : Component
+    {
+        T[] items = new T[count];
+        for (int i = 0; i < count; i++)
+        {
+            items[i] = Add<T>("Item" + (i + 1), parent);
+            items[i].transform.localPosition = new Vector3(i % width * 2f, -(i / width) * 2f, 0f);
+        }
+        return items;
     }
 
     /// <summary>
@@ -133,7 +232,18 @@ public static class Scenes
         // The reels dip a fifth of a symbol as they stop, and settle.
         view.ReelStopCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, -0.2f), new Keyframe(0.25f, 0f));
         SimpleSymbol symbol = Resources.Load<SimpleSymbol>("SimpleSymbol");
-        int reels = new Engine.SlotConfig(config.bytes).ReelCount;
+        Engine.SlotConfig slot = new Engine.SlotConfig(config.bytes);
+        int reels = slot.ReelCount;
+        if (slot.StickyPattern == "Wilds")
+        {
+            Add<StickyWildsFeatureView>(view.gameObject).StickyWildSymbol = Resources.Load<GameObject>("StickyWilds/Wild");
+        }
+        if (slot.WildMultipliers != null)
+        {
+            RandomWildSymbolMultiplierFeatureView multipliers = Add<RandomWildSymbolMultiplierFeatureView>(view.gameObject);
+            multipliers.AttachedMachine = view;
+            multipliers.MultiplierWildSymbols = slot.WildMultipliers.ConvertAll(m => new MultiplierWildSymbol { MultiplierType = (int)m.Multiplier, SymbolPrefab = Resources.Load<GameObject>("WildMultipliers/x" + m.Multiplier) });
+        }
         for (int i = 0; i < reels; i++)
         {
             SimpleReelView reel = Add<SimpleReelView>("Reel" + (i + 1), view);

@@ -36,7 +36,7 @@ public class AdminController
 
 	public AdminState State;
 
-	public SlotConfig MachineConfig;
+	public SlotConfig MachineConfig { get { return UI.CurrentSlotMachineUI != null ? UI.CurrentSlotMachineUI.SlotConfig : null; } }
 
 	public bool LargeAdminButton;
 
@@ -150,6 +150,9 @@ public class AdminController
 				break;
 			case AdminState.ADVENT_CALENDAR:
 				Pages[value] = new AdminAdventCalendarPage(this);
+				break;
+			case AdminState.MISSIONS:
+				Pages[value] = new AdminMissionPage(this);
 				break;
 			case AdminState.OFF:
 				break;
