@@ -58,6 +58,7 @@ public class JobsC1Tests
         {
             SlotLogic.SeedOverwrite = 0;
             Console.SetOut(console);
+            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
             GameServerHost.Stop();
             EngineHost.Reset();
         }

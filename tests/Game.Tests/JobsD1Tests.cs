@@ -158,6 +158,7 @@ public class JobsD1Tests
         finally
         {
             Console.SetOut(console);
+            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
             GameServerHost.Stop();
             EngineHost.Reset();
         }

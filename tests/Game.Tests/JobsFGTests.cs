@@ -19,7 +19,7 @@ public class JobsFGTests
 
     /// <summary>
     /// The game started in this process, where a test's own call reaches the billing stand-in;
-    /// Dispose ends it, putting back the output, the server, billing and the engine.
+    /// Dispose ends it, putting back the output, the server, billing, the login and the engine.
     /// </summary>
     sealed class InProcessGame : IDisposable
     {
@@ -51,6 +51,9 @@ public class JobsFGTests
         public void Dispose()
         {
             IAP.PaysPurchases = false;
+            // A new process starts unauthenticated; left authenticated, the next game would skip
+            // identifying with its own server.
+            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
             Console.SetOut(console);
             GameServerHost.Stop();
             EngineHost.Reset();

@@ -156,6 +156,7 @@ public class JobsHTests
         finally
         {
             Console.SetOut(console);
+            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
             GameServerHost.Stop();
             EngineHost.Reset();
         }

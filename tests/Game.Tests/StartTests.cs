@@ -39,6 +39,7 @@ public class StartTests
         {
             SlotLogic.SeedOverwrite = 0;
             Console.SetOut(console);
+            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
             GameServerHost.Stop();
             EngineHost.Reset();
         }
