@@ -40,7 +40,7 @@ public static class GameHost
     /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS, gui (the controls the last
     /// GUI pass drew), press LABEL, gtype TEXT NEWTEXT (a GUI button, a text field; line breaks
     /// written \n and \r; a press or typing is answered on the next GUI pass, drawn on the one
-    /// after); false for quit.
+    /// after), pause, resume, open LINK; false for quit.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
     {
@@ -80,6 +80,16 @@ public static class GameHost
                     input.Text = words.Length > 2 ? words[2] : "";
                 }
                 break;
+            case "pause":
+            case "resume":
+                EngineHost.Pause(command == "pause");
+                break;
+            case "open":
+                // A link to the game tapped: the app comes back to the front, opened by it.
+                Facebook.Unity.FB.AppLinkUrl = path;
+                EngineHost.Pause(true);
+                EngineHost.Pause(false);
+                break;
             case "gui":
                 foreach ((string kind, string text) in EngineHost.GuiControls)
                 {
@@ -108,7 +118,8 @@ public static class GameHost
                 EngineHost.Frame();
                 break;
             default:
-                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, gui, press LABEL, gtype TEXT NEWTEXT, quit");
+                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, gui, press LABEL, gtype TEXT NEWTEXT, pause, resume,"
+                    + " open LINK, quit");
                 return true;
         }
         EngineHost.Frame();

@@ -12,6 +12,7 @@ using Xunit;
 /// the machine's card, a spin that triggers the bonus (the game's QA seed, SlotLogic.SeedOverwrite,
 /// makes it land) and the player's taps, in the game's own process.
 /// </summary>
+[Collection("Engine")]
 public class JobsC1Tests
 {
     const string UI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
@@ -58,9 +59,10 @@ public class JobsC1Tests
         {
             SlotLogic.SeedOverwrite = 0;
             Console.SetOut(console);
-            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
             GameServerHost.Stop();
             EngineHost.Reset();
+            // The next game signs in to its own server.
+            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
         }
     }
 

@@ -11,6 +11,7 @@ using Xunit;
 
 // Jobs 55 to 63: purchases, offers, the menu, support, consent and connectivity, saves and
 // cross-promotion, as the player runs them.
+[Collection("Engine")]
 public class JobsFGTests
 {
     const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
@@ -51,12 +52,11 @@ public class JobsFGTests
         public void Dispose()
         {
             IAP.PaysPurchases = false;
-            // A new process starts unauthenticated; left authenticated, the next game would skip
-            // identifying with its own server.
-            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
             Console.SetOut(console);
             GameServerHost.Stop();
             EngineHost.Reset();
+            // The next game signs in to its own server.
+            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
         }
     }
 

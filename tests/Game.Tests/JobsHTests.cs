@@ -9,6 +9,7 @@ using Xunit;
 
 // The admin / QA overlay and its pages, as a QA user drives them: the launcher and the pages'
 // buttons and text fields (the host's gui, press and gtype).
+[Collection("Engine")]
 public class JobsHTests
 {
     const string Launcher = @"A\nD\nM\nI\nN";
@@ -156,9 +157,10 @@ public class JobsHTests
         finally
         {
             Console.SetOut(console);
-            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
             GameServerHost.Stop();
             EngineHost.Reset();
+            // The next game signs in to its own server.
+            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
         }
     }
 

@@ -5,6 +5,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class StartTests
 {
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
@@ -39,9 +40,10 @@ public class StartTests
         {
             SlotLogic.SeedOverwrite = 0;
             Console.SetOut(console);
-            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
             GameServerHost.Stop();
             EngineHost.Reset();
+            // The next game signs in to its own server.
+            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
         }
     }
 }
