@@ -228,6 +228,8 @@ public class JobsATests
             Console.SetOut(console);
             GameServerHost.Stop();
             EngineHost.Reset();
+            // The next game signs in to its own server.
+            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
         }
     }
 
