@@ -77,9 +77,16 @@ public static class GameHost
         return true;
     }
 
+    /// <summary>
+    /// The T at the path; PATH[LABEL] picks, of the objects at PATH, the one that shows LABEL (as
+    /// its own or a child's text or sprite), as a player tells apart cards that look alike.
+    /// </summary>
     static T Find<T>(string path, TextWriter screen) where T : Component
     {
-        GameObject go = GameObject.Find(path);
+        int label = path.EndsWith("]") ? path.LastIndexOf('[') : -1;
+        GameObject go = label < 0 ? GameObject.Find(path) : UnityEngine.Object.FindObjectsOfType<Transform>()
+            .Where(t => t.gameObject.activeInHierarchy && PathOf(t) == path.Substring(0, label) && Shows(t, path[(label + 1)..^1]))
+            .Select(t => t.gameObject).FirstOrDefault();
         T found = go == null ? null : go.GetComponent<T>();
         if (found == null)
         {
@@ -87,6 +94,11 @@ public static class GameHost
         }
         return found;
     }
+
+    static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+    static bool Shows(Transform t, string label) => t.GetComponentsInChildren<tk2dTextMesh>().Any(m => m.text == label)
+        || t.GetComponentsInChildren<tk2dBaseSprite>().Any(s => s.CurrentSprite.name == label);
 
     /// <summary>
     /// An active object and its active children in screen order (top to bottom, left to right), one

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
+using Engine;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -15,7 +18,7 @@ public static class Scenes
     /// <summary>
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
-    public static readonly string[] Machines = { "Orchard" };
+    public static readonly string[] Machines = { "Orchard", "WheelBonus", "Fishing", "PrizeWalk" };
 
     public static void Register()
     {
@@ -107,7 +110,78 @@ public static class Scenes
             transitions.Add(Transition("ExitFreeSpin", root, root.MainMachineView.gameObject, view.gameObject));
             transitions.Add(Transition("RetriggerFreeSpin", root));
         }
+        TextAsset bonus = Resources.Load<TextAsset>("Machines/" + name + "_Bonus");
+        if (bonus != null)
+        {
+            SimpleMachineFeature view = Bonus(root, bonus, transitions);
+            root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = "_Bonus", ConfigAsset = bonus, View = view });
+            transitions.Add(Transition("EnterBonus", root, view.gameObject, root.MainMachineView.gameObject));
+            transitions.Add(Transition("ExitBonus", root, root.MainMachineView.gameObject, view.gameObject));
+            transitions.Add(Transition("ExitBonus_credit", root, root.MainMachineView.gameObject, view.gameObject));
+        }
         root.Transitions = transitions.ToArray();
+    }
+
+    /// <summary>
+    /// The view of a machine's bonus round, as its prefab holds it, by the kind of its config.
+    /// </summary>
+    static SimpleMachineFeature Bonus(SimpleMachineRoot root, TextAsset asset, List<SimpleTransition> transitions)
+    {
+        MachineConfig config = MachineConfig.CreateBonusConfigBasedOnType(MachineConfig.PeekType(new MemoryStream(asset.bytes)), new MemoryStream(asset.bytes));
+        if (config is TalvirioWheel70Config wheels)
+        {
+            // The chained wheels, their slices evenly sized; a wheel that lands free spins hands
+            // on to the free-spin view.
+            TalvirioWheel70MachineView view = Hidden<TalvirioWheel70MachineView>(root);
+            view.Wheels = wheels.Wheels.Select(w => Wheel(view.WheelContainer, w.Payouts.Count)).ToArray();
+            view.RingView.Animations = new[] { "CreditsBase", "CreditsMultiplier", "Respin", "Bonus", "Jackpot" }
+                .Select(t => new TalvirioWheel70RingAnimation { WinType = t, Angle = 30f, Duration = 1f }).ToArray();
+            view.NextMachineView = root.SecondaryMachines[0].View;
+            Add<SetActiveOnEnableScript>("Hide", transitions.Find(t => t.name == "EnterFreeSpin")).Target = view.gameObject;
+            return view;
+        }
+        if (config is SimpleMemoryWheelConfig fish)
+        {
+            // A fish for each prize of the wheel, each in a container of its own.
+            SimpleFishingMachine view = Hidden<SimpleFishingMachine>(root);
+            view.FishObjects = fish.Payouts.Select(p => Resources.Load<GameObject>("SimpleFishObject")).ToArray();
+            view.FishContainers = fish.Payouts.Select((p, i) => Add<Transform>("Fish" + i, view.Scene.transform)).ToArray();
+            return view;
+        }
+        if (config is PrizeWalk59Config)
+        {
+            // The settings hold the board's prefabs, a token prefab of each kind.
+            PrizeWalk59MachineView view = Hidden<PrizeWalk59MachineView>(root);
+            PrizeWalk59Settings settings = view.Settings;
+            settings.gameObject.SetActive(false);
+            settings.SpinnerPrefab.SpinCurves = new[] { new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)) };
+            settings.LifeTokenPrefab.ElementType = Engine.Machine.M59.PrizeWalk.PrizeWalk59ElementType.LifeToken;
+            settings.EndTokenPrefab.ElementType = Engine.Machine.M59.PrizeWalk.PrizeWalk59ElementType.EndToken;
+            settings.CreditTokenPrefab.ElementType = Engine.Machine.M59.PrizeWalk.PrizeWalk59ElementType.CreditToken;
+            settings.UpgradeTokenPrefab.ElementType = Engine.Machine.M59.PrizeWalk.PrizeWalk59ElementType.UpgradeToken;
+            settings.FireTokenPrefab.ElementType = Engine.Machine.M59.PrizeWalk.PrizeWalk59ElementType.FireToken;
+            return view;
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// A wheel of the given slices that spins at least two turns in two seconds, steady through its
+    /// first quarter (where the spin stretches to reach its slice), then slowing to a stop.
+    /// </summary>
+    static TalvirioWheel70WheelView Wheel(Transform container, int slices)
+    {
+        TalvirioWheel70WheelView wheel = Instance<TalvirioWheel70WheelView>(container);
+        wheel.Slices = Enumerable.Range(0, slices).Select(i => Instance<TalvirioWheel70SliceView>(wheel)).ToList();
+        wheel.Slices.ForEach(s => s.SizeInDegrees = 360f / slices);
+        wheel.SpinAnimationCurve = new AnimationCurve(new Keyframe(0f, 0f, 2f, 2f), new Keyframe(0.25f, 0.5f, 2f, 2f), new Keyframe(1f, 1f, 0f, 0f));
+        wheel.AdjustmentAnimationKeyIndex = 1;
+        wheel.MinSpinDuration = 2f;
+        wheel.MinSpinDistance = 720f;
+        wheel.PointerRaiseCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+        wheel.PointerDriveEndOffset = 5f;
+        wheel.PointerDropSounds = new AudioClip[1];
+        return wheel;
     }
 
     /// <summary>
@@ -207,6 +281,16 @@ public static class Scenes
                 }
             }
         }
+    }
+
+    /// <summary>
+    /// An instance of the prefab named like T under parent, kept inactive as the scene saves a
+    /// secondary machine's view (its transition shows it).
+    /// </summary>
+    static T Hidden<T>(Component parent) where T : Component
+    {
+        Resources.Load<T>(typeof(T).Name).gameObject.SetActive(false);
+        return Instance<T>(parent);
     }
 
     /// <summary>

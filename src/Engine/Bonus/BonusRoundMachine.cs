@@ -77,9 +77,13 @@ namespace Engine
             return Config.BetResource;
         }
 
+        /// <summary>
+        /// A round hands on to the machine that follows it (the primary, or free spins it won)
+        /// once its view has played it.
+        /// </summary>
         public bool ShouldAutoSpinInTransition()
         {
-            return false;
+            return true;
         }
 
         public Winning[] GetWinningsForStop(List<int> stops)
