@@ -20,6 +20,11 @@ public static class Scenes
     /// </summary>
     public static readonly string[] Machines = { "Orchard", "WheelBonus", "Fishing", "PrizeWalk" };
 
+    /// <summary>
+    /// The machines of the classic kind (GameLogic), each a scene of its own too.
+    /// </summary>
+    public static readonly string[] ClassicMachines = { "DealNoDeal", "MoneyBags", "HiLo", "MegaWheel" };
+
     public static void Register()
     {
         EngineHost.RegisterScene("PreLobby", PreLobby);
@@ -30,6 +35,10 @@ public static class Scenes
         foreach (string machine in Machines)
         {
             EngineHost.RegisterScene(machine, () => Machine(machine));
+        }
+        foreach (string machine in ClassicMachines)
+        {
+            EngineHost.RegisterScene(machine, () => Classic(machine));
         }
     }
 
@@ -55,6 +64,15 @@ public static class Scenes
         ui.DialogLayer = Add<Transform>("Dialogs", ui.Camera).gameObject;
         ui.BigWin = Instance<BigWin>(ui.Camera);
         ui.RateAppFlow = Instance<RateAppFlow>(ui.Camera);
+        // A classic machine's touch-to-begin dialog: a tap confirms the transition.
+        tk2dUIItem begin = Add<tk2dUIItem>("TransitionDialog", ui.Camera);
+        begin.sendMessageTarget = ui.gameObject;
+        begin.SendMessageOnClickMethodName = "UITransitionConfirm";
+        ui.TransitionDialog = begin.gameObject;
+        ui.TransitionDialog.SetActive(false);
+        // The win a classic machine shows over its board; each win shows a copy.
+        ui.BoardWinDisplay = Add<tk2dTextMesh>("BoardWinDisplay", ui.Camera);
+        ui.BoardWinDisplay.gameObject.SetActive(false);
     }
 
     static void LobbyLoader()
@@ -182,6 +200,47 @@ public static class Scenes
         wheel.PointerDriveEndOffset = 5f;
         wheel.PointerDropSounds = new AudioClip[1];
         return wheel;
+    }
+
+    /// <summary>
+    /// A classic machine: the game with its main slot screen and its bonus screen, the view named
+    /// after its bonus config's kind (e.g. DealNoDeal: DealNoDealBonusView), with a bag or reward
+    /// text for each of the config's. The bonus screen comes first, so that it has started before
+    /// the game hides it.
+    /// </summary>
+    static void Classic(string name)
+    {
+        GameObject root = new GameObject(name);
+        TextAsset config = Resources.Load<TextAsset>("Machines/" + name + "_Bonus");
+        string type = MachineConfig.PeekType(new MemoryStream(config.bytes));
+        MachineConfig bonusConfig = MachineConfig.CreateBonusConfigBasedOnType(type, new MemoryStream(config.bytes));
+        GameObject prefab = Resources.Load<GameObject>(type + "BonusView");
+        BonusView bonus = Object.Instantiate(prefab, root.transform).GetComponent<BonusView>();
+        bonus.name = prefab.name;
+        bonus.ConfigAsset = config;
+        if (bonus is MoneyBagsBonusView bags)
+        {
+            foreach (double value in ((MoneyBagsConfig)bonusConfig).BagValues)
+            {
+                tk2dSprite bag = Add<tk2dSprite>("Bag", bags);
+                Add<tk2dTextMesh>("Value", bag);
+                bags.BagsOrdered.Add(bag);
+                bags.GlowsOrdered.Add(Add<tk2dSprite>("Glow", bag));
+            }
+        }
+        if (bonus is HiLoBonusView hiLo)
+        {
+            hiLo.RewardTexts = ((HiLoConfig)bonusConfig).StepMultipliers.Select((m, i) => Add<tk2dTextMesh>("Reward" + i, hiLo)).ToList();
+        }
+        GameLogic game = Add<GameLogic>(root);
+        bonus.GameLogic = game;
+        game.Background = Add<BGManager>("Background", game);
+        game.AudioReferences = Add<AudioClipReferences>(root);
+        SlotMachineView slot = Add<SlotMachineView>("MainSlot", game);
+        slot.ConfigAsset = Resources.Load<TextAsset>("Machines/" + name);
+        game.MainSlot = slot;
+        game.Bonus = bonus;
+        game.Screens = new ScreenBehavior[] { slot, bonus };
     }
 
     /// <summary>

@@ -108,12 +108,22 @@ public class SlotMachineView : ScreenBehavior, ISlotMachineView
         if (game.MainSlot == this)
         {
             game.CurrentPrimarySlotConfig = Config;
+            // The machine UI of the main slot's config, as SimpleMachineRoot sets up its own.
+            FindObjectOfType<UILogic>().InitMachineUI(Config);
         }
 
         BuildReels(Config.ReelCount);
         StateMachine = game.FreeSpinSlot == this
             ? new AutoSpinSlotsStateMachine(Machine, this, game)
             : new SlotsStateMachine(Machine, this, game);
+    }
+
+    void OnDestroy()
+    {
+        if (game != null && game.MainSlot == this && game.UI != null)
+        {
+            game.UI.DestroyMachineUI();
+        }
     }
 
     /// <summary>
