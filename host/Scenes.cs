@@ -18,7 +18,7 @@ public static class Scenes
     /// <summary>
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
-    public static readonly string[] Machines = { "Orchard", "WheelBonus", "Fishing", "PrizeWalk" };
+    public static readonly string[] Machines = { "Orchard", "WheelBonus", "Fishing", "PrizeWalk", "Watermark" };
 
     /// <summary>
     /// The machines of the classic kind (GameLogic), each a scene of its own too.
