@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Xunit;
+
+/// <summary>
+/// The bonus families as a player plays them: a machine from the lobby, spins until its stars
+/// start the bonus, then the bonus's own taps.
+/// </summary>
+public class JobsC2Tests
+{
+    const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
+
+    /// <summary>A new player on the machine of the lobby card showing that name.</summary>
+    static HostSession Open(string machine)
+    {
+        HostSession game = new HostSession();
+        game.Wait(15);
+        game.Click("Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)[" + machine + "]");
+        game.Wait(10);
+        return game;
+    }
+
+    /// <summary>
+    /// Spins until the path shows (the bonus has started), each spin left to settle (the bet and
+    /// the win roll through the credits); before is what the credits showed before that spin.
+    /// </summary>
+    static Dictionary<string, TreeNode> SpinUntil(HostSession game, string path, out double before)
+    {
+        for (int i = 0; i < 25; i++)
+        {
+            before = Credits(Settled(game));
+            game.Click(MachineUI + "SpinButton");
+            game.Wait(6);
+            if (game.Tree().ContainsKey(path))
+            {
+                return Settled(game);
+            }
+        }
+        throw new InvalidOperationException("no bonus after 25 spins: " + game.Do("tree"));
+    }
+
+    /// <summary>The screen once the credits and the win shown have stopped rolling.</summary>
+    static Dictionary<string, TreeNode> Settled(HostSession game)
+    {
+        Dictionary<string, TreeNode> tree = game.Tree();
+        for (int i = 0; i < 15; i++)
+        {
+            game.Wait(2);
+            Dictionary<string, TreeNode> next = game.Tree();
+            if (Credits(next) == Credits(tree) && Win(next) == Win(tree))
+            {
+                return next;
+            }
+            tree = next;
+        }
+        return tree;
+    }
+
+    static double Number(Dictionary<string, TreeNode> tree, string path)
+    {
+        return double.Parse(tree[path].Text, NumberStyles.Number, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// Back on a classic machine's slot after its bonus (its machine pays no lines): the spin
+    /// that started it shows the bonus's pay as its win, and once the player moves on from its
+    /// animations (as the menu does) the credits have risen by it.
+    /// </summary>
+    static void AssertPaid(HostSession game, double before, string bonus)
+    {
+        game.Wait(12);
+        Dictionary<string, TreeNode> tree = Settled(game);
+        Assert.DoesNotContain(tree.Keys, k => k.Contains("BonusView/"));
+        Assert.Equal(bonus, tree[MachineUI + "WinDisplay"].Text);
+        game.Click(MachineUI + "MenuButton");
+        Assert.Equal(before + Win(tree), Credits(Settled(game)));
+    }
+
+    static double Credits(Dictionary<string, TreeNode> tree) => Number(tree, MachineUI + "CreditDisplay");
+
+    static double Win(Dictionary<string, TreeNode> tree) => Number(tree, MachineUI + "WinDisplay");
+
+    [Fact]
+    public void StarsStartTheChainedWheelsWhoseSpinPaysCreditsOrFreeSpins()
+    {
+        using HostSession game = Open("WheelBonus");
+        const string wheel = "WheelBonus/TalvirioWheel70MachineView/";
+        SpinUntil(game, wheel + "SpinButton", out double before);
+
+        game.Click(wheel + "SpinButton");
+        bool freeSpins = false;
+        Dictionary<string, TreeNode> tree = game.Tree();
+        for (int i = 0; i < 30 && (!tree.ContainsKey("WheelBonus/Reels") || tree.ContainsKey(wheel + "WheelContainer") || tree.ContainsKey("WheelBonus/FreeSpinReels")); i++)
+        {
+            game.Wait(3);
+            tree = game.Tree();
+            freeSpins |= tree.ContainsKey("WheelBonus/FreeSpinReels");
+        }
+        tree = Settled(game);
+
+        // Back on the reels (the machine pays no lines): the spin's bet paid and the wheels'
+        // credits or the free spins' wins shown as its win.
+        Assert.True(freeSpins || Win(tree) > 0);
+        Assert.Equal(before - 100 + Win(tree), Credits(tree));
+    }
+
+    [Fact]
+    public void StarsCastTheLineAndTheFishCaughtPaysItsPrize()
+    {
+        using HostSession game = Open("Fishing");
+        const string fishing = "Fishing/SimpleFishingMachine/";
+        Dictionary<string, TreeNode> tree = SpinUntil(game, fishing + "SpinButton", out double before);
+        // The prizes of the wheel's fish at the bet of 100.
+        string[] prizes = Enumerable.Range(0, 5).Select(i => tree[fishing + "Scene/Fish" + i + "/SimpleFishObject(Clone)/Value"].Text).ToArray();
+        Assert.Equal(new[] { "5,000", "500", "1,000", "200", "2,000" }, prizes);
+
+        game.Click(fishing + "SpinButton");
+        game.Wait(2);
+        game.Click(fishing + "TouchObject");
+        game.Wait(8);
+        tree = Settled(game);
+
+        // The catch's prize is the spin's win (the machine pays no lines).
+        Assert.True(tree.ContainsKey("Fishing/Reels"));
+        Assert.Contains(tree[MachineUI + "WinDisplay"].Text, prizes);
+        Assert.Equal(before - 100 + Win(tree), Credits(tree));
+    }
+
+    [Fact]
+    public void StarsStartThePrizeWalkWhoseStepsCollectCreditsUntilTheLivesOrTurnsRunOut()
+    {
+        using HostSession game = Open("PrizeWalk");
+        const string walk = "PrizeWalk/PrizeWalk59MachineView/";
+        Dictionary<string, TreeNode> tree = SpinUntil(game, walk + "SpinButton", out double before);
+        Assert.Equal("2", tree[walk + "LivesText"].Text);
+        Assert.Equal("6", tree[walk + "TurnLimitText"].Text);
+
+        // Each tap the spinner is ready for takes a turn, up to the limit.
+        int turn = 0;
+        for (int i = 0; tree.ContainsKey(walk + "SpinButton"); i++)
+        {
+            Assert.True(i < 20);
+            game.Click(walk + "SpinButton");
+            game.Wait(10);
+            tree = game.Tree();
+            if (tree.ContainsKey(walk + "TurnNumberText"))
+            {
+                Assert.InRange(int.Parse(tree[walk + "TurnNumberText"].Text), turn, 6);
+                turn = int.Parse(tree[walk + "TurnNumberText"].Text);
+            }
+        }
+        tree = Settled(game);
+
+        Assert.True(tree.ContainsKey("PrizeWalk/Reels"));
+        // The walk's credits are the spin's win (the machine pays no lines).
+        Assert.Equal(before - 100 + Win(tree), Credits(tree));
+    }
+
+    [Fact]
+    public void StarsBringOffersTakenOrPassedAndTheOfferTakenIsPaid()
+    {
+        foreach (string machine in new[] { "DealNoDeal", "MoneyBags" })
+        {
+            using HostSession game = Open(machine);
+            string view = machine + "/" + machine + "BonusView/";
+            double before = Credits(SpinUntil(game, "PersistedElements/UICamera/TransitionDialog", out _));
+            game.Click("PersistedElements/UICamera/TransitionDialog");
+            game.Wait(12);
+            Dictionary<string, TreeNode> tree = game.Tree();
+            Assert.Equal(machine == "DealNoDeal" ? "You have 2 tries left..." : "2", tree[view + "RemainingText"].Text);
+
+            game.Click(view + "RetryButton");
+            game.Wait(12);
+            tree = game.Tree();
+            Assert.Equal(machine == "DealNoDeal" ? "You have 1 tries left..." : "1", tree[view + "RemainingText"].Text);
+            string offer = tree[view + "OfferText"].Text;
+
+            game.Click(view + "TakeButton");
+            AssertPaid(game, before, offer);
+        }
+    }
+
+    [Fact]
+    public void StarsDealHigherOrLowerAndEachRightChoiceRaisesThePay()
+    {
+        using HostSession game = Open("HiLo");
+        const string view = "HiLo/HiLoBonusView/";
+        double before = Credits(SpinUntil(game, "PersistedElements/UICamera/TransitionDialog", out _));
+        game.Click("PersistedElements/UICamera/TransitionDialog");
+        game.Wait(6);
+        Dictionary<string, TreeNode> tree = game.Tree();
+        string[] pays = { "100", "200", "500", "1,000", "2,500", "5,000" };
+        Assert.Equal(pays, Enumerable.Range(0, 6).Select(i => tree[view + "Reward" + i].Text));
+
+        // Higher on a low card, lower on a high one, until a wrong choice ends the round.
+        int right = 0;
+        while (!tree.ContainsKey(view + "WinText"))
+        {
+            int card = int.Parse(tree[view + "Card/Front"].Sprite.Split('_').Last());
+            game.Click(view + (card < 8 ? "HiButton" : "LoButton"));
+            game.Wait(2);
+            tree = game.Tree();
+            int next = int.Parse(tree[view + "Card/Front"].Sprite.Split('_').Last());
+            right += card < 8 ? (next > card ? 1 : 0) : (next < card ? 1 : 0);
+        }
+        Assert.Equal(pays[right], tree[view + "WinText"].Text);
+        AssertPaid(game, before, pays[right]);
+    }
+
+    [Fact]
+    public void TheWeeksWatermarkEventPaysItsRewardOnTheFeaturedMachine()
+    {
+        using HostSession game = Open("Watermark");
+        const string overlay = MachineUI + "BasicFeatureUILayer/WatermarkBonusEventUI(Clone)/";
+        Dictionary<string, TreeNode> tree = game.Tree();
+        Assert.Equal("500", tree[overlay + "Reward3"].Text);
+        Assert.Equal("2,000", tree[overlay + "Reward5"].Text);
+
+        for (int i = 0; i < 30 && !tree.Keys.Any(k => k.Contains("WatermarkWinCelebration")); i++)
+        {
+            game.Click(MachineUI + "SpinButton");
+            game.Wait(10);
+            tree = game.Tree();
+        }
+        // The marks matched pay their reward: three the small one, five the big one.
+        string celebration = tree.Keys.Single(k => k.EndsWith("(Clone)/TextField") && k.Contains("WatermarkWinCelebration"));
+        Assert.Equal(celebration.Contains("_Small") ? "500" : "2,000", tree[celebration].Text);
+    }
+}
