@@ -23,7 +23,7 @@ public static class Scenes
     /// <summary>
     /// The machines of the classic kind (GameLogic), each a scene of its own too.
     /// </summary>
-    public static readonly string[] ClassicMachines = { "DealNoDeal", "MoneyBags", "HiLo", "MegaWheel" };
+    public static readonly string[] ClassicMachines = { "DealNoDeal", "MoneyBags", "HiLo", "MegaWheel", "Pachinko" };
 
     public static void Register()
     {
@@ -232,6 +232,10 @@ public static class Scenes
         {
             hiLo.RewardTexts = ((HiLoConfig)bonusConfig).StepMultipliers.Select((m, i) => Add<tk2dTextMesh>("Reward" + i, hiLo)).ToList();
         }
+        if (bonus is PachinkoBonusView pachinko)
+        {
+            Board(pachinko, ((PachinkoConfig)bonusConfig).Buckets.Count);
+        }
         GameLogic game = Add<GameLogic>(root);
         bonus.GameLogic = game;
         game.Background = Add<BGManager>("Background", game);
@@ -241,6 +245,44 @@ public static class Scenes
         game.MainSlot = slot;
         game.Bonus = bonus;
         game.Screens = new ScreenBehavior[] { slot, bonus };
+    }
+
+    /// <summary>
+    /// The pachinko board: the drop point sweeping its top, staggered rows of pegs, the side walls
+    /// (a ball's width from the outer pegs), and at its foot a bucket for each prize.
+    /// </summary>
+    static void Board(PachinkoBonusView board, int buckets)
+    {
+        MovingObject sweep = Add<MovingObject>(board.DropPoint.gameObject);
+        sweep.transform.localPosition = new Vector3(0f, 4f, 0f);
+        sweep.Moving = true;
+        sweep.LeftBorder = -2.5f;
+        sweep.RightBorder = 2.5f;
+        sweep.Speed = 1.7f;
+        for (int row = 0; row < 6; row++)
+        {
+            for (float x = row % 2 * 0.5f - 2.5f; x <= 2.5f; x++)
+            {
+                CircleCollider2D peg = Add<CircleCollider2D>("Peg", board);
+                peg.radius = 0.15f;
+                peg.transform.localPosition = new Vector3(x, 3 - row, 0f);
+                Add<PachinkoPeg>(peg.gameObject);
+            }
+        }
+        foreach (int side in new[] { -1, 1 })
+        {
+            BoxCollider2D wall = Add<BoxCollider2D>("Wall", board);
+            wall.size = new Vector2(0.5f, 12f);
+            wall.transform.localPosition = new Vector3(side * 3.5f, 0f, 0f);
+        }
+        for (int i = 0; i < buckets; i++)
+        {
+            BoxCollider2D bucket = Add<BoxCollider2D>("Bucket", board);
+            bucket.isTrigger = true;
+            bucket.size = new Vector2(6.5f / buckets, 0.5f);
+            bucket.transform.localPosition = new Vector3((i + 0.5f) * 6.5f / buckets - 3.25f, -3.5f, 0f);
+            Add<PachinkoBucketArea>(bucket.gameObject).Index = i;
+        }
     }
 
     /// <summary>

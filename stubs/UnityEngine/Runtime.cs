@@ -504,6 +504,7 @@ namespace UnityEngine
                 MonoBehaviour[] snapshot = behaviours.ToArray();
                 StartNew(snapshot);
                 Each(snapshot, "FixedUpdate");
+                Physics2D.Simulate(Time.deltaTime);
                 Each(snapshot, "Update");
                 Coroutines.Resume(false);
                 foreach (Invocation i in invokes.ToArray())

@@ -183,30 +183,52 @@ public class JobsC2Tests
     }
 
     [Fact]
-    public void StarsDealHigherOrLowerAndEachRightChoiceRaisesThePay()
+    public void StarsDealHigherOrLowerWhereEachRightChoiceRaisesThePayOrDropPachinkoBallsThatPayTheirBuckets()
     {
-        using HostSession game = Open("HiLo");
-        const string view = "HiLo/HiLoBonusView/";
-        double before = Credits(SpinUntil(game, "PersistedElements/UICamera/TransitionDialog", out _));
-        game.Click("PersistedElements/UICamera/TransitionDialog");
-        game.Wait(6);
-        Dictionary<string, TreeNode> tree = game.Tree();
-        string[] pays = { "100", "200", "500", "1,000", "2,500", "5,000" };
-        Assert.Equal(pays, Enumerable.Range(0, 6).Select(i => tree[view + "Reward" + i].Text));
-
-        // Higher on a low card, lower on a high one, until a wrong choice ends the round.
-        int right = 0;
-        while (!tree.ContainsKey(view + "WinText"))
+        const string begin = "PersistedElements/UICamera/TransitionDialog";
+        using (HostSession game = Open("HiLo"))
         {
-            int card = int.Parse(tree[view + "Card/Front"].Sprite.Split('_').Last());
-            game.Click(view + (card < 8 ? "HiButton" : "LoButton"));
-            game.Wait(2);
-            tree = game.Tree();
-            int next = int.Parse(tree[view + "Card/Front"].Sprite.Split('_').Last());
-            right += card < 8 ? (next > card ? 1 : 0) : (next < card ? 1 : 0);
+            const string view = "HiLo/HiLoBonusView/";
+            double before = Credits(SpinUntil(game, begin, out _));
+            game.Click(begin);
+            game.Wait(6);
+            Dictionary<string, TreeNode> tree = game.Tree();
+            string[] pays = { "100", "200", "500", "1,000", "2,500", "5,000" };
+            Assert.Equal(pays, Enumerable.Range(0, 6).Select(i => tree[view + "Reward" + i].Text));
+
+            // Higher on a low card, lower on a high one, until a wrong choice ends the round.
+            int right = 0;
+            while (!tree.ContainsKey(view + "WinText"))
+            {
+                int card = int.Parse(tree[view + "Card/Front"].Sprite.Split('_').Last());
+                game.Click(view + (card < 8 ? "HiButton" : "LoButton"));
+                game.Wait(2);
+                tree = game.Tree();
+                int next = int.Parse(tree[view + "Card/Front"].Sprite.Split('_').Last());
+                right += card < 8 ? (next > card ? 1 : 0) : (next < card ? 1 : 0);
+            }
+            Assert.Equal(pays[right], tree[view + "WinText"].Text);
+            AssertPaid(game, before, pays[right]);
         }
-        Assert.Equal(pays[right], tree[view + "WinText"].Text);
-        AssertPaid(game, before, pays[right]);
+        using (HostSession game = Open("Pachinko"))
+        {
+            const string view = "Pachinko/PachinkoBonusView/";
+            double before = Credits(SpinUntil(game, begin, out _));
+            game.Click(begin);
+            game.Wait(8);
+            Assert.Equal("5", game.Text(view + "BallsText"));
+            for (int i = 0; i < 5; i++)
+            {
+                game.Click(view + "DropButton");
+                game.Wait(1.3);
+            }
+            game.Wait(4);
+            // Each of the five balls paid its bucket's prize, once, three or ten times the bet.
+            Dictionary<string, TreeNode> tree = game.Tree();
+            Assert.Equal("0", tree[view + "BallsText"].Text);
+            Assert.InRange(Number(tree, view + "WinText"), 500, 5000);
+            AssertPaid(game, before, tree[view + "WinText"].Text);
+        }
     }
 
     [Fact]
