@@ -18,7 +18,7 @@ public static class Scenes
     /// <summary>
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
-    public static readonly string[] Machines = { "Orchard", "WheelBonus", "Fishing", "PrizeWalk", "Watermark" };
+    public static readonly string[] Machines = { "Orchard", "WheelBonus", "Fishing", "PrizeWalk", "PreFSWheel" };
 
     /// <summary>
     /// The machines of the classic kind (GameLogic), each a scene of its own too.
@@ -132,7 +132,8 @@ public static class Scenes
         if (bonus != null)
         {
             SimpleMachineFeature view = Bonus(root, bonus, transitions);
-            root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = "_Bonus", ConfigAsset = bonus, View = view });
+            // The bonus plays before any free spins that the same spin won.
+            root.SecondaryMachines.Insert(0, new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = "_Bonus", ConfigAsset = bonus, View = view });
             transitions.Add(Transition("EnterBonus", root, view.gameObject, root.MainMachineView.gameObject));
             transitions.Add(Transition("ExitBonus", root, root.MainMachineView.gameObject, view.gameObject));
             transitions.Add(Transition("ExitBonus_credit", root, root.MainMachineView.gameObject, view.gameObject));
@@ -178,6 +179,29 @@ public static class Scenes
             settings.CreditTokenPrefab.ElementType = Engine.Machine.M59.PrizeWalk.PrizeWalk59ElementType.CreditToken;
             settings.UpgradeTokenPrefab.ElementType = Engine.Machine.M59.PrizeWalk.PrizeWalk59ElementType.UpgradeToken;
             settings.FireTokenPrefab.ElementType = Engine.Machine.M59.PrizeWalk.PrizeWalk59ElementType.FireToken;
+            return view;
+        }
+        if (config is PreFSWheelConfig boxes)
+        {
+            // A box of the wheel for each of its results (its sprite and prize text, its select
+            // marks), and the free spins it leads to, their config named as the wheel finds them.
+            // The scene holds it active: it finds its boxes' sprites and texts as it starts.
+            PreFSWheelMachine view = Instance<PreFSWheelMachine>(root);
+            for (int i = 0; i < boxes.NumItems; i++)
+            {
+                tk2dSprite box = Add<tk2dSprite>("Box", view);
+                Add<tk2dTextMesh>("Prize", box);
+                view.SelectionBoxes.Add(box.gameObject);
+                view.SelectionVFXSelect.Add(Add<Transform>("Select", box).gameObject);
+                view.SelectionVFXSelected.Add(Add<Transform>("Selected", box).gameObject);
+            }
+            TextAsset spins = Resources.Load<TextAsset>("Machines/" + root.name + "_freespin_config");
+            HypeMachine freeSpins = View<HypeMachine>("FreeSpinReels", root, spins);
+            root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = "_freespin_config", ConfigAsset = spins, View = freeSpins });
+            // The wheel hides the machine UI; the way into free spins shows it again.
+            transitions.Add(Transition("EnterFreeSpin", root, freeSpins.gameObject, view.gameObject));
+            transitions.Last().Steps[0].Prefabs = new[] { Resources.Load<GameObject>("ShowMachineUIScript") };
+            transitions.Add(Transition("ExitFreeSpin", root, root.MainMachineView.gameObject, freeSpins.gameObject));
             return view;
         }
         return null;
@@ -302,9 +326,11 @@ public static class Scenes
         return transition;
     }
 
-    static SimpleMachineView View(string name, Component parent, TextAsset config)
+    static SimpleMachineView View(string name, Component parent, TextAsset config) => View<SimpleMachineView>(name, parent, config);
+
+    static T View<T>(string name, Component parent, TextAsset config) where T : SimpleMachineView
     {
-        SimpleMachineView view = Add<SimpleMachineView>(name, parent);
+        T view = Add<T>(name, parent);
         // The reels dip a fifth of a symbol as they stop, and settle.
         view.ReelStopCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, -0.2f), new Keyframe(0.25f, 0f));
         SimpleSymbol symbol = Resources.Load<SimpleSymbol>("SimpleSymbol");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
@@ -28,20 +29,25 @@ public class JobsC2Tests
     /// </summary>
     static Dictionary<string, TreeNode> SpinUntil(HostSession game, string path, out double before)
     {
-        for (int i = 0; i < 25; i++)
+        before = 0;
+        for (int i = 0; i < 30; i++)
         {
-            before = Credits(Settled(game));
-            game.Click(MachineUI + "SpinButton");
-            game.Wait(6);
-            if (game.Tree().ContainsKey(path))
+            Dictionary<string, TreeNode> tree = Settled(game);
+            if (tree.ContainsKey(path))
             {
-                return Settled(game);
+                return tree;
+            }
+            if (tree.ContainsKey(MachineUI + "SpinButton"))
+            {
+                before = Credits(tree);
+                game.Click(MachineUI + "SpinButton");
+                game.Wait(6);
             }
         }
-        throw new InvalidOperationException("no bonus after 25 spins: " + game.Do("tree"));
+        throw new InvalidOperationException("no bonus after 30 spins: " + game.Do("tree"));
     }
 
-    /// <summary>The screen once the credits and the win shown have stopped rolling.</summary>
+    /// <summary>The screen once the credits and the win shown (if shown) have stopped rolling.</summary>
     static Dictionary<string, TreeNode> Settled(HostSession game)
     {
         Dictionary<string, TreeNode> tree = game.Tree();
@@ -49,7 +55,7 @@ public class JobsC2Tests
         {
             game.Wait(2);
             Dictionary<string, TreeNode> next = game.Tree();
-            if (Credits(next) == Credits(tree) && Win(next) == Win(tree))
+            if (Shown(next) == Shown(tree))
             {
                 return next;
             }
@@ -57,6 +63,9 @@ public class JobsC2Tests
         }
         return tree;
     }
+
+    static string Shown(Dictionary<string, TreeNode> tree) => string.Join("|", new[] { "CreditDisplay", "WinDisplay" }
+        .Select(n => tree.TryGetValue(MachineUI + n, out TreeNode shown) ? shown.Text : ""));
 
     static double Number(Dictionary<string, TreeNode> tree, string path)
     {
@@ -83,27 +92,60 @@ public class JobsC2Tests
     static double Win(Dictionary<string, TreeNode> tree) => Number(tree, MachineUI + "WinDisplay");
 
     [Fact]
-    public void StarsStartTheChainedWheelsWhoseSpinPaysCreditsOrFreeSpins()
+    public void StarsSpinTheWheelsThatPayCreditsOrPickTheFreeSpinsPrizes()
     {
-        using HostSession game = Open("WheelBonus");
-        const string wheel = "WheelBonus/TalvirioWheel70MachineView/";
-        SpinUntil(game, wheel + "SpinButton", out double before);
-
-        game.Click(wheel + "SpinButton");
-        bool freeSpins = false;
-        Dictionary<string, TreeNode> tree = game.Tree();
-        for (int i = 0; i < 30 && (!tree.ContainsKey("WheelBonus/Reels") || tree.ContainsKey(wheel + "WheelContainer") || tree.ContainsKey("WheelBonus/FreeSpinReels")); i++)
+        // The chained wheels: credits, or free spins.
+        using (HostSession game = Open("WheelBonus"))
         {
-            game.Wait(3);
-            tree = game.Tree();
-            freeSpins |= tree.ContainsKey("WheelBonus/FreeSpinReels");
+            const string wheel = "WheelBonus/TalvirioWheel70MachineView/";
+            SpinUntil(game, wheel + "SpinButton", out double before);
+            game.Click(wheel + "SpinButton");
+            bool freeSpins = false;
+            Dictionary<string, TreeNode> tree = game.Tree();
+            for (int i = 0; i < 30 && (!tree.ContainsKey("WheelBonus/Reels") || tree.ContainsKey(wheel + "WheelContainer") || tree.ContainsKey("WheelBonus/FreeSpinReels")); i++)
+            {
+                game.Wait(3);
+                tree = game.Tree();
+                freeSpins |= tree.ContainsKey("WheelBonus/FreeSpinReels");
+            }
+            tree = Settled(game);
+            // Back on the reels (the machine pays no lines): the spin's bet paid and the wheels'
+            // credits or the free spins' wins shown as its win.
+            Assert.True(freeSpins || Win(tree) > 0);
+            Assert.Equal(before - 100 + Win(tree), Credits(tree));
         }
-        tree = Settled(game);
-
-        // Back on the reels (the machine pays no lines): the spin's bet paid and the wheels'
-        // credits or the free spins' wins shown as its win.
-        Assert.True(freeSpins || Win(tree) > 0);
-        Assert.Equal(before - 100 + Win(tree), Credits(tree));
+        // The wheel before free spins: its pick is what each star pays in them.
+        using (HostSession game = Open("PreFSWheel"))
+        {
+            const string wheel = "PreFSWheel/PreFSWheelMachine/";
+            SpinUntil(game, wheel + "SkipButton", out _);
+            Assert.Equal(new[] { "$100", "$200", "$300", "$500", "$100", "$200", "$400", "$1,000" },
+                Regex.Matches(game.Do("tree"), "Prize \"([^\"]*)\"").Select(m => m.Groups[1].Value));
+            // The wheel picks a box, then the free spins play and the reels come back.
+            double pick = 0;
+            Dictionary<string, TreeNode> tree = game.Tree();
+            for (int i = 0; i < 30 && !tree.ContainsKey("PreFSWheel/Reels"); i++)
+            {
+                game.Wait(2);
+                tree = game.Tree();
+                pick = tree.ContainsKey(wheel + "CreditsRewardPerRespinBonusLandingTextNum") ? Number(tree, wheel + "CreditsRewardPerRespinBonusLandingTextNum") : pick;
+            }
+            Assert.Contains(pick, new double[] { 100, 200, 300, 400, 500, 1000 });
+            Assert.Equal(0, Win(Settled(game)) % pick);
+        }
+        // The mega wheel of a classic machine: the slice landed times the bet.
+        using (HostSession game = Open("MegaWheel"))
+        {
+            const string wheel = "MegaWheel/MegaWheelBonusView/";
+            double before = Credits(SpinUntil(game, "PersistedElements/UICamera/TransitionDialog", out _));
+            game.Click("PersistedElements/UICamera/TransitionDialog");
+            game.Wait(6);
+            game.Click(wheel + "SpinButton");
+            game.Wait(8);
+            Dictionary<string, TreeNode> tree = game.Tree();
+            Assert.Equal(Number(tree, wheel + "WheelMultiplierText") * 100, Number(tree, wheel + "WinText"));
+            AssertPaid(game, before, tree[wheel + "WinText"].Text);
+        }
     }
 
     [Fact]
@@ -234,15 +276,19 @@ public class JobsC2Tests
     [Fact]
     public void TheWeeksWatermarkEventPaysItsRewardOnTheFeaturedMachine()
     {
-        using HostSession game = Open("Watermark");
+        using HostSession game = Open("PreFSWheel");
         const string overlay = MachineUI + "BasicFeatureUILayer/WatermarkBonusEventUI(Clone)/";
         Dictionary<string, TreeNode> tree = game.Tree();
         Assert.Equal("500", tree[overlay + "Reward3"].Text);
         Assert.Equal("2,000", tree[overlay + "Reward5"].Text);
 
-        for (int i = 0; i < 30 && !tree.Keys.Any(k => k.Contains("WatermarkWinCelebration")); i++)
+        // Spins (none while the machine's own bonus hides the spin button) until marks match.
+        for (int i = 0; i < 40 && !tree.Keys.Any(k => k.Contains("WatermarkWinCelebration")); i++)
         {
-            game.Click(MachineUI + "SpinButton");
+            if (tree.ContainsKey(MachineUI + "SpinButton"))
+            {
+                game.Click(MachineUI + "SpinButton");
+            }
             game.Wait(10);
             tree = game.Tree();
         }
