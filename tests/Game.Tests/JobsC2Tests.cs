@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Engine;
 using Xunit;
 
 /// <summary>
@@ -295,5 +297,106 @@ public class JobsC2Tests
         // The marks matched pay their reward: three the small one, five the big one.
         string celebration = tree.Keys.Single(k => k.EndsWith("(Clone)/TextField") && k.Contains("WatermarkWinCelebration"));
         Assert.Equal(celebration.Contains("_Small") ? "500" : "2,000", tree[celebration].Text);
+    }
+
+    /// <summary>A bonus config as the machine ships it, built by its "Type" as the game builds it.</summary>
+    static T Shipped<T>(string name) where T : MachineConfig
+    {
+        using Stream stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Resources", "Machines", name + ".json"));
+        string type = MachineConfig.PeekType(stream);
+        stream.Position = 0;
+        return (T)MachineConfig.CreateBonusConfigBasedOnType(type, stream);
+    }
+
+    [Fact]
+    public void TheWheelsChainOnBaseWinsTheFishingWheelDropsWhatItCaughtAndThePreFSWheelAddsUpItsBoxes()
+    {
+        // The chained wheels go on after a base win or a respin only; a multiplier multiplies the
+        // last base win; a bonus slice grants the free spins.
+        var wheels = new TalvirioWheel70BonusMachine(Shipped<TalvirioWheel70Config>("WheelBonus_Bonus"));
+        var prng = new LCG(7);
+        for (int spin = 0; spin < 300; spin++)
+        {
+            List<TalvirioWheel70WheelResult> result = wheels.GetResult(100, new User(), new SpinOptions { PRNG = prng }).WheelResults;
+            Assert.All(result.Take(result.Count - 1), w => Assert.Contains(w.WinType, new[] { "CreditsBase", "Respin" }));
+            TalvirioWheel70WheelResult last = result.Last();
+            Assert.True(result.Count == 4 || (last.WinType != "CreditsBase" && last.WinType != "Respin"));
+            double paid = last.Resources.Sum(r => r.Count);
+            if (last.WinType == "CreditsMultiplier")
+            {
+                double multiplier = wheels.Config.Wheels[result.Count - 1].Payouts[last.StopPosition].BetMultiplier;
+                Assert.Equal(result.Last(w => w.WinType == "CreditsBase").Resources[0].Count * (multiplier - 1), paid);
+            }
+            Assert.True(last.WinType != "Bonus" || (last.Resources[0].Name == "FreeSpin" && paid == 5));
+        }
+
+        // The fish caught can't be caught again from the next cast on, until the jackpot (the
+        // first fish, or the last one left) makes the pond whole again.
+        var fishing = new SimpleMemoryWheelBonusMachine(Shipped<SimpleMemoryWheelConfig>("Fishing_Bonus"), false);
+        var user = new User();
+        user.SetResource("FishingCast", 40);
+        var caught = new List<int>();
+        for (int cast = 0; cast < 40; cast++)
+        {
+            SpinResult result = fishing.Spin(100, user, new SpinOptions { PRNG = prng }).Result;
+            int fish = (int)result.Winnings.Single(w => w.Payout.RewardType == "IndexRemoved").Payout.Amount;
+            Assert.DoesNotContain(fish, caught);
+            Assert.Equal(fishing.Config.Payouts[fish].BetMultiplier * 100, result.Winnings[0].Payout.Amount);
+            caught = fish == 0 || caught.Count == 4 ? new List<int>() : caught.Append(fish).ToList();
+        }
+
+        // The wheel before free spins selects a box, and a star then pays its multiple; each
+        // extra trigger held selects one more, their multiples added up.
+        var boxes = new PreFSWheelBonusMachine(Shipped<PreFSWheelConfig>("PreFSWheel_Bonus"));
+        user.SetResource("Bonus", 3);
+        var states = new CrossFeatureStateContainer();
+        var picked = (PreFSWheelBonusResult)boxes.Spin(100, user, new SpinOptions { PRNG = new LCG(5), CFStateContainer = states }).Result;
+        Assert.Equal(3, picked.Selected.Select(b => b.Index).Distinct().Count());
+        Assert.Equal(picked.Selected.Sum(b => b.BetMultiplier), states.GetState<DynamicScatterCFState>().ScatterValue);
+    }
+
+    [Fact]
+    public void OffersEndOnTheLastTryHiLoForcesItsRoundsEndAndPachinkoPaysTheBucketTimesTheBall()
+    {
+        // An offer is one of the deal's multiples, or two or three of the money bags; the last
+        // try's offer stays; taking it pays it.
+        var deal = new DealNoDealBonusMachine(Shipped<DealNoDealConfig>("DealNoDeal_Bonus"));
+        var bags = new MoneyBagsBonusMachine(Shipped<MoneyBagsConfig>("MoneyBags_Bonus"));
+        List<double> values = bags.Config.BagValues;
+        var sums = new HashSet<double>(from a in values.Select((v, i) => (v, i)) from b in values.Select((v, i) => (v, i)) where a.i < b.i
+            from c in values.Select((v, i) => (v, i)).Append((0, 99)) where c.i > b.i select (a.v + b.v + c.v) * 100);
+        foreach (uint seed in new uint[] { 1, 2, 3 })
+        {
+            deal.Begin(100, new LCG(seed));
+            bags.Begin(100, new LCG(seed));
+            for (int tries = 2; tries >= 0; tries--)
+            {
+                Assert.Contains(deal.NextOffer() / 100, deal.Config.Offers.Select(o => o.Multiplier));
+                Assert.Contains(bags.NextOffer(), sums);
+                Assert.Equal(tries, deal.TriesLeft);
+            }
+            Assert.Equal(deal.CurrentOffer, deal.NextOffer());
+            var user = new User();
+            Assert.Equal(deal.CurrentOffer, deal.TakeOffer(user));
+            Assert.Equal(deal.CurrentOffer, user.Credits);
+        }
+
+        // Hi-lo: a tie is wrong; the step before the last is forced right, the last forced wrong;
+        // the pay is that of the right choices made, the top step's beyond.
+        var hilo = new HiLoBonusMachine(Shipped<HiLoConfig>("HiLo_Bonus"));
+        Assert.Contains(hilo.GetTotalPicks(new LCG(4)), hilo.Config.TotalPicks.Keys);
+        for (int card = 2; card <= 14; card++)
+        {
+            Assert.Equal(hilo.GetNextValue(card, HiLoChoice.Hi, HiLoNextFilter.Normal, out int next), next > card);
+            Assert.Equal(card < 14, hilo.GetNextValue(card, HiLoChoice.Hi, HiLoNextFilter.OverrideOnce, out next) && next > card);
+            Assert.False(hilo.GetNextValue(card, HiLoChoice.Lo, HiLoNextFilter.OverrideEnd, out next));
+            Assert.True(next >= card);
+        }
+        Assert.Equal(new[] { 100.0, 500, 5000 }, new[] { 0, 2, 9 }.Select(steps => hilo.GetReward(steps, 100)));
+
+        // A pachinko ball pays its bucket times the bet, times its multiplier (at least once).
+        var pachinko = new PachinkoBonusMachine(Shipped<PachinkoConfig>("Pachinko_Bonus"));
+        Assert.Equal(2000, pachinko.GetReward(2, 100, 2).Reward.Count);
+        Assert.Equal(300, pachinko.GetReward(3, 100, 0).Reward.Count);
     }
 }
