@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -25,18 +26,28 @@ public static class GameHost
         Console.SetOut(new StreamWriter(Path.Combine(dataPath, "Player.log"), false) { AutoFlush = true });
         GameServerHost.FreeSpinMachines = string.Join(",", Scenes.Machines);
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", GameServerHost.Start(EngineHost.ResourcesFolder));
+        // The ad server's rewarded video units, as the game's data sets them up: the first pays the
+        // credits of the remote config's AdConfig, the second resets the hourly bonus.
+        string[] units = AdPlatformConstants.GetConfig<Engine.MoPubConfig>().RewardedVideoAdUnits;
+        var ads = (Dictionary<string, object>)Util.LoadDeserializedConfigObjectFromApp("Config")["AdConfig"];
+        MoPubAndroid.Rewards[units[0]] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "credits", Amount = Convert.ToInt32(ads["RewardedVideoAmount"]) } };
+        MoPubAndroid.Rewards[units[1]] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "dailyBonus" } };
         Scenes.Register();
         SceneManager.LoadScene("PreLobby");
     }
 
     /// <summary>
-    /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS; false for quit.
+    /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS, gui (the controls the last
+    /// GUI pass drew), press LABEL, gtype TEXT NEWTEXT (a GUI button, a text field; line breaks
+    /// written \n and \r; a press or typing is answered on the next GUI pass, drawn on the one
+    /// after), swipe PATH SHARE (a scrollable area moved by that share of its length); false for quit.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
     {
         string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         string command = words.Length > 0 ? words[0] : "";
         string path = words.Length > 1 ? words[1] : "";
+        string rest = line.Trim().Length > command.Length ? line.Trim().Substring(command.Length + 1) : "";
         switch (command)
         {
             case "":
@@ -69,24 +80,57 @@ public static class GameHost
                     input.Text = words.Length > 2 ? words[2] : "";
                 }
                 break;
+            case "gui":
+                foreach ((string kind, string text) in EngineHost.GuiControls)
+                {
+                    screen.WriteLine(kind + " \"" + Escape(text) + "\"");
+                }
+                return true;
+            case "press":
+                string label = Unescape(rest);
+                if (!EngineHost.ClickGui(label))
+                {
+                    screen.WriteLine("no button " + rest);
+                }
+                EngineHost.Frame();
+                break;
+            case "gtype":
+                // The field's text as gui shows it (the longest that the line starts with), then the new text.
+                string field = EngineHost.GuiControls.Where(c => c.kind == "TextField" && c.text != null)
+                    .Select(c => Escape(c.text)).Where(t => rest == t || rest.StartsWith(t + " "))
+                    .OrderByDescending(t => t.Length).FirstOrDefault();
+                if (field == null)
+                {
+                    screen.WriteLine("no text field at the start of " + rest);
+                    break;
+                }
+                EngineHost.TypeGui(Unescape(field), Unescape(rest.Substring(Math.Min(rest.Length, field.Length + 1))));
+                EngineHost.Frame();
+                break;
+            case "swipe":
+                // A finger's swipe along a scrollable area (the lobby's cards), by a share of its length.
+                tk2dUIScrollableArea area = Find<tk2dUIScrollableArea>(path, screen);
+                if (area != null && words.Length > 2)
+                {
+                    area.Value += float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture);
+                }
+                EngineHost.Frame();
+                break;
             default:
-                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, quit");
+                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, gui, press LABEL, gtype TEXT NEWTEXT, swipe PATH SHARE, quit");
                 return true;
         }
         EngineHost.Frame();
         return true;
     }
 
-    /// <summary>
-    /// The T at the path; PATH[LABEL] picks, of the objects at PATH, the one that shows LABEL (as
-    /// its own or a child's text or sprite), as a player tells apart cards that look alike.
-    /// </summary>
+    static string Escape(string text) => text?.Replace("\r", "\\r").Replace("\n", "\\n");
+
+    static string Unescape(string text) => text.Replace("\\r", "\r").Replace("\\n", "\n");
+
     static T Find<T>(string path, TextWriter screen) where T : Component
     {
-        int label = path.EndsWith("]") ? path.LastIndexOf('[') : -1;
-        GameObject go = label < 0 ? GameObject.Find(path) : UnityEngine.Object.FindObjectsOfType<Transform>()
-            .Where(t => t.gameObject.activeInHierarchy && PathOf(t) == path.Substring(0, label) && Shows(t, path[(label + 1)..^1]))
-            .Select(t => t.gameObject).FirstOrDefault();
+        GameObject go = path.Contains('#') ? Find(path) : GameObject.Find(path);
         T found = go == null ? null : go.GetComponent<T>();
         if (found == null)
         {
@@ -95,10 +139,31 @@ public static class GameHost
         return found;
     }
 
-    static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+    /// <summary>
+    /// The object at a path whose parts may read NAME#N: the N-th active child of that name, in
+    /// screen order (as tree lists them), e.g. the second of a lobby page's cards.
+    /// </summary>
+    static GameObject Find(string path)
+    {
+        int slash = path.LastIndexOf('/', path.IndexOf('#'));
+        Transform t = slash < 0 ? null : GameObject.Find(path.Substring(0, slash))?.transform;
+        foreach (string part in path.Substring(slash + 1).Split('/'))
+        {
+            string[] name = part.Split('#');
+            IEnumerable<Transform> children = t == null ? UnityEngine.Object.FindObjectsOfType<Transform>().Where(r => r.parent == null) : Ordered(t);
+            t = children.Where(c => c.name == name[0] && c.gameObject.activeInHierarchy).Skip(name.Length > 1 ? int.Parse(name[1]) - 1 : 0).FirstOrDefault();
+            if (t == null)
+            {
+                return null;
+            }
+        }
+        return t.gameObject;
+    }
 
-    static bool Shows(Transform t, string label) => t.GetComponentsInChildren<tk2dTextMesh>().Any(m => m.text == label)
-        || t.GetComponentsInChildren<tk2dBaseSprite>().Any(s => s.CurrentSprite.name == label);
+    static IEnumerable<Transform> Ordered(Transform t)
+    {
+        return t.Cast<Transform>().OrderBy(c => -Math.Round(c.position.y, 2)).ThenBy(c => Math.Round(c.position.x, 2));
+    }
 
     /// <summary>
     /// An active object and its active children in screen order (top to bottom, left to right), one
@@ -107,7 +172,7 @@ public static class GameHost
     static void Print(Transform t, string indent, TextWriter screen)
     {
         StringWriter below = new StringWriter();
-        foreach (Transform child in t.Cast<Transform>().OrderBy(c => -Math.Round(c.position.y, 2)).ThenBy(c => Math.Round(c.position.x, 2)))
+        foreach (Transform child in Ordered(t))
         {
             if (child.gameObject.activeInHierarchy)
             {

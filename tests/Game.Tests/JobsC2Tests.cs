@@ -15,14 +15,28 @@ public class JobsC2Tests
 {
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
 
-    /// <summary>A new player on the machine of the lobby card showing that name.</summary>
+    /// <summary>
+    /// A new player on the machine of the lobby card showing that name, the lobby swiped along
+    /// until the card shows.
+    /// </summary>
     static HostSession Open(string machine)
     {
         HostSession game = new HostSession();
         game.Wait(15);
-        game.Click("Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)[" + machine + "]");
-        game.Wait(10);
-        return game;
+        for (int i = 0; i < 10; i++)
+        {
+            string[] cards = game.Do("tree").Split("SingleCardPrefab(Clone) (button)");
+            int card = Array.FindIndex(cards, c => c.Contains("Image [" + machine + "]"));
+            if (card > 0)
+            {
+                game.Click("Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#" + card);
+                game.Wait(10);
+                return game;
+            }
+            game.Do("swipe Lobby/ScrollArea 0.2");
+            game.Wait(1);
+        }
+        throw new InvalidOperationException("no card " + machine);
     }
 
     /// <summary>

@@ -78,8 +78,8 @@ namespace Engine
         }
 
         /// <summary>
-        /// A round hands on to the machine that follows it (the primary, or free spins it won)
-        /// once its view has played it.
+        /// A round hands on at once to the machine chosen after it: back to the reels, or on to the
+        /// bonus it won.
         /// </summary>
         public bool ShouldAutoSpinInTransition()
         {
