@@ -61,6 +61,8 @@ public class JobsC1Tests
             Console.SetOut(console);
             GameServerHost.Stop();
             EngineHost.Reset();
+            // The next game signs in to its own server.
+            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
         }
     }
 

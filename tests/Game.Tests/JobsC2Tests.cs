@@ -16,7 +16,7 @@ public class JobsC2Tests
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
 
     /// <summary>
-    /// A new player on the machine of the lobby card showing that name, the lobby swiped along
+    /// A new player on the machine of the lobby card showing that name, the lobby scrolled along
     /// until the card shows.
     /// </summary>
     static HostSession Open(string machine)
@@ -33,7 +33,7 @@ public class JobsC2Tests
                 game.Wait(10);
                 return game;
             }
-            game.Do("swipe Lobby/ScrollArea 0.2");
+            game.Do("scroll Lobby/ScrollArea " + Math.Min(1, 0.2 * (i + 1)).ToString(System.Globalization.CultureInfo.InvariantCulture));
             game.Wait(1);
         }
         throw new InvalidOperationException("no card " + machine);
