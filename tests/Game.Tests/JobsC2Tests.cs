@@ -1,0 +1,416 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Engine;
+using Xunit;
+
+/// <summary>
+/// The bonus families as a player plays them: a machine from the lobby, spins until its stars
+/// start the bonus, then the bonus's own taps.
+/// </summary>
+public class JobsC2Tests
+{
+    const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
+
+    /// <summary>
+    /// A new player on the machine of the lobby card showing that name, the lobby scrolled along
+    /// until the card shows.
+    /// </summary>
+    static HostSession Open(string machine)
+    {
+        HostSession game = new HostSession();
+        game.Wait(15);
+        for (int i = 0; i < 10; i++)
+        {
+            string[] cards = game.Do("tree").Split("SingleCardPrefab(Clone) (button)");
+            int card = Array.FindIndex(cards, c => c.Contains("Image [" + machine + "]"));
+            if (card > 0)
+            {
+                game.Click("Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#" + card);
+                game.Wait(10);
+                return game;
+            }
+            game.Do("scroll Lobby/ScrollArea " + Math.Min(1, 0.2 * (i + 1)).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            game.Wait(1);
+        }
+        throw new InvalidOperationException("no card " + machine);
+    }
+
+    /// <summary>
+    /// Spins until the path shows (the bonus has started), each spin left to settle (the bet and
+    /// the win roll through the credits); before is what the credits showed before that spin.
+    /// </summary>
+    static Dictionary<string, TreeNode> SpinUntil(HostSession game, string path, out double before)
+    {
+        before = 0;
+        for (int i = 0; i < 30; i++)
+        {
+            Dictionary<string, TreeNode> tree = Settled(game);
+            if (tree.ContainsKey(path))
+            {
+                return tree;
+            }
+            if (tree.ContainsKey(MachineUI + "SpinButton"))
+            {
+                before = Credits(tree);
+                game.Click(MachineUI + "SpinButton");
+                game.Wait(6);
+            }
+        }
+        throw new InvalidOperationException("no bonus after 30 spins: " + game.Do("tree"));
+    }
+
+    /// <summary>The screen once the credits and the win shown (if shown) have stopped rolling.</summary>
+    static Dictionary<string, TreeNode> Settled(HostSession game)
+    {
+        Dictionary<string, TreeNode> tree = game.Tree();
+        for (int i = 0; i < 15; i++)
+        {
+            game.Wait(2);
+            Dictionary<string, TreeNode> next = game.Tree();
+            if (Shown(next) == Shown(tree))
+            {
+                return next;
+            }
+            tree = next;
+        }
+        return tree;
+    }
+
+    static string Shown(Dictionary<string, TreeNode> tree) => string.Join("|", new[] { "CreditDisplay", "WinDisplay" }
+        .Select(n => tree.TryGetValue(MachineUI + n, out TreeNode shown) ? shown.Text : ""));
+
+    static double Number(Dictionary<string, TreeNode> tree, string path)
+    {
+        return double.Parse(tree[path].Text, NumberStyles.Number, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// Back on a classic machine's slot after its bonus (its machine pays no lines): the spin
+    /// that started it shows the bonus's pay as its win, and once the player moves on from its
+    /// animations (as the menu does) the credits have risen by it.
+    /// </summary>
+    static void AssertPaid(HostSession game, double before, string bonus)
+    {
+        game.Wait(12);
+        Dictionary<string, TreeNode> tree = Settled(game);
+        Assert.DoesNotContain(tree.Keys, k => k.Contains("BonusView/"));
+        Assert.Equal(bonus, tree[MachineUI + "WinDisplay"].Text);
+        game.Click(MachineUI + "MenuButton");
+        Assert.Equal(before + Win(tree), Credits(Settled(game)));
+    }
+
+    static double Credits(Dictionary<string, TreeNode> tree) => Number(tree, MachineUI + "CreditDisplay");
+
+    static double Win(Dictionary<string, TreeNode> tree) => Number(tree, MachineUI + "WinDisplay");
+
+    [Fact]
+    public void StarsSpinTheWheelsThatPayCreditsOrPickTheFreeSpinsPrizes()
+    {
+        // The chained wheels: credits, or free spins.
+        using (HostSession game = Open("WheelBonus"))
+        {
+            const string wheel = "WheelBonus/TalvirioWheel70MachineView/";
+            SpinUntil(game, wheel + "SpinButton", out double before);
+            game.Click(wheel + "SpinButton");
+            bool freeSpins = false;
+            Dictionary<string, TreeNode> tree = game.Tree();
+            for (int i = 0; i < 30 && (!tree.ContainsKey("WheelBonus/Reels") || tree.ContainsKey(wheel + "WheelContainer") || tree.ContainsKey("WheelBonus/FreeSpinReels")); i++)
+            {
+                game.Wait(3);
+                tree = game.Tree();
+                freeSpins |= tree.ContainsKey("WheelBonus/FreeSpinReels");
+            }
+            tree = Settled(game);
+            // Back on the reels (the machine pays no lines): the spin's bet paid and the wheels'
+            // credits or the free spins' wins shown as its win.
+            Assert.True(freeSpins || Win(tree) > 0);
+            Assert.Equal(before - 100 + Win(tree), Credits(tree));
+        }
+        // The wheel before free spins: its pick is what each star pays in them.
+        using (HostSession game = Open("PreFSWheel"))
+        {
+            const string wheel = "PreFSWheel/PreFSWheelMachine/";
+            SpinUntil(game, wheel + "SkipButton", out _);
+            Assert.Equal(new[] { "$100", "$200", "$300", "$500", "$100", "$200", "$400", "$1,000" },
+                Regex.Matches(game.Do("tree"), "Prize \"([^\"]*)\"").Select(m => m.Groups[1].Value));
+            // The wheel picks a box, then the free spins play and the reels come back.
+            double pick = 0;
+            Dictionary<string, TreeNode> tree = game.Tree();
+            for (int i = 0; i < 30 && !tree.ContainsKey("PreFSWheel/Reels"); i++)
+            {
+                game.Wait(2);
+                tree = game.Tree();
+                pick = tree.ContainsKey(wheel + "CreditsRewardPerRespinBonusLandingTextNum") ? Number(tree, wheel + "CreditsRewardPerRespinBonusLandingTextNum") : pick;
+            }
+            Assert.Contains(pick, new double[] { 100, 200, 300, 400, 500, 1000 });
+            Assert.Equal(0, Win(Settled(game)) % pick);
+        }
+        // The mega wheel of a classic machine: the slice landed times the bet.
+        using (HostSession game = Open("MegaWheel"))
+        {
+            const string wheel = "MegaWheel/MegaWheelBonusView/";
+            double before = Credits(SpinUntil(game, "PersistedElements/UICamera/TransitionDialog", out _));
+            game.Click("PersistedElements/UICamera/TransitionDialog");
+            game.Wait(6);
+            game.Click(wheel + "SpinButton");
+            game.Wait(8);
+            Dictionary<string, TreeNode> tree = game.Tree();
+            Assert.Equal(Number(tree, wheel + "WheelMultiplierText") * 100, Number(tree, wheel + "WinText"));
+            AssertPaid(game, before, tree[wheel + "WinText"].Text);
+        }
+    }
+
+    [Fact]
+    public void StarsCastTheLineAndTheFishCaughtPaysItsPrize()
+    {
+        using HostSession game = Open("Fishing");
+        const string fishing = "Fishing/SimpleFishingMachine/";
+        Dictionary<string, TreeNode> tree = SpinUntil(game, fishing + "SpinButton", out double before);
+        // The prizes of the wheel's fish at the bet of 100.
+        string[] prizes = Enumerable.Range(0, 5).Select(i => tree[fishing + "Scene/Fish" + i + "/SimpleFishObject(Clone)/Value"].Text).ToArray();
+        Assert.Equal(new[] { "5,000", "500", "1,000", "200", "2,000" }, prizes);
+
+        game.Click(fishing + "SpinButton");
+        game.Wait(2);
+        game.Click(fishing + "TouchObject");
+        game.Wait(8);
+        tree = Settled(game);
+
+        // The catch's prize is the spin's win (the machine pays no lines).
+        Assert.True(tree.ContainsKey("Fishing/Reels"));
+        Assert.Contains(tree[MachineUI + "WinDisplay"].Text, prizes);
+        Assert.Equal(before - 100 + Win(tree), Credits(tree));
+    }
+
+    [Fact]
+    public void StarsStartThePrizeWalkWhoseStepsCollectCreditsUntilTheLivesOrTurnsRunOut()
+    {
+        using HostSession game = Open("PrizeWalk");
+        const string walk = "PrizeWalk/PrizeWalk59MachineView/";
+        Dictionary<string, TreeNode> tree = SpinUntil(game, walk + "SpinButton", out double before);
+        Assert.Equal("2", tree[walk + "LivesText"].Text);
+        Assert.Equal("6", tree[walk + "TurnLimitText"].Text);
+
+        // Each tap the spinner is ready for takes a turn, up to the limit.
+        int turn = 0;
+        for (int i = 0; tree.ContainsKey(walk + "SpinButton"); i++)
+        {
+            Assert.True(i < 20);
+            game.Click(walk + "SpinButton");
+            game.Wait(10);
+            tree = game.Tree();
+            if (tree.ContainsKey(walk + "TurnNumberText"))
+            {
+                Assert.InRange(int.Parse(tree[walk + "TurnNumberText"].Text), turn, 6);
+                turn = int.Parse(tree[walk + "TurnNumberText"].Text);
+            }
+        }
+        tree = Settled(game);
+
+        Assert.True(tree.ContainsKey("PrizeWalk/Reels"));
+        // The walk's credits are the spin's win (the machine pays no lines).
+        Assert.Equal(before - 100 + Win(tree), Credits(tree));
+    }
+
+    [Fact]
+    public void StarsBringOffersTakenOrPassedAndTheOfferTakenIsPaid()
+    {
+        foreach (string machine in new[] { "DealNoDeal", "MoneyBags" })
+        {
+            using HostSession game = Open(machine);
+            string view = machine + "/" + machine + "BonusView/";
+            double before = Credits(SpinUntil(game, "PersistedElements/UICamera/TransitionDialog", out _));
+            game.Click("PersistedElements/UICamera/TransitionDialog");
+            game.Wait(12);
+            Dictionary<string, TreeNode> tree = game.Tree();
+            Assert.Equal(machine == "DealNoDeal" ? "You have 2 tries left..." : "2", tree[view + "RemainingText"].Text);
+
+            game.Click(view + "RetryButton");
+            game.Wait(12);
+            tree = game.Tree();
+            Assert.Equal(machine == "DealNoDeal" ? "You have 1 tries left..." : "1", tree[view + "RemainingText"].Text);
+            string offer = tree[view + "OfferText"].Text;
+
+            game.Click(view + "TakeButton");
+            AssertPaid(game, before, offer);
+        }
+    }
+
+    [Fact]
+    public void StarsDealHigherOrLowerWhereEachRightChoiceRaisesThePayOrDropPachinkoBallsThatPayTheirBuckets()
+    {
+        const string begin = "PersistedElements/UICamera/TransitionDialog";
+        using (HostSession game = Open("HiLo"))
+        {
+            const string view = "HiLo/HiLoBonusView/";
+            double before = Credits(SpinUntil(game, begin, out _));
+            game.Click(begin);
+            game.Wait(6);
+            Dictionary<string, TreeNode> tree = game.Tree();
+            string[] pays = { "100", "200", "500", "1,000", "2,500", "5,000" };
+            Assert.Equal(pays, Enumerable.Range(0, 6).Select(i => tree[view + "Reward" + i].Text));
+
+            // Higher on a low card, lower on a high one, until a wrong choice ends the round.
+            int right = 0;
+            while (!tree.ContainsKey(view + "WinText"))
+            {
+                int card = int.Parse(tree[view + "Card/Front"].Sprite.Split('_').Last());
+                game.Click(view + (card < 8 ? "HiButton" : "LoButton"));
+                game.Wait(2);
+                tree = game.Tree();
+                int next = int.Parse(tree[view + "Card/Front"].Sprite.Split('_').Last());
+                right += card < 8 ? (next > card ? 1 : 0) : (next < card ? 1 : 0);
+            }
+            Assert.Equal(pays[right], tree[view + "WinText"].Text);
+            AssertPaid(game, before, pays[right]);
+        }
+        using (HostSession game = Open("Pachinko"))
+        {
+            const string view = "Pachinko/PachinkoBonusView/";
+            double before = Credits(SpinUntil(game, begin, out _));
+            game.Click(begin);
+            game.Wait(8);
+            Assert.Equal("5", game.Text(view + "BallsText"));
+            for (int i = 0; i < 5; i++)
+            {
+                game.Click(view + "DropButton");
+                game.Wait(1.3);
+            }
+            game.Wait(4);
+            // Each of the five balls paid its bucket's prize, once, three or ten times the bet.
+            Dictionary<string, TreeNode> tree = game.Tree();
+            Assert.Equal("0", tree[view + "BallsText"].Text);
+            Assert.InRange(Number(tree, view + "WinText"), 500, 5000);
+            AssertPaid(game, before, tree[view + "WinText"].Text);
+        }
+    }
+
+    [Fact]
+    public void TheWeeksWatermarkEventPaysItsRewardOnTheFeaturedMachine()
+    {
+        using HostSession game = Open("PreFSWheel");
+        const string overlay = MachineUI + "BasicFeatureUILayer/WatermarkBonusEventUI(Clone)/";
+        Dictionary<string, TreeNode> tree = game.Tree();
+        Assert.Equal("500", tree[overlay + "Reward3"].Text);
+        Assert.Equal("2,000", tree[overlay + "Reward5"].Text);
+
+        // Spins (none while the machine's own bonus hides the spin button) until marks match.
+        for (int i = 0; i < 40 && !tree.Keys.Any(k => k.Contains("WatermarkWinCelebration")); i++)
+        {
+            if (tree.ContainsKey(MachineUI + "SpinButton"))
+            {
+                game.Click(MachineUI + "SpinButton");
+            }
+            game.Wait(10);
+            tree = game.Tree();
+        }
+        // The marks matched pay their reward: three the small one, five the big one.
+        string celebration = tree.Keys.Single(k => k.EndsWith("(Clone)/TextField") && k.Contains("WatermarkWinCelebration"));
+        Assert.Equal(celebration.Contains("_Small") ? "500" : "2,000", tree[celebration].Text);
+    }
+
+    /// <summary>A bonus config as the machine ships it, built by its "Type" as the game builds it.</summary>
+    static T Shipped<T>(string name) where T : MachineConfig
+    {
+        using Stream stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Resources", "Machines", name + ".json"));
+        string type = MachineConfig.PeekType(stream);
+        stream.Position = 0;
+        return (T)MachineConfig.CreateBonusConfigBasedOnType(type, stream);
+    }
+
+    [Fact]
+    public void TheWheelsChainOnBaseWinsTheFishingWheelDropsWhatItCaughtAndThePreFSWheelAddsUpItsBoxes()
+    {
+        // The chained wheels go on after a base win or a respin only; a multiplier multiplies the
+        // last base win; a bonus slice grants the free spins.
+        var wheels = new TalvirioWheel70BonusMachine(Shipped<TalvirioWheel70Config>("WheelBonus_Bonus"));
+        var prng = new LCG(7);
+        for (int spin = 0; spin < 300; spin++)
+        {
+            List<TalvirioWheel70WheelResult> result = wheels.GetResult(100, new User(), new SpinOptions { PRNG = prng }).WheelResults;
+            Assert.All(result.Take(result.Count - 1), w => Assert.Contains(w.WinType, new[] { "CreditsBase", "Respin" }));
+            TalvirioWheel70WheelResult last = result.Last();
+            Assert.True(result.Count == 4 || (last.WinType != "CreditsBase" && last.WinType != "Respin"));
+            double paid = last.Resources.Sum(r => r.Count);
+            if (last.WinType == "CreditsMultiplier")
+            {
+                double multiplier = wheels.Config.Wheels[result.Count - 1].Payouts[last.StopPosition].BetMultiplier;
+                Assert.Equal(result.Last(w => w.WinType == "CreditsBase").Resources[0].Count * (multiplier - 1), paid);
+            }
+            Assert.True(last.WinType != "Bonus" || (last.Resources[0].Name == "FreeSpin" && paid == 5));
+        }
+
+        // The fish caught can't be caught again from the next cast on, until the jackpot (the
+        // first fish, or the last one left) makes the pond whole again.
+        var fishing = new SimpleMemoryWheelBonusMachine(Shipped<SimpleMemoryWheelConfig>("Fishing_Bonus"), false);
+        var user = new User();
+        user.SetResource("FishingCast", 40);
+        var caught = new List<int>();
+        for (int cast = 0; cast < 40; cast++)
+        {
+            SpinResult result = fishing.Spin(100, user, new SpinOptions { PRNG = prng }).Result;
+            int fish = (int)result.Winnings.Single(w => w.Payout.RewardType == "IndexRemoved").Payout.Amount;
+            Assert.DoesNotContain(fish, caught);
+            Assert.Equal(fishing.Config.Payouts[fish].BetMultiplier * 100, result.Winnings[0].Payout.Amount);
+            caught = fish == 0 || caught.Count == 4 ? new List<int>() : caught.Append(fish).ToList();
+        }
+
+        // The wheel before free spins selects a box, and a star then pays its multiple; each
+        // extra trigger held selects one more, their multiples added up.
+        var boxes = new PreFSWheelBonusMachine(Shipped<PreFSWheelConfig>("PreFSWheel_Bonus"));
+        user.SetResource("Bonus", 3);
+        var states = new CrossFeatureStateContainer();
+        var picked = (PreFSWheelBonusResult)boxes.Spin(100, user, new SpinOptions { PRNG = new LCG(5), CFStateContainer = states }).Result;
+        Assert.Equal(3, picked.Selected.Select(b => b.Index).Distinct().Count());
+        Assert.Equal(picked.Selected.Sum(b => b.BetMultiplier), states.GetState<DynamicScatterCFState>().ScatterValue);
+    }
+
+    [Fact]
+    public void OffersEndOnTheLastTryHiLoForcesItsRoundsEndAndPachinkoPaysTheBucketTimesTheBall()
+    {
+        // An offer is one of the deal's multiples, or two or three of the money bags; the last
+        // try's offer stays; taking it pays it.
+        var deal = new DealNoDealBonusMachine(Shipped<DealNoDealConfig>("DealNoDeal_Bonus"));
+        var bags = new MoneyBagsBonusMachine(Shipped<MoneyBagsConfig>("MoneyBags_Bonus"));
+        List<double> values = bags.Config.BagValues;
+        var sums = new HashSet<double>(from a in values.Select((v, i) => (v, i)) from b in values.Select((v, i) => (v, i)) where a.i < b.i
+            from c in values.Select((v, i) => (v, i)).Append((0, 99)) where c.i > b.i select (a.v + b.v + c.v) * 100);
+        foreach (uint seed in new uint[] { 1, 2, 3 })
+        {
+            deal.Begin(100, new LCG(seed));
+            bags.Begin(100, new LCG(seed));
+            for (int tries = 2; tries >= 0; tries--)
+            {
+                Assert.Contains(deal.NextOffer() / 100, deal.Config.Offers.Select(o => o.Multiplier));
+                Assert.Contains(bags.NextOffer(), sums);
+                Assert.Equal(tries, deal.TriesLeft);
+            }
+            Assert.Equal(deal.CurrentOffer, deal.NextOffer());
+            var user = new User();
+            Assert.Equal(deal.CurrentOffer, deal.TakeOffer(user));
+            Assert.Equal(deal.CurrentOffer, user.Credits);
+        }
+
+        // Hi-lo: a tie is wrong; the step before the last is forced right, the last forced wrong;
+        // the pay is that of the right choices made, the top step's beyond.
+        var hilo = new HiLoBonusMachine(Shipped<HiLoConfig>("HiLo_Bonus"));
+        Assert.Contains(hilo.GetTotalPicks(new LCG(4)), hilo.Config.TotalPicks.Keys);
+        for (int card = 2; card <= 14; card++)
+        {
+            Assert.Equal(hilo.GetNextValue(card, HiLoChoice.Hi, HiLoNextFilter.Normal, out int next), next > card);
+            Assert.Equal(card < 14, hilo.GetNextValue(card, HiLoChoice.Hi, HiLoNextFilter.OverrideOnce, out next) && next > card);
+            Assert.False(hilo.GetNextValue(card, HiLoChoice.Lo, HiLoNextFilter.OverrideEnd, out next));
+            Assert.True(next >= card);
+        }
+        Assert.Equal(new[] { 100.0, 500, 5000 }, new[] { 0, 2, 9 }.Select(steps => hilo.GetReward(steps, 100)));
+
+        // A pachinko ball pays its bucket times the bet, times its multiplier (at least once).
+        var pachinko = new PachinkoBonusMachine(Shipped<PachinkoConfig>("Pachinko_Bonus"));
+        Assert.Equal(2000, pachinko.GetReward(2, 100, 2).Reward.Count);
+        Assert.Equal(300, pachinko.GetReward(3, 100, 0).Reward.Count);
+    }
+}
