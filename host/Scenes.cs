@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
+using Engine;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -15,7 +18,13 @@ public static class Scenes
     /// <summary>
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
-    public static readonly string[] Machines = { "Orchard", "PickBonus", "MatchThree", "CashGrab", "Cascade", "StickyWilds", "WildMultipliers" };
+    public static readonly string[] Machines = { "Orchard", "Meadow", "Summit", "PickBonus", "MatchThree", "CashGrab", "Cascade", "StickyWilds", "WildMultipliers",
+        "WheelBonus", "Fishing", "PrizeWalk", "PreFSWheel" };
+
+    /// <summary>
+    /// The machines of the classic kind (GameLogic), each a scene of its own too.
+    /// </summary>
+    public static readonly string[] ClassicMachines = { "DealNoDeal", "MoneyBags", "HiLo", "MegaWheel", "Pachinko" };
 
     public static void Register()
     {
@@ -29,6 +38,10 @@ public static class Scenes
             EngineHost.RegisterScene(machine, () => Machine(machine));
         }
         EngineHost.RegisterScene("Cherries", () => Machine("Cherries"));
+        foreach (string machine in ClassicMachines)
+        {
+            EngineHost.RegisterScene(machine, () => Classic(machine));
+        }
     }
 
     static void PreLobby()
@@ -46,6 +59,8 @@ public static class Scenes
         manager.AmbientMusicSource = Add<AudioSource>("AmbientMusic", manager);
         manager.profilePicYou = Resources.Load<Texture2D>("ProfilePicYou");
         manager.profilePicLoading = Resources.Load<Texture2D>("ProfilePicLoading");
+        // The config's debug label, found by name when the lobby takes in a newer config.
+        Add<ConfigTracker>(Add<GUIText>("ConfigTracker", manager).gameObject);
         UILogic ui = manager.UI = Add<UILogic>(manager.gameObject);
         ui.Camera = Add<Camera>("UICamera", ui);
         ui.FlipCamera = Add<Camera>("FlipCamera", ui);
@@ -63,9 +78,20 @@ public static class Scenes
         ui.YoloTournamentWindowPrefab = Resources.Load<YoloTournamentWindow>("YoloTournamentWindow");
         TicketsAwardedToaster tickets = Add<TicketsAwardedToaster>("TicketsAwardedToaster", ui.Camera);
         tickets.DescriptionText = Add<tk2dTextMesh>("Tickets", tickets);
+        MachineUnlockedToaster toaster = Add<MachineUnlockedToaster>("MachineUnlockedToaster", ui.Camera);
+        toaster.ClickArea = Add<tk2dUIItem>("ClickArea", toaster);
         ui.SlotUI = new[] { ui.SlotMachineUIParent };
         Add<AdminRunner>(manager.gameObject);
         Add<BundleTracker>(Add<GUIText>("BundleTracker", manager).gameObject);
+        // A classic machine's touch-to-begin dialog: a tap confirms the transition.
+        tk2dUIItem begin = Add<tk2dUIItem>("TransitionDialog", ui.Camera);
+        begin.sendMessageTarget = ui.gameObject;
+        begin.SendMessageOnClickMethodName = "UITransitionConfirm";
+        ui.TransitionDialog = begin.gameObject;
+        ui.TransitionDialog.SetActive(false);
+        // The win a classic machine shows over its board; each win shows a copy.
+        ui.BoardWinDisplay = Add<tk2dTextMesh>("BoardWinDisplay", ui.Camera);
+        ui.BoardWinDisplay.gameObject.SetActive(false);
     }
 
     static void LobbyLoader()
@@ -85,7 +111,25 @@ public static class Scenes
         lobby.ScrollRightButton = Add<tk2dUIItem>("ScrollRight", lobby);
         lobby.ScrollArea = Add<tk2dUIScrollableArea>("ScrollArea", lobby);
         lobby.PageContainer = Add<Transform>("Pages", lobby.ScrollArea);
+        // The cards scroll sideways, five columns in view.
+        lobby.ScrollArea.contentContainer = lobby.PageContainer.gameObject;
+        lobby.ScrollArea.scrollAxes = tk2dUIScrollableArea.Axes.XAxis;
+        lobby.ScrollArea.VisibleAreaLength = 50f;
+        lobby.LobbyTab_All = Add<tk2dUIItem>("AllTab", lobby);
+        lobby.LobbyTab_Classic = Add<tk2dUIItem>("ClassicTab", lobby);
+        lobby.LobbyTab_Video = Add<tk2dUIItem>("VideoTab", lobby);
+        lobby.LobbyTab_Favorites = Add<tk2dUIItem>("FavoritesTab", lobby);
         lobby.LobbyPagePrefab = Resources.Load<LobbyPage>("LobbyPage");
+        // The carousel of banners, one in view; its fields are set before it is enabled.
+        GameObject banners = new GameObject("Carousel");
+        banners.SetActive(false);
+        banners.transform.SetParent(lobby.transform, false);
+        lobby.Carousel = Add<LobbyCarousel>(banners);
+        lobby.Carousel.ScrollArea = Add<tk2dUIScrollableArea>("ScrollArea", lobby.Carousel);
+        lobby.Carousel.ScrollArea.contentContainer = Add<Transform>("Banners", lobby.Carousel.ScrollArea).gameObject;
+        lobby.Carousel.ScrollArea.VisibleAreaLength = lobby.Carousel.Spacing;
+        lobby.Carousel.ClickableArea = Add<tk2dUIItem>("ClickableArea", lobby.Carousel);
+        banners.SetActive(true);
         lobby.CreditView = Instance<CreditView>(lobby);
         lobby.LevelView = Instance<LevelView>(lobby);
         lobby.DailyBonusButton = Add<tk2dUIItem>("DailyBonusButton", lobby);
@@ -158,12 +202,18 @@ public static class Scenes
         TextAsset bonus = Resources.Load<TextAsset>("Machines/" + name + "_Bonus");
         if (bonus != null)
         {
-            SimpleMachineFeature view = Bonus(Engine.MachineConfig.PeekType(new System.IO.MemoryStream(bonus.bytes)), root);
-            // Saved hidden, it wakes when the bonus shows it.
-            view.gameObject.SetActive(false);
-            root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = "_Bonus", ConfigAsset = bonus, View = view });
+            SimpleMachineFeature view = Bonus(root, bonus, transitions);
+            if (view == null)
+            {
+                view = Bonus(Engine.MachineConfig.PeekType(new System.IO.MemoryStream(bonus.bytes)), root);
+                // Saved hidden, it wakes when the bonus shows it.
+                view.gameObject.SetActive(false);
+            }
+            // The bonus plays before any free spins that the same spin won.
+            root.SecondaryMachines.Insert(0, new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = "_Bonus", ConfigAsset = bonus, View = view });
             transitions.Add(Transition("EnterBonus", root, view.gameObject, root.MainMachineView.gameObject));
             transitions.Add(Transition("ExitBonus", root, root.MainMachineView.gameObject, view.gameObject));
+            transitions.Add(Transition("ExitBonus_credit", root, root.MainMachineView.gameObject, view.gameObject));
             // A bonus may lead on to the free spins, which then take its place.
             SimpleTransition enterFreeSpin = transitions.Find(t => t.name == "EnterFreeSpin");
             if (enterFreeSpin != null)
@@ -240,6 +290,173 @@ public static class Scenes
     }
 
     /// <summary>
+    /// The view of a machine's bonus round, as its prefab holds it, by the kind of its config.
+    /// </summary>
+    static SimpleMachineFeature Bonus(SimpleMachineRoot root, TextAsset asset, List<SimpleTransition> transitions)
+    {
+        MachineConfig config = MachineConfig.CreateBonusConfigBasedOnType(MachineConfig.PeekType(new MemoryStream(asset.bytes)), new MemoryStream(asset.bytes));
+        if (config is TalvirioWheel70Config wheels)
+        {
+            // The chained wheels, their slices evenly sized; a wheel that lands free spins hands
+            // on to the free-spin view.
+            TalvirioWheel70MachineView view = Hidden<TalvirioWheel70MachineView>(root);
+            view.Wheels = wheels.Wheels.Select(w => Wheel(view.WheelContainer, w.Payouts.Count)).ToArray();
+            view.RingView.Animations = new[] { "CreditsBase", "CreditsMultiplier", "Respin", "Bonus", "Jackpot" }
+                .Select(t => new TalvirioWheel70RingAnimation { WinType = t, Angle = 30f, Duration = 1f }).ToArray();
+            view.NextMachineView = root.SecondaryMachines[0].View;
+            return view;
+        }
+        if (config is SimpleMemoryWheelConfig fish)
+        {
+            // A fish for each prize of the wheel, each in a container of its own.
+            SimpleFishingMachine view = Hidden<SimpleFishingMachine>(root);
+            view.FishObjects = fish.Payouts.Select(p => Resources.Load<GameObject>("SimpleFishObject")).ToArray();
+            view.FishContainers = fish.Payouts.Select((p, i) => Add<Transform>("Fish" + i, view.Scene.transform)).ToArray();
+            return view;
+        }
+        if (config is PrizeWalk59Config)
+        {
+            // The settings hold the board's prefabs, a token prefab of each kind.
+            PrizeWalk59MachineView view = Hidden<PrizeWalk59MachineView>(root);
+            PrizeWalk59Settings settings = view.Settings;
+            settings.gameObject.SetActive(false);
+            settings.SpinnerPrefab.SpinCurves = new[] { new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)) };
+            settings.LifeTokenPrefab.ElementType = Engine.Machine.M59.PrizeWalk.PrizeWalk59ElementType.LifeToken;
+            settings.EndTokenPrefab.ElementType = Engine.Machine.M59.PrizeWalk.PrizeWalk59ElementType.EndToken;
+            settings.CreditTokenPrefab.ElementType = Engine.Machine.M59.PrizeWalk.PrizeWalk59ElementType.CreditToken;
+            settings.UpgradeTokenPrefab.ElementType = Engine.Machine.M59.PrizeWalk.PrizeWalk59ElementType.UpgradeToken;
+            settings.FireTokenPrefab.ElementType = Engine.Machine.M59.PrizeWalk.PrizeWalk59ElementType.FireToken;
+            return view;
+        }
+        if (config is PreFSWheelConfig boxes)
+        {
+            // A box of the wheel for each of its results (its sprite and prize text, its select
+            // marks), and the free spins it leads to, their config named as the wheel finds them.
+            // The scene holds it active: it finds its boxes' sprites and texts as it starts.
+            PreFSWheelMachine view = Instance<PreFSWheelMachine>(root);
+            for (int i = 0; i < boxes.NumItems; i++)
+            {
+                tk2dSprite box = Add<tk2dSprite>("Box", view);
+                Add<tk2dTextMesh>("Prize", box);
+                view.SelectionBoxes.Add(box.gameObject);
+                view.SelectionVFXSelect.Add(Add<Transform>("Select", box).gameObject);
+                view.SelectionVFXSelected.Add(Add<Transform>("Selected", box).gameObject);
+            }
+            TextAsset spins = Resources.Load<TextAsset>("Machines/" + root.name + "_freespin_config");
+            HypeMachine freeSpins = View<HypeMachine>("FreeSpinReels", root, spins);
+            root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = "_freespin_config", ConfigAsset = spins, View = freeSpins });
+            // The wheel hides the machine UI; the way into free spins shows it again.
+            transitions.Add(Transition("EnterFreeSpin", root, freeSpins.gameObject, view.gameObject));
+            transitions.Last().Steps[0].Prefabs = new[] { Resources.Load<GameObject>("ShowMachineUIScript") };
+            transitions.Add(Transition("ExitFreeSpin", root, root.MainMachineView.gameObject, freeSpins.gameObject));
+            return view;
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// A wheel of the given slices that spins at least two turns in two seconds, steady through its
+    /// first quarter (where the spin stretches to reach its slice), then slowing to a stop.
+    /// </summary>
+    static TalvirioWheel70WheelView Wheel(Transform container, int slices)
+    {
+        TalvirioWheel70WheelView wheel = Instance<TalvirioWheel70WheelView>(container);
+        wheel.Slices = Enumerable.Range(0, slices).Select(i => Instance<TalvirioWheel70SliceView>(wheel)).ToList();
+        wheel.Slices.ForEach(s => s.SizeInDegrees = 360f / slices);
+        wheel.SpinAnimationCurve = new AnimationCurve(new Keyframe(0f, 0f, 2f, 2f), new Keyframe(0.25f, 0.5f, 2f, 2f), new Keyframe(1f, 1f, 0f, 0f));
+        wheel.AdjustmentAnimationKeyIndex = 1;
+        wheel.MinSpinDuration = 2f;
+        wheel.MinSpinDistance = 720f;
+        wheel.PointerRaiseCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+        wheel.PointerDriveEndOffset = 5f;
+        wheel.PointerDropSounds = new AudioClip[1];
+        return wheel;
+    }
+
+    /// <summary>
+    /// A classic machine: the game with its main slot screen and its bonus screen, the view named
+    /// after its bonus config's kind (e.g. DealNoDeal: DealNoDealBonusView), with a bag or reward
+    /// text for each of the config's. The bonus screen comes first, so that it has started before
+    /// the game hides it.
+    /// </summary>
+    static void Classic(string name)
+    {
+        GameObject root = new GameObject(name);
+        TextAsset config = Resources.Load<TextAsset>("Machines/" + name + "_Bonus");
+        string type = MachineConfig.PeekType(new MemoryStream(config.bytes));
+        MachineConfig bonusConfig = MachineConfig.CreateBonusConfigBasedOnType(type, new MemoryStream(config.bytes));
+        GameObject prefab = Resources.Load<GameObject>(type + "BonusView");
+        BonusView bonus = Object.Instantiate(prefab, root.transform).GetComponent<BonusView>();
+        bonus.name = prefab.name;
+        bonus.ConfigAsset = config;
+        if (bonus is MoneyBagsBonusView bags)
+        {
+            foreach (double value in ((MoneyBagsConfig)bonusConfig).BagValues)
+            {
+                tk2dSprite bag = Add<tk2dSprite>("Bag", bags);
+                Add<tk2dTextMesh>("Value", bag);
+                bags.BagsOrdered.Add(bag);
+                bags.GlowsOrdered.Add(Add<tk2dSprite>("Glow", bag));
+            }
+        }
+        if (bonus is HiLoBonusView hiLo)
+        {
+            hiLo.RewardTexts = ((HiLoConfig)bonusConfig).StepMultipliers.Select((m, i) => Add<tk2dTextMesh>("Reward" + i, hiLo)).ToList();
+        }
+        if (bonus is PachinkoBonusView pachinko)
+        {
+            Board(pachinko, ((PachinkoConfig)bonusConfig).Buckets.Count);
+        }
+        GameLogic game = Add<GameLogic>(root);
+        bonus.GameLogic = game;
+        game.Background = Add<BGManager>("Background", game);
+        game.AudioReferences = Add<AudioClipReferences>(root);
+        SlotMachineView slot = Add<SlotMachineView>("MainSlot", game);
+        slot.ConfigAsset = Resources.Load<TextAsset>("Machines/" + name);
+        game.MainSlot = slot;
+        game.Bonus = bonus;
+        game.Screens = new ScreenBehavior[] { slot, bonus };
+    }
+
+    /// <summary>
+    /// The pachinko board: the drop point sweeping its top, staggered rows of pegs, the side walls
+    /// (a ball's width from the outer pegs), and at its foot a bucket for each prize.
+    /// </summary>
+    static void Board(PachinkoBonusView board, int buckets)
+    {
+        MovingObject sweep = Add<MovingObject>(board.DropPoint.gameObject);
+        sweep.transform.localPosition = new Vector3(0f, 4f, 0f);
+        sweep.Moving = true;
+        sweep.LeftBorder = -2.5f;
+        sweep.RightBorder = 2.5f;
+        sweep.Speed = 1.7f;
+        for (int row = 0; row < 6; row++)
+        {
+            for (float x = row % 2 * 0.5f - 2.5f; x <= 2.5f; x++)
+            {
+                CircleCollider2D peg = Add<CircleCollider2D>("Peg", board);
+                peg.radius = 0.15f;
+                peg.transform.localPosition = new Vector3(x, 3 - row, 0f);
+                Add<PachinkoPeg>(peg.gameObject);
+            }
+        }
+        foreach (int side in new[] { -1, 1 })
+        {
+            BoxCollider2D wall = Add<BoxCollider2D>("Wall", board);
+            wall.size = new Vector2(0.5f, 12f);
+            wall.transform.localPosition = new Vector3(side * 3.5f, 0f, 0f);
+        }
+        for (int i = 0; i < buckets; i++)
+        {
+            BoxCollider2D bucket = Add<BoxCollider2D>("Bucket", board);
+            bucket.isTrigger = true;
+            bucket.size = new Vector2(6.5f / buckets, 0.5f);
+            bucket.transform.localPosition = new Vector3((i + 0.5f) * 6.5f / buckets - 3.25f, -3.5f, 0f);
+            Add<PachinkoBucketArea>(bucket.gameObject).Index = i;
+        }
+    }
+
+    /// <summary>
     /// A transition of one step; as it plays it shows one object and hides another.
     /// </summary>
     static SimpleTransition Transition(string name, Component parent, GameObject show = null, GameObject hide = null)
@@ -256,9 +473,11 @@ public static class Scenes
         return transition;
     }
 
-    static SimpleMachineView View(string name, Component parent, TextAsset config)
+    static SimpleMachineView View(string name, Component parent, TextAsset config) => View<SimpleMachineView>(name, parent, config);
+
+    static T View<T>(string name, Component parent, TextAsset config) where T : SimpleMachineView
     {
-        SimpleMachineView view = Add<SimpleMachineView>(name, parent);
+        T view = Add<T>(name, parent);
         // The reels dip a fifth of a symbol as they stop, and settle.
         view.ReelStopCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.1f, -0.2f), new Keyframe(0.25f, 0f));
         SimpleSymbol symbol = Resources.Load<SimpleSymbol>("SimpleSymbol");
@@ -347,6 +566,16 @@ public static class Scenes
                 }
             }
         }
+    }
+
+    /// <summary>
+    /// An instance of the prefab named like T under parent, kept inactive as the scene saves a
+    /// secondary machine's view (its transition shows it).
+    /// </summary>
+    static T Hidden<T>(Component parent) where T : Component
+    {
+        Resources.Load<T>(typeof(T).Name).gameObject.SetActive(false);
+        return Instance<T>(parent);
     }
 
     /// <summary>

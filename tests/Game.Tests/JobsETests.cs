@@ -43,11 +43,9 @@ public class JobsETests
 
         public InProcess()
         {
-            // The chat's singleton outlives a game run in this process: earlier runs' windows, gone
-            // now, still listen to it.
-            ChatManager.Instance.OnInit = null;
-            ChatManager.Instance.OnNewMessage = null;
-            ChatManager.Instance.OnMessageCountChanged = null;
+            // The chat's singleton outlives a game run in this process (earlier runs' windows, gone
+            // now, listen to it; its SendBird runs on a window gone too): a new game gets a new one.
+            typeof(ChatManager).GetField("m_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             GameHost.Start(Path.Combine(Path.GetTempPath(), "game-e-" + Guid.NewGuid().ToString("N")));
             Do("wait 15");
             Do("click " + Dialogs + "GDPRComplianceDialog/AcceptButton");
@@ -168,10 +166,12 @@ public class JobsETests
     const string VIPCard = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/TallCardPrefab(Clone)";
 
     /// <summary>
-    /// The machine for Silver members and up offers the tier; the store is paid.
+    /// The machine for Silver members and up (in the lobby's Classic tab) offers the tier; the store is paid.
     /// </summary>
     static void BuyVIPTier(InProcess game)
     {
+        game.Do("click Lobby/ClassicTab");
+        game.Do("wait 1");
         game.Do("click " + VIPCard);
         Assert.Equal("SILVER VIP!", game.Text(Dialogs + "VIPEducationDialog/TitleText"));
         Assert.Equal("+10%", game.Text(Dialogs + "VIPEducationDialog/CreditPurchases"));
