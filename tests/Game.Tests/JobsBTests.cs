@@ -1,5 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Linq;
+using Engine;
+using GameServer;
+using UnityEngine;
 using Xunit;
 
 // Jobs 9 to 18: machine play, as a player runs it; with each, the rules of the slot library it
@@ -18,6 +24,35 @@ public class JobsBTests
         return game;
     }
 
+    /// <summary>
+    /// The game in this process, at the machine Orchard, its spins drawn from the game's QA seed
+    /// (which only a test's own call sets); then everything put back.
+    /// </summary>
+    static void AtTheMachineInProcess(uint seed, Action<SimpleMachineRoot> play)
+    {
+        TextWriter console = Console.Out;
+        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-jobs-b-" + Guid.NewGuid().ToString("N")));
+        try
+        {
+            Do("wait 15");
+            Do("click Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)");
+            Do("wait 10");
+            SlotLogic.OverwriteSeed(seed);
+            play(UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>());
+        }
+        finally
+        {
+            SlotLogic.SeedOverwrite = 0;
+            Console.SetOut(console);
+            GameServerHost.Stop();
+            EngineHost.Reset();
+        }
+    }
+
+    static void Do(string command) => GameHost.Execute(command, TextWriter.Null);
+
+    static string Sprite(string path) => GameObject.Find(path).GetComponent<tk2dBaseSprite>().CurrentSprite.name;
+
     static double Number(string text) => double.Parse(text.TrimStart('$'), NumberStyles.Number, CultureInfo.InvariantCulture);
 
     [Fact]
@@ -34,5 +69,77 @@ public class JobsBTests
         Dictionary<string, TreeNode> tree = game.Tree();
         Assert.Equal(credits - 100 + Number(tree[UI + "WinDisplay"].Text), Number(tree[UI + "CreditDisplay"].Text));
         Assert.Equal("$100/$5,000", tree[UI + "LevelUI/ExpCount"].Text);
+    }
+
+    [Fact]
+    public void TheBetStepsUpAndDownTheLaddersOpenAtThePlayersLevel()
+    {
+        using HostSession game = AtTheMachine();
+        Assert.False(game.Tree().ContainsKey(UI + "BetSubtractButton"));
+
+        // At level 1 the ladder holds 100 and 200: the top hides the + button.
+        game.Click(UI + "BetAddButton");
+        Dictionary<string, TreeNode> tree = game.Tree();
+        Assert.Equal("$200", tree[UI + "BetDisplay"].Text);
+        Assert.False(tree.ContainsKey(UI + "BetAddButton"));
+
+        game.Click(UI + "BetSubtractButton");
+        Assert.Equal("$100", game.Text(UI + "BetDisplay"));
+        Assert.True(game.Tree().ContainsKey(UI + "BetAddButton"));
+    }
+
+    [Fact]
+    public void ASeededSpinChargesTheBetPaysTheLineAWildCompletesAndAScatterOpensTheFreeSpins()
+    {
+        AtTheMachineInProcess(65, root =>
+        {
+            User user = UserManager.Instance.User;
+            user.Credits = 10000;
+
+            // Seven, Wild, Seven, Seven on the bottom line: four sevens, 4 times the bet.
+            Spin spin = root.Logic.Spin().Spin;
+            Assert.Equal("Credits:-100", spin.Result.SpinCost.ToString());
+            WinningLine line = Assert.Single(spin.Result.Winnings.OfType<WinningLine>());
+            Assert.Equal("Seven", line.Payout.Symbol.Name);
+            Assert.Equal(new[] { "Seven", "Wild", "Seven", "Seven" }, line.GetWinningPaylineSymbols().Select(s => s.Symbol.Name));
+            Assert.Equal(10000 - 100 + 400, user.Credits);
+
+            // Three scatters: five free spins, played on the free-spin machine at a free spin each.
+            SlotLogic.OverwriteSeed(25);
+            FeatureActionResult result = root.Logic.Spin();
+            Assert.Equal(5, user.GetResource("FreeSpin").Count);
+            Assert.Equal("Orchard_FreeSpin", result.ChangedMachine.Config.Name);
+            double credits = user.Credits;
+            spin = root.Logic.Spin().Spin;
+            Assert.Equal("FreeSpin:-1", spin.Result.SpinCost.ToString());
+            Assert.Equal(4, user.GetResource("FreeSpin").Count);
+            Assert.Equal(credits + spin.GetCreditsAwarded(), user.Credits);
+
+            // Back on the main machine a bet above the credits is refused.
+            root.Logic.CurrentMachine = root.Logic.PrimaryMachine;
+            user.Credits = 99;
+            Assert.False(root.Logic.CanSpin());
+            user.Credits = 100;
+            Assert.True(root.Logic.CanSpin());
+        });
+    }
+
+    [Fact]
+    public void HoldingSpinAutospinsUntilATapStopsIt()
+    {
+        AtTheMachineInProcess(5, root =>
+        {
+            Do("hold " + UI + "SpinButton 1.5");
+            Assert.Equal("ui_button_no_chrome_yellow", Sprite(UI + "SpinButtonArt"));
+            Do("wait 20");
+            Assert.True(UserManager.Instance.User.Exp >= 300);
+
+            Do("click " + UI + "SpinButton");
+            Do("wait 15");
+            Assert.Equal("ui_button_no_chrome_green", Sprite(UI + "SpinButtonArt"));
+            double exp = UserManager.Instance.User.Exp;
+            Do("wait 30");
+            Assert.Equal(exp, UserManager.Instance.User.Exp);
+        });
     }
 }
