@@ -30,7 +30,8 @@ public static class GameHost
     }
 
     /// <summary>
-    /// Runs one command: tree, click PATH, type PATH TEXT, wait SECONDS; false for quit.
+    /// Runs one command: tree, click PATH, hold PATH SECONDS (a press held that long), type PATH
+    /// TEXT, wait SECONDS; false for quit.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
     {
@@ -62,6 +63,13 @@ public static class GameHost
                     screen.WriteLine("not clickable: " + path);
                 }
                 break;
+            case "hold":
+                item = Find<tk2dUIItem>(path, screen);
+                if (item != null && !item.SimulateClick(() => EngineHost.RunFor(float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture))))
+                {
+                    screen.WriteLine("not clickable: " + path);
+                }
+                break;
             case "type":
                 tk2dUITextInput input = Find<tk2dUITextInput>(path, screen);
                 if (input != null)
@@ -70,7 +78,7 @@ public static class GameHost
                 }
                 break;
             default:
-                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, wait SECONDS, quit");
+                screen.WriteLine("commands: tree, click PATH, hold PATH SECONDS, type PATH TEXT, wait SECONDS, quit");
                 return true;
         }
         EngineHost.Frame();

@@ -21,16 +21,17 @@ public class tk2dUIItem : MonoBehaviour
     public event Action<tk2dUIItem> OnReleaseUIItem;
 
     /// <summary>
-    /// A tap on the item: down, up, click, release. An item that is inactive or disabled takes
-    /// no input and answers false.
+    /// A tap on the item: down, up, click, release; a press held runs held between down and up.
+    /// An item that is inactive or disabled takes no input and answers false.
     /// </summary>
-    public bool SimulateClick()
+    public bool SimulateClick(Action held = null)
     {
         if (!isActiveAndEnabled)
         {
             return false;
         }
         Raise(OnDown, OnDownUIItem, SendMessageOnDownMethodName);
+        held?.Invoke();
         Raise(OnUp, OnUpUIItem, SendMessageOnUpMethodName);
         Raise(OnClick, OnClickUIItem, SendMessageOnClickMethodName);
         Raise(OnRelease, OnReleaseUIItem, SendMessageOnReleaseMethodName);
