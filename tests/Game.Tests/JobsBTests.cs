@@ -53,6 +53,9 @@ public class JobsBTests
 
     static string Sprite(string path) => GameObject.Find(path).GetComponent<tk2dBaseSprite>().CurrentSprite.name;
 
+    /// <summary>The path in the tree that ends so (dialogs sit on a layer of their own).</summary>
+    static string Find(HostSession game, string end) => game.Tree().Keys.Single(k => k.EndsWith(end));
+
     static double Number(string text) => double.Parse(text.TrimStart('$'), NumberStyles.Number, CultureInfo.InvariantCulture);
 
     [Fact]
@@ -86,6 +89,24 @@ public class JobsBTests
         game.Click(UI + "BetSubtractButton");
         Assert.Equal("$100", game.Text(UI + "BetDisplay"));
         Assert.True(game.Tree().ContainsKey(UI + "BetAddButton"));
+    }
+
+    [Fact]
+    public void TheMenusHelpShowsTheMachinesPaysUntilPlayClosesIt()
+    {
+        using HostSession game = AtTheMachine();
+        game.Click(UI + "MenuButton");
+        game.Click(Find(game, "/MenuDialog/HelpButton"));
+
+        string pays = Find(game, "/IndividualMachineInfoDialog/Orchard_reward_physical(Clone)/Pays");
+        Dictionary<string, TreeNode> tree = game.Tree();
+        Assert.Equal("0.2", tree[pays + "/Cherry3"].Text);
+        Assert.Equal("30", tree[pays + "/Wild5"].Text);
+        Assert.Equal("5", tree[pays + "/Scatter3"].Text);
+        Assert.DoesNotContain(tree.Keys, k => k.EndsWith("/MenuDialog"));
+
+        game.Click(Find(game, "/Orchard_reward_physical(Clone)/PlayButton"));
+        Assert.DoesNotContain(game.Tree().Keys, k => k.Contains("IndividualMachineInfoDialog"));
     }
 
     [Fact]

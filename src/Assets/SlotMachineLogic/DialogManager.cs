@@ -40,7 +40,9 @@ namespace Assets.SlotMachineLogic
         }
 
         /// <summary>
-        /// Instantiates Resources folder + prefabName under the dialog layer, hidden until its turn.
+        /// Instantiates Resources folder + prefabName under the dialog layer, named as the prefab and
+        /// active as it is (dialogs' Init finds their children before they are queued); Queue hides
+        /// it until its turn.
         /// </summary>
         public T CreateDialog<T>(string prefabName, string folder = DefaultFolder) where T : DialogView
         {
@@ -51,8 +53,7 @@ namespace Assets.SlotMachineLogic
                 return null;
             }
             GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab);
-            go.name = prefabName;
-            go.SetActive(false);
+            go.name = prefabName.Substring(prefabName.LastIndexOf('/') + 1);
             SetParentFor(go);
             T dialog = go.GetComponent<T>() ?? go.AddComponent<T>();
             dialog.Owner = this;
