@@ -52,6 +52,7 @@ public static class Scenes
         ui.DialogLayer = Add<Transform>("Dialogs", ui.Camera).gameObject;
         ui.BigWin = Instance<BigWin>(ui.Camera);
         ui.RateAppFlow = Instance<RateAppFlow>(ui.Camera);
+        Instance<LevelUpV3Dialog>(ui.Camera);
     }
 
     static void LobbyLoader()

@@ -110,6 +110,26 @@ public class JobsBTests
     }
 
     [Fact]
+    public void EnoughExperienceRaisesTheLevelAndOpensItsBets()
+    {
+        using HostSession game = AtTheMachine();
+        game.Click(UI + "BetAddButton");
+        for (int i = 0; i < 40 && game.Text(UI + "LevelUI/LevelText") == "1"; i++)
+        {
+            game.Do("hold " + UI + "SpinButton 1.5");
+            game.Wait(30);
+        }
+        Assert.Equal("2", game.Text(UI + "LevelUI/LevelText"));
+        Assert.Equal("Next: $15,000", game.Text(UI + "LevelUI/NextLevel"));
+
+        // Stopped, and past any free spins: level 2 opens the bet of 500.
+        game.Click(UI + "SpinButton");
+        game.Wait(90);
+        game.Click(UI + "BetAddButton");
+        Assert.Equal("$500", game.Text(UI + "BetDisplay"));
+    }
+
+    [Fact]
     public void ASeededSpinChargesTheBetPaysTheLineAWildCompletesAndAScatterOpensTheFreeSpins()
     {
         AtTheMachineInProcess(65, root =>
@@ -136,12 +156,15 @@ public class JobsBTests
             Assert.Equal(4, user.GetResource("FreeSpin").Count);
             Assert.Equal(credits + spin.GetCreditsAwarded(), user.Credits);
 
-            // Back on the main machine a bet above the credits is refused.
+            // Back on the main machine a bet above the credits is refused, and a spin forced past
+            // that is not charged below zero.
             root.Logic.CurrentMachine = root.Logic.PrimaryMachine;
-            user.Credits = 99;
-            Assert.False(root.Logic.CanSpin());
             user.Credits = 100;
             Assert.True(root.Logic.CanSpin());
+            user.Credits = 99;
+            Assert.False(root.Logic.CanSpin());
+            spin = root.Logic.Spin().Spin;
+            Assert.Equal(99 + spin.GetCreditsAwarded(), user.Credits);
         });
     }
 
@@ -161,6 +184,53 @@ public class JobsBTests
             double exp = UserManager.Instance.User.Exp;
             Do("wait 30");
             Assert.Equal(exp, UserManager.Instance.User.Exp);
+        });
+    }
+
+    [Fact]
+    public void TheBetsOpenWithTheLevelAndASavedBetAboveThemComesDownToTheirTop()
+    {
+        AtTheMachineInProcess(5, root =>
+        {
+            User user = UserManager.Instance.User;
+            Assert.Equal(new[] { 100d, 200d }, root.Logic.GetValidBets().Select(b => b.BetAmount));
+            root.Logic.AdjustBet(1, changeLevel: true);
+            Assert.Equal(200, user.BetAmount);
+
+            user.Exp = 15000;
+            user.UpdateLevel();
+            Assert.Equal(1000, root.Logic.GetMaxBet().BetAmount);
+            user.SetBet(2500);
+            root.Logic.AdjustBet();
+            Assert.Equal(1000, user.BetAmount);
+            root.Logic.AdjustBet(-1, changeLevel: true);
+            Assert.Equal(100, user.BetAmount);
+        });
+    }
+
+    [Fact]
+    public void TheLevelComesFromTheExperienceTableAndEachLevelReachedGrantsItsCreditsOnce()
+    {
+        AtTheMachineInProcess(5, root =>
+        {
+            User user = UserManager.Instance.User;
+            user.Exp = 4800;
+            root.Logic.Spin();
+            Assert.Equal(1, user.Level.LevelNum);
+            root.Logic.Spin();
+            Assert.Equal(2, user.Level.LevelNum);
+            double credits = user.Credits;
+            Assert.True(new ShowLevelUpOperation(root.MainMachineView).ShouldShow);
+            Assert.Equal(credits + 2000, user.Credits);
+            Assert.False(new ShowLevelUpOperation(root.MainMachineView).ShouldShow);
+
+            // Two levels at once (3 at 15,000, 4 at 40,000): both grants.
+            user.Exp = 39900;
+            root.Logic.Spin();
+            Assert.Equal(4, user.Level.LevelNum);
+            credits = user.Credits;
+            Assert.True(new ShowLevelUpOperation(root.MainMachineView).ShouldShow);
+            Assert.Equal(credits + 3000 + 5000, user.Credits);
         });
     }
 }
