@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -87,7 +88,7 @@ public static class GameHost
 
     static T Find<T>(string path, TextWriter screen) where T : Component
     {
-        GameObject go = GameObject.Find(path);
+        GameObject go = path.Contains('#') ? Find(path) : GameObject.Find(path);
         T found = go == null ? null : go.GetComponent<T>();
         if (found == null)
         {
@@ -97,13 +98,39 @@ public static class GameHost
     }
 
     /// <summary>
+    /// The object at a path whose parts may read NAME#N: the N-th active child of that name, in
+    /// screen order (as tree lists them), e.g. the second of a lobby page's cards.
+    /// </summary>
+    static GameObject Find(string path)
+    {
+        int slash = path.LastIndexOf('/', path.IndexOf('#'));
+        Transform t = slash < 0 ? null : GameObject.Find(path.Substring(0, slash))?.transform;
+        foreach (string part in path.Substring(slash + 1).Split('/'))
+        {
+            string[] name = part.Split('#');
+            IEnumerable<Transform> children = t == null ? UnityEngine.Object.FindObjectsOfType<Transform>().Where(r => r.parent == null) : Ordered(t);
+            t = children.Where(c => c.name == name[0] && c.gameObject.activeInHierarchy).Skip(name.Length > 1 ? int.Parse(name[1]) - 1 : 0).FirstOrDefault();
+            if (t == null)
+            {
+                return null;
+            }
+        }
+        return t.gameObject;
+    }
+
+    static IEnumerable<Transform> Ordered(Transform t)
+    {
+        return t.Cast<Transform>().OrderBy(c => -Math.Round(c.position.y, 2)).ThenBy(c => Math.Round(c.position.x, 2));
+    }
+
+    /// <summary>
     /// An active object and its active children in screen order (top to bottom, left to right), one
     /// a line: the name, then its text, sprite or button. Branches with nothing to show are left out.
     /// </summary>
     static void Print(Transform t, string indent, TextWriter screen)
     {
         StringWriter below = new StringWriter();
-        foreach (Transform child in t.Cast<Transform>().OrderBy(c => -Math.Round(c.position.y, 2)).ThenBy(c => Math.Round(c.position.x, 2)))
+        foreach (Transform child in Ordered(t))
         {
             if (child.gameObject.activeInHierarchy)
             {
