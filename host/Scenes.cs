@@ -24,6 +24,7 @@ public static class Scenes
         EngineHost.RegisterScene("LobbyLoader", LobbyLoader);
         EngineHost.RegisterScene("LobbyOrtho", LobbyOrtho);
         EngineHost.RegisterScene("Slot", Slot);
+        EngineHost.RegisterScene("OrchardTrio", MultiMachine);
         foreach (string machine in Machines)
         {
             EngineHost.RegisterScene(machine, () => Machine(machine));
@@ -52,6 +53,7 @@ public static class Scenes
         ui.DialogLayer = Add<Transform>("Dialogs", ui.Camera).gameObject;
         ui.BigWin = Instance<BigWin>(ui.Camera);
         ui.RateAppFlow = Instance<RateAppFlow>(ui.Camera);
+        ui.TournamentWindow = Add<TournamentWindow>("TournamentWindow", ui.Camera);
         Instance<LevelUpV3Dialog>(ui.Camera);
     }
 
@@ -82,6 +84,15 @@ public static class Scenes
         SlotLoader loader = Add<SlotLoader>("SlotLoader");
         loader.LoadCam = Add<Camera>("LoadCamera", loader);
         loader.Progress = Bar(loader);
+    }
+
+    /// <summary>
+    /// A multi-machine screen: its loader, which builds the machines from their configs.
+    /// </summary>
+    static void MultiMachine()
+    {
+        MultiSlotLoader loader = Add<MultiSlotLoader>("MultiSlotLoader");
+        loader.LoadingBar = Bar(loader);
     }
 
     /// <summary>

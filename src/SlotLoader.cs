@@ -40,6 +40,7 @@ public class SlotLoader : MonoBehaviour {
 
         // This will work because all things that receive LatestLoader should NOT be destroyed on load. Also we just need to store one single reference at a time
         LatestMachine = target.MachineName;
+        MultiSlotLoader.TargetMachine = target.MachineName;
         bool remote = target.LoadType == "Local" ? false : true;
 
 		StatsManager.Instance.FTUEMilestone("ftue_load_" + target.MachineName);

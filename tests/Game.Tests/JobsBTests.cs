@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Engine;
 using GameServer;
 using UnityEngine;
@@ -14,14 +15,39 @@ public class JobsBTests
 {
     const string UI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
 
-    /// <summary>A new player at the machine Orchard, opened from its lobby card.</summary>
-    static HostSession AtTheMachine()
+    /// <summary>A new player at the machine, opened from its lobby card.</summary>
+    static HostSession AtTheMachine(string machine = "Orchard")
     {
         HostSession game = new HostSession();
         game.Wait(15);
-        game.Click("Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)");
+        game.Click(Card(game, machine));
         game.Wait(10);
         return game;
+    }
+
+    /// <summary>
+    /// The path of the lobby card that shows the machine, each part numbered among its namesakes
+    /// (NAME#N) in the order tree lists them.
+    /// </summary>
+    static string Card(HostSession game, string machine)
+    {
+        List<string> parts = new List<string>();
+        List<Dictionary<string, int>> named = new List<Dictionary<string, int>> { new Dictionary<string, int>() };
+        foreach (string line in game.Do("tree").Split('\n'))
+        {
+            int depth = (line.Length - line.TrimStart().Length) / 2;
+            string name = line.Trim().Split(new[] { " \"", " [", " (button)" }, StringSplitOptions.None)[0];
+            parts.RemoveRange(depth, parts.Count - depth);
+            named.RemoveRange(depth + 1, named.Count - depth - 1);
+            named[depth][name] = named[depth].GetValueOrDefault(name) + 1;
+            parts.Add(name + "#" + named[depth][name]);
+            named.Add(new Dictionary<string, int>());
+            if (line.Trim() == "Image [" + machine + "]")
+            {
+                return string.Join("/", parts.Take(depth));
+            }
+        }
+        throw new InvalidOperationException("no lobby card for " + machine);
     }
 
     /// <summary>
@@ -127,6 +153,33 @@ public class JobsBTests
         game.Wait(90);
         game.Click(UI + "BetAddButton");
         Assert.Equal("$500", game.Text(UI + "BetDisplay"));
+    }
+
+    [Fact]
+    public void TheMultiMachineScreenChargesTheBetOnEachMachineAndPaysTheirWinsTogether()
+    {
+        using HostSession game = AtTheMachine("OrchardTrio");
+        const string Multi = "PersistedElements/UICamera/SlotMachineUI/MultiMachineSpecificUI(Clone)/";
+        Dictionary<string, double> pays = new Dictionary<string, double> { { "Cherry", 200 }, { "Lemon", 300 }, { "Bell", 500 }, { "Seven", 2000 } };
+        double won = 0;
+        for (int spin = 0; spin < 15 && won == 0; spin++)
+        {
+            double credits = Number(game.Text(Multi + "CreditDisplay"));
+            // The reels spin for half a second of the clock on the wall; a second tap stops them.
+            game.Click(Multi + "SpinButton");
+            game.Click(Multi + "SpinButton");
+            game.Wait(5);
+
+            // Each machine pays three of a kind on its middle row (a reel's third tile from the
+            // top): 2, 3, 5 or 20 times the bet of 100.
+            foreach (string machine in game.Do("tree").Split("\n  Machine").Skip(1))
+            {
+                string[] middle = machine.Split("\n    Reel").Skip(1).Select(reel => Regex.Matches(reel, @"\[symbol_(\w+)\]")[2].Groups[1].Value).ToArray();
+                won += middle.Distinct().Count() == 1 ? pays[middle[0]] : 0;
+            }
+            Assert.Equal(credits - 3 * 100 + won, Number(game.Text(Multi + "CreditDisplay")));
+        }
+        Assert.Equal(won, Number(game.Text(Multi + "WinDisplay")));
     }
 
     [Fact]
