@@ -25,6 +25,7 @@ public static class Scenes
         EngineHost.RegisterScene("LobbyOrtho", LobbyOrtho);
         EngineHost.RegisterScene("Slot", Slot);
         EngineHost.RegisterScene("OrchardTrio", MultiMachine);
+        EngineHost.RegisterScene("PartnerOrchard", WebMachine);
         foreach (string machine in Machines)
         {
             EngineHost.RegisterScene(machine, () => Machine(machine));
@@ -93,6 +94,20 @@ public static class Scenes
     {
         MultiSlotLoader loader = Add<MultiSlotLoader>("MultiSlotLoader");
         loader.LoadingBar = Bar(loader);
+    }
+
+    /// <summary>
+    /// A partner's web game: its loader, which shows the game in a web view under the machine UI
+    /// it wakes once the page has loaded, in place of its loading screen.
+    /// </summary>
+    static void WebMachine()
+    {
+        HTML5SlotLoader loader = Add<HTML5SlotLoader>("HTML5SlotLoader");
+        loader.LoadCam = Add<Camera>("LoadCamera", loader);
+        loader.Progress = Bar(loader);
+        loader.DestroyOnLoad.Add(loader.Progress.gameObject);
+        loader.TopUI = Instance<HTML5SpecificUI>(loader).gameObject;
+        loader.TopUI.SetActive(false);
     }
 
     /// <summary>

@@ -130,7 +130,7 @@ namespace GameServer
                 case "customers":
                     return Customers(r);
                 case "games":
-                    return r.Method == "GET" && (r.Path.Length == 3 || r.Path.Length == 4) ? Json(new JsonObject { ["games"] = new JsonArray() }) : (Reply?)null;
+                    return r.Method == "GET" && (r.Path.Length == 3 || r.Path.Length == 4) ? Json(new JsonObject { ["games"] = Games(r[r.Path.Length - 1]) }) : (Reply?)null;
                 case "tournaments":
                     return MachineTournaments(r);
                 case "marquee":
@@ -386,6 +386,24 @@ namespace GameServer
                 customer["updatedAt"] = Stamp(DateTime.UtcNow);
             }
             return Json(new JsonObject { ["credits"] = (double)customer["credits"] });
+        }
+
+        /// <summary>
+        /// The partners' web games: each that a bundle of the app config names a provider's game id
+        /// for, with its page on the partner's site and the customer's token for it.
+        /// </summary>
+        private JsonArray Games(string customer)
+        {
+            var games = new JsonArray();
+            foreach (JsonNode bundle in m_config?["Bundles"]?["Bundles"] as JsonArray ?? new JsonArray())
+            {
+                string id = (string)bundle?["ProviderData"]?["GameID"];
+                if (id != null)
+                {
+                    games.Add(new JsonObject { ["id"] = id, ["url"] = "https://partner.example/games/" + id, ["token"] = customer + ":" + id });
+                }
+            }
+            return games;
         }
 
         private Reply? Marquee(Request r)

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Engine;
@@ -20,7 +23,7 @@ public class JobsBTests
     {
         HostSession game = new HostSession();
         game.Wait(15);
-        game.Click(Card(game, machine));
+        game.Click(Card(game.Do("tree"), machine));
         game.Wait(10);
         return game;
     }
@@ -29,11 +32,11 @@ public class JobsBTests
     /// The path of the lobby card that shows the machine, each part numbered among its namesakes
     /// (NAME#N) in the order tree lists them.
     /// </summary>
-    static string Card(HostSession game, string machine)
+    static string Card(string tree, string machine)
     {
         List<string> parts = new List<string>();
         List<Dictionary<string, int>> named = new List<Dictionary<string, int>> { new Dictionary<string, int>() };
-        foreach (string line in game.Do("tree").Split('\n'))
+        foreach (string line in tree.Split('\n'))
         {
             int depth = (line.Length - line.TrimStart().Length) / 2;
             string name = line.Trim().Split(new[] { " \"", " [", " (button)" }, StringSplitOptions.None)[0];
@@ -51,20 +54,21 @@ public class JobsBTests
     }
 
     /// <summary>
-    /// The game in this process, at the machine Orchard, its spins drawn from the game's QA seed
-    /// (which only a test's own call sets); then everything put back.
+    /// The game in this process, at the machine opened from its lobby card; then everything put
+    /// back.
     /// </summary>
-    static void AtTheMachineInProcess(uint seed, Action<SimpleMachineRoot> play)
+    static void InProcess(string machine, Action play)
     {
         TextWriter console = Console.Out;
         GameHost.Start(Path.Combine(Path.GetTempPath(), "game-jobs-b-" + Guid.NewGuid().ToString("N")));
         try
         {
             Do("wait 15");
-            Do("click Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)");
+            StringWriter tree = new StringWriter();
+            GameHost.Execute("tree", tree);
+            Do("click " + Card(tree.ToString(), machine));
             Do("wait 10");
-            SlotLogic.OverwriteSeed(seed);
-            play(UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>());
+            play();
         }
         finally
         {
@@ -73,6 +77,19 @@ public class JobsBTests
             GameServerHost.Stop();
             EngineHost.Reset();
         }
+    }
+
+    /// <summary>
+    /// At the machine Orchard, its spins drawn from the game's QA seed (which only a test's own
+    /// call sets).
+    /// </summary>
+    static void AtTheMachineInProcess(uint seed, Action<SimpleMachineRoot> play)
+    {
+        InProcess("Orchard", () =>
+        {
+            SlotLogic.OverwriteSeed(seed);
+            play(UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>());
+        });
     }
 
     static void Do(string command) => GameHost.Execute(command, TextWriter.Null);
@@ -180,6 +197,33 @@ public class JobsBTests
             Assert.Equal(credits - 3 * 100 + won, Number(game.Text(Multi + "CreditDisplay")));
         }
         Assert.Equal(won, Number(game.Text(Multi + "WinDisplay")));
+    }
+
+    [Fact]
+    public void APartnersWebGamePlaysOnThePlayersBalanceAndTheLobbyShowsWhatItLeaves()
+    {
+        InProcess("PartnerOrchard", () =>
+        {
+            WebViewObject web = UnityEngine.Object.FindObjectOfType<WebViewObject>();
+            Assert.Equal("https://partner.example/games/partner-orchard", web.Url);
+            Assert.True(web.Visible);
+            User user = UserManager.Instance.User;
+            double credits = user.Credits;
+
+            // The partner's site takes a bet of 500 from the player's balance on the game's server.
+            using (HttpClient partner = new HttpClient())
+            {
+                string customer = Environment.GetEnvironmentVariable("GAME_SERVER_URL") + "/1/customers/" + user.UserID;
+                Assert.Equal(credits, JsonDocument.Parse(partner.GetStringAsync(customer).Result).RootElement.GetProperty("credits").GetDouble());
+                partner.PutAsync(customer + "/addCredits", new StringContent("{ \"credits\": -500, \"token\": \"bet-1\" }", Encoding.UTF8, "application/json")).Wait();
+            }
+            Do("wait 5");
+            Do("click HTML5SlotLoader/HTML5SpecificUI/LobbyButton");
+            Do("wait 15");
+
+            Assert.Equal((credits - 500).ToString("#,###0"), GameObject.Find("Lobby/CreditView/CreditText").GetComponent<tk2dTextMesh>().text);
+            Assert.Equal(500, user.Exp);
+        });
     }
 
     [Fact]

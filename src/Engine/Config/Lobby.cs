@@ -35,18 +35,18 @@ namespace Engine
     }
 
     /// <summary>
-    /// Keys of a bundle's third-party provider data: the provider's name and id, and the
-    /// providers whose game ids it holds.
+    /// Keys of a bundle's third-party provider data: the provider's name (read as PROVIDER_KEY too)
+    /// and its game's id (read as PROVIDER_ID_KEY and under the providers' names too).
     /// </summary>
     public enum Provider
     {
-        PROVIDER_KEY,
-        PROVIDER_ID_KEY,
         Zynga,
         GameID,
-        Synergy2,
-        StackedSocialGames,
-        Wildcard,
+        PROVIDER_KEY = Zynga,
+        PROVIDER_ID_KEY = GameID,
+        Synergy2 = GameID,
+        StackedSocialGames = GameID,
+        Wildcard = GameID,
     }
 
     /// <summary>
