@@ -15,7 +15,7 @@ public static class Scenes
     /// <summary>
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
-    public static readonly string[] Machines = { "Orchard" };
+    public static readonly string[] Machines = { "Orchard", "GoldOrchard" };
 
     public static void Register()
     {

@@ -207,6 +207,7 @@ public class MachineEventManager
         }
         if (UI != null && UI.CurrentSlotMachineUI != null)
         {
+            UI.CurrentSlotMachineUI.Bet = bet;
             UI.CurrentSlotMachineUI.UpdateBetButton();
         }
     }
@@ -231,7 +232,7 @@ public class MachineEventManager
 
     /// <summary>
     /// Pays the raffle's winnings and shows them; closing the win dialog moves the waiting state
-    /// machine on.
+    /// machine on, or on a machine with none, shows the credits.
     /// </summary>
     private void FinishRound()
     {
@@ -265,6 +266,10 @@ public class MachineEventManager
         if (stateMachine != null)
         {
             stateMachine.TransitionTo(new CheckBonusGameState());
+        }
+        else if (UI != null && UI.CurrentSlotMachineUI != null)
+        {
+            UI.CurrentSlotMachineUI.UpdateCredits(UserManager.Instance.User.Credits);
         }
     }
 }

@@ -227,6 +227,38 @@ public class JobsBTests
     }
 
     [Fact]
+    public void QualifyingSpinsCollectTheEventsTokensUntilItsRoundPays()
+    {
+        using HostSession game = AtTheMachine("GoldOrchard");
+        const string Classic = "PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/";
+        Assert.Equal("0/3", game.Text(Classic + "MachineEventTopResourceText"));
+
+        // A bet under the event's least collects nothing; its info offers the least, 200.
+        game.Click(Classic + "SpinButton");
+        game.Wait(10);
+        Assert.Equal("0/3", game.Text(Classic + "MachineEventTopResourceText"));
+        game.Click(Classic + "MachineEventTop");
+        game.Click(Find(game, "/MachineEventInfoDialog/BetButton1"));
+        Assert.Equal("200", game.Text(Classic + "BetDisplay"));
+
+        for (int spin = 1; spin <= 3; spin++)
+        {
+            game.Click(Classic + "SpinButton");
+            game.Wait(10);
+        }
+        Assert.Equal("3", game.Text(Find(game, "/MachineEventPreBonusDialog/CollectedText")));
+        double credits = Number(game.Text(Classic + "CreditDisplay"));
+        game.Click(Find(game, "/MachineEventPreBonusDialog/OkButton"));
+
+        // The raffle's one winning ticket: 10 times the bet.
+        Assert.Equal("2,000", game.Text(Find(game, "/MachineEventWinDialog/WinText")));
+        game.Click(Find(game, "/MachineEventWinDialog/OkButton"));
+        game.Wait(10);
+        Assert.Equal(credits + 2000, Number(game.Text(Classic + "CreditDisplay")));
+        Assert.Equal("0/3", game.Text(Classic + "MachineEventTopResourceText"));
+    }
+
+    [Fact]
     public void ASeededSpinChargesTheBetPaysTheLineAWildCompletesAndAScatterOpensTheFreeSpins()
     {
         AtTheMachineInProcess(65, root =>
