@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -135,6 +136,14 @@ public static class Scenes
             transitions.Add(Transition("RetriggerFreeSpin", root));
         }
         root.Transitions = transitions.ToArray();
+        // The machine's scaling progressives, each on a meter of its own.
+        List<Engine.ScalingProgressive> progressives = new Engine.SlotConfig(root.PhysicalConfigAsset.bytes).ScalingProgressives;
+        if (progressives.Count > 0)
+        {
+            MultiProgMeterUpdater meters = Add<MultiProgMeterUpdater>("Progressives", root);
+            meters.MachineName = name;
+            meters.ProgMeters.AddRange(progressives.Select(p => new ProgMeterData { ID = p.Level, TextAsset = Add<tk2dTextMesh>("Progressive" + p.Level, meters) }));
+        }
     }
 
     /// <summary>

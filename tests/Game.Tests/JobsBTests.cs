@@ -227,6 +227,32 @@ public class JobsBTests
     }
 
     [Fact]
+    public void ThreeSevensWinTheProgressiveShownAndItsMeterStartsAgain()
+    {
+        InProcess("GoldOrchard", () =>
+        {
+            const string Classic = "PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/";
+            const string Meter = "GoldOrchard/Progressives/Progressive1";
+            User user = UserManager.Instance.User;
+            double credits = user.Credits;
+            double shown = Number(GameObject.Find(Meter).GetComponent<tk2dTextMesh>().text);
+            Do("wait 5");
+            Assert.True(Number(GameObject.Find(Meter).GetComponent<tk2dTextMesh>().text) > shown);
+
+            // The game's QA seed: three sevens on the line.
+            SlotLogic.OverwriteSeed(1217);
+            shown = Number(GameObject.Find(Meter).GetComponent<tk2dTextMesh>().text);
+            Do("click " + Classic + "SpinButton");
+            Do("wait 20");
+
+            // The meter went on growing while the reels spun, a few credits a second.
+            Assert.InRange(user.Credits - credits + 100, shown, shown + 20);
+            Assert.Equal(Math.Round(user.Credits - credits + 100).ToString("#,###0"), GameObject.Find(Classic + "WinDisplay").GetComponent<tk2dTextMesh>().text);
+            Assert.InRange(Number(GameObject.Find(Meter).GetComponent<tk2dTextMesh>().text), 5000, 5100);
+        });
+    }
+
+    [Fact]
     public void QualifyingSpinsCollectTheEventsTokensUntilItsRoundPays()
     {
         using HostSession game = AtTheMachine("GoldOrchard");
