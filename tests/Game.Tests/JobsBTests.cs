@@ -57,13 +57,15 @@ public class JobsBTests
     /// The game in this process, at the machine opened from its lobby card; then everything put
     /// back.
     /// </summary>
-    static void InProcess(string machine, Action play)
+    static void InProcess(string machine, Action play, Action atLobby = null)
     {
         TextWriter console = Console.Out;
+        Dictionary<string, ExperimentData> experiments = new Dictionary<string, ExperimentData>(UserManager.Instance.Experiments);
         GameHost.Start(Path.Combine(Path.GetTempPath(), "game-jobs-b-" + Guid.NewGuid().ToString("N")));
         try
         {
             Do("wait 15");
+            atLobby?.Invoke();
             StringWriter tree = new StringWriter();
             GameHost.Execute("tree", tree);
             Do("click " + Card(tree.ToString(), machine));
@@ -72,6 +74,7 @@ public class JobsBTests
         }
         finally
         {
+            UserManager.Instance.Experiments = experiments;
             SlotLogic.SeedOverwrite = 0;
             Console.SetOut(console);
             GameServerHost.Stop();
@@ -224,6 +227,28 @@ public class JobsBTests
             Assert.Equal((credits - 500).ToString("#,###0"), GameObject.Find("Lobby/CreditView/CreditText").GetComponent<tk2dTextMesh>().text);
             Assert.Equal(500, user.Exp);
         });
+    }
+
+    [Fact]
+    public void TheBiggestWinOnAMachineSetsItsMasteryLevel()
+    {
+        InProcess("GoldOrchard", () =>
+        {
+            const string Widget = "PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/MasteryWidget/";
+            // The game's QA seed: three bells on the line, 500.
+            SlotLogic.OverwriteSeed(254);
+            Do("click PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/SpinButton");
+            Do("wait 20");
+
+            // Bronze's thresholds, two of them passed.
+            Assert.Equal("500", GameObject.Find(Widget + "BiggestWinText").GetComponent<tk2dTextMesh>().text);
+            Assert.Equal(new[] { "$100", "$300", "$1,000" }, new[] { "Level1", "Level2", "Level3" }.Select(l => GameObject.Find(Widget + l).GetComponent<tk2dTextMesh>().text));
+            MachineMasteryLevel mastery = UserManager.Instance.GetMasteryLevelForMachine("GoldOrchard");
+            Assert.Equal("Bronze", mastery.Name);
+            Assert.Equal(2, mastery.Level);
+        },
+        // Mastery is an experiment, here turned on for this player as the admin's experiments page does.
+        () => UserManager.Instance.SetExperimentOverrideAdmin("MachineMastery", 1));
     }
 
     [Fact]
