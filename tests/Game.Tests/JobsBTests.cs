@@ -2,11 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
-using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Engine;
 using GameServer;
 using UnityEngine;
@@ -61,6 +62,8 @@ public class JobsBTests
     {
         TextWriter console = Console.Out;
         Dictionary<string, ExperimentData> experiments = new Dictionary<string, ExperimentData>(UserManager.Instance.Experiments);
+        // The hot seat off, as in a new process (an earlier test of this one may have left it on).
+        HotSeatManager.Instance.ParseConfig(new Dictionary<string, object> { { "Enabled", false } });
         GameHost.Start(Path.Combine(Path.GetTempPath(), "game-jobs-b-" + Guid.NewGuid().ToString("N")));
         try
         {
@@ -104,6 +107,7 @@ public class JobsBTests
 
     static double Number(string text) => double.Parse(text.TrimStart('$'), NumberStyles.Number, CultureInfo.InvariantCulture);
 
+    // Job 9: spin and get paid.
     [Fact]
     public void ASpinChargesTheBetAndCreditsTheWinAndTheExperience()
     {
@@ -120,195 +124,7 @@ public class JobsBTests
         Assert.Equal("$100/$5,000", tree[UI + "LevelUI/ExpCount"].Text);
     }
 
-    [Fact]
-    public void TheBetStepsUpAndDownTheLaddersOpenAtThePlayersLevel()
-    {
-        using HostSession game = AtTheMachine();
-        Assert.False(game.Tree().ContainsKey(UI + "BetSubtractButton"));
-
-        // At level 1 the ladder holds 100 and 200: the top hides the + button.
-        game.Click(UI + "BetAddButton");
-        Dictionary<string, TreeNode> tree = game.Tree();
-        Assert.Equal("$200", tree[UI + "BetDisplay"].Text);
-        Assert.False(tree.ContainsKey(UI + "BetAddButton"));
-
-        game.Click(UI + "BetSubtractButton");
-        Assert.Equal("$100", game.Text(UI + "BetDisplay"));
-        Assert.True(game.Tree().ContainsKey(UI + "BetAddButton"));
-    }
-
-    [Fact]
-    public void TheMenusHelpShowsTheMachinesPaysUntilPlayClosesIt()
-    {
-        using HostSession game = AtTheMachine();
-        game.Click(UI + "MenuButton");
-        game.Click(Find(game, "/MenuDialog/HelpButton"));
-
-        string pays = Find(game, "/IndividualMachineInfoDialog/Orchard_reward_physical(Clone)/Pays");
-        Dictionary<string, TreeNode> tree = game.Tree();
-        Assert.Equal("0.2", tree[pays + "/Cherry3"].Text);
-        Assert.Equal("30", tree[pays + "/Wild5"].Text);
-        Assert.Equal("5", tree[pays + "/Scatter3"].Text);
-        Assert.DoesNotContain(tree.Keys, k => k.EndsWith("/MenuDialog"));
-
-        game.Click(Find(game, "/Orchard_reward_physical(Clone)/PlayButton"));
-        Assert.DoesNotContain(game.Tree().Keys, k => k.Contains("IndividualMachineInfoDialog"));
-    }
-
-    [Fact]
-    public void EnoughExperienceRaisesTheLevelAndOpensItsBets()
-    {
-        using HostSession game = AtTheMachine();
-        game.Click(UI + "BetAddButton");
-        for (int i = 0; i < 40 && game.Text(UI + "LevelUI/LevelText") == "1"; i++)
-        {
-            game.Do("hold " + UI + "SpinButton 1.5");
-            game.Wait(30);
-        }
-        Assert.Equal("2", game.Text(UI + "LevelUI/LevelText"));
-        Assert.Equal("Next: $15,000", game.Text(UI + "LevelUI/NextLevel"));
-
-        // Stopped, and past any free spins: level 2 opens the bet of 500.
-        game.Click(UI + "SpinButton");
-        game.Wait(90);
-        game.Click(UI + "BetAddButton");
-        Assert.Equal("$500", game.Text(UI + "BetDisplay"));
-    }
-
-    [Fact]
-    public void TheMultiMachineScreenChargesTheBetOnEachMachineAndPaysTheirWinsTogether()
-    {
-        using HostSession game = AtTheMachine("OrchardTrio");
-        const string Multi = "PersistedElements/UICamera/SlotMachineUI/MultiMachineSpecificUI(Clone)/";
-        Dictionary<string, double> pays = new Dictionary<string, double> { { "Cherry", 200 }, { "Lemon", 300 }, { "Bell", 500 }, { "Seven", 2000 } };
-        double won = 0;
-        for (int spin = 0; spin < 15 && won == 0; spin++)
-        {
-            double credits = Number(game.Text(Multi + "CreditDisplay"));
-            // The reels spin for half a second of the clock on the wall; a second tap stops them.
-            game.Click(Multi + "SpinButton");
-            game.Click(Multi + "SpinButton");
-            game.Wait(5);
-
-            // Each machine pays three of a kind on its middle row (a reel's third tile from the
-            // top): 2, 3, 5 or 20 times the bet of 100.
-            foreach (string machine in game.Do("tree").Split("\n  Machine").Skip(1))
-            {
-                string[] middle = machine.Split("\n    Reel").Skip(1).Select(reel => Regex.Matches(reel, @"\[symbol_(\w+)\]")[2].Groups[1].Value).ToArray();
-                won += middle.Distinct().Count() == 1 ? pays[middle[0]] : 0;
-            }
-            Assert.Equal(credits - 3 * 100 + won, Number(game.Text(Multi + "CreditDisplay")));
-        }
-        Assert.Equal(won, Number(game.Text(Multi + "WinDisplay")));
-    }
-
-    [Fact]
-    public void APartnersWebGamePlaysOnThePlayersBalanceAndTheLobbyShowsWhatItLeaves()
-    {
-        InProcess("PartnerOrchard", () =>
-        {
-            WebViewObject web = UnityEngine.Object.FindObjectOfType<WebViewObject>();
-            Assert.Equal("https://partner.example/games/partner-orchard", web.Url);
-            Assert.True(web.Visible);
-            User user = UserManager.Instance.User;
-            double credits = user.Credits;
-
-            // The partner's site takes a bet of 500 from the player's balance on the game's server.
-            using (HttpClient partner = new HttpClient())
-            {
-                string customer = Environment.GetEnvironmentVariable("GAME_SERVER_URL") + "/1/customers/" + user.UserID;
-                Assert.Equal(credits, JsonDocument.Parse(partner.GetStringAsync(customer).Result).RootElement.GetProperty("credits").GetDouble());
-                partner.PutAsync(customer + "/addCredits", new StringContent("{ \"credits\": -500, \"token\": \"bet-1\" }", Encoding.UTF8, "application/json")).Wait();
-            }
-            Do("wait 5");
-            Do("click HTML5SlotLoader/HTML5SpecificUI/LobbyButton");
-            Do("wait 15");
-
-            Assert.Equal((credits - 500).ToString("#,###0"), GameObject.Find("Lobby/CreditView/CreditText").GetComponent<tk2dTextMesh>().text);
-            Assert.Equal(500, user.Exp);
-        });
-    }
-
-    [Fact]
-    public void TheBiggestWinOnAMachineSetsItsMasteryLevel()
-    {
-        InProcess("GoldOrchard", () =>
-        {
-            const string Widget = "PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/MasteryWidget/";
-            // The game's QA seed: three bells on the line, 500.
-            SlotLogic.OverwriteSeed(254);
-            Do("click PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/SpinButton");
-            Do("wait 20");
-
-            // Bronze's thresholds, two of them passed.
-            Assert.Equal("500", GameObject.Find(Widget + "BiggestWinText").GetComponent<tk2dTextMesh>().text);
-            Assert.Equal(new[] { "$100", "$300", "$1,000" }, new[] { "Level1", "Level2", "Level3" }.Select(l => GameObject.Find(Widget + l).GetComponent<tk2dTextMesh>().text));
-            MachineMasteryLevel mastery = UserManager.Instance.GetMasteryLevelForMachine("GoldOrchard");
-            Assert.Equal("Bronze", mastery.Name);
-            Assert.Equal(2, mastery.Level);
-        },
-        // Mastery is an experiment, here turned on for this player as the admin's experiments page does.
-        () => UserManager.Instance.SetExperimentOverrideAdmin("MachineMastery", 1));
-    }
-
-    [Fact]
-    public void ThreeSevensWinTheProgressiveShownAndItsMeterStartsAgain()
-    {
-        InProcess("GoldOrchard", () =>
-        {
-            const string Classic = "PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/";
-            const string Meter = "GoldOrchard/Progressives/Progressive1";
-            User user = UserManager.Instance.User;
-            double credits = user.Credits;
-            double shown = Number(GameObject.Find(Meter).GetComponent<tk2dTextMesh>().text);
-            Do("wait 5");
-            Assert.True(Number(GameObject.Find(Meter).GetComponent<tk2dTextMesh>().text) > shown);
-
-            // The game's QA seed: three sevens on the line.
-            SlotLogic.OverwriteSeed(1217);
-            shown = Number(GameObject.Find(Meter).GetComponent<tk2dTextMesh>().text);
-            Do("click " + Classic + "SpinButton");
-            Do("wait 20");
-
-            // The meter went on growing while the reels spun, a few credits a second.
-            Assert.InRange(user.Credits - credits + 100, shown, shown + 20);
-            Assert.Equal(Math.Round(user.Credits - credits + 100).ToString("#,###0"), GameObject.Find(Classic + "WinDisplay").GetComponent<tk2dTextMesh>().text);
-            Assert.InRange(Number(GameObject.Find(Meter).GetComponent<tk2dTextMesh>().text), 5000, 5100);
-        });
-    }
-
-    [Fact]
-    public void QualifyingSpinsCollectTheEventsTokensUntilItsRoundPays()
-    {
-        using HostSession game = AtTheMachine("GoldOrchard");
-        const string Classic = "PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/";
-        Assert.Equal("0/3", game.Text(Classic + "MachineEventTopResourceText"));
-
-        // A bet under the event's least collects nothing; its info offers the least, 200.
-        game.Click(Classic + "SpinButton");
-        game.Wait(10);
-        Assert.Equal("0/3", game.Text(Classic + "MachineEventTopResourceText"));
-        game.Click(Classic + "MachineEventTop");
-        game.Click(Find(game, "/MachineEventInfoDialog/BetButton1"));
-        Assert.Equal("200", game.Text(Classic + "BetDisplay"));
-
-        for (int spin = 1; spin <= 3; spin++)
-        {
-            game.Click(Classic + "SpinButton");
-            game.Wait(10);
-        }
-        Assert.Equal("3", game.Text(Find(game, "/MachineEventPreBonusDialog/CollectedText")));
-        double credits = Number(game.Text(Classic + "CreditDisplay"));
-        game.Click(Find(game, "/MachineEventPreBonusDialog/OkButton"));
-
-        // The raffle's one winning ticket: 10 times the bet.
-        Assert.Equal("2,000", game.Text(Find(game, "/MachineEventWinDialog/WinText")));
-        game.Click(Find(game, "/MachineEventWinDialog/OkButton"));
-        game.Wait(10);
-        Assert.Equal(credits + 2000, Number(game.Text(Classic + "CreditDisplay")));
-        Assert.Equal("0/3", game.Text(Classic + "MachineEventTopResourceText"));
-    }
-
+    // The slot library's rules under job 9, through SlotLogic as SimpleMachineRoot calls it.
     [Fact]
     public void ASeededSpinChargesTheBetPaysTheLineAWildCompletesAndAScatterOpensTheFreeSpins()
     {
@@ -348,25 +164,25 @@ public class JobsBTests
         });
     }
 
+    // Job 10: change the bet.
     [Fact]
-    public void HoldingSpinAutospinsUntilATapStopsIt()
+    public void TheBetStepsUpAndDownTheLaddersOpenAtThePlayersLevel()
     {
-        AtTheMachineInProcess(5, root =>
-        {
-            Do("hold " + UI + "SpinButton 1.5");
-            Assert.Equal("ui_button_no_chrome_yellow", Sprite(UI + "SpinButtonArt"));
-            Do("wait 20");
-            Assert.True(UserManager.Instance.User.Exp >= 300);
+        using HostSession game = AtTheMachine();
+        Assert.False(game.Tree().ContainsKey(UI + "BetSubtractButton"));
 
-            Do("click " + UI + "SpinButton");
-            Do("wait 15");
-            Assert.Equal("ui_button_no_chrome_green", Sprite(UI + "SpinButtonArt"));
-            double exp = UserManager.Instance.User.Exp;
-            Do("wait 30");
-            Assert.Equal(exp, UserManager.Instance.User.Exp);
-        });
+        // At level 1 the ladder holds 100 and 200: the top hides the + button.
+        game.Click(UI + "BetAddButton");
+        Dictionary<string, TreeNode> tree = game.Tree();
+        Assert.Equal("$200", tree[UI + "BetDisplay"].Text);
+        Assert.False(tree.ContainsKey(UI + "BetAddButton"));
+
+        game.Click(UI + "BetSubtractButton");
+        Assert.Equal("$100", game.Text(UI + "BetDisplay"));
+        Assert.True(game.Tree().ContainsKey(UI + "BetAddButton"));
     }
 
+    // Bets by level, through SlotLogic.
     [Fact]
     public void TheBetsOpenWithTheLevelAndASavedBetAboveThemComesDownToTheirTop()
     {
@@ -388,6 +204,70 @@ public class JobsBTests
         });
     }
 
+    // Job 11: autospin.
+    [Fact]
+    public void HoldingSpinAutospinsUntilATapStopsIt()
+    {
+        AtTheMachineInProcess(5, root =>
+        {
+            Do("hold " + UI + "SpinButton 1.5");
+            Assert.Equal("ui_button_no_chrome_yellow", Sprite(UI + "SpinButtonArt"));
+            Do("wait 20");
+            Assert.True(UserManager.Instance.User.Exp >= 300);
+
+            Do("click " + UI + "SpinButton");
+            Do("wait 15");
+            Assert.Equal("ui_button_no_chrome_green", Sprite(UI + "SpinButtonArt"));
+            double exp = UserManager.Instance.User.Exp;
+            Do("wait 30");
+            Assert.Equal(exp, UserManager.Instance.User.Exp);
+        });
+    }
+
+    // Job 12: the paytable.
+    [Fact]
+    public void TheMenusHelpShowsTheMachinesPaysUntilPlayClosesIt()
+    {
+        using HostSession game = AtTheMachine();
+        game.Click(UI + "MenuButton");
+        game.Click(Find(game, "/MenuDialog/HelpButton"));
+
+        string pays = Find(game, "/IndividualMachineInfoDialog/Orchard_reward_physical(Clone)/Pays");
+        Dictionary<string, TreeNode> tree = game.Tree();
+        Assert.Equal("0.2", tree[pays + "/Cherry3"].Text);
+        Assert.Equal("30", tree[pays + "/Wild5"].Text);
+        Assert.Equal("5", tree[pays + "/Scatter3"].Text);
+        Assert.DoesNotContain(tree.Keys, k => k.EndsWith("/MenuDialog"));
+
+        game.Click(Find(game, "/Orchard_reward_physical(Clone)/PlayButton"));
+        Assert.DoesNotContain(game.Tree().Keys, k => k.Contains("IndividualMachineInfoDialog"));
+    }
+
+    // Job 13: level up.
+    [Fact]
+    public void EnoughExperienceRaisesTheLevelAndOpensItsBets()
+    {
+        using HostSession game = AtTheMachine();
+        game.Click(UI + "BetAddButton");
+        for (int i = 0; i < 40 && game.Text(UI + "LevelUI/LevelText") == "1"; i++)
+        {
+            game.Do("hold " + UI + "SpinButton 1.5");
+            game.Wait(30);
+        }
+        Assert.Equal("2", game.Text(UI + "LevelUI/LevelText"));
+        Assert.Equal("Next: $15,000", game.Text(UI + "LevelUI/NextLevel"));
+
+        // Stopped, and past any free spins: level 2 opens the bet of 500, one step above 200.
+        game.Click(UI + "SpinButton");
+        game.Wait(90);
+        game.Click(UI + "BetSubtractButton");
+        game.Click(UI + "BetAddButton");
+        game.Click(UI + "BetAddButton");
+        Assert.Equal("$500", game.Text(UI + "BetDisplay"));
+    }
+
+    // The level from experience (GameConfig's table) and its grants, as a spin and the level-up
+    // operation reach them.
     [Fact]
     public void TheLevelComesFromTheExperienceTableAndEachLevelReachedGrantsItsCreditsOnce()
     {
@@ -412,5 +292,147 @@ public class JobsBTests
             Assert.True(new ShowLevelUpOperation(root.MainMachineView).ShouldShow);
             Assert.Equal(credits + 3000 + 5000, user.Credits);
         });
+    }
+
+    // Job 14: machine mastery.
+    [Fact]
+    public void TheBiggestWinOnAMachineSetsItsMasteryLevel()
+    {
+        InProcess("GoldOrchard", () =>
+        {
+            const string Widget = "PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/MasteryWidget/";
+            // The game's QA seed: three bells on the line, 500.
+            SlotLogic.OverwriteSeed(254);
+            Do("click PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/SpinButton");
+            Do("wait 20");
+
+            // Bronze's thresholds, two of them passed.
+            Assert.Equal("500", GameObject.Find(Widget + "BiggestWinText").GetComponent<tk2dTextMesh>().text);
+            Assert.Equal(new[] { "$100", "$300", "$1,000" }, new[] { "Level1", "Level2", "Level3" }.Select(l => GameObject.Find(Widget + l).GetComponent<tk2dTextMesh>().text));
+            MachineMasteryLevel mastery = UserManager.Instance.GetMasteryLevelForMachine("GoldOrchard");
+            Assert.Equal("Bronze", mastery.Name);
+            Assert.Equal(2, mastery.Level);
+        },
+        // Mastery is an experiment, here turned on for this player as the admin's experiments page does.
+        () => UserManager.Instance.SetExperimentOverrideAdmin("MachineMastery", 1));
+    }
+
+    // Job 15: progressive jackpots.
+    [Fact]
+    public void ThreeSevensWinTheProgressiveShownAndItsMeterStartsAgain()
+    {
+        InProcess("GoldOrchard", () =>
+        {
+            const string Classic = "PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/";
+            const string Meter = "GoldOrchard/Progressives/Progressive1";
+            User user = UserManager.Instance.User;
+            double credits = user.Credits;
+            double shown = Number(GameObject.Find(Meter).GetComponent<tk2dTextMesh>().text);
+            Do("wait 5");
+            Assert.True(Number(GameObject.Find(Meter).GetComponent<tk2dTextMesh>().text) > shown);
+
+            // The game's QA seed: three sevens on the line.
+            SlotLogic.OverwriteSeed(1217);
+            shown = Number(GameObject.Find(Meter).GetComponent<tk2dTextMesh>().text);
+            Do("click " + Classic + "SpinButton");
+            Do("wait 20");
+
+            // The meter went on growing while the reels spun, a few credits a second.
+            Assert.InRange(user.Credits - credits + 100, shown, shown + 20);
+            Assert.Equal(Math.Round(user.Credits - credits + 100).ToString("#,###0"), GameObject.Find(Classic + "WinDisplay").GetComponent<tk2dTextMesh>().text);
+            Assert.InRange(Number(GameObject.Find(Meter).GetComponent<tk2dTextMesh>().text), 5000, 5100);
+        });
+    }
+
+    // Job 16: a multi-machine screen.
+    [Fact]
+    public void TheMultiMachineScreenChargesTheBetOnEachMachineAndPaysTheirWinsTogether()
+    {
+        using HostSession game = AtTheMachine("OrchardTrio");
+        const string Multi = "PersistedElements/UICamera/SlotMachineUI/MultiMachineSpecificUI(Clone)/";
+        Dictionary<string, double> pays = new Dictionary<string, double> { { "Cherry", 200 }, { "Lemon", 300 }, { "Bell", 500 }, { "Seven", 2000 } };
+        double won = 0;
+        for (int spin = 0; spin < 15 && won == 0; spin++)
+        {
+            double credits = Number(game.Text(Multi + "CreditDisplay"));
+            // The reels spin for half a second of the clock on the wall; a second tap stops them.
+            game.Click(Multi + "SpinButton");
+            game.Click(Multi + "SpinButton");
+            game.Wait(5);
+
+            // Each machine pays three of a kind on its middle row (a reel's third tile from the
+            // top): 2, 3, 5 or 20 times the bet of 100.
+            foreach (string machine in game.Do("tree").Split("\n  Machine").Skip(1))
+            {
+                string[] middle = machine.Split("\n    Reel").Skip(1).Select(reel => Regex.Matches(reel, @"\[symbol_(\w+)\]")[2].Groups[1].Value).ToArray();
+                won += middle.Distinct().Count() == 1 ? pays[middle[0]] : 0;
+            }
+            Assert.Equal(credits - 3 * 100 + won, Number(game.Text(Multi + "CreditDisplay")));
+        }
+        Assert.Equal(won, Number(game.Text(Multi + "WinDisplay")));
+    }
+
+    // Job 17: a partner's web slot.
+    [Fact]
+    public void APartnersWebGamePlaysOnThePlayersBalanceAndTheLobbyShowsWhatItLeaves()
+    {
+        InProcess("PartnerOrchard", () =>
+        {
+            WebViewObject web = UnityEngine.Object.FindObjectOfType<WebViewObject>();
+            Assert.Equal("https://partner.example/games/partner-orchard", web.Url);
+            Assert.True(web.Visible);
+            User user = UserManager.Instance.User;
+            double credits = user.Credits;
+
+            // The partner's site takes a bet of 500 from the player's balance on the game's server.
+            using (HttpClient partner = new HttpClient())
+            {
+                string customer = Environment.GetEnvironmentVariable("GAME_SERVER_URL") + "/1/customers/" + user.UserID;
+                Assert.Equal(credits, JsonDocument.Parse(partner.GetStringAsync(customer).Result).RootElement.GetProperty("credits").GetDouble());
+                partner.PutAsync(customer + "/addCredits", new StringContent("{ \"credits\": -500, \"token\": \"bet-1\" }", Encoding.UTF8, "application/json")).Wait();
+            }
+            Do("wait 5");
+            Do("click HTML5SlotLoader/HTML5SpecificUI/LobbyButton");
+            Do("wait 15");
+
+            Assert.Equal((credits - 500).ToString("#,###0"), GameObject.Find("Lobby/CreditView/CreditText").GetComponent<tk2dTextMesh>().text);
+            Assert.Equal(500, user.Exp);
+        },
+        // The card opens the game once the server has listed the partner's games, which takes
+        // the clock on the wall.
+        () => SpinWait.SpinUntil(() => { Do("wait 0.1"); return ThirdPartyManager.Instance.IsThirdPartyGameReady("partner-orchard"); }, 10000));
+    }
+
+    // Job 18: machine events.
+    [Fact]
+    public void QualifyingSpinsCollectTheEventsTokensUntilItsRoundPays()
+    {
+        using HostSession game = AtTheMachine("GoldOrchard");
+        const string Classic = "PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/";
+        Assert.Equal("0/3", game.Text(Classic + "MachineEventTopResourceText"));
+
+        // A bet under the event's least collects nothing; its info offers the least, 200.
+        game.Click(Classic + "SpinButton");
+        game.Wait(10);
+        Assert.Equal("0/3", game.Text(Classic + "MachineEventTopResourceText"));
+        game.Click(Classic + "MachineEventTop");
+        game.Click(Find(game, "/MachineEventInfoDialog/BetButton1"));
+        Assert.Equal("200", game.Text(Classic + "BetDisplay"));
+
+        for (int spin = 1; spin <= 3; spin++)
+        {
+            game.Click(Classic + "SpinButton");
+            game.Wait(10);
+        }
+        Assert.Equal("3", game.Text(Find(game, "/MachineEventPreBonusDialog/CollectedText")));
+        double credits = Number(game.Text(Classic + "CreditDisplay"));
+        game.Click(Find(game, "/MachineEventPreBonusDialog/OkButton"));
+
+        // The raffle's one winning ticket: 10 times the bet.
+        Assert.Equal("2,000", game.Text(Find(game, "/MachineEventWinDialog/WinText")));
+        game.Click(Find(game, "/MachineEventWinDialog/OkButton"));
+        game.Wait(10);
+        Assert.Equal(credits + 2000, Number(game.Text(Classic + "CreditDisplay")));
+        Assert.Equal("0/3", game.Text(Classic + "MachineEventTopResourceText"));
     }
 }
