@@ -26,19 +26,28 @@ public static class GameHost
         Console.SetOut(new StreamWriter(Path.Combine(dataPath, "Player.log"), false) { AutoFlush = true });
         GameServerHost.FreeSpinMachines = string.Join(",", Scenes.Machines);
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", GameServerHost.Start(EngineHost.ResourcesFolder));
+        // The ad server's rewarded video units, as the game's data sets them up: the first pays the
+        // credits of the remote config's AdConfig, the second resets the hourly bonus.
+        string[] units = AdPlatformConstants.GetConfig<Engine.MoPubConfig>().RewardedVideoAdUnits;
+        var ads = (Dictionary<string, object>)Util.LoadDeserializedConfigObjectFromApp("Config")["AdConfig"];
+        MoPubAndroid.Rewards[units[0]] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "credits", Amount = Convert.ToInt32(ads["RewardedVideoAmount"]) } };
+        MoPubAndroid.Rewards[units[1]] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "dailyBonus" } };
         Scenes.Register();
         SceneManager.LoadScene("PreLobby");
     }
 
     /// <summary>
     /// Runs one command: tree, click PATH, hold PATH SECONDS (a press held that long), type PATH
-    /// TEXT, wait SECONDS; false for quit.
+    /// TEXT, wait SECONDS, gui (the controls the last GUI pass drew), press LABEL, gtype TEXT
+    /// NEWTEXT (a GUI button, a text field; line breaks written \n and \r; a press or typing is
+    /// answered on the next GUI pass, drawn on the one after); false for quit.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
     {
         string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         string command = words.Length > 0 ? words[0] : "";
         string path = words.Length > 1 ? words[1] : "";
+        string rest = line.Trim().Length > command.Length ? line.Trim().Substring(command.Length + 1) : "";
         switch (command)
         {
             case "":
@@ -78,13 +87,44 @@ public static class GameHost
                     input.Text = words.Length > 2 ? words[2] : "";
                 }
                 break;
+            case "gui":
+                foreach ((string kind, string text) in EngineHost.GuiControls)
+                {
+                    screen.WriteLine(kind + " \"" + Escape(text) + "\"");
+                }
+                return true;
+            case "press":
+                string label = Unescape(rest);
+                if (!EngineHost.ClickGui(label))
+                {
+                    screen.WriteLine("no button " + rest);
+                }
+                EngineHost.Frame();
+                break;
+            case "gtype":
+                // The field's text as gui shows it (the longest that the line starts with), then the new text.
+                string field = EngineHost.GuiControls.Where(c => c.kind == "TextField" && c.text != null)
+                    .Select(c => Escape(c.text)).Where(t => rest == t || rest.StartsWith(t + " "))
+                    .OrderByDescending(t => t.Length).FirstOrDefault();
+                if (field == null)
+                {
+                    screen.WriteLine("no text field at the start of " + rest);
+                    break;
+                }
+                EngineHost.TypeGui(Unescape(field), Unescape(rest.Substring(Math.Min(rest.Length, field.Length + 1))));
+                EngineHost.Frame();
+                break;
             default:
-                screen.WriteLine("commands: tree, click PATH, hold PATH SECONDS, type PATH TEXT, wait SECONDS, quit");
+                screen.WriteLine("commands: tree, click PATH, hold PATH SECONDS, type PATH TEXT, wait SECONDS, gui, press LABEL, gtype TEXT NEWTEXT, quit");
                 return true;
         }
         EngineHost.Frame();
         return true;
     }
+
+    static string Escape(string text) => text?.Replace("\r", "\\r").Replace("\n", "\\n");
+
+    static string Unescape(string text) => text.Replace("\\r", "\r").Replace("\\n", "\n");
 
     static T Find<T>(string path, TextWriter screen) where T : Component
     {
