@@ -62,8 +62,6 @@ public class JobsBTests
     {
         TextWriter console = Console.Out;
         Dictionary<string, ExperimentData> experiments = new Dictionary<string, ExperimentData>(UserManager.Instance.Experiments);
-        // The hot seat off, as in a new process (an earlier test of this one may have left it on).
-        HotSeatManager.Instance.ParseConfig(new Dictionary<string, object> { { "Enabled", false } });
         GameHost.Start(Path.Combine(Path.GetTempPath(), "game-jobs-b-" + Guid.NewGuid().ToString("N")));
         try
         {
@@ -99,6 +97,9 @@ public class JobsBTests
     }
 
     static void Do(string command) => GameHost.Execute(command, TextWriter.Null);
+
+    /// <summary>Frames until the server's answers bring what is awaited (half a minute at most).</summary>
+    static void Until(Func<bool> done) => Assert.True(SpinWait.SpinUntil(() => { Do("wait 0.1"); return done(); }, 30000));
 
     static string Sprite(string path) => GameObject.Find(path).GetComponent<tk2dBaseSprite>().CurrentSprite.name;
 
@@ -355,9 +356,9 @@ public class JobsBTests
         for (int spin = 0; spin < 15 && won == 0; spin++)
         {
             double credits = Number(game.Text(Multi + "CreditDisplay"));
-            // The reels spin for half a second of the clock on the wall; a second tap stops them.
+            // The reels spin for half a second of the clock on the wall.
             game.Click(Multi + "SpinButton");
-            game.Click(Multi + "SpinButton");
+            Thread.Sleep(600);
             game.Wait(5);
 
             // Each machine pays three of a kind on its middle row (a reel's third tile from the
@@ -391,16 +392,16 @@ public class JobsBTests
                 Assert.Equal(credits, JsonDocument.Parse(partner.GetStringAsync(customer).Result).RootElement.GetProperty("credits").GetDouble());
                 partner.PutAsync(customer + "/addCredits", new StringContent("{ \"credits\": -500, \"token\": \"bet-1\" }", Encoding.UTF8, "application/json")).Wait();
             }
-            Do("wait 5");
+            Until(() => user.Credits == credits - 500);
             Do("click HTML5SlotLoader/HTML5SpecificUI/LobbyButton");
-            Do("wait 15");
+            Until(() => GameObject.Find("Lobby/CreditView/CreditText") != null);
+            Do("wait 5");
 
             Assert.Equal((credits - 500).ToString("#,###0"), GameObject.Find("Lobby/CreditView/CreditText").GetComponent<tk2dTextMesh>().text);
             Assert.Equal(500, user.Exp);
         },
-        // The card opens the game once the server has listed the partner's games, which takes
-        // the clock on the wall.
-        () => SpinWait.SpinUntil(() => { Do("wait 0.1"); return ThirdPartyManager.Instance.IsThirdPartyGameReady("partner-orchard"); }, 10000));
+        // The card opens the game once the server has listed the partner's games.
+        () => Until(() => ThirdPartyManager.Instance.IsThirdPartyGameReady("partner-orchard")));
     }
 
     // Job 18: machine events.
