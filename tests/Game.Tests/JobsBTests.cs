@@ -368,6 +368,8 @@ public class JobsBTests
                 string[] middle = machine.Split("\n    Reel").Skip(1).Select(reel => Regex.Matches(reel, @"\[symbol_(\w+)\]")[2].Groups[1].Value).ToArray();
                 won += middle.Distinct().Count() == 1 ? pays[middle[0]] : 0;
             }
+            // A win rolls up on the credit meter at a bet a second, ten seconds at most.
+            game.Wait(won > 0 ? 10 : 0);
             Assert.Equal(credits - 3 * 100 + won, Number(game.Text(Multi + "CreditDisplay")));
         }
         Assert.Equal(won, Number(game.Text(Multi + "WinDisplay")));
