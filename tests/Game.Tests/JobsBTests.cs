@@ -15,6 +15,7 @@ using Xunit;
 
 // Jobs 9 to 18: machine play, as a player runs it; with each, the rules of the slot library it
 // rests on, played through SlotLogic and the game's other callers.
+[Collection("Engine")]
 public class JobsBTests
 {
     const string UI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
