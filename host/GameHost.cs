@@ -37,10 +37,10 @@ public static class GameHost
     }
 
     /// <summary>
-    /// Runs one command: tree, click PATH, hold PATH SECONDS (a press held that long), type PATH
-    /// TEXT, wait SECONDS, gui (the controls the last GUI pass drew), press LABEL, gtype TEXT
-    /// NEWTEXT (a GUI button, a text field; line breaks written \n and \r; a press or typing is
-    /// answered on the next GUI pass, drawn on the one after); false for quit.
+    /// Runs one command: tree, click PATH, hold PATH SECONDS (a press held that long), type PATH TEXT,
+    /// scroll PATH VALUE, wait SECONDS, gui (the controls the last GUI pass drew), press LABEL, gtype TEXT
+    /// NEWTEXT (a GUI button, a text field; line breaks written \n and \r; a press or typing is answered
+    /// on the next GUI pass, drawn on the one after), pause, resume, open LINK; false for quit.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
     {
@@ -80,12 +80,30 @@ public static class GameHost
                     screen.WriteLine("not clickable: " + path);
                 }
                 break;
+            case "scroll":
+                // A swipe: the scrollable area left at VALUE (0 at its start, 1 at its end).
+                tk2dUIScrollableArea area = Find<tk2dUIScrollableArea>(path, screen);
+                if (area != null)
+                {
+                    area.Value = float.Parse(words.Length > 2 ? words[2] : "0", System.Globalization.CultureInfo.InvariantCulture);
+                }
+                break;
             case "type":
                 tk2dUITextInput input = Find<tk2dUITextInput>(path, screen);
                 if (input != null)
                 {
                     input.Text = words.Length > 2 ? words[2] : "";
                 }
+                break;
+            case "pause":
+            case "resume":
+                EngineHost.Pause(command == "pause");
+                break;
+            case "open":
+                // A link to the game tapped: the app comes back to the front, opened by it.
+                Facebook.Unity.FB.AppLinkUrl = path;
+                EngineHost.Pause(true);
+                EngineHost.Pause(false);
                 break;
             case "gui":
                 foreach ((string kind, string text) in EngineHost.GuiControls)
@@ -115,7 +133,8 @@ public static class GameHost
                 EngineHost.Frame();
                 break;
             default:
-                screen.WriteLine("commands: tree, click PATH, hold PATH SECONDS, type PATH TEXT, wait SECONDS, gui, press LABEL, gtype TEXT NEWTEXT, quit");
+                screen.WriteLine("commands: tree, click PATH, hold PATH SECONDS, type PATH TEXT, scroll PATH VALUE, wait SECONDS, gui, press LABEL,"
+                    + " gtype TEXT NEWTEXT, pause, resume, open LINK, quit");
                 return true;
         }
         EngineHost.Frame();

@@ -49,6 +49,8 @@ public class MoPubAndroid : MoPubBase
 
     public static void InitializeSdk(SdkConfiguration sdkConfiguration)
     {
+        // A new start of the app has no ad loaded.
+        s_loaded.Clear();
         VendorFrames.Later(() => MoPubManager.OnSdkInitializedEvent?.Invoke(sdkConfiguration.AdUnitId));
     }
 

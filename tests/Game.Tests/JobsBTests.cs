@@ -25,9 +25,25 @@ public class JobsBTests
     {
         HostSession game = new HostSession();
         game.Wait(15);
-        game.Click(Card(game.Do("tree"), machine));
+        game.Click(CardInView(game.Do, machine));
         game.Wait(10);
         return game;
+    }
+
+    /// <summary>
+    /// The lobby card that shows the machine, the lobby scrolled to its end (swiped) where the card
+    /// is past the columns in view.
+    /// </summary>
+    static string CardInView(Func<string, string> run, string machine)
+    {
+        string tree = run("tree");
+        if (!tree.Contains("Image [" + machine + "]"))
+        {
+            run("scroll Lobby/ScrollArea 1");
+            run("wait 1");
+            tree = run("tree");
+        }
+        return Card(tree, machine);
     }
 
     /// <summary>
@@ -68,9 +84,7 @@ public class JobsBTests
         {
             Do("wait 15");
             atLobby?.Invoke();
-            StringWriter tree = new StringWriter();
-            GameHost.Execute("tree", tree);
-            Do("click " + Card(tree.ToString(), machine));
+            Do("click " + CardInView(command => { StringWriter screen = new StringWriter(); GameHost.Execute(command, screen); return screen.ToString(); }, machine));
             Do("wait 10");
             play();
         }
