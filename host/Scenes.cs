@@ -75,6 +75,7 @@ public static class Scenes
         Add<AdminRunner>(manager.gameObject);
         Add<BundleTracker>(Add<GUIText>("BundleTracker", manager).gameObject);
         ui.TournamentWindow = Add<TournamentWindow>("TournamentWindow", ui.Camera);
+        Instance<LevelUpV3Dialog>(ui.Camera);
         // A classic machine's touch-to-begin dialog: a tap confirms the transition.
         tk2dUIItem begin = Add<tk2dUIItem>("TransitionDialog", ui.Camera);
         begin.sendMessageTarget = ui.gameObject;

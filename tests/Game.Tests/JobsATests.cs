@@ -269,6 +269,8 @@ public class JobsATests
             }
             Assert.Contains(spins, s => s.SpinOptions.FinalPositionsOverride == null);
             int count = spins.Count;
+            // The level-up banner closes on its own.
+            run("wait 5");
             run("click " + MachineUI + "SpinButton");
             run("wait 2");
             Assert.Equal(count, spins.Count);
