@@ -37,10 +37,10 @@ public static class GameHost
     }
 
     /// <summary>
-    /// Runs one command: tree, click PATH, type PATH TEXT, scroll PATH VALUE, wait SECONDS, gui (the
-    /// controls the last GUI pass drew), press LABEL, gtype TEXT NEWTEXT (a GUI button, a text field; line
-    /// breaks written \n and \r; a press or typing is answered on the next GUI pass, drawn on the one
-    /// after), pause, resume, open LINK; false for quit.
+    /// Runs one command: tree, click PATH, hold PATH SECONDS (a press held that long), type PATH TEXT,
+    /// scroll PATH VALUE, wait SECONDS, gui (the controls the last GUI pass drew), press LABEL, gtype TEXT
+    /// NEWTEXT (a GUI button, a text field; line breaks written \n and \r; a press or typing is answered
+    /// on the next GUI pass, drawn on the one after), pause, resume, open LINK; false for quit.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
     {
@@ -69,6 +69,13 @@ public static class GameHost
             case "click":
                 tk2dUIItem item = Find<tk2dUIItem>(path, screen);
                 if (item != null && !item.SimulateClick())
+                {
+                    screen.WriteLine("not clickable: " + path);
+                }
+                break;
+            case "hold":
+                item = Find<tk2dUIItem>(path, screen);
+                if (item != null && !item.SimulateClick(() => EngineHost.RunFor(float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture))))
                 {
                     screen.WriteLine("not clickable: " + path);
                 }
@@ -126,8 +133,8 @@ public static class GameHost
                 EngineHost.Frame();
                 break;
             default:
-                screen.WriteLine("commands: tree, click PATH, type PATH TEXT, scroll PATH VALUE, wait SECONDS, gui, press LABEL, gtype TEXT NEWTEXT,"
-                    + " pause, resume, open LINK, quit");
+                screen.WriteLine("commands: tree, click PATH, hold PATH SECONDS, type PATH TEXT, scroll PATH VALUE, wait SECONDS, gui, press LABEL,"
+                    + " gtype TEXT NEWTEXT, pause, resume, open LINK, quit");
                 return true;
         }
         EngineHost.Frame();

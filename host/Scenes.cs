@@ -19,7 +19,7 @@ public static class Scenes
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
     public static readonly string[] Machines = { "Orchard", "Meadow", "Summit", "PickBonus", "MatchThree", "CashGrab", "Cascade", "StickyWilds", "WildMultipliers",
-        "WheelBonus", "Fishing", "PrizeWalk", "PreFSWheel" };
+        "WheelBonus", "Fishing", "PrizeWalk", "PreFSWheel", "GoldOrchard" };
 
     /// <summary>
     /// The machines of the classic kind (GameLogic), each a scene of its own too.
@@ -33,6 +33,8 @@ public static class Scenes
         EngineHost.RegisterScene("LobbyLoader", LobbyLoader);
         EngineHost.RegisterScene("LobbyOrtho", LobbyOrtho);
         EngineHost.RegisterScene("Slot", Slot);
+        EngineHost.RegisterScene("OrchardTrio", MultiMachine);
+        EngineHost.RegisterScene("PartnerOrchard", WebMachine);
         foreach (string machine in Machines)
         {
             EngineHost.RegisterScene(machine, () => Machine(machine));
@@ -83,6 +85,8 @@ public static class Scenes
         ui.SlotUI = new[] { ui.SlotMachineUIParent };
         Add<AdminRunner>(manager.gameObject);
         Add<BundleTracker>(Add<GUIText>("BundleTracker", manager).gameObject);
+        ui.TournamentWindow = Add<TournamentWindow>("TournamentWindow", ui.Camera);
+        Instance<LevelUpV3Dialog>(ui.Camera);
         // A classic machine's touch-to-begin dialog: a tap confirms the transition.
         tk2dUIItem begin = Add<tk2dUIItem>("TransitionDialog", ui.Camera);
         begin.sendMessageTarget = ui.gameObject;
@@ -175,6 +179,29 @@ public static class Scenes
     }
 
     /// <summary>
+    /// A multi-machine screen: its loader, which builds the machines from their configs.
+    /// </summary>
+    static void MultiMachine()
+    {
+        MultiSlotLoader loader = Add<MultiSlotLoader>("MultiSlotLoader");
+        loader.LoadingBar = Bar(loader);
+    }
+
+    /// <summary>
+    /// A partner's web game: its loader, which shows the game in a web view under the machine UI
+    /// it wakes once the page has loaded, in place of its loading screen.
+    /// </summary>
+    static void WebMachine()
+    {
+        HTML5SlotLoader loader = Add<HTML5SlotLoader>("HTML5SlotLoader");
+        loader.LoadCam = Add<Camera>("LoadCamera", loader);
+        loader.Progress = Bar(loader);
+        loader.DestroyOnLoad.Add(loader.Progress.gameObject);
+        loader.TopUI = Instance<HTML5SpecificUI>(loader).gameObject;
+        loader.TopUI.SetActive(false);
+    }
+
+    /// <summary>
     /// A machine: its root with the config, the main view with a reel per strip, the animated
     /// transitions (a step each that a win's rollup or animation may stretch; a standard win then
     /// celebrates for five seconds), and where the machine has a free-spin config, its view, shown
@@ -222,6 +249,14 @@ public static class Scenes
             }
         }
         root.Transitions = transitions.ToArray();
+        // The machine's scaling progressives, each on a meter of its own.
+        List<Engine.ScalingProgressive> progressives = new Engine.SlotConfig(root.PhysicalConfigAsset.bytes).ScalingProgressives;
+        if (progressives.Count > 0)
+        {
+            MultiProgMeterUpdater meters = Add<MultiProgMeterUpdater>("Progressives", root);
+            meters.MachineName = name;
+            meters.ProgMeters.AddRange(progressives.Select(p => new ProgMeterData { ID = p.Level, TextAsset = Add<tk2dTextMesh>("Progressive" + p.Level, meters) }));
+        }
     }
 
     /// <summary>

@@ -251,7 +251,7 @@ public class JobsETests
     [Fact]
     public void SpinsInAMachineRankThePlayerInTheRealTimeTournamentOfItsBet()
     {
-        const string Window = "YoloTournamentWindow(Clone)/";
+        const string Window = "PersistedElements/UICamera/YoloTournamentWindow(Clone)/";
         using HostSession game = NewPlayerInLobby();
         game.Click(Card);
         game.Wait(15);
