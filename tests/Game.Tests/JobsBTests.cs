@@ -275,7 +275,11 @@ public class JobsBTests
 
         // Stopped, and past any free spins: level 2 opens the bet of 500, one step above 200.
         game.Click(UI + "SpinButton");
-        game.Wait(90);
+        game.Wait(30);
+        for (int i = 0; i < 30 && game.Text(UI + "FreeSpinButtonText") != null; i++)
+        {
+            game.Wait(10);
+        }
         game.Click(UI + "BetSubtractButton");
         game.Click(UI + "BetAddButton");
         game.Click(UI + "BetAddButton");

@@ -24,8 +24,13 @@ public class JobsD1Tests
         using HostSession game = PlayerPastDailyBonus();
         game.Click(Card);
         game.Wait(10);
-        game.Click(MachineUI + "SpinButton");
-        game.Wait(10);
+        // A session started on exactly 25,000 credits has the event for them: spin off that amount.
+        do
+        {
+            game.Click(MachineUI + "SpinButton");
+            game.Wait(10);
+        }
+        while (game.Text(MachineUI + "CreditDisplay") == "25,000");
         return game.DataFolder;
     }
 
