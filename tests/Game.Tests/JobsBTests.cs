@@ -441,9 +441,11 @@ public class JobsBTests
         game.Click(Find(game, "/MachineEventInfoDialog/BetButton1"));
         Assert.Equal("200", game.Text(Classic + "BetDisplay"));
 
-        for (int spin = 1; spin <= 3; spin++)
+        // Three spins collect the tokens (a spin tapped while a progressive's celebration still holds
+        // the machine is not taken).
+        for (int spin = 0; spin < 6 && !game.Tree().Keys.Any(k => k.EndsWith("/MachineEventPreBonusDialog")); spin++)
         {
-            game.Click(Classic + "SpinButton");
+            game.Do("click " + Classic + "SpinButton");
             game.Wait(10);
         }
         Assert.Equal("3", game.Text(Find(game, "/MachineEventPreBonusDialog/CollectedText")));

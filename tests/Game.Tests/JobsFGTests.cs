@@ -286,7 +286,13 @@ public class JobsFGTests
             Assert.Equal(credits, game.Text(MachineUI + "CreditDisplay"));
             game.Click(MachineUI + "SpinButton");
             game.Wait(10);
-            credits = game.Text(MachineUI + "CreditDisplay");
+            // A win may still be rolling up on the meter.
+            do
+            {
+                credits = game.Text(MachineUI + "CreditDisplay");
+                game.Wait(5);
+            }
+            while (credits != game.Text(MachineUI + "CreditDisplay"));
             experience = game.Text(MachineUI + "LevelUI/ExpCount");
         }
         using (HostSession game = new HostSession(data))
