@@ -81,7 +81,7 @@ namespace Engine
         /// A round hands on at once to the machine chosen after it: back to the reels, or on to the
         /// bonus it won.
         /// </summary>
-        public bool ShouldAutoSpinInTransition()
+        public virtual bool ShouldAutoSpinInTransition()
         {
             return true;
         }

@@ -101,67 +101,18 @@ namespace Engine
         }
     }
 
-    public class ConsumeOneResourceMachine : ISlotMachine
+    /// <summary>
+    /// A select-one round: a spin takes one of its bet resource; the view makes the pick.
+    /// </summary>
+    public class ConsumeOneResourceMachine : BonusRoundMachine<ConsumeOneConfig>
     {
-        private readonly List<ISlotFeature> features = new List<ISlotFeature>();
-
-        public ConsumeOneResourceMachine(ConsumeOneConfig config)
+        public ConsumeOneResourceMachine(ConsumeOneConfig config) : base(config)
         {
-            MachineConfig = config;
         }
 
-        public ConsumeOneConfig MachineConfig { get; private set; }
-
-        public SlotConfig Config
-        {
-            get { return null; }
-        }
-
-        public Spin Spin(double betAmount, User user, SpinOptions spinOptions)
-        {
-            var result = new SpinResult { SpinCost = new Resource { Name = GetBetResourceName(), Count = -1 } };
-            user.UpdateResource(new Resource { Name = result.SpinCost.Name, Count = -1 });
-            return new Spin(betAmount, spinOptions, result);
-        }
-
-        public bool CanSpin(double cost, User user)
-        {
-            return user.GetResource(GetBetResourceName()).Count >= 1;
-        }
-
-        public T GetFeature<T>() where T : class, ISlotFeature
-        {
-            return features.OfType<T>().FirstOrDefault();
-        }
-
-        public void AddFeature(ISlotFeature feature)
-        {
-            features.Add(feature);
-        }
-
-        public string GetMachineIdentifier()
-        {
-            return MachineConfig.MachineCategory;
-        }
-
-        public string GetSubmachineName()
-        {
-            return MachineConfig.MachineCategory;
-        }
-
-        public string GetBetResourceName()
-        {
-            return MachineConfig.BetResource;
-        }
-
-        public bool ShouldAutoSpinInTransition()
+        public override bool ShouldAutoSpinInTransition()
         {
             return false;
-        }
-
-        public Winning[] GetWinningsForStop(List<int> stops)
-        {
-            return new Winning[0];
         }
     }
 }
