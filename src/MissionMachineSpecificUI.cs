@@ -66,22 +66,7 @@ public class MissionMachineSpecificUI : BaseMachineSpecificUI
     /// </summary>
     public IEnumerator BeginFadeOut(float fadeSpeed)
     {
-        tk2dBaseSprite[] sprites = GetComponentsInChildren<tk2dBaseSprite>();
-        tk2dTextMesh[] texts = GetComponentsInChildren<tk2dTextMesh>();
-        for (float alpha = 1f; alpha > 0f; )
-        {
-            alpha = Mathf.Max(0f, alpha - fadeSpeed * Time.deltaTime);
-            foreach (tk2dBaseSprite sprite in sprites)
-            {
-                sprite.color = new Color(sprite.color.r, sprite.color.g, sprite.color.b, alpha);
-            }
-            foreach (tk2dTextMesh text in texts)
-            {
-                text.color = new Color(text.color.r, text.color.g, text.color.b, alpha);
-                text.Commit();
-            }
-            yield return null;
-        }
+        return Util.FadeOut(gameObject, fadeSpeed);
     }
 
     /// <summary>

@@ -679,6 +679,29 @@ public static class Util
     }
 
     /// <summary>
+    /// Fades every sprite and text under root out, fadeSpeed of full alpha a second.
+    /// </summary>
+    public static IEnumerator FadeOut(GameObject root, float fadeSpeed)
+    {
+        tk2dBaseSprite[] sprites = root.GetComponentsInChildren<tk2dBaseSprite>();
+        tk2dTextMesh[] texts = root.GetComponentsInChildren<tk2dTextMesh>();
+        for (float alpha = 1f; alpha > 0f; )
+        {
+            alpha = Mathf.Max(0f, alpha - fadeSpeed * Time.deltaTime);
+            foreach (tk2dBaseSprite sprite in sprites)
+            {
+                sprite.color = new Color(sprite.color.r, sprite.color.g, sprite.color.b, alpha);
+            }
+            foreach (tk2dTextMesh text in texts)
+            {
+                text.color = new Color(text.color.r, text.color.g, text.color.b, alpha);
+                text.Commit();
+            }
+            yield return null;
+        }
+    }
+
+    /// <summary>
     /// Downloads the image into the sprite after the delay, then sets the sprite's scale (0 keeps
     /// it) and its sorting order, when given. A failed download leaves the sprite as it was.
     /// </summary>
