@@ -141,6 +141,18 @@ public sealed class HostSession : IDisposable
             process.Dispose();
         }
     }
+
+    /// <summary>
+    /// Ends a game run in this process: the output put back, the server stopped, the engine reset,
+    /// and the login cleared, so that the next game signs in to its own server.
+    /// </summary>
+    public static void EndInProcess(TextWriter console)
+    {
+        Console.SetOut(console);
+        GameServerHost.Stop();
+        EngineHost.Reset();
+        Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
+    }
 }
 
 public sealed record TreeNode(string Text, string Sprite, bool Button);
@@ -168,11 +180,7 @@ public static class InProcess
         }
         finally
         {
-            Console.SetOut(console);
-            GameServerHost.Stop();
-            EngineHost.Reset();
-            // The next game signs in to its own server.
-            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
+            HostSession.EndInProcess(console);
         }
     }
 
@@ -192,5 +200,24 @@ public static class InProcess
             Do("wait 0.1");
             System.Threading.Thread.Sleep(10);
         }
+    }
+}
+
+/// <summary>Config data written as the remote config's JSON reads: dictionaries of keys and values, lists.</summary>
+public static class ConfigData
+{
+    public static Dictionary<string, object> D(params object[] pairs)
+    {
+        var d = new Dictionary<string, object>();
+        for (int i = 0; i < pairs.Length; i += 2)
+        {
+            d[(string)pairs[i]] = pairs[i + 1];
+        }
+        return d;
+    }
+
+    public static List<object> L(params object[] items)
+    {
+        return new List<object>(items);
     }
 }

@@ -225,11 +225,7 @@ public class JobsATests
         finally
         {
             UserManager.Instance.Experiments.Remove("FtueForceWin");
-            Console.SetOut(console);
-            GameServerHost.Stop();
-            EngineHost.Reset();
-            // The next game signs in to its own server.
-            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
+            HostSession.EndInProcess(console);
         }
     }
 

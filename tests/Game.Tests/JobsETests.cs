@@ -7,6 +7,7 @@ using GameServer;
 using Prime31;
 using UnityEngine;
 using Xunit;
+using static ConfigData;
 
 // Group E's jobs (challenges, missions, VIP, chat, tournaments, the weekly leaderboard, the piggy
 // bank, sweepstakes, scratchers, Facebook), played through the start as a player plays them.
@@ -62,11 +63,7 @@ public class JobsETests
         public void Dispose()
         {
             IAP.PaysPurchases = false;
-            // A purchase signs the player in to the network; the next game's server knows no session.
-            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
-            Console.SetOut(console);
-            GameServerHost.Stop();
-            EngineHost.Reset();
+            HostSession.EndInProcess(console);
         }
     }
 
@@ -396,18 +393,6 @@ public class JobsETests
         }
         return UserManager.Instance.User;
     }
-
-    static Dictionary<string, object> D(params object[] pairs)
-    {
-        var d = new Dictionary<string, object>();
-        for (int i = 0; i < pairs.Length; i += 2)
-        {
-            d[(string)pairs[i]] = pairs[i + 1];
-        }
-        return d;
-    }
-
-    static List<object> L(params object[] items) => new List<object>(items);
 
     [Fact]
     public void ThePiggyBankFillsAtEachTiersRateUpToItsTopCutoffThenIsFull()

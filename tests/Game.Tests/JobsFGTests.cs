@@ -52,11 +52,7 @@ public class JobsFGTests
         public void Dispose()
         {
             IAP.PaysPurchases = false;
-            Console.SetOut(console);
-            GameServerHost.Stop();
-            EngineHost.Reset();
-            // The next game signs in to its own server.
-            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
+            HostSession.EndInProcess(console);
         }
     }
 

@@ -6,6 +6,7 @@ using Engine;
 using GameServer;
 using UnityEngine;
 using Xunit;
+using static ConfigData;
 
 // The admin / QA overlay and its pages, as a QA user drives them: the launcher and the pages'
 // buttons and text fields (the host's gui, press and gtype).
@@ -156,11 +157,7 @@ public class JobsHTests
         }
         finally
         {
-            Console.SetOut(console);
-            GameServerHost.Stop();
-            EngineHost.Reset();
-            // The next game signs in to its own server.
-            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
+            HostSession.EndInProcess(console);
         }
     }
 
@@ -182,18 +179,6 @@ public class JobsHTests
         new ConfigCache("app").Save(2, config);
         new RemoteConfig().PopulateConfigData(2, config);
     }
-
-    static Dictionary<string, object> D(params object[] pairs)
-    {
-        var d = new Dictionary<string, object>();
-        for (int i = 0; i < pairs.Length; i += 2)
-        {
-            d[(string)pairs[i]] = pairs[i + 1];
-        }
-        return d;
-    }
-
-    static List<object> L(params object[] items) => new List<object>(items);
 
     [Fact]
     public void IncentivesShiftsEveryPendingIncentiveAnHourEarlier()

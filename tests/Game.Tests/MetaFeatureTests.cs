@@ -4,6 +4,7 @@ using System.IO;
 using Engine;
 using UnityEngine;
 using Xunit;
+using static ConfigData;
 
 // Sales, missions, machine events and the hot seat, configured through RemoteConfig as the game
 // loads them and driven by the calls the game's machines and dialogs make.
@@ -21,21 +22,6 @@ public class MetaFeatureTests
         EngineHost.RunFor(0.2f);
         new RemoteConfig().PopulateConfigData(1, config);
         return UserManager.Instance.User;
-    }
-
-    static Dictionary<string, object> D(params object[] pairs)
-    {
-        var d = new Dictionary<string, object>();
-        for (int i = 0; i < pairs.Length; i += 2)
-        {
-            d[(string)pairs[i]] = pairs[i + 1];
-        }
-        return d;
-    }
-
-    static List<object> L(params object[] items)
-    {
-        return new List<object>(items);
     }
 
     [Fact]

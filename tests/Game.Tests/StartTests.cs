@@ -39,11 +39,7 @@ public class StartTests
         finally
         {
             SlotLogic.SeedOverwrite = 0;
-            Console.SetOut(console);
-            GameServerHost.Stop();
-            EngineHost.Reset();
-            // The next game signs in to its own server.
-            Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
+            HostSession.EndInProcess(console);
         }
     }
 }
