@@ -40,7 +40,8 @@ public static class GameHost
     /// Runs one command: tree, click PATH, hold PATH SECONDS (a press held that long), type PATH TEXT,
     /// scroll PATH VALUE, wait SECONDS, gui (the controls the last GUI pass drew), press LABEL, gtype TEXT
     /// NEWTEXT (a GUI button, a text field; line breaks written \n and \r; a press or typing is answered
-    /// on the next GUI pass, drawn on the one after), pause, resume, open LINK; false for quit.
+    /// on the next GUI pass, drawn on the one after), pause, resume, open LINK, offline, online (the
+    /// device's network taken away and given back; the game-server stand-in keeps running); false for quit.
     /// </summary>
     public static bool Execute(string line, TextWriter screen)
     {
@@ -105,6 +106,10 @@ public static class GameHost
                 EngineHost.Pause(true);
                 EngineHost.Pause(false);
                 break;
+            case "offline":
+            case "online":
+                EngineHost.Offline = command == "offline";
+                break;
             case "gui":
                 foreach ((string kind, string text) in EngineHost.GuiControls)
                 {
@@ -134,7 +139,7 @@ public static class GameHost
                 break;
             default:
                 screen.WriteLine("commands: tree, click PATH, hold PATH SECONDS, type PATH TEXT, scroll PATH VALUE, wait SECONDS, gui, press LABEL,"
-                    + " gtype TEXT NEWTEXT, pause, resume, open LINK, quit");
+                    + " gtype TEXT NEWTEXT, pause, resume, open LINK, offline, online, quit");
                 return true;
         }
         EngineHost.Frame();

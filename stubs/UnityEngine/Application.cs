@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Application, with the folders the host sets (EngineHost), plain values
-// for the player, OpenURL recorded and Quit flagged for the host.
+// for the player, the network as the host leaves it (EngineHost.Offline), OpenURL recorded and Quit
+// flagged for the host.
 using System;
 using System.Linq;
 
@@ -43,7 +44,7 @@ namespace UnityEngine
 
         public static bool isEditor => false;
 
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+        public static NetworkReachability internetReachability => EngineHost.Offline ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static int targetFrameRate { get; set; } = -1;
 

@@ -26,6 +26,10 @@ namespace UnityEngine
         /// <summary>Set when the game calls Application.Quit.</summary>
         public static bool QuitRequested { get; set; }
 
+        /// <summary>The device has lost its network: Application.internetReachability is NotReachable and web
+        /// requests sent meanwhile end with a network error.</summary>
+        public static bool Offline { get; set; }
+
         /// <summary>Registers the builder of a scene: it creates the scene's objects when the game loads it.</summary>
         public static void RegisterScene(string name, Action build) => Runtime.scenes[name] = build;
 
@@ -67,8 +71,8 @@ namespace UnityEngine
             return GUI.shown.Contains(("TextField", label));
         }
 
-        /// <summary>Destroys every object and clears the runtime state (time, coroutines, caches, URLs);
-        /// keeps the folders, the frame time and the registered scenes.</summary>
+        /// <summary>Destroys every object and clears the runtime state (time, coroutines, caches, URLs, the
+        /// network's loss); keeps the folders, the frame time and the registered scenes.</summary>
         public static void Reset()
         {
             Runtime.Reset();
@@ -76,6 +80,7 @@ namespace UnityEngine
             Application.Reset();
             OpenedUrls.Clear();
             QuitRequested = false;
+            Offline = false;
             GUI.drawn.Clear();
             GUI.EndFrame();
         }

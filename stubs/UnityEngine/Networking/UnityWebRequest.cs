@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine: UnityWebRequest, real HTTP through HttpClient. The exchange runs on the
 // thread pool; its result is applied on the main thread when the request is next looked at (isDone; the
 // operation SendWebRequest returns looks at it at the start of each frame), which waits for it. When the environment variable GAME_SERVER_URL is set, every
-// request goes to that base URL with its own path and query, and its original URL in X-Original-Url.
+// request goes to that base URL with its own path and query, and its original URL in X-Original-Url. A
+// request sent while the host has the device offline ends with a network error.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -96,7 +97,9 @@ namespace UnityEngine.Networking
             {
                 cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             }
-            pending = Exchange(BuildMessage(), uploadHandler != null, cancel.Token);
+            // With the device offline (EngineHost.Offline) no host name resolves, as on a device with no network.
+            pending = EngineHost.Offline ? Task.FromResult(new Reply { Failure = "Cannot resolve destination host" })
+                : Exchange(BuildMessage(), uploadHandler != null, cancel.Token);
             return new UnityWebRequestAsyncOperation(this);
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: WWW, the older web request, made on UnityWebRequest (same HTTP, same
-// GAME_SERVER_URL rule). A coroutine waits on it with `yield return www` until it is done.
+// GAME_SERVER_URL rule, failing alike while the device is offline). A coroutine waits on it with
+// `yield return www` until it is done.
 using System;
 using System.Net;
 
