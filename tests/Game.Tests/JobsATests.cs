@@ -115,6 +115,28 @@ public class JobsATests
     }
 
     [Fact]
+    public void OfflineATapOnAMachineNotYetDownloadedBringsThePlayerBackToTheLobbyWithTheLostConnectionDialogAndOnlineTheTapOpensIt()
+    {
+        using HostSession game = HostSession.PlayerPastDailyBonus();
+        game.Click("Lobby/VideoTab");
+        game.Wait(1);
+        game.Do("offline");
+        game.Click(Cards + "TallCardPrefab(Clone)");
+        game.Wait(10);
+        Dictionary<string, TreeNode> tree = game.Tree();
+        Assert.DoesNotContain("Meadow/Reels/Reel1", tree.Keys);
+        Assert.Contains("Lobby/CreditView/CreditText", tree.Keys);
+        Assert.Equal("Connection lost. The machine could not be downloaded.", tree[Dialogs + "LostConnectionDialog/Text"].Text);
+
+        game.Do("online");
+        game.Click(Dialogs + "LostConnectionDialog/ActionButton");
+        game.Wait(1);
+        game.Click(Cards + "TallCardPrefab(Clone)");
+        game.Wait(10);
+        Assert.Contains("Meadow/Reels/Reel1", game.Tree().Keys);
+    }
+
+    [Fact]
     public void TheMenusLobbyButtonLeavesTheMachineForTheLobbyAsTheFilterLeftIt()
     {
         using HostSession game = new HostSession();
