@@ -1,5 +1,6 @@
 // Replaces 2D Toolkit (tk2d): the UI item, a touchable button. A click raises down, up, click and
-// release, each through its events and the method named on its send-message target.
+// release, each through its events and the method named on its send-message target. As the engine
+// does where it calls a script, an exception thrown by a handler is logged and the tap goes on.
 using System;
 using UnityEngine;
 
@@ -46,13 +47,20 @@ public class tk2dUIItem : MonoBehaviour
 
     private void Raise(Action action, Action<tk2dUIItem> itemAction, string methodName)
     {
-        if (action != null)
+        try
         {
-            action();
+            if (action != null)
+            {
+                action();
+            }
+            if (itemAction != null)
+            {
+                itemAction(this);
+            }
         }
-        if (itemAction != null)
+        catch (Exception e)
         {
-            itemAction(this);
+            Debug.LogException(e);
         }
         if (sendMessageTarget != null && !string.IsNullOrEmpty(methodName))
         {
