@@ -78,6 +78,7 @@ public static class Scenes
         ui.ChatUIPrefab = Resources.Load<GameObject>("ChatUI");
         ui.ChatUILayer = Add<Transform>("Chat", ui).gameObject;
         ui.YoloTournamentWindowPrefab = Resources.Load<YoloTournamentWindow>("YoloTournamentWindow");
+        ui.AchievementsDialog = Resources.Load<AchievementDialog>("AchievementDialog");
         TicketsAwardedToaster tickets = Add<TicketsAwardedToaster>("TicketsAwardedToaster", ui.Camera);
         tickets.DescriptionText = Add<tk2dTextMesh>("Tickets", tickets);
         MachineUnlockedToaster toaster = Add<MachineUnlockedToaster>("MachineUnlockedToaster", ui.Camera);
