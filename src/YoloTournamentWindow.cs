@@ -472,8 +472,10 @@ public class YoloTournamentWindow : MonoBehaviour
         user.SetFlag("HideTournamentLeaderboard");
 
         var logic = GameObject.FindObjectOfType<GameLogic>();
-        // Unlike OpenWindow, this method has no null check on the GameLogic it finds.
-        logic.ShiftSlotMachine("default", animate);
+        if (logic != null)
+        {
+            logic.ShiftSlotMachine("default", animate);
+        }
     }
 
     public void ToggleWindowScreen()

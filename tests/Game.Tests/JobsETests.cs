@@ -264,6 +264,12 @@ public class JobsETests
         Assert.Equal("You", game.Text(Window + "PlayerContainer1/PlayerName"));
         Assert.Equal("1", game.Text(Window + "PlayerContainer1/RankValue"));
         Assert.True(Credits(Await(game, Window + "PrizePoolValue", t => t != null && Credits(t) >= 20)) >= 20);
+
+        // Its tab opens and closes the board; a machine of this kind has no classic game to shift.
+        game.Click(Window + "OpenTab");
+        game.Click(Window + "OpenTab");
+        game.Wait(1);
+        Assert.DoesNotContain("Exception", game.Log);
     }
 
     [Fact]
