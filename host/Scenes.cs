@@ -19,7 +19,7 @@ public static class Scenes
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
     public static readonly string[] Machines = { "Orchard", "Meadow", "Summit", "PickBonus", "MatchThree", "CashGrab", "Cascade", "StickyWilds", "WildMultipliers",
-        "WheelBonus", "Fishing", "PrizeWalk", "PreFSWheel", "GoldOrchard" };
+        "WheelBonus", "Fishing", "PrizeWalk", "PreFSWheel", "GoldOrchard", "Respins", "Mystery" };
 
     /// <summary>
     /// The machines of the classic kind (GameLogic), each a scene of its own too.
@@ -217,6 +217,18 @@ public static class Scenes
         root.BigWinAnimation.Prefab = Resources.Load<GameObject>("BigWinCelebration");
         List<SimpleTransition> transitions = new List<SimpleTransition> { Transition("EnterStandardWin", root), Transition("EnterBigWin", root) };
         transitions[0].Steps.Add(new SimpleTransition.TransitionStep { DurationSeconds = 5f });
+        Engine.SlotConfig main = new Engine.SlotConfig(root.PhysicalConfigAsset.bytes);
+        if (main.MysterySymbolConfigs != null)
+        {
+            // The mystery symbols' reveal plays on a machine of one line.
+            root.SingleLineConfigAsset = root.PhysicalConfigAsset;
+        }
+        if (main.LockedReelsConfigs != null)
+        {
+            // A locked-reels round's big total celebrates as the big win does.
+            root.CustomWinAnimation = new SimpleMachineRoot.WinAnimation { Prefab = root.BigWinAnimation.Prefab, Duration = 3f };
+            transitions.Add(Transition("EnterCustomWin", root));
+        }
         TextAsset freeSpins = Resources.Load<TextAsset>("Machines/" + name + "_FreeSpin");
         if (freeSpins != null)
         {
@@ -250,7 +262,7 @@ public static class Scenes
         }
         root.Transitions = transitions.ToArray();
         // The machine's scaling progressives, each on a meter of its own.
-        List<Engine.ScalingProgressive> progressives = new Engine.SlotConfig(root.PhysicalConfigAsset.bytes).ScalingProgressives;
+        List<Engine.ScalingProgressive> progressives = main.ScalingProgressives;
         if (progressives.Count > 0)
         {
             MultiProgMeterUpdater meters = Add<MultiProgMeterUpdater>("Progressives", root);
@@ -527,6 +539,26 @@ public static class Scenes
             RandomWildSymbolMultiplierFeatureView multipliers = Add<RandomWildSymbolMultiplierFeatureView>(view.gameObject);
             multipliers.AttachedMachine = view;
             multipliers.MultiplierWildSymbols = slot.WildMultipliers.ConvertAll(m => new MultiplierWildSymbol { MultiplierType = (int)m.Multiplier, SymbolPrefab = Resources.Load<GameObject>("WildMultipliers/x" + m.Multiplier) });
+        }
+        if (slot.LockedReelsConfigs != null)
+        {
+            // The trigger's effect shows the round's multiplier.
+            LockedReelsFeatureView locked = Add<LockedReelsFeatureView>(view.gameObject);
+            locked.VFXOnTrigger = Resources.Load<GameObject>("LockedReels/Trigger");
+            locked.VFXOnWin = Resources.Load<GameObject>("LockedReels/Win");
+            locked.VFXOnComplete = Resources.Load<GameObject>("LockedReels/Complete");
+            locked.DelayBeforeFirstRespin = 1f;
+        }
+        if (slot.Mechanics.Exists(m => m.Type == "WildBurst"))
+        {
+            // The burst plays at each seed before its wilds show.
+            SimpleTransition burst = Transition("Burst", view);
+            burst.gameObject.SetActive(false);
+            Add<WildBurstFeatureView>(view.gameObject).BurstTransition = burst;
+        }
+        if (slot.Mechanics.Exists(m => m.Type == "MegaSymbol"))
+        {
+            Add<MegaSymbolFeatureView>(view.gameObject);
         }
         for (int i = 0; i < reels; i++)
         {

@@ -88,54 +88,6 @@ namespace Engine
     }
 
     /// <summary>
-    /// The settings of a locked-reels round.
-    /// </summary>
-    public class LockedReelsConfig
-    {
-        public float SpinDelay { get; set; }
-        public string EndCondition { get; set; }
-        public bool BigWinEnabled { get; set; }
-    }
-
-    public class LockedReelResult
-    {
-        /// <summary>
-        /// Whether the round ended with this spin.
-        /// </summary>
-        public bool OnSpinEnd { get; set; }
-    }
-
-    /// <summary>
-    /// Reels locked by the user's locked-reel buffs, paying at CurrentMultiplier.
-    /// </summary>
-    public class LockedReelsFeature : ISlotFeature
-    {
-        private string machineName;
-
-        public LockedReelsConfig LastLockedReelsConfig { get; set; }
-        public LockedReelResult LockedReelResult { get; set; }
-        public double CurrentMultiplier { get; set; } = 1;
-        private List<LockedReelBuff> Locked { get; set; } = new List<LockedReelBuff>();
-
-        public List<LockedReelBuff> GetLockedReelBuffs(User user)
-        {
-            return user.BuffManager.GetLockedReels(machineName).ToList();
-        }
-
-        public bool IsReelLocked(int reelIndex)
-        {
-            return Locked.Any(b => b.ReelIndex == reelIndex && b.TurnsRemaining >= 0);
-        }
-
-        public void OnSpin(SlotMachine machine, SpinResult result, User user, SpinOptions options)
-        {
-            machineName = machine.Config.Name;
-            Locked = GetLockedReelBuffs(user);
-            result.IsLockedReelsLastSpin = Locked.Count > 0 && Locked.All(b => b.TurnsRemaining <= 0);
-        }
-    }
-
-    /// <summary>
     /// The progression of a machine: its trophies land where TrophySpawnLocation says.
     /// </summary>
     public class MachineProgressionConfig

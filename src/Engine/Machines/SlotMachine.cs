@@ -70,6 +70,10 @@ namespace Engine
         {
             Config = config;
             features.AddRange(slotFeatures ?? new List<ISlotFeature>());
+            if (config.LockedReelsConfigs != null)
+            {
+                features.Add(new LockedReelsFeature(config));
+            }
             foreach (ISlotFeatureParams p in featureParams ?? new List<ISlotFeatureParams>())
             {
                 ISlotFeature feature = p.CreateFeature(config);
@@ -91,13 +95,17 @@ namespace Engine
             // The free spins the mailbox or free play grants (mailFreespins) cost nothing; the
             // client takes one off after each spin.
             bool mailFreeSpin = credits && user.GetResource("mailFreespins").Count > 0;
-            double cost = spinOptions.FreeSpin || mailFreeSpin ? 0 : credits ? betAmount + spinOptions.AnteBet : 1;
+            // So are the respins of a locked-reels round, its locked reels held.
+            held = user.BuffManager.GetLockedReels(Config.Name).Where(b => b.TurnsRemaining > 0).ToList();
+            double cost = spinOptions.FreeSpin || mailFreeSpin || held.Count > 0 ? 0 : credits ? betAmount + spinOptions.AnteBet : 1;
             var result = new SpinResult { SpinCost = new Resource { Name = GetBetResourceName(), Count = -cost } };
             user.UpdateResource(new Resource { Name = result.SpinCost.Name, Count = result.SpinCost.Count });
             stuck = Config.StickyPattern != "Wilds" ? new List<StickySymbolBuff>()
                 : user.BuffManager.GetValidActiveBuffs(Config.Name, GetBetResourceName()).OfType<StickySymbolBuff>().ToList();
 
-            result.FinalPositions = DrawStops(prng, spinOptions);
+            result.FinalPositions = Hold(DrawStops(prng, spinOptions));
+            result.DisplayMechanics.AddRange(PlayMechanics(prng));
+            DrawReveals(prng);
             result.Winnings = Evaluate(result.FinalPositions, betAmount, spinOptions);
             // Redraws: forced retries until a win, then the RTP modifier's one redraw.
             for (int retry = 0; retry < spinOptions.RetryCount && !result.Winnings.Any(); retry++)
@@ -110,7 +118,10 @@ namespace Engine
                 Redraw(result, prng, betAmount, spinOptions);
             }
 
-            result.MachineSymbols = GetMachineSymbols(result.FinalPositions);
+            List<int> shown = Slide(result, prng, betAmount, spinOptions);
+            result.MachineSymbols = GetMachineSymbols(shown);
+            result.MysteryReveal = GetMysteryReveal(shown, result.MachineSymbols);
+            Replay(result, prng, result.MysteryReveal != null);
             result.AnticipationResults = GetAnticipation(result.MachineSymbols);
             StickWilds(result.MachineSymbols, user);
             MultiplyWilds(result, prng);
@@ -142,7 +153,7 @@ namespace Engine
 
         private void Redraw(SpinResult result, LCG prng, double betAmount, SpinOptions spinOptions)
         {
-            result.FinalPositions = Config.Layout.Select(reel => reel.PickStop(prng)).ToList();
+            result.FinalPositions = Hold(Config.Layout.Select(reel => reel.PickStop(prng)).ToList());
             result.Winnings = Evaluate(result.FinalPositions, betAmount, spinOptions);
         }
 
@@ -198,7 +209,9 @@ namespace Engine
         }
 
         /// <summary>
-        /// The visible window: from each reel's stop, VisibleSymbolsPerReel symbols down the strip.
+        /// The visible window: from each reel's stop, VisibleSymbolsPerReel symbols down the strip
+        /// (mystery symbols on the middle row revealed), then the held wilds and the cells of the
+        /// spin's mechanics.
         /// </summary>
         public MachineSymbols GetMachineSymbols(List<int> stops)
         {
@@ -209,13 +222,17 @@ namespace Engine
                 var symbols = new ReelSymbols();
                 for (int row = 0; row < Config.VisibleSymbolsPerReel; row++)
                 {
-                    symbols.Add(strip[(stops[reel] + row) % strip.Count].Symbol);
+                    symbols.Add(Reveal(strip[(stops[reel] + row) % strip.Count].Symbol, row));
                 }
                 window.Add(symbols);
             }
             foreach (StickySymbolBuff sticky in stuck)
             {
                 window[sticky.X][sticky.Y] = sticky.StuckSymbol;
+            }
+            foreach (KeyValuePair<Point, Symbol> cell in covered)
+            {
+                window[cell.Key.X][cell.Key.Y] = cell.Value;
             }
             return window;
         }

@@ -39,6 +39,12 @@ namespace Engine
     public class LockedReelBuff : Buff
     {
         public int ReelIndex { get; set; }
+
+        /// <summary>
+        /// The strip index the locked reel holds.
+        /// </summary>
+        public int Stop { get; set; }
+
         public string MachineType { get; set; }
         public bool IsForcedLocked { get; set; }
     }
