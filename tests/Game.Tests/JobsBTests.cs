@@ -34,7 +34,7 @@ public class JobsBTests
     /// The lobby card that shows the machine, the lobby scrolled to its end (swiped) where the card
     /// is past the columns in view.
     /// </summary>
-    static string CardInView(Func<string, string> run, string machine)
+    internal static string CardInView(Func<string, string> run, string machine)
     {
         string tree = run("tree");
         if (!tree.Contains("Image [" + machine + "]"))
@@ -84,7 +84,7 @@ public class JobsBTests
         {
             Do("wait 15");
             atLobby?.Invoke();
-            Do("click " + CardInView(command => { StringWriter screen = new StringWriter(); GameHost.Execute(command, screen); return screen.ToString(); }, machine));
+            Do("click " + CardInView(Run, machine));
             Do("wait 10");
             play();
         }
@@ -112,6 +112,14 @@ public class JobsBTests
     }
 
     static void Do(string command) => GameHost.Execute(command, TextWriter.Null);
+
+    /// <summary>What the command prints, run in this process.</summary>
+    internal static string Run(string command)
+    {
+        StringWriter screen = new StringWriter();
+        GameHost.Execute(command, screen);
+        return screen.ToString();
+    }
 
     /// <summary>Frames until the server's answers bring what is awaited (half a minute at most).</summary>
     static void Until(Func<bool> done) => Assert.True(SpinWait.SpinUntil(() => { Do("wait 0.1"); return done(); }, 30000));

@@ -16,6 +16,7 @@ using Xunit;
 public class JobsC1Tests
 {
     const string UI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
+    const string Classic = "PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/";
 
     static readonly StringWriter Screen = new StringWriter();
 
@@ -33,7 +34,7 @@ public class JobsC1Tests
     /// A new player taps the machine's card in the lobby and spins once from the seed; then the
     /// test plays on, seeing the spins from the trigger on.
     /// </summary>
-    static void Play(string machine, uint seed, Action<List<Spin>> test)
+    static void Play(string machine, uint seed, Action<List<Spin>> test, string ui = UI)
     {
         TextWriter console = Console.Out;
         // The hot seat is a singleton that other tests configure; here it stays out of the way.
@@ -42,17 +43,12 @@ public class JobsC1Tests
         try
         {
             Do("wait 15");
-            // The cards, as tree lists them, in screen order.
-            const string cards = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent";
-            int card = 1 + GameObject.Find(cards).transform.Cast<Transform>().Where(c => c.gameObject.activeInHierarchy && c.name == "SingleCardPrefab(Clone)")
-                .OrderBy(c => -Math.Round(c.position.y, 2)).ThenBy(c => Math.Round(c.position.x, 2))
-                .TakeWhile(c => c.GetComponent<LobbyCard>().Bundle.Name != machine).Count();
-            Do("click " + cards + "/SingleCardPrefab(Clone)#" + card);
+            Do("click " + JobsBTests.CardInView(JobsBTests.Run, machine));
             Do("wait 10");
             List<Spin> spins = new List<Spin>();
             UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().OnSpinObserver += spins.Add;
             SlotLogic.SeedOverwrite = seed;
-            Do("click " + UI + "SpinButton");
+            Do("click " + ui + "SpinButton");
             test(spins);
         }
         finally
@@ -210,6 +206,98 @@ public class JobsC1Tests
         });
     }
 
+    [Fact]
+    public void ASevenOnTheMiddleRowLocksItsReelForFreeRespinsWhoseWinsClimbTheMultipliers()
+    {
+        Play("Respins", 1834, spins =>
+        {
+            Do("wait 4");
+            // The fourth reel's seven locks it for three respins, shown on their counter, the round at x1.
+            LockedReelBuff locked = Player.BuffManager.ActiveBuffs.OfType<LockedReelBuff>().Single();
+            Assert.Equal((3, 3), (locked.ReelIndex, locked.TurnsRemaining));
+            Assert.Equal("3", Text("PersistedElements/Dialogs/RespinCounterDialog/RewardTextMiddle"));
+            Assert.Equal("x1", Text("Respins/Reels/Trigger(Clone)/Multiplier"));
+            Do("wait 5");
+            Assert.Equal("Locked", Text("Respins/Reels/Reel4/VFX_Respin_Reel(Clone)"));
+            for (int i = 0; i < 80 && Text("Respins/Reels/BigWinCelebration(Clone)/TextField") != "1,020"; i++)
+            {
+                Do("wait 0.5");
+            }
+
+            // The round's total celebrates: the respins were free, the reel held its seven, and each
+            // winning respin paid at the next multiplier.
+            Assert.Equal("1,020", Text("Respins/Reels/BigWinCelebration(Clone)/TextField"));
+            Assert.Equal(4, spins.Count);
+            Assert.All(spins.Skip(1), s => Assert.Equal((0.0, spins[0].Result.FinalPositions[3]), (s.Result.SpinCost.Count, s.Result.FinalPositions[3])));
+            Assert.Equal(new[] { 2.0, 3.0, 5.0 }, spins.Skip(1).Select(s => s.Result.Winnings.Max(w => w.Multiplier)));
+            Assert.Equal(1020, Won(spins));
+            Do("wait 5");
+            Assert.False(Shows("PersistedElements/Dialogs/RespinCounterDialog"));
+            Assert.Equal("1,020", Text(UI + "WinDisplay"));
+            Assert.Equal("20,920", Text(UI + "CreditDisplay"));
+
+            // The next spin is charged again, the round's buffs gone.
+            Do("click " + UI + "SpinButton");
+            Assert.Equal(-100, spins[4].Result.SpinCost.Count);
+            Assert.Empty(Player.BuffManager.ActiveBuffs.OfType<LockedReelBuff>());
+        });
+    }
+
+    [Fact]
+    public void AMegaSymbolAndABurstOfWildsCoverTheReelsAndPayAsTheyCover()
+    {
+        Play("Respins", 1001, spins =>
+        {
+            Do("wait 3");
+            SpinResult result = spins[0].Result;
+            MegaSymbolDisplayMechanic mega = result.DisplayMechanics.OfType<MegaSymbolDisplayMechanic>().Single();
+            WildBurstDisplayMechanic burst = result.DisplayMechanics.OfType<WildBurstDisplayMechanic>().Single();
+            // A mega bell over the first three reels, a wild burst from the fourth reel's bottom row.
+            Assert.Equal(("Bell", 0, 0, 3, 3), (mega.Symbol.Name, mega.Points[0].X, mega.Points[0].Y, mega.Shape.Width, mega.Shape.Height));
+            Assert.Equal((3, 2), (burst.Points.Single().X, burst.Points.Single().Y));
+            Assert.All(result.MachineSymbols.Take(3), reel => Assert.All(reel, symbol => Assert.Equal("Bell", symbol.Name)));
+            Assert.True(result.MachineSymbols[3][2].IsWild());
+            Assert.Equal("Mega Bell", Text("Respins/Reels/Reel2/VFX_Win_Bell(Clone)"));
+            Assert.Equal("Wild", Text("Respins/Reels/Reel4/VFX_Win_Wild(Clone)"));
+            Do("wait 8");
+
+            // The bells pay their three lines.
+            Assert.Equal(new[] { 0, 1, 2 }, result.Winnings.Cast<WinningLine>().Select(w => w.Payline.Index).OrderBy(i => i));
+            Assert.Equal(600, Won(spins));
+            Assert.Equal("600", Text(UI + "WinDisplay"));
+            Assert.Equal("20,500", Text(UI + "CreditDisplay"));
+        });
+    }
+
+    [Fact]
+    public void AMysteryRevealsAReelSlidesIntoTheLineAndAWinReplays()
+    {
+        Play("Mystery", 55, spins =>
+        {
+            Do("wait 3");
+            // The second reel's mystery turns on the line as the third reel slides its own onto it.
+            Assert.True(Shows("Mystery/Reels/Reel2/Mystery_MysteryReel(Clone)"));
+            Do("wait 10");
+            SpinResult revealed = spins[0].Result;
+            Assert.Equal(new[] { 0, 0, -1 }, revealed.PositionShifts);
+            Assert.Equal(new[] { "Bell", "Bell", "Bell" }, revealed.MysteryReveal.ActualResults.Select(s => s.Name));
+            Assert.Equal(new[] { "Bell", "Bell", "Bell" }, new[] { 1, 2, 3 }.Select(i => GameObject.Find("Mystery/Reels/Reel" + i).GetComponent<SimpleReelView>().GetSymbolAtIndex(1).Symbol.Name));
+            Assert.Equal("500", Text(Classic + "WinDisplay"));
+            Assert.Equal("20,400", Text(Classic + "CreditDisplay"));
+
+            // Three cherries replay once: the reels land so again, and the win pays twice.
+            SlotLogic.OverwriteSeed(171);
+            Do("click " + Classic + "SpinButton");
+            Do("wait 4");
+            Assert.Equal(1, spins[1].Result.ReplayCount);
+            Assert.Equal("300", Text(Classic + "WinDisplay"));
+            Do("wait 10");
+            Assert.Equal(600, spins[1].GetCreditsAwarded());
+            Assert.Equal("600", Text(Classic + "WinDisplay"));
+            Assert.Equal("20,900", Text(Classic + "CreditDisplay"));
+        }, Classic);
+    }
+
     // The rules these bonus families rest on, played on the engine's machines as SlotLogic spins them.
 
     static SlotMachine Reels(string extra) => new SlotMachine(new SlotConfig(System.Text.Encoding.UTF8.GetBytes(@"{ ""Name"": ""R"", ""VisibleSymbolsPerReel"": 2, " + extra + @"
@@ -254,6 +342,118 @@ public class JobsC1Tests
         Assert.Equal(new[] { 1.0, 9.0 }, result.Winnings.Select(w => w.Multiplier).OrderBy(m => m));
         Assert.Equal(100, user.Credits);
         Assert.Empty(SpinAt(Reels(""), new User(), 1, 0, 0).DisplayMechanics);
+    }
+
+    /// <summary>
+    /// One row of three reels whose wild S locks its reel; A A A pays 1.
+    /// </summary>
+    static SlotMachine Locking(string round) => new SlotMachine(new SlotConfig(System.Text.Encoding.UTF8.GetBytes(@"{ ""Name"": ""L"", ""VisibleSymbolsPerReel"": 1, " + round + @"
+        ""Symbols"": [ { ""Name"": ""A"" }, { ""Name"": ""B"" }, { ""Name"": ""S"", ""Type"": ""Wild"" } ],
+        ""Layout"": [ [""A"", ""S"", ""B""], [""A"", ""S"", ""B""], [""A"", ""B""] ], ""Paylines"": [ [0, 0, 0] ],
+        ""Payouts"": [ { ""Symbols"": [""A""], ""Count"": 3, ""Amount"": 1 } ] }")), null, null);
+
+    static SpinResult Charged(SlotMachine machine, User user, params int[] stops) =>
+        machine.Spin(10, user, new SpinOptions { PRNG = new LCG(1), FinalPositionsOverride = stops.ToList() }).Result;
+
+    [Fact]
+    public void LockedReelsHoldTheirStopsThroughFreeRespinsPayingAtClimbingMultipliersUntilTheRoundEnds()
+    {
+        var user = new User();
+        SlotMachine machine = Locking(@"""LockedReelsConfigs"": [ { ""Symbol"": ""S"", ""Respins"": 2, ""Multipliers"": [ 2, 3 ] } ],");
+        LockedReelsFeature feature = machine.GetFeature<LockedReelsFeature>();
+
+        // The first reel lands S: it locks for two respins; the spin is charged and pays as usual.
+        SpinResult trigger = Charged(machine, user, 1, 0, 0);
+        Assert.Equal((-10.0, 10.0), (trigger.SpinCost.Count, trigger.Winnings.Single().GetResource().Count));
+        LockedReelBuff locked = user.BuffManager.GetLockedReels("L").Single();
+        Assert.Equal((0, 1, 2, 2), (locked.ReelIndex, locked.Stop, locked.TotalTurns, locked.TurnsRemaining));
+        // A free respin holds the reel whatever it drew; its win pays at the first multiplier.
+        SpinResult respin = Charged(machine, user, 0, 0, 0);
+        Assert.Equal((0.0, 1, 20.0, 1), (respin.SpinCost.Count, respin.FinalPositions[0], respin.Winnings.Single().GetResource().Count, locked.TurnsRemaining));
+        Assert.Equal(2, feature.CurrentMultiplier);
+        // The last respin loses: the round ends with it.
+        SpinResult last = Charged(machine, user, 0, 2, 0);
+        Assert.True(last.IsLockedReelsLastSpin && feature.LockedReelResult.OnSpinEnd);
+        Assert.Empty(last.Winnings);
+        // Then spins are charged again, the round's buffs gone.
+        SpinResult after = Charged(machine, user, 0, 0, 0);
+        Assert.Equal((-10.0, 10.0), (after.SpinCost.Count, after.Winnings.Single().GetResource().Count));
+        Assert.Empty(user.BuffManager.ActiveBuffs);
+
+        // Sticky respins lock each reel that lands S too, for the respins left; a round until a
+        // loss ends at its first losing respin.
+        var other = new User();
+        SlotMachine sticky = Locking(@"""StickyPattern"": ""MultiStickyRespin"", ""LockedReelsConfigs"": [ { ""Symbol"": ""S"", ""Respins"": 3, ""EndCondition"": ""untillose"" } ],");
+        Charged(sticky, other, 1, 0, 0);
+        Charged(sticky, other, 0, 1, 0);
+        Assert.Equal(new[] { (0, 2, 3), (1, 2, 2) }, other.BuffManager.GetLockedReels("L").Select(b => (b.ReelIndex, b.TurnsRemaining, b.TotalTurns)));
+        SpinResult lost = Charged(sticky, other, 0, 0, 1);
+        Assert.Equal(new[] { 1, 1, 1 }, lost.FinalPositions);
+        Assert.True(lost.IsLockedReelsLastSpin);
+        Assert.All(other.BuffManager.GetLockedReels("L"), b => Assert.Equal(0, b.TurnsRemaining));
+
+        // A machine without locked reels locks nothing.
+        Charged(Locking(""), other = new User(), 1, 0, 0);
+        Assert.Empty(other.BuffManager.ActiveBuffs);
+    }
+
+    static string[] Rows(SpinResult result) => new[] { 0, 1 }.Select(y => string.Join(" ", result.MachineSymbols.Select(reel => reel[y].Name))).ToArray();
+
+    [Fact]
+    public void MechanicsCoverTheirCellsWithTheSymbolsTheyDrewAndTheLinesPayAsCovered()
+    {
+        // Both play: a wild bursts from the first reel's lower row (down to the reels' end), then a
+        // mega A covers two reels of the upper row from its corner: both lines pay.
+        SlotMachine machine = Reels(@"""Mechanics"": [ { ""Type"": ""WildBurst"", ""Chance"": 1, ""Height"": 2 }, { ""Type"": ""MegaSymbol"", ""Chance"": 1, ""Width"": 2 } ],
+            ""MechanicWeights"": [ [""W""], [""A""] ],");
+        SpinResult result = machine.Spin(10, new User(), new SpinOptions { FreeSpin = true, PRNG = new LCG(2), FinalPositionsOverride = new List<int> { 0, 0, 0 } }).Result;
+        WildBurstDisplayMechanic burst = result.DisplayMechanics.OfType<WildBurstDisplayMechanic>().Single();
+        MegaSymbolDisplayMechanic mega = result.DisplayMechanics.OfType<MegaSymbolDisplayMechanic>().Single();
+        Assert.Equal(("W", 0, 1, "A", 0, 0), (burst.WildSymbol.Name, burst.Points.Single().X, burst.Points.Single().Y, mega.Symbol.Name, mega.Points.Single().X, mega.Points.Single().Y));
+        Assert.Equal(new[] { "B A A", "A W A" }, Rows(SpinAt(Reels(""), new User(), 0, 0, 0)));
+        Assert.Equal(new[] { "A A A", "W W A" }, Rows(result));
+        Assert.Equal(2, result.Winnings.Count);
+
+        // None plays at no chance, nor a mega symbol wider than the reels.
+        SpinResult plain = SpinAt(Reels(@"""Mechanics"": [ { ""Type"": ""WildBurst"", ""Chance"": 0 }, { ""Type"": ""MegaSymbol"", ""Chance"": 1, ""Width"": 4 } ],
+            ""MechanicWeights"": [ [""W""], [""A""] ],"), new User(), 0, 0, 0);
+        Assert.Empty(plain.DisplayMechanics);
+        Assert.Equal("B", plain.MachineSymbols[0][0].Name);
+    }
+
+    /// <summary>
+    /// One line, the middle of three rows; the mystery M turns into B.
+    /// </summary>
+    static SlotMachine Line(string extra) => new SlotMachine(new SlotConfig(System.Text.Encoding.UTF8.GetBytes(@"{ ""Name"": ""M"", " + extra + @"
+        ""Symbols"": [ { ""Name"": ""A"" }, { ""Name"": ""B"" }, { ""Name"": ""C"" }, { ""Name"": ""M"" } ],
+        ""Layout"": [ [""A"", ""M"", ""C"", ""C""], [""B"", ""A"", ""C"", ""C""], [""B"", ""A"", ""C"", ""C"", ""C""] ], ""Paylines"": [ [1, 1, 1] ],
+        ""MysterySymbolConfigs"": [ { ""SymbolName"": ""M"", ""Substitutes"": [""B""] } ],
+        ""Payouts"": [ { ""Symbols"": [""A""], ""Count"": 3, ""Amount"": 1 }, { ""Symbols"": [""B""], ""Count"": 3, ""Amount"": 2 } ] }")), null, null);
+
+    static string Middle(SpinResult result) => string.Join(" ", result.MachineSymbols.Select(reel => reel[1].Name));
+
+    [Fact]
+    public void AMysteryRevealsOnTheLineALosingReelSlidesIntoAWinAndAPlainWinReplays()
+    {
+        SlotMachine machine = Line(@"""MaxPositionShift"": 1, ""PositionShiftChance"": 1, ""ReplayWeights"": [0, 1],");
+
+        // M B B: the mystery turns into B on the line, which pays; a revealed win does not replay.
+        SpinResult revealed = SpinAt(machine, new User(), 0, 3, 4);
+        Assert.Equal(("B B B", "B B B", 20.0, 0.0), (Middle(revealed), string.Join(" ", revealed.MysteryReveal.ActualResults), revealed.AllWinnings().Single().Count, revealed.ReplayCount));
+        // A A C: the third reel slides a row back onto an A, from where it landed.
+        SpinResult slid = SpinAt(machine, new User(), 3, 0, 1);
+        Assert.Equal(("A A A", 10.0, 0.0), (Middle(slid), slid.AllWinnings().Single().Count, slid.ReplayCount));
+        Assert.Equal(new[] { 0, 0, -1 }, slid.PositionShifts);
+        Assert.Equal(new[] { 3, 0, 1 }, slid.FinalPositions);
+        Assert.Null(slid.MysteryReveal);
+        // A A A as landed replays once: it pays twice.
+        SpinResult replayed = SpinAt(machine, new User(), 3, 0, 0);
+        Assert.Equal((1.0, 20.0), (replayed.ReplayCount, replayed.AllWinnings().Single().Count));
+
+        // Without slides the loss stays.
+        SpinResult lost = SpinAt(Line(""), new User(), 3, 0, 1);
+        Assert.Equal(("A A C", 0), (Middle(lost), lost.Winnings.Count));
+        Assert.Null(lost.PositionShifts);
     }
 
     [Fact]
