@@ -337,6 +337,34 @@ public class JobsBTests
         () => UserManager.Instance.SetExperimentOverrideAdmin("MachineMastery", 1));
     }
 
+    // Job 14: the trials of the high roller machine (MegaWheel): its HUD's achievement button opens
+    // them; a trial opens its info, a slot with none says it is locked, Rules opens the help that
+    // leads back to them, and Play to the game.
+    [Fact]
+    public void TheHighRollerMachinesAchievementButtonOpensItsTrialsTheirInfoRulesAndPlay()
+    {
+        const string Trials = "AchievementDialog(Clone)/";
+        using HostSession game = JobsC2Tests.Open("MegaWheel");
+        Assert.Equal("ui_highroller_reel_bg", game.Tree()[UI + "MachineHUD"].Sprite);
+        game.Click(UI + "AchievementUI/AchievementButton");
+        game.Click(Trials + "Slot1");
+        game.Wait(1);
+        game.Click(HostSession.Dialogs + "AchievementInfo/CloseButton");
+        game.Click(Trials + "Slot2");
+        Assert.Equal("Complete the current open trials to unlock more and gain rewards!", game.Text(Trials + "LockedDialog/LockedText"));
+        game.Click(Trials + "LockedDialog/LockedCloseButton");
+
+        game.Click(Trials + "RulesButton");
+        game.Wait(1);
+        Assert.DoesNotContain(Trials + "PlayButton", game.Tree().Keys);
+        game.Click(HostSession.Dialogs + "LoadingPanel/PlayButton");
+        game.Click(Trials + "PlayButton");
+        Dictionary<string, TreeNode> tree = game.Tree();
+        Assert.DoesNotContain(Trials + "PlayButton", tree.Keys);
+        Assert.True(tree[UI + "SpinButton"].Button);
+        Assert.DoesNotContain("Exception", game.Log);
+    }
+
     // Job 15: progressive jackpots.
     [Fact]
     public void ThreeSevensWinTheProgressiveShownAndItsMeterStartsAgain()

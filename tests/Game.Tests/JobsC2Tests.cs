@@ -19,7 +19,7 @@ public class JobsC2Tests
     /// A new player on the machine of the lobby card showing that name, the lobby scrolled along
     /// until the card shows.
     /// </summary>
-    static HostSession Open(string machine)
+    internal static HostSession Open(string machine)
     {
         HostSession game = new HostSession();
         game.Wait(15);
