@@ -19,7 +19,13 @@ public static class Scenes
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
     public static readonly string[] Machines = { "Orchard", "Meadow", "Summit", "PickBonus", "MatchThree", "CashGrab", "Cascade", "StickyWilds", "WildMultipliers",
-        "WheelBonus", "Fishing", "PrizeWalk", "PreFSWheel", "GoldOrchard" };
+        "WheelBonus", "Fishing", "PrizeWalk", "PreFSWheel", "GoldOrchard", "TreasureTrail" };
+
+    /// <summary>
+    /// The machines whose UI has the minimal bottom bar, with its turbo control, in place of the
+    /// default one.
+    /// </summary>
+    static readonly string[] TurboMachines = { "TreasureTrail" };
 
     /// <summary>
     /// The machines of the classic kind (GameLogic), each a scene of its own too.
@@ -212,18 +218,46 @@ public static class Scenes
     {
         SimpleMachineRoot root = Add<SimpleMachineRoot>(name);
         root.PhysicalConfigAsset = Resources.Load<TextAsset>("Machines/" + name);
-        root.MainMachineView = View("Reels", root, root.PhysicalConfigAsset);
+        Engine.SlotConfig main = new Engine.SlotConfig(root.PhysicalConfigAsset.bytes);
+        // Where symbols level up, the reels show the bonus credit their level pays.
+        root.MainMachineView = main.SymbolLevels != null ? View<HypeMachine>("Reels", root, root.PhysicalConfigAsset) : View("Reels", root, root.PhysicalConfigAsset);
+        if (root.MainMachineView is HypeMachine hype)
+        {
+            hype.BonusMultiplierText = Add<tk2dTextMesh>("BonusCredit", hype);
+        }
+        if (TurboMachines.Contains(name))
+        {
+            root.BottomUIOverride = Resources.Load<MinimalBottomUI>("MachineUI/MinimalBottomUI");
+        }
         root.PrefabReferences = Add<PrefabReferences>(root.gameObject);
         root.BigWinAnimation.Prefab = Resources.Load<GameObject>("BigWinCelebration");
         List<SimpleTransition> transitions = new List<SimpleTransition> { Transition("EnterStandardWin", root), Transition("EnterBigWin", root) };
         transitions[0].Steps.Add(new SimpleTransition.TransitionStep { DurationSeconds = 5f });
-        TextAsset freeSpins = Resources.Load<TextAsset>("Machines/" + name + "_FreeSpin");
-        if (freeSpins != null)
+        // The free spins, and the other round of them that a choice may lead to, each entered by
+        // its bet resource; the free spins' exit leaves any of them.
+        List<SimpleTransition> enterFreeSpins = new List<SimpleTransition>();
+        foreach (string suffix in new[] { "_FreeSpin", "_SuperSpin" })
         {
-            SimpleMachineView view = View("FreeSpinReels", root, freeSpins);
-            root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = "_FreeSpin", ConfigAsset = freeSpins, View = view });
-            transitions.Add(Transition("EnterFreeSpin", root, view.gameObject, root.MainMachineView.gameObject));
-            transitions.Add(Transition("ExitFreeSpin", root, root.MainMachineView.gameObject, view.gameObject));
+            TextAsset freeSpins = Resources.Load<TextAsset>("Machines/" + name + suffix);
+            if (freeSpins == null)
+            {
+                continue;
+            }
+            string resource = new Engine.SlotConfig(freeSpins.bytes).BetResource;
+            SimpleMachineView view = View(suffix.Substring(1) + "Reels", root, freeSpins);
+            if (resource == "FreeSpin")
+            {
+                Meter(view);
+            }
+            root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = suffix, ConfigAsset = freeSpins, View = view });
+            enterFreeSpins.Add(Transition("Enter" + resource, root, view.gameObject, root.MainMachineView.gameObject));
+        }
+        if (enterFreeSpins.Count > 0)
+        {
+            transitions.AddRange(enterFreeSpins);
+            SimpleTransition exit = Transition("ExitFreeSpin", root, root.MainMachineView.gameObject, root.SecondaryMachines[0].View.gameObject);
+            root.SecondaryMachines.Skip(1).ToList().ForEach(m => Add<SetActiveOnEnableScript>("Hide", exit).Target = m.View.gameObject);
+            transitions.Add(exit);
             transitions.Add(Transition("RetriggerFreeSpin", root));
         }
         TextAsset bonus = Resources.Load<TextAsset>("Machines/" + name + "_Bonus");
@@ -242,20 +276,28 @@ public static class Scenes
             transitions.Add(Transition("ExitBonus", root, root.MainMachineView.gameObject, view.gameObject));
             transitions.Add(Transition("ExitBonus_credit", root, root.MainMachineView.gameObject, view.gameObject));
             // A bonus may lead on to the free spins, which then take its place.
-            SimpleTransition enterFreeSpin = transitions.Find(t => t.name == "EnterFreeSpin");
-            if (enterFreeSpin != null)
+            enterFreeSpins.ForEach(t => Add<SetActiveOnEnableScript>("Hide", t).Target = view.gameObject);
+            // A pick that continues leads on to the choice of free spins, which takes its place.
+            TextAsset selectOne = Resources.Load<TextAsset>("Machines/" + name + "_SelectOne");
+            if (selectOne != null && view is SimplePickRandom2Machine pick)
             {
-                Add<SetActiveOnEnableScript>("Hide", enterFreeSpin).Target = view.gameObject;
+                SimpleMachineFeature choice = Bonus(Engine.MachineConfig.PeekType(new MemoryStream(selectOne.bytes)), root);
+                choice.gameObject.SetActive(false);
+                root.SecondaryMachines.Insert(1, new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = "_SelectOne", ConfigAsset = selectOne, View = choice });
+                pick.NextMachineView = choice;
+                pick.NextBonusResource = BonusConfig(selectOne).BetResource;
+                pick.NextTransition = Transition("EnterSelectOne", root, choice.gameObject, view.gameObject);
+                transitions.Add(pick.NextTransition);
+                enterFreeSpins.ForEach(t => Add<SetActiveOnEnableScript>("Hide", t).Target = choice.gameObject);
             }
         }
         root.Transitions = transitions.ToArray();
         // The machine's scaling progressives, each on a meter of its own.
-        List<Engine.ScalingProgressive> progressives = new Engine.SlotConfig(root.PhysicalConfigAsset.bytes).ScalingProgressives;
-        if (progressives.Count > 0)
+        if (main.ScalingProgressives.Count > 0)
         {
             MultiProgMeterUpdater meters = Add<MultiProgMeterUpdater>("Progressives", root);
             meters.MachineName = name;
-            meters.ProgMeters.AddRange(progressives.Select(p => new ProgMeterData { ID = p.Level, TextAsset = Add<tk2dTextMesh>("Progressive" + p.Level, meters) }));
+            meters.ProgMeters.AddRange(main.ScalingProgressives.Select(p => new ProgMeterData { ID = p.Level, TextAsset = Add<tk2dTextMesh>("Progressive" + p.Level, meters) }));
         }
     }
 
@@ -263,10 +305,37 @@ public static class Scenes
     /// The view of a machine's bonus round, by its config's type, shown in place of the reels
     /// between the transitions into and out of the bonus.
     /// </summary>
-    static SimpleMachineFeature Bonus(string type, Component root)
+    static SimpleMachineFeature Bonus(string type, SimpleMachineRoot root)
     {
         switch (type)
         {
+            case "PickRandom2":
+                // Six items to tap; a tap reveals the prize as its multiple of the bet, the end, or
+                // the way on to the next bonus.
+                SimplePickRandom2Machine journey = Add<SimplePickRandom2Machine>("Picks", root);
+                journey.PickableItems = Items<tk2dUIItem>(journey, 6, 3);
+                journey.RevealItems = Array.ConvertAll(journey.PickableItems, i => new SimplePickRandom2Machine.RevealItem { Name = i.name, RevealObject = Resources.Load<GameObject>("Picks/Revealed") });
+                journey.WinPrefab = Resources.Load<GameObject>("Picks/Prize");
+                journey.LosePrefab = Resources.Load<GameObject>("Picks/End");
+                journey.ContinuePrefab = Resources.Load<GameObject>("Picks/Continue");
+                return journey;
+            case "ConsumeOne":
+                // A box for each round of free spins the machine has, labelled with the spins it
+                // grants; the box chosen is marked.
+                SimpleSelectOneView select = Add<SimpleSelectOneView>("Choices", root);
+                List<Engine.SlotConfig> rounds = root.SecondaryMachines.Where(m => m.View is SimpleMachineView).Select(m => new Engine.SlotConfig(m.ConfigAsset.bytes)).ToList();
+                select.PickableItems = rounds.Select((r, i) =>
+                {
+                    SelectOneItemObject box = Add<SelectOneItemObject>(r.BetResource, select);
+                    box.transform.localPosition = new Vector3(i * 3f, 0f, 0f);
+                    box.ResourceName = r.BetResource;
+                    Add<tk2dTextMesh>("Label", box).text = r.SelectedResourceCount + " " + r.BetResource;
+                    box.SelectedState = Add<tk2dTextMesh>("Chosen", box).gameObject;
+                    box.SelectedState.GetComponent<tk2dTextMesh>().text = "Chosen";
+                    box.SelectedState.SetActive(false);
+                    return box;
+                }).ToArray();
+                return select;
             case "PickRandom":
                 // Six items to tap; a tap reveals the prize as its multiple of the bet, or the end.
                 SimplePickRandomMachine pick = Add<SimplePickRandomMachine>("Picks", root);
@@ -325,11 +394,16 @@ public static class Scenes
     }
 
     /// <summary>
+    /// A bonus config, built by its type as the game builds it.
+    /// </summary>
+    static MachineConfig BonusConfig(TextAsset asset) => MachineConfig.CreateBonusConfigBasedOnType(MachineConfig.PeekType(new MemoryStream(asset.bytes)), new MemoryStream(asset.bytes));
+
+    /// <summary>
     /// The view of a machine's bonus round, as its prefab holds it, by the kind of its config.
     /// </summary>
     static SimpleMachineFeature Bonus(SimpleMachineRoot root, TextAsset asset, List<SimpleTransition> transitions)
     {
-        MachineConfig config = MachineConfig.CreateBonusConfigBasedOnType(MachineConfig.PeekType(new MemoryStream(asset.bytes)), new MemoryStream(asset.bytes));
+        MachineConfig config = BonusConfig(asset);
         if (config is TalvirioWheel70Config wheels)
         {
             // The chained wheels, their slices evenly sized; a wheel that lands free spins hands
@@ -528,6 +602,18 @@ public static class Scenes
             multipliers.AttachedMachine = view;
             multipliers.MultiplierWildSymbols = slot.WildMultipliers.ConvertAll(m => new MultiplierWildSymbol { MultiplierType = (int)m.Multiplier, SymbolPrefab = Resources.Load<GameObject>("WildMultipliers/x" + m.Multiplier) });
         }
+        if (slot.Trail != null)
+        {
+            Trail(view, slot);
+        }
+        if (slot.ExpandingWilds)
+        {
+            Add<ExpandingWildFeatureView>(view.gameObject).ExpandedWildPrefab = Resources.Load<GameObject>("ExpandingWilds/Wild");
+        }
+        if (slot.MultiScatterJackpots.Count > 0)
+        {
+            Jackpots(view, slot.MultiScatterJackpots[0].Jackpots.Count);
+        }
         for (int i = 0; i < reels; i++)
         {
             SimpleReelView reel = Add<SimpleReelView>("Reel" + (i + 1), view);
@@ -539,6 +625,63 @@ public static class Scenes
             view.Reels.Add(reel);
         }
         return view;
+    }
+
+    /// <summary>
+    /// The trail under the reels: a lamp a step, lit as its symbols land. On the base reels the
+    /// steps taken spin again; in the free spins the lamps only light.
+    /// </summary>
+    static void Trail(SimpleMachineView view, Engine.SlotConfig slot)
+    {
+        TrailProgression trail = slot.MachineCategory == MachineConfig.MACHINE_TYPE_FREE_SPIN ? Add<FreeSpinTrailProgression>(view.gameObject) : Add<TrailProgression>(view.gameObject);
+        trail.AttachedMachine = view;
+        Transform lamps = Add<Transform>("Trail", view);
+        lamps.localPosition = new Vector3(0f, -4f, 0f);
+        for (int i = 0; i < slot.Trail.NumItems; i++)
+        {
+            tk2dTextMesh lamp = Add<tk2dTextMesh>("Step" + (i + 1), lamps);
+            lamp.text = "Lit";
+            lamp.gameObject.SetActive(false);
+            trail.TrailItems.Add(new TrailEffect { Effects = new List<GameObject> { lamp.gameObject } });
+        }
+        trail.Tint = Resources.Load<GameObject>("Trail/Tint");
+        trail.TimeBetweenAnimation = 0.5f;
+        trail.TimeForTint = 0.1f;
+        trail.TimeAfterTint = 0.1f;
+        trail.TimeBeforeNextAutoSpin = 1f;
+    }
+
+    /// <summary>
+    /// The meter over a free-spin view: the spin being played ("Spin") of the spins won ("Of").
+    /// </summary>
+    static void Meter(SimpleMachineView view)
+    {
+        FreespinMeter meter = Add<FreespinMeter>("FreespinMeter", view);
+        meter.AttachedMachine = view;
+        meter.TextMeshes = new List<MachineFreespinText> { new MachineFreespinText { textMesh = Add<tk2dTextMesh>("Spin", meter) },
+            new MachineFreespinText { textMesh = Add<tk2dTextMesh>("Of", meter), isTotal = true } };
+    }
+
+    /// <summary>
+    /// The jackpots that scatters landed anywhere pay: a module a jackpot, its count and reward,
+    /// over the reels, and the win graphic and glow that mark the one won.
+    /// </summary>
+    static void Jackpots(SimpleMachineView view, int count)
+    {
+        MultiScatterJackpotFeatureView jackpots = Add<MultiScatterJackpotFeatureView>(view.gameObject);
+        Transform panel = Add<Transform>("Jackpots", view);
+        panel.localPosition = new Vector3(0f, 4f, 0f);
+        for (int i = 0; i < count; i++)
+        {
+            MultiScatterJackpotModule module = Add<MultiScatterJackpotModule>("Jackpot" + (i + 1), panel);
+            module.transform.localPosition = new Vector3(0f, i, 0f);
+            module.CountText = Add<tk2dTextMesh>("Count", module);
+            module.RewardText = Add<tk2dTextMesh>("Reward", module);
+            jackpots.JackpotModules.Add(module);
+        }
+        jackpots.WinGraphic = Add<tk2dTextMesh>("JackpotWin", panel).gameObject;
+        jackpots.WinGraphic.GetComponent<tk2dTextMesh>().text = "Jackpot";
+        jackpots.JackpotModuleGlowVFX = Add<Transform>("Glow", panel).gameObject;
     }
 
     static LoadingBar Bar(Component parent)

@@ -1098,6 +1098,11 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
             // that are not instant roll up.
             if ((value < Credits) || instant)
             {
+                // A rollup still running (the bet's) would go on to write its own target over it.
+                if (CreditTween != null)
+                {
+                    CreditTween.Kill();
+                }
                 Credits = value;
             }
             else

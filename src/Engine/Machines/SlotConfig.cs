@@ -85,6 +85,11 @@ namespace Engine
         public string IndividualReelHeights { get; set; }
 
         public string StickyPattern { get; set; }
+
+        /// <summary>
+        /// A wild landed fills its reel: every row of that reel pays as the wild.
+        /// </summary>
+        public bool ExpandingWilds { get; set; }
         public string StickyClearPattern { get; set; }
         public bool StickyWinningReset { get; set; }
         public bool ShowRespinCounter { get; set; }

@@ -217,6 +217,15 @@ namespace Engine
             {
                 window[sticky.X][sticky.Y] = sticky.StuckSymbol;
             }
+            // Where the wilds expand, a reel that shows one pays as that wild in every row.
+            foreach (ReelSymbols reel in window.Where(r => Config.ExpandingWilds && r.Any(s => s.IsWild())))
+            {
+                Symbol wild = reel.First(s => s.IsWild());
+                for (int row = 0; row < reel.Count; row++)
+                {
+                    reel[row] = wild;
+                }
+            }
             return window;
         }
 
