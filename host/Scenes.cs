@@ -30,7 +30,7 @@ public static class Scenes
     /// <summary>
     /// The machines of the classic kind (GameLogic), each a scene of its own too.
     /// </summary>
-    public static readonly string[] ClassicMachines = { "DealNoDeal", "MoneyBags", "HiLo", "MegaWheel", "Pachinko" };
+    public static readonly string[] ClassicMachines = { "DealNoDeal", "MoneyBags", "HiLo", "MegaWheel", "Pachinko", "Gates" };
 
     public static void Register()
     {
@@ -99,6 +99,9 @@ public static class Scenes
         begin.SendMessageOnClickMethodName = "UITransitionConfirm";
         ui.TransitionDialog = begin.gameObject;
         ui.TransitionDialog.SetActive(false);
+        // The summary a classic machine's free spins end with: what they won.
+        ui.FreeSpinSummaryDialog = Add<tk2dTextMesh>("FreeSpinSummaryDialog", ui.Camera).gameObject;
+        ui.FreeSpinSummaryDialog.SetActive(false);
         // The win a classic machine shows over its board; each win shows a copy.
         ui.BoardWinDisplay = Add<tk2dTextMesh>("BoardWinDisplay", ui.Camera);
         ui.BoardWinDisplay.gameObject.SetActive(false);
@@ -483,15 +486,49 @@ public static class Scenes
     }
 
     /// <summary>
-    /// A classic machine: the game with its main slot screen and its bonus screen, the view named
-    /// after its bonus config's kind (e.g. DealNoDeal: DealNoDealBonusView), with a bag or reward
-    /// text for each of the config's. The bonus screen comes first, so that it has started before
-    /// the game hides it.
+    /// A classic machine: the game with its main slot screen, and where the machine has them its
+    /// bonus screen and its free-spin slot. The bonus view is named after its bonus config's kind
+    /// (e.g. DealNoDeal: DealNoDealBonusView), with a bag or reward text for each of the config's.
+    /// The bonus screen comes first, so that it has started before the game hides it.
     /// </summary>
     static void Classic(string name)
     {
         GameObject root = new GameObject(name);
         TextAsset config = Resources.Load<TextAsset>("Machines/" + name + "_Bonus");
+        BonusView bonus = config == null ? null : ClassicBonus(root, config);
+        GameLogic game = Add<GameLogic>(root);
+        game.Background = Add<BGManager>("Background", game);
+        game.AudioReferences = Add<AudioClipReferences>(root);
+        SlotMachineView slot = Add<SlotMachineView>("MainSlot", game);
+        slot.ConfigAsset = Resources.Load<TextAsset>("Machines/" + name);
+        game.MainSlot = slot;
+        List<ScreenBehavior> screens = new List<ScreenBehavior> { slot };
+        if (bonus != null)
+        {
+            bonus.GameLogic = game;
+            game.Bonus = bonus;
+            screens.Add(bonus);
+        }
+        TextAsset freeSpins = Resources.Load<TextAsset>("Machines/" + name + "_FreeSpin");
+        if (freeSpins != null)
+        {
+            SlotMachineView free = Add<SlotMachineView>("FreeSpinSlot", game);
+            free.ConfigAsset = freeSpins;
+            game.FreeSpinSlot = free;
+            screens.Add(free);
+            if (new Engine.SlotConfig(slot.ConfigAsset.bytes).FreespinTransition == "SelectMultiplier")
+            {
+                Gates(game.Background);
+            }
+        }
+        game.Screens = screens.ToArray();
+    }
+
+    /// <summary>
+    /// A classic machine's bonus view, as its prefab holds it, wired to its config.
+    /// </summary>
+    static BonusView ClassicBonus(GameObject root, TextAsset config)
+    {
         string type = MachineConfig.PeekType(new MemoryStream(config.bytes));
         MachineConfig bonusConfig = MachineConfig.CreateBonusConfigBasedOnType(type, new MemoryStream(config.bytes));
         GameObject prefab = Resources.Load<GameObject>(type + "BonusView");
@@ -516,15 +553,25 @@ public static class Scenes
         {
             Board(pachinko, ((PachinkoConfig)bonusConfig).Buckets.Count);
         }
-        GameLogic game = Add<GameLogic>(root);
-        bonus.GameLogic = game;
-        game.Background = Add<BGManager>("Background", game);
-        game.AudioReferences = Add<AudioClipReferences>(root);
-        SlotMachineView slot = Add<SlotMachineView>("MainSlot", game);
-        slot.ConfigAsset = Resources.Load<TextAsset>("Machines/" + name);
-        game.MainSlot = slot;
-        game.Bonus = bonus;
-        game.Screens = new ScreenBehavior[] { slot, bonus };
+        return bonus;
+    }
+
+    /// <summary>
+    /// The way into free spins that picks their multiplier: three gates over the background, one
+    /// to tap, which then shows the multiplier picked.
+    /// </summary>
+    static void Gates(BGManager background)
+    {
+        TempleGatesFreespinTransition gates = Add<TempleGatesFreespinTransition>("FreeSpinTransition", background);
+        gates.OptionButtons = Items<tk2dUIItem>(gates, 3, 3);
+        foreach (tk2dUIItem gate in gates.OptionButtons)
+        {
+            gate.name = "Gate" + gate.name.Substring("Item".Length);
+            Add<tk2dSprite>(gate.gameObject);
+            Add<tk2dTextMesh>("Value", gate);
+        }
+        background.FreeSpinTransition = gates.gameObject;
+        gates.gameObject.SetActive(false);
     }
 
     /// <summary>

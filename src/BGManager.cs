@@ -61,6 +61,11 @@ public class BGManager : MonoBehaviour
     void ShowFreeSpinTransition(TransitionDialog dialog)
     {
         SetActive(FreeSpinTransition, true);
+        // A transition that picks the free spins' reward takes the pick to reveal.
+        if (FreeSpinTransition != null && dialog is PickRewardTransitionDialog)
+        {
+            FreeSpinTransition.SendMessage("Init", dialog, SendMessageOptions.DontRequireReceiver);
+        }
     }
 
     void HideTransition()

@@ -183,6 +183,8 @@ public class SimpleMachineRoot : MonoBehaviour
 
         CFStateContainer = new CrossFeatureStateContainer();
         MachineName = Util.LevelLoadTarget.MachineName;
+        // Inside the machine the progressives scale with the player's bet, not the lobby's.
+        StatsManager.Instance.GameLocation = MachineName;
         User = UserManager.Instance.User;
 
         if (AudioReferences == null)

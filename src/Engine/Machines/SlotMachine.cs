@@ -114,6 +114,12 @@ namespace Engine
             result.AnticipationResults = GetAnticipation(result.MachineSymbols);
             StickWilds(result.MachineSymbols, user);
             MultiplyWilds(result, prng);
+            // The multiplier picked on the way into the free spins pays on each of their wins.
+            int picked;
+            if (Config.MachineCategory == MachineConfig.MACHINE_TYPE_FREE_SPIN && user.BuffManager.FreeSpinMultiplier.TryGetValue(Config.Name, out picked))
+            {
+                result.Winnings.ForEach(w => w.Multiplier *= picked);
+            }
 
             foreach (ISlotFeature feature in features)
             {
@@ -156,9 +162,13 @@ namespace Engine
             return Config.Layout.Select(reel => reel.PickStop(prng)).ToList();
         }
 
+        /// <summary>
+        /// A machine that bets another resource than credits (free spins) takes one of it a spin,
+        /// whatever the bet.
+        /// </summary>
         public virtual bool CanSpin(double cost, User user)
         {
-            return user.GetResource(GetBetResourceName()).Count >= cost;
+            return user.GetResource(GetBetResourceName()).Count >= (GetBetResourceName() == "Credits" ? cost : 1);
         }
 
         public T GetFeature<T>() where T : class, ISlotFeature
