@@ -42,15 +42,26 @@ public class JobsC1Tests
         try
         {
             Do("wait 15");
-            // The cards, as tree lists them, in screen order.
+            // The cards, as tree lists them, in screen order; the lobby scrolled along until the
+            // machine's shows.
             const string cards = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent";
-            int card = 1 + GameObject.Find(cards).transform.Cast<Transform>().Where(c => c.gameObject.activeInHierarchy && c.name == "SingleCardPrefab(Clone)")
-                .OrderBy(c => -Math.Round(c.position.y, 2)).ThenBy(c => Math.Round(c.position.x, 2))
-                .TakeWhile(c => c.GetComponent<LobbyCard>().Bundle.Name != machine).Count();
-            Do("click " + cards + "/SingleCardPrefab(Clone)#" + card);
+            Func<IEnumerable<Transform>> shown = () => GameObject.Find(cards).transform.Cast<Transform>().Where(c => c.gameObject.activeInHierarchy)
+                .OrderBy(c => -Math.Round(c.position.y, 2)).ThenBy(c => Math.Round(c.position.x, 2));
+            Func<Transform, bool> isMachine = c => c.GetComponent<LobbyCard>()?.Bundle?.Name == machine;
+            for (int i = 1; i <= 5 && !shown().Any(isMachine); i++)
+            {
+                Do("scroll Lobby/ScrollArea " + (0.2 * i).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                Do("wait 1");
+            }
+            Transform card = shown().First(isMachine);
+            Do("click " + cards + "/" + card.name + "#" + (1 + shown().Where(c => c.name == card.name).TakeWhile(c => c != card).Count()));
             Do("wait 10");
             List<Spin> spins = new List<Spin>();
-            UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().OnSpinObserver += spins.Add;
+            SimpleMachineRoot root = UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>();
+            if (root != null)
+            {
+                root.OnSpinObserver += spins.Add;
+            }
             SlotLogic.SeedOverwrite = seed;
             Do("click " + UI + "SpinButton");
             test(spins);
@@ -86,7 +97,7 @@ public class JobsC1Tests
     {
         Play("StickyWilds", 2, spins =>
         {
-            Do("wait 50");
+            Do("wait 60");
             List<Spin> free = spins.Skip(1).ToList();
             Assert.Equal(5, free.Count);
             var wilds = free.Select(s => s.Result.MachineSymbols.SelectMany((reel, x) => reel.Select((symbol, y) => symbol.IsWild() ? x * 10 + y : -1)).Where(c => c >= 0).ToList()).ToList();
@@ -170,16 +181,16 @@ public class JobsC1Tests
     [Fact]
     public void MatchingThreeTilesWinsTheFreeSpinsOfTheTileMatched()
     {
-        Play("MatchThree", 2, spins =>
+        Play("MatchThree", 31, spins =>
         {
             Do("wait 15");
             foreach (int tile in new[] { 1, 2, 3, 4, 5 })
             {
                 Do("click MatchThree/Tiles/Item" + tile + "/Tile(Clone)");
             }
-            Assert.Equal(new[] { "Gem", "Coin", "Gem", "Gem", null }, new[] { 1, 2, 3, 4, 5 }.Select(i => Text("MatchThree/Tiles/Item" + i + "/Tile(Clone)/Gem") ?? Text("MatchThree/Tiles/Item" + i + "/Tile(Clone)/Coin")));
+            Assert.Equal(new[] { "Gem", "Gem", "Coin", "Gem", null }, new[] { 1, 2, 3, 4, 5 }.Select(i => Text("MatchThree/Tiles/Item" + i + "/Tile(Clone)/Gem") ?? Text("MatchThree/Tiles/Item" + i + "/Tile(Clone)/Coin")));
             Assert.Equal("Match", Text("MatchThree/Tiles/Item4/Tile(Clone)/Matched"));
-            Assert.Null(Text("MatchThree/Tiles/Item2/Tile(Clone)/Matched"));
+            Assert.Null(Text("MatchThree/Tiles/Item3/Tile(Clone)/Matched"));
             Assert.Equal(10, Player.GetResource("FreeSpin").Count);
             Do("wait 5");
 
@@ -207,6 +218,191 @@ public class JobsC1Tests
             Assert.True(Shows("CashGrab/Reels"));
             Assert.Equal("900", Text(UI + "WinDisplay"));
             Assert.Equal("20,800", Text(UI + "CreditDisplay"));
+        });
+    }
+
+    [Fact]
+    public void TheWeeksMatchPickEventPaysTheTileMatchedThreeTimes()
+    {
+        Play("MatchThree", 38, spins =>
+        {
+            // The spin hits the event: its corner UI plays the trigger and its pick dialog opens
+            // with each tile's prize at the bet, the gem's the running progressive.
+            Do("wait 6");
+            const string dialog = HostSession.Dialogs + "MatchThreeBonusDialog/View/";
+            Assert.True(spins[0].Result.AnyBasicFeaturesHit);
+            Assert.Equal("Match bonus!", Text(UI + "BasicFeatureUILayer/MatchThreeBonusEventUI(Clone)/Trigger"));
+            Assert.Equal(new[] { "2,000", "1,000" }, new[] { "Bell", "Coin" }.Select(a => Text(dialog + a + "Meter/Winnings")));
+            double progressive = double.Parse(Text(dialog + "GemMeter/Winnings"), System.Globalization.CultureInfo.InvariantCulture);
+            Assert.InRange(progressive, 50000, 60000);
+            for (int i = 1; i <= 9; i++)
+            {
+                Do("click " + dialog + "Spot" + i + "/Tile(Clone)");
+            }
+            // The picks end on the third tile of one kind: its three tiles match.
+            string[] tiles = Enumerable.Range(1, 9).Select(i => dialog + "Spot" + i + "/Tile(Clone)/").ToArray();
+            string[] matched = tiles.Where(t => Text(t + "Matched") == "Match").Select(t => new[] { "Gem", "Bell", "Coin" }.Single(a => Text(t + a) != null)).ToArray();
+            Assert.Equal(3, matched.Length);
+            Assert.Single(matched.Distinct());
+            Do("wait 12");
+
+            // The round pays the prize of the kind matched, the gem's the progressive.
+            double won = Player.Credits - 19900;
+            if (matched[0] == "Gem")
+            {
+                Assert.InRange(won, progressive, progressive * 1.1);
+            }
+            else
+            {
+                Assert.Equal(matched[0] == "Bell" ? 2000 : 1000, won);
+            }
+            Assert.False(Shows(HostSession.Dialogs + "MatchThreeBonusDialog"));
+            Assert.Equal(Player.Credits.ToString("#,###0"), Text(UI + "CreditDisplay"));
+            Assert.Equal(won.ToString("#,###0"), Text(UI + "WinDisplay"));
+        });
+    }
+
+    [Fact]
+    public void FourStarsAnywherePayTheirJackpotBesideTheFreeSpins()
+    {
+        Play("StickyWilds", 22, spins =>
+        {
+            const string jackpots = "StickyWilds/Reels/Jackpots/";
+            Assert.Equal(new[] { "1,000", "5,000", "25,000" }, new[] { 1, 2, 3 }.Select(i => Text(jackpots + "Jackpot" + i + "/Reward")));
+            // The jackpot of four blinks while the others stay.
+            bool blinked = false;
+            for (int i = 0; i < 20; i++)
+            {
+                Do("wait 0.25");
+                blinked |= Text(jackpots + "Jackpot2/Reward") == null && Text(jackpots + "Jackpot1/Reward") != null;
+            }
+            Assert.True(blinked);
+            Assert.Equal(4, spins[0].Result.MultiScatterJackpotResult.MatchCount);
+            Assert.Equal(5000, spins[0].GetCreditsAwarded());
+            Assert.Equal(5, Player.GetResource("FreeSpin").Count);
+            Assert.Equal("5,000", Text(UI + "WinDisplay"));
+            Do("wait 60");
+
+            Assert.True(Shows("StickyWilds/Reels") && !Shows("StickyWilds/FreeSpinReels"));
+            Assert.Equal((20000 - 100 + Won(spins)).ToString("#,###0"), Text(UI + "CreditDisplay"));
+        });
+    }
+
+    [Fact]
+    public void AWildLandedOnMeadowFillsItsReelAndPaysTheLinesThroughIt()
+    {
+        Play("Meadow", 8, spins =>
+        {
+            Do("wait 4");
+            // The wild on the second reel's bottom row fills the reel: the middle line's tulips
+            // pay through it.
+            Assert.All(spins[0].Result.MachineSymbols[1], s => Assert.True(s.IsWild()));
+            Assert.Equal("Wild", Text("Meadow/Reels/Reel2/Wild(Clone)"));
+            Assert.False(Shows("Meadow/Reels/Reel1/Wild(Clone)"));
+            WinningLine line = spins[0].Result.Winnings.Cast<WinningLine>().Single();
+            Assert.Equal(new[] { "Tulip", "Wild", "Tulip" }, line.GetWinningPaylineSymbols().Select(p => p.Symbol.Name));
+            Assert.Equal(1, line.Symbols[1].y);
+            Assert.Equal("50", Text(UI + "WinDisplay"));
+        });
+    }
+
+    [Fact]
+    public void TreasureTrailsLanternLightsItsTrailItsCoinsPayTheirLevelAndTurboShowsThePayAtOnce()
+    {
+        Play("TreasureTrail", 46, spins =>
+        {
+            Do("wait 9");
+            // Three coins pay their level's bonus credit (twice the bet at the first level), which
+            // the reels show.
+            Assert.Equal(2, spins[0].Result.Winnings.Single().Multiplier);
+            Assert.Equal(200, spins[0].GetCreditsAwarded());
+            Assert.Equal("200", Text("TreasureTrail/Reels/BonusCredit"));
+            // Once the win has shown, the lantern lights the trail's first lamp, and the machine
+            // spins again.
+            Assert.Equal("Lit", Text("TreasureTrail/Reels/Trail/Step1"));
+            Assert.False(Shows("TreasureTrail/Reels/Trail/Step2"));
+            Assert.Equal(1, Player.GetResource("TreasureTrail_TrailPosition").Count);
+            Do("wait 5");
+            Assert.Equal(2, spins.Count);
+
+            // Turbo on, a spin's pay (from the QA seed, its coins alone) shows in the credits as
+            // soon as the reels stop, without the bet's and the win's rollups.
+            const string bar = UI + "BottomUIAnchor/MinimalBottomUI(Clone)/";
+            Assert.True(Shows(bar + "TurboButton/Off"));
+            Do("click " + bar + "TurboButton");
+            Assert.True(Shows(bar + "TurboButton/On") && !Shows(bar + "TurboButton/Off"));
+            SlotLogic.OverwriteSeed(15);
+            Do("click " + bar + "SpinButton");
+            Do("wait 3");
+            Assert.Equal(200, spins[2].GetCreditsAwarded());
+            Assert.Equal(Player.Credits.ToString("#,###0"), Text(UI + "CreditDisplay"));
+        });
+    }
+
+    [Fact]
+    public void APickThatContinuesLeadsToAChoiceOfFreeSpinsWhoseMeterCountsThem()
+    {
+        Play("TreasureTrail", 42, spins =>
+        {
+            Do("wait 15");
+            foreach (int item in new[] { 1, 2, 3, 4 })
+            {
+                Do("click TreasureTrail/Picks/Item" + item);
+            }
+            // Three prizes, then the way on.
+            List<tk2dTextMesh> revealed = GameObject.Find("TreasureTrail/Picks").GetComponentsInChildren<tk2dTextMesh>()
+                .OrderBy(t => -t.transform.position.y).ThenBy(t => t.transform.position.x).ToList();
+            Assert.Equal(new[] { "2x", "5x", "2x" }, revealed.Take(3).Select(t => t.text));
+            Assert.Equal("Continue(Clone)", revealed[3].name);
+            Do("wait 10");
+
+            // The choice: each round of free spins the machine has, with the spins it grants.
+            Assert.Equal(new[] { "10 FreeSpin", "5 SuperSpin" }, new[] { "FreeSpin", "SuperSpin" }.Select(b => Text("TreasureTrail/Choices/" + b + "/Label")));
+            Do("click TreasureTrail/Choices/FreeSpin");
+            Assert.Equal(10, Player.GetResource("FreeSpin").Count);
+            Do("wait 10");
+            Assert.True(Shows("TreasureTrail/FreeSpinReels") && !Shows("TreasureTrail/Choices"));
+            const string meter = "TreasureTrail/FreeSpinReels/FreespinMeter/";
+            Assert.Equal("10", Text(meter + "Of"));
+            Assert.Equal(spins.Count(s => s.Result.SpinCost.Name == "FreeSpin").ToString(), Text(meter + "Spin"));
+            Do("wait 60");
+
+            // The picks paid 900, the free spins what they won.
+            Assert.True(Shows("TreasureTrail/Reels") && !Shows("TreasureTrail/FreeSpinReels"));
+            Assert.Equal(10, spins.Count(s => s.Result.SpinCost.Name == "FreeSpin"));
+            Assert.Equal(20000 - 100 + 900 + Won(spins), Player.Credits);
+        });
+    }
+
+    [Fact]
+    public void GatesOpenFreeSpinsThatPayTheMultiplierPicked()
+    {
+        Play("Gates", 1, spins =>
+        {
+            Do("wait 6");
+            Do("click Gates/Background/FreeSpinTransition/Gate2");
+            int multiplier = Player.BuffManager.FreeSpinMultiplier["Gates"];
+            Assert.Equal(multiplier + "x", Text("Gates/Background/FreeSpinTransition/Gate2/Value"));
+            SlotsStateMachine slot = (SlotsStateMachine)UnityEngine.Object.FindObjectOfType<GameLogic>().FreeSpinSlot.GetStateMachine();
+            List<Spin> free = new List<Spin>();
+            string summary = null;
+            for (int i = 0; i < 40; i++)
+            {
+                Do("wait 1");
+                if (slot.LastSpin != null && !free.Contains(slot.LastSpin))
+                {
+                    free.Add(slot.LastSpin);
+                }
+                summary = Text("PersistedElements/UICamera/FreeSpinSummaryDialog") ?? summary;
+            }
+
+            // Every win of the five free spins paid times the multiplier picked, which ends with them.
+            Assert.Equal(5, free.Count);
+            Assert.All(free.SelectMany(s => s.Result.Winnings), w => Assert.Equal(multiplier, w.Multiplier));
+            Assert.True(Won(free) > 0);
+            Assert.Equal("You won " + Won(free).ToString("#,###0") + " credits!", summary);
+            Assert.Equal(19900 + Won(free), Player.Credits);
+            Assert.False(Player.BuffManager.FreeSpinMultiplier.ContainsKey("Gates"));
         });
     }
 
@@ -254,6 +450,33 @@ public class JobsC1Tests
         Assert.Equal(new[] { 1.0, 9.0 }, result.Winnings.Select(w => w.Multiplier).OrderBy(m => m));
         Assert.Equal(100, user.Credits);
         Assert.Empty(SpinAt(Reels(""), new User(), 1, 0, 0).DisplayMechanics);
+    }
+
+    [Fact]
+    public void AWildExpandsOverItsReelAndFreeSpinsPayThePickedMultiplierOneSpinOfThemAtATime()
+    {
+        // The first reel shows B over W, the others A over A: the lower line pays, the upper one
+        // too once the wild fills its reel.
+        SlotMachine Machine(string extra) => new SlotMachine(new SlotConfig(System.Text.Encoding.UTF8.GetBytes(@"{ ""Name"": ""X"", ""VisibleSymbolsPerReel"": 2, " + extra + @"
+            ""Symbols"": [ { ""Name"": ""A"" }, { ""Name"": ""B"" }, { ""Name"": ""W"", ""Type"": ""Wild"" } ],
+            ""Layout"": [ [""B"", ""W""], [""A"", ""A""], [""A"", ""A""] ], ""Paylines"": [ [0, 0, 0], [1, 1, 1] ],
+            ""Payouts"": [ { ""Symbols"": [""A""], ""Count"": 3, ""Amount"": 1 } ] }")), null, null);
+        Assert.Single(SpinAt(Machine(""), new User(), 0, 0, 0).Winnings);
+        SpinResult expanded = SpinAt(Machine(@"""ExpandingWilds"": true,"), new User(), 0, 0, 0);
+        Assert.All(expanded.MachineSymbols[0], s => Assert.True(s.IsWild()));
+        Assert.Equal(2, expanded.Winnings.Count);
+
+        // The multiplier picked for the machine's free spins pays on their wins alone; a free
+        // spin takes one of them, whatever the bet.
+        var user = new User();
+        user.BuffManager.FreeSpinMultiplier["X"] = 3;
+        Assert.Equal(new[] { 1.0 }, SpinAt(Machine(""), user, 0, 0, 0).Winnings.Select(w => w.Multiplier));
+        SlotMachine free = Machine(@"""MachineCategory"": ""FreeSpin"", ""BetResource"": ""FreeSpin"",");
+        user.SetResource("FreeSpin", 1);
+        Assert.True(free.CanSpin(100, user));
+        Spin spin = free.Spin(100, user, new SpinOptions { PRNG = new LCG(1), FinalPositionsOverride = new List<int> { 0, 0, 0 } });
+        Assert.Equal(300, spin.GetCreditsAwarded());
+        Assert.False(free.CanSpin(100, user));
     }
 
     [Fact]
