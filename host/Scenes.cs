@@ -19,12 +19,18 @@ public static class Scenes
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
     public static readonly string[] Machines = { "Orchard", "Meadow", "Summit", "PickBonus", "MatchThree", "CashGrab", "Cascade", "StickyWilds", "WildMultipliers",
-        "WheelBonus", "Fishing", "PrizeWalk", "PreFSWheel", "GoldOrchard", "Respins", "Mystery" };
+        "WheelBonus", "Fishing", "PrizeWalk", "PreFSWheel", "GoldOrchard", "Respins", "Mystery", "TreasureTrail" };
+
+    /// <summary>
+    /// The machines whose UI has the minimal bottom bar, with its turbo control, in place of the
+    /// default one.
+    /// </summary>
+    static readonly string[] TurboMachines = { "TreasureTrail" };
 
     /// <summary>
     /// The machines of the classic kind (GameLogic), each a scene of its own too.
     /// </summary>
-    public static readonly string[] ClassicMachines = { "DealNoDeal", "MoneyBags", "HiLo", "MegaWheel", "Pachinko" };
+    public static readonly string[] ClassicMachines = { "DealNoDeal", "MoneyBags", "HiLo", "MegaWheel", "Pachinko", "Gates" };
 
     public static void Register()
     {
@@ -94,6 +100,9 @@ public static class Scenes
         begin.SendMessageOnClickMethodName = "UITransitionConfirm";
         ui.TransitionDialog = begin.gameObject;
         ui.TransitionDialog.SetActive(false);
+        // The summary a classic machine's free spins end with: what they won.
+        ui.FreeSpinSummaryDialog = Add<tk2dTextMesh>("FreeSpinSummaryDialog", ui.Camera).gameObject;
+        ui.FreeSpinSummaryDialog.SetActive(false);
         // The win a classic machine shows over its board; each win shows a copy.
         ui.BoardWinDisplay = Add<tk2dTextMesh>("BoardWinDisplay", ui.Camera);
         ui.BoardWinDisplay.gameObject.SetActive(false);
@@ -213,12 +222,21 @@ public static class Scenes
     {
         SimpleMachineRoot root = Add<SimpleMachineRoot>(name);
         root.PhysicalConfigAsset = Resources.Load<TextAsset>("Machines/" + name);
-        root.MainMachineView = View("Reels", root, root.PhysicalConfigAsset);
+        Engine.SlotConfig main = new Engine.SlotConfig(root.PhysicalConfigAsset.bytes);
+        // Where symbols level up, the reels show the bonus credit their level pays.
+        root.MainMachineView = main.SymbolLevels != null ? View<HypeMachine>("Reels", root, root.PhysicalConfigAsset) : View("Reels", root, root.PhysicalConfigAsset);
+        if (root.MainMachineView is HypeMachine hype)
+        {
+            hype.BonusMultiplierText = Add<tk2dTextMesh>("BonusCredit", hype);
+        }
+        if (TurboMachines.Contains(name))
+        {
+            root.BottomUIOverride = Resources.Load<MinimalBottomUI>("MachineUI/MinimalBottomUI");
+        }
         root.PrefabReferences = Add<PrefabReferences>(root.gameObject);
         root.BigWinAnimation.Prefab = Resources.Load<GameObject>("BigWinCelebration");
         List<SimpleTransition> transitions = new List<SimpleTransition> { Transition("EnterStandardWin", root), Transition("EnterBigWin", root) };
         transitions[0].Steps.Add(new SimpleTransition.TransitionStep { DurationSeconds = 5f });
-        Engine.SlotConfig main = new Engine.SlotConfig(root.PhysicalConfigAsset.bytes);
         if (main.MysterySymbolConfigs != null)
         {
             // The mystery symbols' reveal plays on a machine of one line.
@@ -230,13 +248,31 @@ public static class Scenes
             root.CustomWinAnimation = new SimpleMachineRoot.WinAnimation { Prefab = root.BigWinAnimation.Prefab, Duration = 3f };
             transitions.Add(Transition("EnterCustomWin", root));
         }
-        TextAsset freeSpins = Resources.Load<TextAsset>("Machines/" + name + "_FreeSpin");
-        if (freeSpins != null)
+        // The free spins, and the other round of them that a choice may lead to, each entered by
+        // its bet resource; the free spins' exit leaves any of them.
+        List<SimpleTransition> enterFreeSpins = new List<SimpleTransition>();
+        foreach (string suffix in new[] { "_FreeSpin", "_SuperSpin" })
         {
-            SimpleMachineView view = View("FreeSpinReels", root, freeSpins);
-            root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = "_FreeSpin", ConfigAsset = freeSpins, View = view });
-            transitions.Add(Transition("EnterFreeSpin", root, view.gameObject, root.MainMachineView.gameObject));
-            transitions.Add(Transition("ExitFreeSpin", root, root.MainMachineView.gameObject, view.gameObject));
+            TextAsset freeSpins = Resources.Load<TextAsset>("Machines/" + name + suffix);
+            if (freeSpins == null)
+            {
+                continue;
+            }
+            string resource = new Engine.SlotConfig(freeSpins.bytes).BetResource;
+            SimpleMachineView view = View(suffix.Substring(1) + "Reels", root, freeSpins);
+            if (resource == "FreeSpin")
+            {
+                Meter(view);
+            }
+            root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = suffix, ConfigAsset = freeSpins, View = view });
+            enterFreeSpins.Add(Transition("Enter" + resource, root, view.gameObject, root.MainMachineView.gameObject));
+        }
+        if (enterFreeSpins.Count > 0)
+        {
+            transitions.AddRange(enterFreeSpins);
+            SimpleTransition exit = Transition("ExitFreeSpin", root, root.MainMachineView.gameObject, root.SecondaryMachines[0].View.gameObject);
+            root.SecondaryMachines.Skip(1).ToList().ForEach(m => Add<SetActiveOnEnableScript>("Hide", exit).Target = m.View.gameObject);
+            transitions.Add(exit);
             transitions.Add(Transition("RetriggerFreeSpin", root));
         }
         TextAsset bonus = Resources.Load<TextAsset>("Machines/" + name + "_Bonus");
@@ -255,20 +291,28 @@ public static class Scenes
             transitions.Add(Transition("ExitBonus", root, root.MainMachineView.gameObject, view.gameObject));
             transitions.Add(Transition("ExitBonus_credit", root, root.MainMachineView.gameObject, view.gameObject));
             // A bonus may lead on to the free spins, which then take its place.
-            SimpleTransition enterFreeSpin = transitions.Find(t => t.name == "EnterFreeSpin");
-            if (enterFreeSpin != null)
+            enterFreeSpins.ForEach(t => Add<SetActiveOnEnableScript>("Hide", t).Target = view.gameObject);
+            // A pick that continues leads on to the choice of free spins, which takes its place.
+            TextAsset selectOne = Resources.Load<TextAsset>("Machines/" + name + "_SelectOne");
+            if (selectOne != null && view is SimplePickRandom2Machine pick)
             {
-                Add<SetActiveOnEnableScript>("Hide", enterFreeSpin).Target = view.gameObject;
+                SimpleMachineFeature choice = Bonus(Engine.MachineConfig.PeekType(new MemoryStream(selectOne.bytes)), root);
+                choice.gameObject.SetActive(false);
+                root.SecondaryMachines.Insert(1, new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = "_SelectOne", ConfigAsset = selectOne, View = choice });
+                pick.NextMachineView = choice;
+                pick.NextBonusResource = BonusConfig(selectOne).BetResource;
+                pick.NextTransition = Transition("EnterSelectOne", root, choice.gameObject, view.gameObject);
+                transitions.Add(pick.NextTransition);
+                enterFreeSpins.ForEach(t => Add<SetActiveOnEnableScript>("Hide", t).Target = choice.gameObject);
             }
         }
         root.Transitions = transitions.ToArray();
         // The machine's scaling progressives, each on a meter of its own.
-        List<Engine.ScalingProgressive> progressives = main.ScalingProgressives;
-        if (progressives.Count > 0)
+        if (main.ScalingProgressives.Count > 0)
         {
             MultiProgMeterUpdater meters = Add<MultiProgMeterUpdater>("Progressives", root);
             meters.MachineName = name;
-            meters.ProgMeters.AddRange(progressives.Select(p => new ProgMeterData { ID = p.Level, TextAsset = Add<tk2dTextMesh>("Progressive" + p.Level, meters) }));
+            meters.ProgMeters.AddRange(main.ScalingProgressives.Select(p => new ProgMeterData { ID = p.Level, TextAsset = Add<tk2dTextMesh>("Progressive" + p.Level, meters) }));
         }
     }
 
@@ -276,10 +320,37 @@ public static class Scenes
     /// The view of a machine's bonus round, by its config's type, shown in place of the reels
     /// between the transitions into and out of the bonus.
     /// </summary>
-    static SimpleMachineFeature Bonus(string type, Component root)
+    static SimpleMachineFeature Bonus(string type, SimpleMachineRoot root)
     {
         switch (type)
         {
+            case "PickRandom2":
+                // Six items to tap; a tap reveals the prize as its multiple of the bet, the end, or
+                // the way on to the next bonus.
+                SimplePickRandom2Machine journey = Add<SimplePickRandom2Machine>("Picks", root);
+                journey.PickableItems = Items<tk2dUIItem>(journey, 6, 3);
+                journey.RevealItems = Array.ConvertAll(journey.PickableItems, i => new SimplePickRandom2Machine.RevealItem { Name = i.name, RevealObject = Resources.Load<GameObject>("Picks/Revealed") });
+                journey.WinPrefab = Resources.Load<GameObject>("Picks/Prize");
+                journey.LosePrefab = Resources.Load<GameObject>("Picks/End");
+                journey.ContinuePrefab = Resources.Load<GameObject>("Picks/Continue");
+                return journey;
+            case "ConsumeOne":
+                // A box for each round of free spins the machine has, labelled with the spins it
+                // grants; the box chosen is marked.
+                SimpleSelectOneView select = Add<SimpleSelectOneView>("Choices", root);
+                List<Engine.SlotConfig> rounds = root.SecondaryMachines.Where(m => m.View is SimpleMachineView).Select(m => new Engine.SlotConfig(m.ConfigAsset.bytes)).ToList();
+                select.PickableItems = rounds.Select((r, i) =>
+                {
+                    SelectOneItemObject box = Add<SelectOneItemObject>(r.BetResource, select);
+                    box.transform.localPosition = new Vector3(i * 3f, 0f, 0f);
+                    box.ResourceName = r.BetResource;
+                    Add<tk2dTextMesh>("Label", box).text = r.SelectedResourceCount + " " + r.BetResource;
+                    box.SelectedState = Add<tk2dTextMesh>("Chosen", box).gameObject;
+                    box.SelectedState.GetComponent<tk2dTextMesh>().text = "Chosen";
+                    box.SelectedState.SetActive(false);
+                    return box;
+                }).ToArray();
+                return select;
             case "PickRandom":
                 // Six items to tap; a tap reveals the prize as its multiple of the bet, or the end.
                 SimplePickRandomMachine pick = Add<SimplePickRandomMachine>("Picks", root);
@@ -338,11 +409,16 @@ public static class Scenes
     }
 
     /// <summary>
+    /// A bonus config, built by its type as the game builds it.
+    /// </summary>
+    static MachineConfig BonusConfig(TextAsset asset) => MachineConfig.CreateBonusConfigBasedOnType(MachineConfig.PeekType(new MemoryStream(asset.bytes)), new MemoryStream(asset.bytes));
+
+    /// <summary>
     /// The view of a machine's bonus round, as its prefab holds it, by the kind of its config.
     /// </summary>
     static SimpleMachineFeature Bonus(SimpleMachineRoot root, TextAsset asset, List<SimpleTransition> transitions)
     {
-        MachineConfig config = MachineConfig.CreateBonusConfigBasedOnType(MachineConfig.PeekType(new MemoryStream(asset.bytes)), new MemoryStream(asset.bytes));
+        MachineConfig config = BonusConfig(asset);
         if (config is TalvirioWheel70Config wheels)
         {
             // The chained wheels, their slices evenly sized; a wheel that lands free spins hands
@@ -422,15 +498,49 @@ public static class Scenes
     }
 
     /// <summary>
-    /// A classic machine: the game with its main slot screen and its bonus screen, the view named
-    /// after its bonus config's kind (e.g. DealNoDeal: DealNoDealBonusView), with a bag or reward
-    /// text for each of the config's. The bonus screen comes first, so that it has started before
-    /// the game hides it.
+    /// A classic machine: the game with its main slot screen, and where the machine has them its
+    /// bonus screen and its free-spin slot. The bonus view is named after its bonus config's kind
+    /// (e.g. DealNoDeal: DealNoDealBonusView), with a bag or reward text for each of the config's.
+    /// The bonus screen comes first, so that it has started before the game hides it.
     /// </summary>
     static void Classic(string name)
     {
         GameObject root = new GameObject(name);
         TextAsset config = Resources.Load<TextAsset>("Machines/" + name + "_Bonus");
+        BonusView bonus = config == null ? null : ClassicBonus(root, config);
+        GameLogic game = Add<GameLogic>(root);
+        game.Background = Add<BGManager>("Background", game);
+        game.AudioReferences = Add<AudioClipReferences>(root);
+        SlotMachineView slot = Add<SlotMachineView>("MainSlot", game);
+        slot.ConfigAsset = Resources.Load<TextAsset>("Machines/" + name);
+        game.MainSlot = slot;
+        List<ScreenBehavior> screens = new List<ScreenBehavior> { slot };
+        if (bonus != null)
+        {
+            bonus.GameLogic = game;
+            game.Bonus = bonus;
+            screens.Add(bonus);
+        }
+        TextAsset freeSpins = Resources.Load<TextAsset>("Machines/" + name + "_FreeSpin");
+        if (freeSpins != null)
+        {
+            SlotMachineView free = Add<SlotMachineView>("FreeSpinSlot", game);
+            free.ConfigAsset = freeSpins;
+            game.FreeSpinSlot = free;
+            screens.Add(free);
+            if (new Engine.SlotConfig(slot.ConfigAsset.bytes).FreespinTransition == "SelectMultiplier")
+            {
+                Gates(game.Background);
+            }
+        }
+        game.Screens = screens.ToArray();
+    }
+
+    /// <summary>
+    /// A classic machine's bonus view, as its prefab holds it, wired to its config.
+    /// </summary>
+    static BonusView ClassicBonus(GameObject root, TextAsset config)
+    {
         string type = MachineConfig.PeekType(new MemoryStream(config.bytes));
         MachineConfig bonusConfig = MachineConfig.CreateBonusConfigBasedOnType(type, new MemoryStream(config.bytes));
         GameObject prefab = Resources.Load<GameObject>(type + "BonusView");
@@ -455,15 +565,25 @@ public static class Scenes
         {
             Board(pachinko, ((PachinkoConfig)bonusConfig).Buckets.Count);
         }
-        GameLogic game = Add<GameLogic>(root);
-        bonus.GameLogic = game;
-        game.Background = Add<BGManager>("Background", game);
-        game.AudioReferences = Add<AudioClipReferences>(root);
-        SlotMachineView slot = Add<SlotMachineView>("MainSlot", game);
-        slot.ConfigAsset = Resources.Load<TextAsset>("Machines/" + name);
-        game.MainSlot = slot;
-        game.Bonus = bonus;
-        game.Screens = new ScreenBehavior[] { slot, bonus };
+        return bonus;
+    }
+
+    /// <summary>
+    /// The way into free spins that picks their multiplier: three gates over the background, one
+    /// to tap, which then shows the multiplier picked.
+    /// </summary>
+    static void Gates(BGManager background)
+    {
+        TempleGatesFreespinTransition gates = Add<TempleGatesFreespinTransition>("FreeSpinTransition", background);
+        gates.OptionButtons = Items<tk2dUIItem>(gates, 3, 3);
+        foreach (tk2dUIItem gate in gates.OptionButtons)
+        {
+            gate.name = "Gate" + gate.name.Substring("Item".Length);
+            Add<tk2dSprite>(gate.gameObject);
+            Add<tk2dTextMesh>("Value", gate);
+        }
+        background.FreeSpinTransition = gates.gameObject;
+        gates.gameObject.SetActive(false);
     }
 
     /// <summary>
@@ -561,6 +681,18 @@ public static class Scenes
         {
             Add<MegaSymbolFeatureView>(view.gameObject);
         }
+        if (slot.Trail != null)
+        {
+            Trail(view, slot);
+        }
+        if (slot.ExpandingWilds)
+        {
+            Add<ExpandingWildFeatureView>(view.gameObject).ExpandedWildPrefab = Resources.Load<GameObject>("ExpandingWilds/Wild");
+        }
+        if (slot.MultiScatterJackpots.Count > 0)
+        {
+            Jackpots(view, slot.MultiScatterJackpots[0].Jackpots.Count);
+        }
         for (int i = 0; i < reels; i++)
         {
             SimpleReelView reel = Add<SimpleReelView>("Reel" + (i + 1), view);
@@ -572,6 +704,63 @@ public static class Scenes
             view.Reels.Add(reel);
         }
         return view;
+    }
+
+    /// <summary>
+    /// The trail under the reels: a lamp a step, lit as its symbols land. On the base reels the
+    /// steps taken spin again; in the free spins the lamps only light.
+    /// </summary>
+    static void Trail(SimpleMachineView view, Engine.SlotConfig slot)
+    {
+        TrailProgression trail = slot.MachineCategory == MachineConfig.MACHINE_TYPE_FREE_SPIN ? Add<FreeSpinTrailProgression>(view.gameObject) : Add<TrailProgression>(view.gameObject);
+        trail.AttachedMachine = view;
+        Transform lamps = Add<Transform>("Trail", view);
+        lamps.localPosition = new Vector3(0f, -4f, 0f);
+        for (int i = 0; i < slot.Trail.NumItems; i++)
+        {
+            tk2dTextMesh lamp = Add<tk2dTextMesh>("Step" + (i + 1), lamps);
+            lamp.text = "Lit";
+            lamp.gameObject.SetActive(false);
+            trail.TrailItems.Add(new TrailEffect { Effects = new List<GameObject> { lamp.gameObject } });
+        }
+        trail.Tint = Resources.Load<GameObject>("Trail/Tint");
+        trail.TimeBetweenAnimation = 0.5f;
+        trail.TimeForTint = 0.1f;
+        trail.TimeAfterTint = 0.1f;
+        trail.TimeBeforeNextAutoSpin = 1f;
+    }
+
+    /// <summary>
+    /// The meter over a free-spin view: the spin being played ("Spin") of the spins won ("Of").
+    /// </summary>
+    static void Meter(SimpleMachineView view)
+    {
+        FreespinMeter meter = Add<FreespinMeter>("FreespinMeter", view);
+        meter.AttachedMachine = view;
+        meter.TextMeshes = new List<MachineFreespinText> { new MachineFreespinText { textMesh = Add<tk2dTextMesh>("Spin", meter) },
+            new MachineFreespinText { textMesh = Add<tk2dTextMesh>("Of", meter), isTotal = true } };
+    }
+
+    /// <summary>
+    /// The jackpots that scatters landed anywhere pay: a module a jackpot, its count and reward,
+    /// over the reels, and the win graphic and glow that mark the one won.
+    /// </summary>
+    static void Jackpots(SimpleMachineView view, int count)
+    {
+        MultiScatterJackpotFeatureView jackpots = Add<MultiScatterJackpotFeatureView>(view.gameObject);
+        Transform panel = Add<Transform>("Jackpots", view);
+        panel.localPosition = new Vector3(0f, 4f, 0f);
+        for (int i = 0; i < count; i++)
+        {
+            MultiScatterJackpotModule module = Add<MultiScatterJackpotModule>("Jackpot" + (i + 1), panel);
+            module.transform.localPosition = new Vector3(0f, i, 0f);
+            module.CountText = Add<tk2dTextMesh>("Count", module);
+            module.RewardText = Add<tk2dTextMesh>("Reward", module);
+            jackpots.JackpotModules.Add(module);
+        }
+        jackpots.WinGraphic = Add<tk2dTextMesh>("JackpotWin", panel).gameObject;
+        jackpots.WinGraphic.GetComponent<tk2dTextMesh>().text = "Jackpot";
+        jackpots.JackpotModuleGlowVFX = Add<Transform>("Glow", panel).gameObject;
     }
 
     static LoadingBar Bar(Component parent)

@@ -31,15 +31,15 @@ public class JobsBTests
     }
 
     /// <summary>
-    /// The lobby card that shows the machine, the lobby scrolled to its end (swiped) where the card
-    /// is past the columns in view.
+    /// The lobby card that shows the machine, the lobby scrolled along (swiped) until the card is in
+    /// the columns in view.
     /// </summary>
     internal static string CardInView(Func<string, string> run, string machine)
     {
         string tree = run("tree");
-        if (!tree.Contains("Image [" + machine + "]"))
+        for (int i = 1; i <= 5 && !tree.Contains("Image [" + machine + "]"); i++)
         {
-            run("scroll Lobby/ScrollArea 1");
+            run("scroll Lobby/ScrollArea " + (0.2 * i).ToString(System.Globalization.CultureInfo.InvariantCulture));
             run("wait 1");
             tree = run("tree");
         }

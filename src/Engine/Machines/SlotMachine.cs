@@ -125,6 +125,12 @@ namespace Engine
             result.AnticipationResults = GetAnticipation(result.MachineSymbols);
             StickWilds(result.MachineSymbols, user);
             MultiplyWilds(result, prng);
+            // The multiplier picked on the way into the free spins pays on each of their wins.
+            int picked;
+            if (Config.MachineCategory == MachineConfig.MACHINE_TYPE_FREE_SPIN && user.BuffManager.FreeSpinMultiplier.TryGetValue(Config.Name, out picked))
+            {
+                result.Winnings.ForEach(w => w.Multiplier *= picked);
+            }
 
             foreach (ISlotFeature feature in features)
             {
@@ -167,9 +173,13 @@ namespace Engine
             return Config.Layout.Select(reel => reel.PickStop(prng)).ToList();
         }
 
+        /// <summary>
+        /// A machine that bets another resource than credits (free spins) takes one of it a spin,
+        /// whatever the bet.
+        /// </summary>
         public virtual bool CanSpin(double cost, User user)
         {
-            return user.GetResource(GetBetResourceName()).Count >= cost;
+            return user.GetResource(GetBetResourceName()).Count >= (GetBetResourceName() == "Credits" ? cost : 1);
         }
 
         public T GetFeature<T>() where T : class, ISlotFeature
@@ -210,8 +220,8 @@ namespace Engine
 
         /// <summary>
         /// The visible window: from each reel's stop, VisibleSymbolsPerReel symbols down the strip
-        /// (mystery symbols on the middle row revealed), then the held wilds and the cells of the
-        /// spin's mechanics.
+        /// (mystery symbols on the middle row revealed), then the held wilds, the cells of the spin's
+        /// mechanics and the expanded wilds.
         /// </summary>
         public MachineSymbols GetMachineSymbols(List<int> stops)
         {
@@ -233,6 +243,15 @@ namespace Engine
             foreach (KeyValuePair<Point, Symbol> cell in covered)
             {
                 window[cell.Key.X][cell.Key.Y] = cell.Value;
+            }
+            // Where the wilds expand, a reel that shows one pays as that wild in every row.
+            foreach (ReelSymbols reel in window.Where(r => Config.ExpandingWilds && r.Any(s => s.IsWild())))
+            {
+                Symbol wild = reel.First(s => s.IsWild());
+                for (int row = 0; row < reel.Count; row++)
+                {
+                    reel[row] = wild;
+                }
             }
             return window;
         }
