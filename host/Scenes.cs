@@ -78,6 +78,12 @@ public static class Scenes
         ui.ChatUIPrefab = Resources.Load<GameObject>("ChatUI");
         ui.ChatUILayer = Add<Transform>("Chat", ui).gameObject;
         ui.YoloTournamentWindowPrefab = Resources.Load<YoloTournamentWindow>("YoloTournamentWindow");
+        // The toasters that slide in at the top: the plain one, the long one of the progressives, a
+        // VIP tier's and a challenge's progress.
+        ui.ToasterPrefab = Resources.Load<ToasterView>("Toasters/Toaster");
+        ui.SlicedToasterPrefab = Resources.Load<ToasterView>("Toasters/SlicedToaster");
+        ui.VIPToasterPrefab = Resources.Load<VIPToasterView>("Toasters/VIPToaster");
+        ui.ChallengeToasterPrefab = Resources.Load<ChallengeToasterView>("Toasters/ChallengeToaster");
         TicketsAwardedToaster tickets = Add<TicketsAwardedToaster>("TicketsAwardedToaster", ui.Camera);
         tickets.DescriptionText = Add<tk2dTextMesh>("Tickets", tickets);
         MachineUnlockedToaster toaster = Add<MachineUnlockedToaster>("MachineUnlockedToaster", ui.Camera);

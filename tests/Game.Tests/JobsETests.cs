@@ -112,8 +112,15 @@ public class JobsETests
         game.Click(Dialogs + "TimedChallengeDialog/OkButton");
         game.Click(Card);
         game.Wait(10);
+        // A spin's progress slides in at the top.
+        game.Click(MachineUI + "SpinButton");
+        game.Wait(3);
+        Dictionary<string, TreeNode> toaster = game.Tree();
+        Assert.Equal("Spin 5 times", toaster["ChallengeToaster(Clone)/TitleText"].Text);
+        Assert.Matches("^[1-5] / 5$", toaster["ChallengeToaster(Clone)/BarValueText"].Text);
+        game.Wait(5);
         // Five spins, fewer where free spins come (they count too); then the free spins' end.
-        for (int i = 0; i < 5 && game.Text(MachineUI + "ChallengeProgressPercent") != "100%"; i++)
+        for (int i = 1; i < 5 && game.Text(MachineUI + "ChallengeProgressPercent") != "100%"; i++)
         {
             game.Click(MachineUI + "SpinButton");
             game.Wait(8);
