@@ -165,6 +165,20 @@ public static class Scenes
         VIPLobbyLogic vip = Add<VIPLobbyLogic>(lobby.gameObject);
         vip.VIPLoungeButton = Add<tk2dUIItem>("VIPLoungeButton", lobby);
         vip.VIPCardView.VIPCardButton = Add<tk2dUIItem>("VIPCardButton", lobby);
+        // The menu's two buttons (the small one beside the piggy bank's); the store's buy button, and
+        // in its place while a special deal runs, the deal's buttons and timer.
+        lobby.MenuButton = Add<tk2dUIItem>("MenuButton", lobby);
+        lobby.MenuButtonSM = Add<tk2dUIItem>("MenuButtonSM", lobby);
+        PurchaseUILogic store = Add<PurchaseUILogic>(lobby.gameObject);
+        store.PurchaseButton = Add<tk2dUIItem>("PurchaseButton", lobby);
+        store.PurchaseButtonWithDeal = Add<tk2dUIItem>("PurchaseButtonWithDeal", lobby);
+        store.DealButton = Add<tk2dUIItem>("DealButton", lobby);
+        store.DealTimer = Add<CountdownTimer>("Timer", store.DealButton);
+        store.DealTimer.Text = Add<tk2dTextMesh>("Text", store.DealTimer);
+        SaleLobbyLogic sale = Add<SaleLobbyLogic>("Sale", lobby);
+        sale.SaleButton = Add<tk2dUIItem>("Button", sale);
+        sale.SaleImage = Add<tk2dSprite>("Image", sale.SaleButton);
+        sale.SaleTimer = Add<tk2dTextMesh>("Timer", sale.SaleButton);
         ScratcherLobbyLogic scratcher = Add<ScratcherLobbyLogic>("Scratcher", lobby);
         scratcher.ScratcherButton = Add<tk2dUIItem>("Button", scratcher);
         PiggyBankLobbyLogic piggy = Add<PiggyBankLobbyLogic>("PiggyBank", lobby);

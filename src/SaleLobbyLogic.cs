@@ -23,6 +23,7 @@ public class SaleLobbyLogic : MonoBehaviour
         {
             SaleButton.OnClick += SaleButton_OnClick;
         }
+        StartCoroutine(SaleCheckCoroutine());
 
         // An experiment value of 0 means interventions are allowed; any other value skips this
         // block entirely.

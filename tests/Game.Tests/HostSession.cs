@@ -47,13 +47,14 @@ public sealed class HostSession : IDisposable
         return game;
     }
 
-    /// <summary>A new player in the lobby who has collected the day's bonus.</summary>
+    /// <summary>A new player in the lobby who has collected the day's bonus and closed the sale's dialog that follows.</summary>
     public static HostSession PlayerPastDailyBonus()
     {
         HostSession game = NewPlayerInLobby();
         game.Wait(7);
         game.Click(Dialogs + "DailyBonusDialog/CollectButton");
         game.Wait(10);
+        game.Click(Dialogs + "SaleDialogB/CloseButton");
         return game;
     }
 

@@ -45,7 +45,7 @@ public class JobsATests
     }
 
     [Fact]
-    public void TheLobbyGreetsANewPlayerWithConsentThenConnectThenTheDailyBonus()
+    public void TheLobbyGreetsANewPlayerWithConsentThenConnectThenTheDailyBonusThenTheSale()
     {
         using HostSession game = new HostSession();
         game.Wait(15);
@@ -60,7 +60,11 @@ public class JobsATests
         Assert.Equal("5,000", game.Text(Dialogs + "DailyBonusDialog/TotalText"));
         game.Click(Dialogs + "DailyBonusDialog/CollectButton");
         game.Wait(10);
-        Assert.Equal("25,000", game.Text("Lobby/CreditView/CreditText"));
+        tree = game.Tree();
+        Assert.Equal("25,000", tree["Lobby/CreditView/CreditText"].Text);
+        // The sale that began as the lobby opened: half again the credits, for two days.
+        Assert.Equal("50%", tree[Dialogs + "SaleDialogB/PercentageDiscount"].Text);
+        Assert.StartsWith("47:59:", tree[Dialogs + "SaleDialogB/SaleTimer"].Text);
     }
 
     [Fact]

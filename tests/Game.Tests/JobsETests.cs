@@ -19,24 +19,9 @@ public class JobsETests
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
 
     /// <summary>
-    /// A new player in the lobby, past its greetings: consent, connect (as a guest), the daily bonus.
-    /// </summary>
-    static HostSession NewPlayerInLobby()
-    {
-        HostSession game = new HostSession();
-        game.Wait(15);
-        game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
-        game.Wait(1);
-        game.Click(Dialogs + "FBConnectDialogue/Guest");
-        game.Wait(6);
-        game.Click(Dialogs + "DailyBonusDialog/CollectButton");
-        game.Wait(10);
-        return game;
-    }
-
-    /// <summary>
     /// A new player's game started in this process (where a test's own call reaches billing), in the
-    /// lobby past its greetings; Dispose puts back the output, the server, billing and the engine.
+    /// lobby past its greetings (consent, connect as a guest, the daily bonus, the sale); Dispose puts
+    /// back the output, the server, billing and the engine.
     /// </summary>
     sealed class InProcess : IDisposable
     {
@@ -54,6 +39,7 @@ public class JobsETests
             Do("wait 6");
             Do("click " + Dialogs + "DailyBonusDialog/CollectButton");
             Do("wait 10");
+            Do("click " + Dialogs + "SaleDialogB/CloseButton");
         }
 
         public void Do(string command) => GameHost.Execute(command, TextWriter.Null);
@@ -100,7 +86,7 @@ public class JobsETests
     [Fact]
     public void ATimedChallengeCountsTheSpinsOnAMachineAndPaysItsRewardOnCollect()
     {
-        using HostSession game = NewPlayerInLobby();
+        using HostSession game = HostSession.PlayerPastDailyBonus();
         // The challenge is for players past the campaign's first stage.
         Assert.False(game.Tree().ContainsKey("Lobby/ChallengeButton"));
         FinishFirstStage(game);
@@ -145,7 +131,7 @@ public class JobsETests
     public void AMissionPickedInTheLobbyPlaysOnItsMachineToTheGoalAndItsStagePaysThenTheNextStageIsOffered()
     {
         const string Select = Dialogs + "MissionSelectDialog/";
-        using HostSession game = NewPlayerInLobby();
+        using HostSession game = HostSession.PlayerPastDailyBonus();
         double credits = Credits(game.Text("Lobby/CreditView/CreditText"));
         game.Click("Lobby/Missions/MissionButton");
         game.Wait(1);
@@ -256,7 +242,7 @@ public class JobsETests
     public void SpinsInAMachineRankThePlayerInTheRealTimeTournamentOfItsBet()
     {
         const string Window = "PersistedElements/UICamera/YoloTournamentWindow(Clone)/";
-        using HostSession game = NewPlayerInLobby();
+        using HostSession game = HostSession.PlayerPastDailyBonus();
         game.Click(Card);
         game.Wait(15);
         Assert.Equal("1-999", Await(game, Window + "TitleText", t => t != null));
@@ -276,7 +262,7 @@ public class JobsETests
     [Fact]
     public void TheWeeklyLeaderboardShowsANewPlayerUnrankedWithTheWeeksTimeLeft()
     {
-        using HostSession game = NewPlayerInLobby();
+        using HostSession game = HostSession.PlayerPastDailyBonus();
         // The button shows once the board has come.
         Assert.Equal("---", Await(game, "Lobby/WeeklyLeaders/Button/Rank", t => t != null));
         string left = game.Text("Lobby/WeeklyLeaders/Button/Timer/Text");
@@ -309,6 +295,7 @@ public class JobsETests
         game.Do("click Lobby/PiggyBank/Button");
         Assert.Equal("0", game.Text(Piggy + "DescriptionText"));
     }
+
     [Fact]
     public void APayerGivesTheSweepstakesAnEmailAndSpinsForTicketsOnTopOfItsTickets()
     {

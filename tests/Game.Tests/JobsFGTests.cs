@@ -196,6 +196,32 @@ public class JobsFGTests
     }
 
     [Fact]
+    public void InTheLobbyTheMenuShowsTheSaleWhosePackageTheStoreRefusesAndTheBuyButtonOpensThePackages()
+    {
+        using HostSession game = HostSession.PlayerPastDailyBonus();
+        game.Click("Lobby/MenuButtonSM");
+        Assert.Equal("50%", game.Text(Dialogs + "MenuDialog/SalePercentageDiscount"));
+        game.Click(Dialogs + "MenuDialog/CloseButton");
+        game.Click("Lobby/Sale/Button");
+        game.Wait(1);
+        // 4.99 at 10,000 a dollar, 10% more, and half again on sale: 82,000, rounded to the thousand.
+        Dictionary<string, TreeNode> sale = game.Tree();
+        Assert.Equal("82,000", sale[Dialogs + "SaleDialogB/Package1/CreditAmount"].Text);
+        Assert.Equal("WAS $6.99", sale[Dialogs + "SaleDialogB/Package1/WasCost"].Text);
+        Assert.Equal("$4.99", sale[Dialogs + "SaleDialogB/Package1/NowCost"].Text);
+        game.Click(Dialogs + "SaleDialogB/Package1/BuyButton");
+        game.Wait(1);
+        Assert.Equal(PurchaseMessageDialog.DefaultErrorText, game.Text(Dialogs + "PurchaseExecutor/MessageDialog/Text"));
+        game.Click(Dialogs + "PurchaseExecutor/MessageDialog/CloseButton");
+        game.Click(Dialogs + "SpecialOfferDialog/CloseButton");
+        game.Click("Lobby/PurchaseButton");
+        game.Wait(1);
+        Dictionary<string, TreeNode> store = game.Tree();
+        Assert.Equal("$1", store[Dialogs + "VIPPurchaseDialog/Row6/ButtonDollarText"].Text);
+        Assert.Equal("25,000", store["Lobby/CreditView/CreditText"].Text);
+    }
+
+    [Fact]
     public void TheMenuMutesAllSoundShowsTheTermsAndTheGameKeepsTheMuteAfterARestart()
     {
         string data = NewDataFolder();
@@ -360,7 +386,7 @@ public class JobsFGTests
         }
         finally
         {
-            // A config's sales stay until one with sales replaces them, and the game's has none.
+            // A config's sales and offers stay until another config's replace them.
             SaleManager.Instance.ResetSales();
             SpecialOfferManager.Instance.ResetOffers();
         }

@@ -203,13 +203,14 @@ public class JobsHTests
     {
         InGame(Do =>
         {
-            new RemoteConfig().PopulateConfigData(2, D("PurchaseConfig", D("BaseCreditsPerDollar", 10000L, "RoundCreditsFactor", 1000L, "MainPage", L(),
-                "Sales", L(D("Name", "Weekend", "PercentExtraCredits", 0.5, "Duration", 48.0, "CoolDown", 24.0)))));
             try
             {
+                // The lobby put up the sale's dialog as it opened.
                 Do("press " + Launcher);
                 Do("press Sales");
-                Assert.Equal("Active Sale: Weekend\nDialog Cooldown: 00:30:00\nDialog Cooldown Remaining: None", Shown("TextArea"));
+                Assert.Equal("Active Sale: Weekend\nDialog Cooldown: 00:30:00\nDialog Cooldown Remaining: 29 minutes", Shown("TextArea"));
+                Do("press Expire Cooldown");
+                Assert.EndsWith("Remaining: None", Shown("TextArea"));
 
                 Do("press Back");
                 Do("press Advent Calendar");
@@ -219,7 +220,6 @@ public class JobsHTests
             }
             finally
             {
-                SaleManager.Instance.ResetSales();
                 AdventCalendarManager.Instance.UsingAminOverrideTime = false;
             }
         });
