@@ -747,6 +747,9 @@ public class RemoteConfig
             // MaxRunningEvents is required. If FeatureEventsQueues is absent, the list is null and
             // the foreach throws.
             GameEventManager.Instance.PromotionQueueManager.MaxRunningEvents = Convert.ToInt32(optionalDictionaryData["MaxRunningEvents"]);
+            // The queues and events of a config loaded before are replaced, not added to.
+            GameEventManager.Instance.PromotionQueueManager.Queues.Clear();
+            GameEventManager.Instance.PromotionEvents.Clear();
             List<object> list = this.GetOptionalListObjectData(optionalDictionaryData, "FeatureEventsQueues", false);
             foreach (object obj2 in list)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Engine;
 using GameServer;
 using UnityEngine;
@@ -199,7 +200,7 @@ public class JobsHTests
     }
 
     [Fact]
-    public void SalesShowsTheActiveSaleAndTheCalendarTakesTheChosenDate()
+    public void SalesAndPromotionEventsShowWhatRunsAndTheCalendarTakesTheChosenDate()
     {
         InGame(Do =>
         {
@@ -211,6 +212,18 @@ public class JobsHTests
                 Assert.Equal("Active Sale: Weekend\nDialog Cooldown: 00:30:00\nDialog Cooldown Remaining: 29 minutes", Shown("TextArea"));
                 Do("press Expire Cooldown");
                 Assert.EndsWith("Remaining: None", Shown("TextArea"));
+
+                // The queue's first event runs for two days; the next starts a day after it ends.
+                Do("press Back");
+                Do("press Promotion Events");
+                Do("press See Scheduled Events");
+                Match events = Regex.Match(Shown("TextArea"),
+                    "^Active Events:\nActive Events:\nName: HiLoDoubleXP \\| Scheduled Start Date: (.*) \\| Scheduled End Date: (.*)\n"
+                    + "Scheduled Events:\nName: MegaWheelDoubleXP \\| Scheduled Start Date: (.*) \\| Scheduled End Date: .*\n$");
+                Assert.True(events.Success, Shown("TextArea"));
+                DateTime[] dates = events.Groups.Values.Skip(1).Select(g => DateTime.Parse(g.Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                Assert.Equal(TimeSpan.FromHours(48), dates[1] - dates[0]);
+                Assert.Equal(TimeSpan.FromHours(24), dates[2] - dates[1]);
 
                 Do("press Back");
                 Do("press Advent Calendar");
