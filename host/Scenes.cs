@@ -179,6 +179,8 @@ public static class Scenes
         sale.SaleButton = Add<tk2dUIItem>("Button", sale);
         sale.SaleImage = Add<tk2dSprite>("Image", sale.SaleButton);
         sale.SaleTimer = Add<tk2dTextMesh>("Timer", sale.SaleButton);
+        MarqueeLobbyLogic marquee = Add<MarqueeLobbyLogic>("Marquee", lobby);
+        marquee.MarqueeButton = Add<tk2dUIItem>("Button", marquee);
         ScratcherLobbyLogic scratcher = Add<ScratcherLobbyLogic>("Scratcher", lobby);
         scratcher.ScratcherButton = Add<tk2dUIItem>("Button", scratcher);
         PiggyBankLobbyLogic piggy = Add<PiggyBankLobbyLogic>("PiggyBank", lobby);

@@ -45,6 +45,9 @@ namespace GameServer
         private readonly Dictionary<string, JsonObject> m_customers = new Dictionary<string, JsonObject>();
         private readonly HashSet<string> m_tokens = new HashSet<string>();
         private readonly Dictionary<string, JsonObject> m_marquee = new Dictionary<string, JsonObject>();
+        // The rewards program's members by account number: the birthday (MMDDYYYY) that a link must
+        // give, and the account it links.
+        private readonly Dictionary<string, KeyValuePair<string, JsonObject>> m_marqueeMembers = new Dictionary<string, KeyValuePair<string, JsonObject>>();
         private readonly Dictionary<string, JsonObject> m_players = new Dictionary<string, JsonObject>();
         private readonly Dictionary<string, Dictionary<string, JsonObject>> m_brackets = new Dictionary<string, Dictionary<string, JsonObject>>();
         private readonly Dictionary<string, string> m_uploads = new Dictionary<string, string>();
@@ -56,6 +59,11 @@ namespace GameServer
             m_links["credits5000"] = new JsonObject { ["RewardResource"] = "Credits", ["RewardAmount"] = "5000", ["Text"] = "You collected 5,000 free credits!" };
             AddPromo("WELCOME", "Credits", 10000, "Once Only", "Welcome! Here are 10,000 free credits.");
             AddPromo("DAILY", "Credits", 2500, "Daily", "Your daily 2,500 credits.");
+            m_marqueeMembers["100200300"] = new KeyValuePair<string, JsonObject>("01311985", new JsonObject
+            {
+                ["PlayerId"] = "100200300", ["Level"] = "Gold", ["TierPointsBalance"] = 12500, ["CompsBalance"] = 2550,
+                ["EffectiveDate"] = Stamp(m_started.AddYears(-2)), ["ExpirationDate"] = Stamp(m_started.AddYears(1)),
+            });
 
             // The app config is revision 1 of every version, when the data files hold one.
             string file = m_content == null ? null : new[] { "Config.txt", "Config.json" }.Select(f => Path.Combine(m_content, f)).FirstOrDefault(File.Exists);
@@ -413,17 +421,13 @@ namespace GameServer
             if (r.Is("POST", "1", "marquee", "link"))
             {
                 string player = r.Str("PlayerId");
-                DateTime birthday;
-                if (string.IsNullOrWhiteSpace(player) || !DateTime.TryParse(r.Str("Birthday"), out birthday))
+                KeyValuePair<string, JsonObject> member;
+                if (player == null || !m_marqueeMembers.TryGetValue(player, out member) || member.Key != r.Str("Birthday"))
                 {
                     return Error(400, "Account not found");
                 }
-                m_marquee[player] = new JsonObject
-                {
-                    ["PlayerId"] = player, ["Level"] = "Member", ["TierPointsBalance"] = 0, ["CompsBalance"] = 0,
-                    ["EffectiveDate"] = Stamp(DateTime.UtcNow), ["ExpirationDate"] = Stamp(DateTime.UtcNow.AddYears(1)),
-                };
-                return Json(m_marquee[player].DeepClone());
+                m_marquee[player] = member.Value;
+                return Json(member.Value.DeepClone());
             }
             JsonObject account;
             if (r.Is("GET", "1", "marquee", "info", "*"))

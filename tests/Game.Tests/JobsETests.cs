@@ -297,6 +297,35 @@ public class JobsETests
     }
 
     [Fact]
+    public void TheRewardsProgramRefusesAWrongAccountNumberAndLinksAMembersAccountWithItsTierPointsAndComps()
+    {
+        const string Marquee = Dialogs + "MarqueeDialog/";
+        using HostSession game = HostSession.PlayerPastDailyBonus();
+        void Link(string account)
+        {
+            game.Click("Lobby/Marquee/Button");
+            game.Click(Marquee + "IntroPage/OKButton");
+            game.Do("type " + Marquee + "LoginPage/AccountNumberInput " + account);
+            game.Do("type " + Marquee + "LoginPage/BirthdayInput 01311985");
+            game.Click(Marquee + "LoginPage/OKButton");
+        }
+        Link("999999");
+        Assert.Equal("Invalid Account", Await(game, Marquee + "FailPage/Title", t => t != null));
+        game.Click(Marquee + "FailPage/OKButton");
+        Link("100200300");
+        Assert.Equal("Your account is linked!", Await(game, Marquee + "SuccessPage/Text", t => t != null));
+        game.Click(Marquee + "SuccessPage/OKButton");
+        Dictionary<string, TreeNode> account = game.Tree();
+        Assert.Equal("100200300", account[Marquee + "AccountPage/AccountNumber"].Text);
+        Assert.Equal("Gold", account[Marquee + "AccountPage/TierLevel"].Text);
+        Assert.Equal("12,500", account[Marquee + "AccountPage/TierPoints"].Text);
+        Assert.EndsWith("25.50", account[Marquee + "AccountPage/MarqueeComps"].Text);
+        // Linking pays 50,000 credits.
+        game.Wait(10);
+        Assert.Equal("75,000", game.Text("Lobby/CreditView/CreditText"));
+    }
+
+    [Fact]
     public void APayerGivesTheSweepstakesAnEmailAndSpinsForTicketsOnTopOfItsTickets()
     {
         const string Intro = Dialogs + "SweepstakesIntroWithEmail/";
