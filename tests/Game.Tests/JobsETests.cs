@@ -19,24 +19,9 @@ public class JobsETests
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
 
     /// <summary>
-    /// A new player in the lobby, past its greetings: consent, connect (as a guest), the daily bonus.
-    /// </summary>
-    static HostSession NewPlayerInLobby()
-    {
-        HostSession game = new HostSession();
-        game.Wait(15);
-        game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
-        game.Wait(1);
-        game.Click(Dialogs + "FBConnectDialogue/Guest");
-        game.Wait(6);
-        game.Click(Dialogs + "DailyBonusDialog/CollectButton");
-        game.Wait(10);
-        return game;
-    }
-
-    /// <summary>
     /// A new player's game started in this process (where a test's own call reaches billing), in the
-    /// lobby past its greetings; Dispose puts back the output, the server, billing and the engine.
+    /// lobby past its greetings (consent, connect as a guest, the daily bonus, the sale); Dispose puts
+    /// back the output, the server, billing and the engine.
     /// </summary>
     sealed class InProcess : IDisposable
     {
@@ -54,6 +39,7 @@ public class JobsETests
             Do("wait 6");
             Do("click " + Dialogs + "DailyBonusDialog/CollectButton");
             Do("wait 10");
+            Do("click " + Dialogs + "SaleDialogB/CloseButton");
         }
 
         public void Do(string command) => GameHost.Execute(command, TextWriter.Null);
@@ -100,7 +86,7 @@ public class JobsETests
     [Fact]
     public void ATimedChallengeCountsTheSpinsOnAMachineAndPaysItsRewardOnCollect()
     {
-        using HostSession game = NewPlayerInLobby();
+        using HostSession game = HostSession.PlayerPastDailyBonus();
         // The challenge is for players past the campaign's first stage.
         Assert.False(game.Tree().ContainsKey("Lobby/ChallengeButton"));
         FinishFirstStage(game);
@@ -112,8 +98,15 @@ public class JobsETests
         game.Click(Dialogs + "TimedChallengeDialog/OkButton");
         game.Click(Card);
         game.Wait(10);
+        // A spin's progress slides in at the top.
+        game.Click(MachineUI + "SpinButton");
+        game.Wait(3);
+        Dictionary<string, TreeNode> toaster = game.Tree();
+        Assert.Equal("Spin 5 times", toaster["ChallengeToaster(Clone)/TitleText"].Text);
+        Assert.Matches("^[1-5] / 5$", toaster["ChallengeToaster(Clone)/BarValueText"].Text);
+        game.Wait(5);
         // Five spins, fewer where free spins come (they count too); then the free spins' end.
-        for (int i = 0; i < 5 && game.Text(MachineUI + "ChallengeProgressPercent") != "100%"; i++)
+        for (int i = 1; i < 5 && game.Text(MachineUI + "ChallengeProgressPercent") != "100%"; i++)
         {
             game.Click(MachineUI + "SpinButton");
             game.Wait(8);
@@ -138,7 +131,7 @@ public class JobsETests
     public void AMissionPickedInTheLobbyPlaysOnItsMachineToTheGoalAndItsStagePaysThenTheNextStageIsOffered()
     {
         const string Select = Dialogs + "MissionSelectDialog/";
-        using HostSession game = NewPlayerInLobby();
+        using HostSession game = HostSession.PlayerPastDailyBonus();
         double credits = Credits(game.Text("Lobby/CreditView/CreditText"));
         game.Click("Lobby/Missions/MissionButton");
         game.Wait(1);
@@ -249,7 +242,7 @@ public class JobsETests
     public void SpinsInAMachineRankThePlayerInTheRealTimeTournamentOfItsBet()
     {
         const string Window = "PersistedElements/UICamera/YoloTournamentWindow(Clone)/";
-        using HostSession game = NewPlayerInLobby();
+        using HostSession game = HostSession.PlayerPastDailyBonus();
         game.Click(Card);
         game.Wait(15);
         Assert.Equal("1-999", Await(game, Window + "TitleText", t => t != null));
@@ -275,7 +268,7 @@ public class JobsETests
     [Fact]
     public void TheWeeklyLeaderboardShowsANewPlayerUnrankedWithTheWeeksTimeLeft()
     {
-        using HostSession game = NewPlayerInLobby();
+        using HostSession game = HostSession.PlayerPastDailyBonus();
         // The button shows once the board has come.
         Assert.Equal("---", Await(game, "Lobby/WeeklyLeaders/Button/Rank", t => t != null));
         string left = game.Text("Lobby/WeeklyLeaders/Button/Timer/Text");
@@ -308,6 +301,36 @@ public class JobsETests
         game.Do("click Lobby/PiggyBank/Button");
         Assert.Equal("0", game.Text(Piggy + "DescriptionText"));
     }
+
+    [Fact]
+    public void TheRewardsProgramRefusesAWrongAccountNumberAndLinksAMembersAccountWithItsTierPointsAndComps()
+    {
+        const string Marquee = Dialogs + "MarqueeDialog/";
+        using HostSession game = HostSession.PlayerPastDailyBonus();
+        void Link(string account)
+        {
+            game.Click("Lobby/Marquee/Button");
+            game.Click(Marquee + "IntroPage/OKButton");
+            game.Do("type " + Marquee + "LoginPage/AccountNumberInput " + account);
+            game.Do("type " + Marquee + "LoginPage/BirthdayInput 01311985");
+            game.Click(Marquee + "LoginPage/OKButton");
+        }
+        Link("999999");
+        Assert.Equal("Invalid Account", Await(game, Marquee + "FailPage/Title", t => t != null));
+        game.Click(Marquee + "FailPage/OKButton");
+        Link("100200300");
+        Assert.Equal("Your account is linked!", Await(game, Marquee + "SuccessPage/Text", t => t != null));
+        game.Click(Marquee + "SuccessPage/OKButton");
+        Dictionary<string, TreeNode> account = game.Tree();
+        Assert.Equal("100200300", account[Marquee + "AccountPage/AccountNumber"].Text);
+        Assert.Equal("Gold", account[Marquee + "AccountPage/TierLevel"].Text);
+        Assert.Equal("12,500", account[Marquee + "AccountPage/TierPoints"].Text);
+        Assert.EndsWith("25.50", account[Marquee + "AccountPage/MarqueeComps"].Text);
+        // Linking pays 50,000 credits.
+        game.Wait(10);
+        Assert.Equal("75,000", game.Text("Lobby/CreditView/CreditText"));
+    }
+
     [Fact]
     public void APayerGivesTheSweepstakesAnEmailAndSpinsForTicketsOnTopOfItsTickets()
     {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Engine;
 using GameServer;
 using UnityEngine;
@@ -199,17 +200,30 @@ public class JobsHTests
     }
 
     [Fact]
-    public void SalesShowsTheActiveSaleAndTheCalendarTakesTheChosenDate()
+    public void SalesAndPromotionEventsShowWhatRunsAndTheCalendarTakesTheChosenDate()
     {
         InGame(Do =>
         {
-            new RemoteConfig().PopulateConfigData(2, D("PurchaseConfig", D("BaseCreditsPerDollar", 10000L, "RoundCreditsFactor", 1000L, "MainPage", L(),
-                "Sales", L(D("Name", "Weekend", "PercentExtraCredits", 0.5, "Duration", 48.0, "CoolDown", 24.0)))));
             try
             {
+                // The lobby put up the sale's dialog as it opened.
                 Do("press " + Launcher);
                 Do("press Sales");
-                Assert.Equal("Active Sale: Weekend\nDialog Cooldown: 00:30:00\nDialog Cooldown Remaining: None", Shown("TextArea"));
+                Assert.Equal("Active Sale: Weekend\nDialog Cooldown: 00:30:00\nDialog Cooldown Remaining: 29 minutes", Shown("TextArea"));
+                Do("press Expire Cooldown");
+                Assert.EndsWith("Remaining: None", Shown("TextArea"));
+
+                // The queue's first event runs for two days; the next starts a day after it ends.
+                Do("press Back");
+                Do("press Promotion Events");
+                Do("press See Scheduled Events");
+                Match events = Regex.Match(Shown("TextArea"),
+                    "^Active Events:\nActive Events:\nName: HiLoDoubleXP \\| Scheduled Start Date: (.*) \\| Scheduled End Date: (.*)\n"
+                    + "Scheduled Events:\nName: MegaWheelDoubleXP \\| Scheduled Start Date: (.*) \\| Scheduled End Date: .*\n$");
+                Assert.True(events.Success, Shown("TextArea"));
+                DateTime[] dates = events.Groups.Values.Skip(1).Select(g => DateTime.Parse(g.Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                Assert.Equal(TimeSpan.FromHours(48), dates[1] - dates[0]);
+                Assert.Equal(TimeSpan.FromHours(24), dates[2] - dates[1]);
 
                 Do("press Back");
                 Do("press Advent Calendar");
@@ -219,7 +233,6 @@ public class JobsHTests
             }
             finally
             {
-                SaleManager.Instance.ResetSales();
                 AdventCalendarManager.Instance.UsingAminOverrideTime = false;
             }
         });
