@@ -89,6 +89,41 @@ public class DialogQueueTests
         Assert.False(ui.ModalPrefab.activeSelf);
         Assert.Empty(ui.DialogManager.GetCurrentDialogs());
     }
+
+    [Fact]
+    public void ADialogCreatedAndQueuedOpensOnceItsCallerHasSetItUp()
+    {
+        UILogic ui = NewUI();
+        GenericDialog dialog = ui.DialogManager.CreateAndQueueDialog<GenericDialog>("GenericDialog");
+        // Set up after the call, as the challenge dialogs' callers set their challenge.
+        bool opened = false;
+        dialog.OnDialogOpen += () => opened = true;
+        EngineHost.Frame();
+
+        Assert.True(opened);
+        Assert.Equal(new DialogView[] { dialog }, ui.DialogManager.GetCurrentDialogs());
+    }
+
+    [Fact]
+    public void ADialogThatHidesItselfForAnotherLetsThatOneShowAndShowsAgainWhenItCloses()
+    {
+        UILogic ui = NewUI();
+        GenericDialog first = ui.ShowGenericDialog("First", "one");
+        EngineHost.Frame();
+        // As VIPEducationDialog's info button does: the other queued, then this one hidden.
+        GenericDialog second = ui.DialogManager.CreateDialog<GenericDialog>("GenericDialog");
+        second.Init("Second", "two", null);
+        ui.DialogManager.Queue(second);
+        first.gameObject.SetActive(false);
+        second.OnDialogClosed += () => first.gameObject.SetActive(true);
+        EngineHost.Frame();
+        Assert.True(second.gameObject.activeSelf);
+
+        second.Close();
+        EngineHost.Frame();
+        Assert.True(first.gameObject.activeSelf);
+        Assert.Equal(new DialogView[] { first }, ui.DialogManager.GetCurrentDialogs());
+    }
 }
 
 /// <summary>

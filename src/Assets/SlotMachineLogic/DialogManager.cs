@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -6,8 +7,9 @@ namespace Assets.SlotMachineLogic
 {
     /// <summary>
     /// Makes dialogs from their prefabs and shows them one at a time, in the order they were
-    /// queued; a high-priority dialog shows at once over the open ones. Modal dialogs sit behind
-    /// UILogic's modal background, the others behind its hidden one.
+    /// queued; a high-priority dialog shows at once over the open ones. A dialog that hides itself
+    /// while another opens over it lets that one show. Modal dialogs sit behind UILogic's modal
+    /// background, the others behind its hidden one.
     /// </summary>
     public class DialogManager
     {
@@ -37,6 +39,7 @@ namespace Assets.SlotMachineLogic
         public DialogManager(UILogic ui)
         {
             this.ui = ui;
+            ui.StartCoroutine(ShowNextEachFrame());
         }
 
         /// <summary>
@@ -61,13 +64,29 @@ namespace Assets.SlotMachineLogic
         }
 
         /// <summary>
-        /// A null prefab name means the prefab named like the dialog's type.
+        /// A null prefab name means the prefab named like the dialog's type. The caller sets the
+        /// dialog up (its Init) once this returns, so it waits as created and is queued on the next
+        /// frame.
         /// </summary>
         public T CreateAndQueueDialog<T>(string prefabName = null, bool isHighPriority = false, string folder = DefaultFolder) where T : DialogView
         {
             T dialog = CreateDialog<T>(prefabName ?? typeof(T).Name, folder);
-            Queue(dialog, isHighPriority);
+            if (dialog != null)
+            {
+                queued.Add(dialog);
+                ui.StartCoroutine(QueueNextFrame(dialog, isHighPriority));
+            }
             return dialog;
+        }
+
+        private IEnumerator QueueNextFrame(DialogView dialog, bool isHighPriority)
+        {
+            yield return null;
+            // Not where it has been shown or closed meanwhile.
+            if (queued.Remove(dialog) && dialog != null)
+            {
+                Queue(dialog, isHighPriority);
+            }
         }
 
         public void SetParentFor(GameObject dialog)
@@ -175,8 +194,8 @@ namespace Assets.SlotMachineLogic
         }
 
         /// <summary>
-        /// Called when a dialog is done; with showNext the first waiting dialog shows once none is
-        /// open.
+        /// Called when a dialog is done; with showNext the first waiting dialog shows once none
+        /// shows.
         /// </summary>
         public void OnCloseDialog(DialogView dialog, bool showNext)
         {
@@ -185,21 +204,41 @@ namespace Assets.SlotMachineLogic
                 return;
             }
             current.RemoveAll(d => d == null);
-            if (showNext && current.Count == 0)
+            if (showNext && ShowNext())
             {
-                queued.RemoveAll(d => d == null);
-                if (queued.Count > 0)
-                {
-                    DialogView next = queued[0];
-                    queued.RemoveAt(0);
-                    Show(next);
-                    return;
-                }
+                return;
             }
             UpdateBackgrounds();
             if (current.Count == 0 && queued.Count == 0 && OnCloseDialogs != null)
             {
                 OnCloseDialogs();
+            }
+        }
+
+        /// <summary>
+        /// Shows the first waiting dialog where no open one shows: each has closed, or has hidden
+        /// itself while another opens over it (as VIPEducationDialog's info does; it shows again
+        /// once that one closes). True where one showed.
+        /// </summary>
+        private bool ShowNext()
+        {
+            queued.RemoveAll(d => d == null);
+            if (queued.Count == 0 || current.Exists(d => d != null && d.gameObject.activeSelf))
+            {
+                return false;
+            }
+            DialogView next = queued[0];
+            queued.RemoveAt(0);
+            Show(next);
+            return true;
+        }
+
+        private IEnumerator ShowNextEachFrame()
+        {
+            while (true)
+            {
+                yield return null;
+                ShowNext();
             }
         }
 
