@@ -162,8 +162,9 @@ public class MailboxCellStyled : BaseMailboxCell
         {
             OKButton.gameObject.SetActive(true);
             OKButton.OnClick += ApplyFreeSpinResource;
-            // Looks up the first text mesh under the button; this fails if the button has none.
-            tk2dTextMesh buttonLabel = OKButton.gameObject.GetComponentInChildren<tk2dTextMesh>();
+            // Looks up the first text mesh under the button, hidden too (a mailbox that waits
+            // behind another dialog); this fails if the button has none.
+            tk2dTextMesh buttonLabel = OKButton.gameObject.GetComponentInChildren<tk2dTextMesh>(true);
                 
             buttonLabel.text = "Spin";
         }
@@ -179,7 +180,7 @@ public class MailboxCellStyled : BaseMailboxCell
         {
             OKButton.gameObject.SetActive(true);
             OKButton.OnClick += ApplyCoupon;
-            tk2dTextMesh buttonLabel = OKButton.gameObject.GetComponentInChildren<tk2dTextMesh>();
+            tk2dTextMesh buttonLabel = OKButton.gameObject.GetComponentInChildren<tk2dTextMesh>(true);
                 
             buttonLabel.text = "Apply";
         }

@@ -113,10 +113,12 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public T GetComponentInChildren<T>()
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+
+        public T GetComponentInChildren<T>(bool includeInactive)
         {
             List<T> found = new List<T>();
-            Collect(this, typeof(T), true, false, found);
+            Collect(this, typeof(T), true, includeInactive, found);
             return found.Count > 0 ? found[0] : default;
         }
 

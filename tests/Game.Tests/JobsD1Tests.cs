@@ -298,6 +298,21 @@ public class JobsD1Tests
     }
 
     [Fact]
+    public void TheInboxTappedOverTheCouponsStoreListsTheMailOnceTheStoreCloses()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            const string Mailbox = Dialogs + "MailboxDialog/";
+            Do("click Lobby/Mailbox/InboxButton", "wait 3");
+            // The coupon's Apply opens the store; the mailbox tapped over it is built while it waits.
+            Do("click " + Mailbox + "ScrollArea/contentContainer/MailboxCell(Clone)#3/OKButton", "wait 1");
+            Do("click Lobby/Mailbox/InboxButton", "wait 3", "click " + Dialogs + "VIPPurchaseDialog/CloseButton", "wait 1");
+            Assert.Equal(new[] { "A gift for you", "Free spins", "Coupon" },
+                Array.ConvertAll(GameObject.Find(Mailbox + "ScrollArea/contentContainer").GetComponentsInChildren<MailboxCellStyled>(), c => c.Title.text));
+        });
+    }
+
+    [Fact]
     public void AClaimOrHideTheServerTakesWithNoContentClearsItsNoteAndKeepsTheMailOut()
     {
         InLobby((ui, lobby, user) =>
