@@ -93,14 +93,15 @@ public class RTTournamentManager
     }
 
     /// <summary>
-    /// The subscriber check runs before queueing, so a handler added between now and dispatch is
-    /// not called for this event.
+    /// The subscriber check runs before queueing, so where none listens yet, a handler added
+    /// before dispatch is not called for this event; the handlers are read again at dispatch, as
+    /// one may have gone meanwhile (a machine's tournament window).
     /// </summary>
     private void OnClientNewTournaments()
     {
         if (this.OnNewTournaments != null) {
             UnityRunner.Instance.QueueAction(() => {
-                this.OnNewTournaments();
+                this.OnNewTournaments?.Invoke();
             });
         }
     }
@@ -109,7 +110,7 @@ public class RTTournamentManager
     {
         if (this.OnTournamentStarted != null) {
             UnityRunner.Instance.QueueAction(() => {
-                this.OnTournamentStarted(tournament);
+                this.OnTournamentStarted?.Invoke(tournament);
             });
         }
     }
@@ -118,7 +119,7 @@ public class RTTournamentManager
     {
         if (this.OnTournamentUpdated != null) {
             UnityRunner.Instance.QueueAction(() => {
-                this.OnTournamentUpdated(tournament);
+                this.OnTournamentUpdated?.Invoke(tournament);
             });
         }
     }
@@ -127,7 +128,7 @@ public class RTTournamentManager
     {
         if (this.OnTournamentEnded != null) {
             UnityRunner.Instance.QueueAction(() => {
-                this.OnTournamentEnded(tournament, position, winAmount);
+                this.OnTournamentEnded?.Invoke(tournament, position, winAmount);
             });
         }
     }

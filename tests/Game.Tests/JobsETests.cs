@@ -267,6 +267,24 @@ public class JobsETests
     }
 
     [Fact]
+    public void ATournamentUpdateDueAfterTheMachinesWindowHasGoneIsDropped()
+    {
+        using InProcess game = new InProcess();
+        game.Do("click " + Card);
+        game.Do("wait 15");
+        // The main thread's queue runs an action a frame: work queued ahead holds the next poll's updates back.
+        for (int i = 0; i < 300; i++)
+        {
+            UnityRunner.QueueActionStatic(() => { });
+        }
+        game.Do("wait 6");
+        game.Do("click " + MachineUI + "MenuButtonSM");
+        game.Do("click " + Dialogs + "MenuDialog/LobbyMenuButton");
+        game.Do("wait 20");
+        Assert.DoesNotContain("RTTournamentManager", HostSession.LogIn(EngineHost.PersistentDataPath));
+    }
+
+    [Fact]
     public void TheWeeklyLeaderboardShowsANewPlayerUnrankedWithTheWeeksTimeLeft()
     {
         using HostSession game = NewPlayerInLobby();
