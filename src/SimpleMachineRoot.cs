@@ -1938,12 +1938,12 @@ public class SimpleMachineRoot : MonoBehaviour
             }
 
             // Leaves music silent after a completed fade, or at full volume if the fade was
-            // cancelled part way.
-            if(this.EnableMusicFade)
+            // cancelled part way; music stopped meanwhile (StopCurrentMusic) is left as it is.
+            if(this.CurrentMusic != null && this.EnableMusicFade)
             {
                 this.CurrentMusic.volume = 0;
             } 
-            else
+            else if(this.CurrentMusic != null)
             {
                 this.CurrentMusic.volume = 1;
             }

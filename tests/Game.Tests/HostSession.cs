@@ -115,14 +115,13 @@ public sealed class HostSession : IDisposable
     public string Text(string path) => Tree().TryGetValue(path, out TreeNode node) ? node.Text : null;
 
     /// <summary>The game's log so far.</summary>
-    public string Log
+    public string Log => LogIn(DataFolder);
+
+    /// <summary>The log so far of the game whose data folder this is (one in this process too).</summary>
+    public static string LogIn(string dataFolder)
     {
-        get
-        {
-            string file = Path.Combine(DataFolder, "Player.log");
-            using FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            return new StreamReader(stream).ReadToEnd();
-        }
+        using FileStream stream = new FileStream(Path.Combine(dataFolder, "Player.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        return new StreamReader(stream).ReadToEnd();
     }
 
     public void Dispose()

@@ -210,6 +210,23 @@ public class JobsC1Tests
         });
     }
 
+    [Fact]
+    public void TheWheelStoppingItsMusicAsItFadesForIdlenessEndsTheFadeQuietly()
+    {
+        Play("WheelBonus", 1, spins =>
+        {
+            const string Wheel = "WheelBonus/TalvirioWheel70MachineView/";
+            Do("wait 8");
+            Assert.True(Shows(Wheel + "SpinButton"));
+            // The player lingers until the wheel's music fades; the wheel stops it as it lands.
+            Do("wait 7");
+            Do("click " + Wheel + "SpinButton");
+            Do("wait 20");
+
+            Assert.DoesNotContain("FadeMusicIfIdle", HostSession.LogIn(EngineHost.PersistentDataPath));
+        });
+    }
+
     // The rules these bonus families rest on, played on the engine's machines as SlotLogic spins them.
 
     static SlotMachine Reels(string extra) => new SlotMachine(new SlotConfig(System.Text.Encoding.UTF8.GetBytes(@"{ ""Name"": ""R"", ""VisibleSymbolsPerReel"": 2, " + extra + @"
