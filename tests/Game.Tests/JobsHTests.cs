@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Engine;
 using GameServer;
 using UnityEngine;
@@ -186,16 +187,19 @@ public class JobsHTests
         using HostSession game = new HostSession();
         game.Wait(15);
         Open(game, "Incentives");
-        DateTime before = FirstTarget(game.Do("gui"));
+        List<DateTime> before = Targets(game.Do("gui"));
         Press(game, "Shift all incentives by 1 hour");
 
-        Assert.Equal(before - TimeSpan.FromHours(1), FirstTarget(game.Do("gui")));
+        List<DateTime> after = Targets(game.Do("gui"));
+        Assert.Equal(before[0] - TimeSpan.FromHours(1), after[0]);
+        // Every one moves (one due within the hour comes in a few seconds), the event's start too.
+        Assert.Equal(before.Count, after.Count);
+        Assert.All(before.Zip(after), t => Assert.NotEqual(t.First, t.Second));
     }
 
-    static DateTime FirstTarget(string gui)
+    static List<DateTime> Targets(string gui)
     {
-        string text = gui.Split(" Target: ")[1];
-        return DateTime.Parse(text.Substring(0, text.IndexOf(" Expire")), System.Globalization.CultureInfo.InvariantCulture);
+        return Regex.Matches(gui, " Target: (.*?) Expire").Select(m => DateTime.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture)).ToList();
     }
 
     [Fact]
