@@ -96,6 +96,9 @@ public static class Scenes
         // The win a classic machine shows over its board; each win shows a copy.
         ui.BoardWinDisplay = Add<tk2dTextMesh>("BoardWinDisplay", ui.Camera);
         ui.BoardWinDisplay.gameObject.SetActive(false);
+        // The coins that burst over the screen as a challenge's credits are claimed.
+        ui.CoinExplosion = Add<Transform>("CoinExplosion", ui.Camera).gameObject;
+        ui.CoinExplosion.SetActive(false);
     }
 
     static void LobbyLoader()
