@@ -140,6 +140,22 @@ public class JobsBTests
         Assert.Equal("$100/$5,000", tree[UI + "LevelUI/ExpCount"].Text);
     }
 
+    // A tap during a big win's celebration (15 times the bet) skips it and finishes the roll-up:
+    // the credits end on the balance, not where the tap found them.
+    [Fact]
+    public void ATapThatSkipsABigWinLeavesTheCreditsOnTheBalance()
+    {
+        AtTheMachineInProcess(749, root =>
+        {
+            Do("click " + UI + "SpinButton");
+            Do("wait 3");
+            Do("click " + UI + "SpinButton");
+            Do("wait 30");
+            Assert.Equal("1,500", GameObject.Find(UI + "WinDisplay").GetComponent<tk2dTextMesh>().text);
+            Assert.Equal("21,400", GameObject.Find(UI + "CreditDisplay").GetComponent<tk2dTextMesh>().text);
+        });
+    }
+
     // The slot library's rules under job 9, through SlotLogic as SimpleMachineRoot calls it.
     [Fact]
     public void ASeededSpinChargesTheBetPaysTheLineAWildCompletesAndAScatterOpensTheFreeSpins()
