@@ -4,8 +4,9 @@ using Engine;
 
 /// <summary>
 /// Pays out the look of the last spin: the total win (a big win past the machine's thresholds),
-/// then each winning line and scatter in turn, and the level-up the spin's experience reached.
-/// Free spins add the win to their running total. The animations then play in
+/// then each winning line and each scatter that pays credits in turn (a bonus's scatter looping on
+/// would hold the credit meter back until the next tap), and the level-up the spin's experience
+/// reached. Free spins add the win to their running total. The animations then play in
 /// PlayPostSpinAnimationGameState.
 /// </summary>
 public class AwardWinningsGameState : SlotsGameState
@@ -36,7 +37,7 @@ public class AwardWinningsGameState : SlotsGameState
             {
                 anims.Add(new WinningLineAnimation(line, LastSpin.BetAmount, User));
             }
-            foreach (WinningScatter scatter in scatters)
+            foreach (WinningScatter scatter in scatters.Where(s => s.Payout.IsCredits))
             {
                 anims.Add(new WinningScatterAnimation(scatter, LastSpin.BetAmount, User));
             }

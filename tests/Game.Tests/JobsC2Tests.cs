@@ -90,8 +90,7 @@ public class JobsC2Tests
 
     /// <summary>
     /// Back on a classic machine's slot after its bonus (its machine pays no lines): the spin
-    /// that started it shows the bonus's pay as its win, and once the player moves on from its
-    /// animations (as the menu does) the credits have risen by it.
+    /// that started it shows the bonus's pay as its win, and the credits have risen by it.
     /// </summary>
     static void AssertPaid(HostSession game, double before, string bonus)
     {
@@ -99,8 +98,7 @@ public class JobsC2Tests
         Dictionary<string, TreeNode> tree = Settled(game);
         Assert.DoesNotContain(tree.Keys, k => k.Contains("BonusView/"));
         Assert.Equal(bonus, tree[MachineUI + "WinDisplay"].Text);
-        game.Click(MachineUI + "MenuButtonSM");
-        Assert.Equal(before + Win(tree), Credits(Settled(game)));
+        Assert.Equal(before + Win(tree), Credits(tree));
     }
 
     static double Credits(Dictionary<string, TreeNode> tree) => Number(tree, MachineUI + "CreditDisplay");
