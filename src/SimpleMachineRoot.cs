@@ -1833,8 +1833,10 @@ public class SimpleMachineRoot : MonoBehaviour
 
     public IEnumerator TryOneAutoSpin()
     {
-        // Waits one frame so the spin starts after the current frame's handling finishes.
+        // Waits one frame so the spin starts after the current frame's handling finishes, and while
+        // the last spin still animates: a spin then would be taken as a tap that skips it.
         yield return null;
+        yield return new WaitWhile(this.LastMachineIsAnimating);
         this.OnSpin();
     }
     private IEnumerator TryAutoSpin()

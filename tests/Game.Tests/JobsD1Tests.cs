@@ -164,6 +164,38 @@ public class JobsD1Tests
         });
     }
 
+    // Free play goes on after the free spins one of its spins won: back on the reels, its next
+    // spin waits for the last one's animations instead of being taken as a tap that skips them.
+    [Fact]
+    public void FreePlayGoesOnAfterTheFreeSpinsOneOfItsSpinsWon()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            Do("click " + Card, "wait 10");
+            user.Credits = 5000;
+            try
+            {
+                // The game's QA seeds: three losses, then three scatters on the first free spin.
+                SlotLogic.OverwriteSeed(12);
+                for (int i = 0; i < 3; i++)
+                {
+                    Do("click " + MachineUI + "SpinButton", "wait 6");
+                }
+                Do("click " + Dialogs + "FreePlayDialog/ActionButton");
+                SlotLogic.OverwriteSeed(25);
+                Do("wait 30");
+                Assert.True(user.GetResource("FreeSpin").Count > 0);
+                Do("wait 150");
+                Assert.Equal(0, user.GetResource("mailFreespins").Count);
+                Assert.Null(Text(MachineUI + "MailboxFreespinUI/FreespinUI/Counter"));
+            }
+            finally
+            {
+                SlotLogic.SeedOverwrite = 0;
+            }
+        });
+    }
+
     // The rules the jobs rest on.
 
     [Fact]
