@@ -96,6 +96,12 @@ public class PrizeWalk59MachineView : SimpleMachineFeature {
 	private bool IsReadyToSpin;
 
 	/// <summary>
+	/// Held in the operation queue while the board waits for the player's tap, as the other bonus
+	/// views hold theirs: a tap on the reels' spin button then finds the bonus still playing.
+	/// </summary>
+	private WaitForActionOperation WaitForTurn;
+
+	/// <summary>
 	/// The machine that this view represents (the model behind this view)
 	/// </summary>
 	protected PrizeWalk59BonusMachine Machine { get; set; }
@@ -185,6 +191,7 @@ public class PrizeWalk59MachineView : SimpleMachineFeature {
 	        return;
 	    
 	    TakeTurn();
+	    WaitForTurn?.SetComplete();
 	    OperationQueue.Execute();
 	}
 
@@ -866,6 +873,8 @@ public class PrizeWalk59MachineView : SimpleMachineFeature {
 	        // The player can still take turns, we're "done" with this action
 	        Spinner.SetMode(PrizeWalk59SpinnerMode.Ready);
 	        IsReadyToSpin = true;
+	        OperationQueue.Push(WaitForTurn = new WaitForActionOperation());
+	        OperationQueue.Execute();
         } else {
 	        // The player can't take a turn, we should exit back to the main machine view
 	        SimpleMachineFeature currentView = Root.LastSpinResult.CurrentView;

@@ -192,6 +192,8 @@ public class JobsC2Tests
         Dictionary<string, TreeNode> tree = SpinUntil(game, walk + "SpinButton", out double before);
         Assert.Equal("2", tree[walk + "LivesText"].Text);
         Assert.Equal("6", tree[walk + "TurnLimitText"].Text);
+        // The reels' spin button is refused while the board is up (no bet is charged).
+        game.Click(MachineUI + "SpinButton");
 
         // Each tap the spinner is ready for takes a turn, up to the limit.
         int turn = 0;
