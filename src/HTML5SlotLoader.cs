@@ -115,7 +115,9 @@ public class HTML5SlotLoader : SlotLoader
         // Seeds the out-of-credits threshold from the last saved bet size, so the check works
         // before any bet is seen this session.
         LatestThirdPartyBetSize = UserManager.Instance.User.GetResource("LatestThirdPartyBetSize").Count;
-        StartCoroutine(PeriodicCustomerSync());
+        // The player's balance goes to the server before the partner's game plays on it and it is
+        // read back from there.
+        UserManager.Instance.SyncCustomerWithServer(true, result => StartCoroutine(PeriodicCustomerSync()));
         yield return StartCoroutine(LoadWebview(target.MachineName, remote));
     }
 
@@ -267,7 +269,8 @@ public class HTML5SlotLoader : SlotLoader
 
     
     /// <summary>
-    /// Pushes the balance to the server every three seconds for as long as this object is alive.
+    /// Reads the balance the partner's game leaves on the server every three seconds for as long as
+    /// this object is alive.
     /// </summary>
     private IEnumerator PeriodicCustomerSync()
     {

@@ -437,8 +437,17 @@ public class JobsBTests
             Assert.Equal((credits - 500).ToString("#,###0"), GameObject.Find("Lobby/CreditView/CreditText").GetComponent<tk2dTextMesh>().text);
             Assert.Equal(500, user.Exp);
         },
-        // The card opens the game once the server has listed the partner's games.
-        () => Until(() => ThirdPartyManager.Instance.IsThirdPartyGameReady("partner-orchard")));
+        // The player collects the day's bonus (a balance the game's server has not seen); the card
+        // opens the game once the server has listed the partner's games.
+        () =>
+        {
+            Do("click " + HostSession.Dialogs + "GDPRComplianceDialog/AcceptButton");
+            Do("click " + HostSession.Dialogs + "FBConnectDialogue/Guest");
+            Do("wait 7");
+            Do("click " + HostSession.Dialogs + "DailyBonusDialog/CollectButton");
+            Do("wait 10");
+            Until(() => ThirdPartyManager.Instance.IsThirdPartyGameReady("partner-orchard"));
+        });
     }
 
     // Job 18: machine events.
