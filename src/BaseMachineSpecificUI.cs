@@ -1130,7 +1130,7 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
     {
         if (CreditTween != null)
         {
-            CreditTween.Kill();
+            CreditTween.Complete();
         }
 
         StopUpdateCreditsAnimations();

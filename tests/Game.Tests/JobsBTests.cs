@@ -148,6 +148,22 @@ public class JobsBTests
         Assert.Equal("$100/$5,000", tree[UI + "LevelUI/ExpCount"].Text);
     }
 
+    // A tap during a big win's celebration (15 times the bet) skips it and finishes the roll-up:
+    // the credits end on the balance, not where the tap found them.
+    [Fact]
+    public void ATapThatSkipsABigWinLeavesTheCreditsOnTheBalance()
+    {
+        AtTheMachineInProcess(749, root =>
+        {
+            Do("click " + UI + "SpinButton");
+            Do("wait 3");
+            Do("click " + UI + "SpinButton");
+            Do("wait 30");
+            Assert.Equal("1,500", GameObject.Find(UI + "WinDisplay").GetComponent<tk2dTextMesh>().text);
+            Assert.Equal("21,400", GameObject.Find(UI + "CreditDisplay").GetComponent<tk2dTextMesh>().text);
+        });
+    }
+
     // The slot library's rules under job 9, through SlotLogic as SimpleMachineRoot calls it.
     [Fact]
     public void ASeededSpinChargesTheBetPaysTheLineAWildCompletesAndAScatterOpensTheFreeSpins()
@@ -464,8 +480,17 @@ public class JobsBTests
             Assert.Equal((credits - 500).ToString("#,###0"), GameObject.Find("Lobby/CreditView/CreditText").GetComponent<tk2dTextMesh>().text);
             Assert.Equal(500, user.Exp);
         },
-        // The card opens the game once the server has listed the partner's games.
-        () => Until(() => ThirdPartyManager.Instance.IsThirdPartyGameReady("partner-orchard")));
+        // The player collects the day's bonus (a balance the game's server has not seen); the card
+        // opens the game once the server has listed the partner's games.
+        () =>
+        {
+            Do("click " + HostSession.Dialogs + "GDPRComplianceDialog/AcceptButton");
+            Do("click " + HostSession.Dialogs + "FBConnectDialogue/Guest");
+            Do("wait 7");
+            Do("click " + HostSession.Dialogs + "DailyBonusDialog/CollectButton");
+            Do("wait 10");
+            Until(() => ThirdPartyManager.Instance.IsThirdPartyGameReady("partner-orchard"));
+        });
     }
 
     // Job 18: machine events.
