@@ -19,7 +19,7 @@ public static class Scenes
     /// The machines the build ships, each a scene of its own (in an asset bundle of that name).
     /// </summary>
     public static readonly string[] Machines = { "Orchard", "Meadow", "Summit", "PickBonus", "MatchThree", "CashGrab", "Cascade", "StickyWilds", "WildMultipliers",
-        "WheelBonus", "Fishing", "PrizeWalk", "PreFSWheel", "GoldOrchard" };
+        "WheelBonus", "Fishing", "PrizeWalk", "PreFSWheel", "GoldOrchard", "AlleyCats" };
 
     /// <summary>
     /// The machines of the classic kind (GameLogic), each a scene of its own too.
@@ -96,6 +96,10 @@ public static class Scenes
         // The win a classic machine shows over its board; each win shows a copy.
         ui.BoardWinDisplay = Add<tk2dTextMesh>("BoardWinDisplay", ui.Camera);
         ui.BoardWinDisplay.gameObject.SetActive(false);
+        // What a classic machine's free spins won, shown as they end.
+        ui.FreeSpinSummaryDialog = Add<Transform>("FreeSpinSummaryDialog", ui.Camera).gameObject;
+        Add<tk2dTextMesh>("Text", ui.FreeSpinSummaryDialog.transform);
+        ui.FreeSpinSummaryDialog.SetActive(false);
     }
 
     static void LobbyLoader()
@@ -451,6 +455,26 @@ public static class Scenes
         game.MainSlot = slot;
         game.Bonus = bonus;
         game.Screens = new ScreenBehavior[] { slot, bonus };
+        TextAsset freeSpins = Resources.Load<TextAsset>("Machines/" + name + "_FreeSpin");
+        if (freeSpins != null)
+        {
+            // The free-spin screen, shown in place of the main slot while its spins play.
+            SlotMachineView free = Add<SlotMachineView>("FreeSpinSlot", game);
+            free.ConfigAsset = freeSpins;
+            game.FreeSpinSlot = free;
+            game.Screens = game.Screens.Append(free).ToArray();
+        }
+        Engine.TradeConfig trade = new Engine.SlotConfig(slot.ConfigAsset.bytes).Trade;
+        if (trade != null)
+        {
+            // The meter of the bonus fragments that the machine trades: a mark lit for each, and
+            // its goal.
+            MeterIMP meter = Add<MeterIMP>("FragmentMeter", game);
+            meter.Goal = Sprite("Goal", meter, "meter_goal").gameObject;
+            meter.meterObjects = Enumerable.Range(1, trade.Count).Select(i => Sprite("Mark" + i, meter, "meter_mark").gameObject).ToArray();
+            Array.ForEach(meter.meterObjects, m => m.SetActive(false));
+            game.ProgressMeter = meter;
+        }
     }
 
     /// <summary>
@@ -538,7 +562,76 @@ public static class Scenes
             reel.SymbolViewPrefab = symbol;
             view.Reels.Add(reel);
         }
+        if (slot.MachineProgressionConfigs != null)
+        {
+            Progression(view);
+        }
+        if (slot.RacingConfigs != null)
+        {
+            Race(view);
+        }
+        if (slot.LockPath != null)
+        {
+            // The cat board's counters (spins, cats locked) and a box for each step of its path.
+            TalvirioCatFreespinHandler cats = Add<TalvirioCatFreespinHandler>(view.gameObject);
+            cats.AttachedMachine = view;
+            cats.FirstRespinNum = Add<tk2dTextMesh>("Spins", view);
+            cats.SecondRespinNum = Add<tk2dTextMesh>("SpinsWon", view);
+            cats.LockedReelsNum = Add<tk2dTextMesh>("CatsLocked", view);
+            cats.Boxes = Enumerable.Range(0, slot.LockPath.Reels.Count + 1).Select(i => Sprite("Box", view.transform, "cat_box").gameObject).ToList();
+        }
         return view;
+    }
+
+    /// <summary>
+    /// The progression track above the reels: the avatar walks from the start to the end, passing
+    /// the trophies (copies of the trophy); a landed symbol's effect flies to it; the notices of a
+    /// trophy collected and of the goal.
+    /// </summary>
+    static void Progression(SimpleMachineView view)
+    {
+        MachineProgressionFeatureView track = Add<MachineProgressionFeatureView>(view.gameObject);
+        track.FeatureView = Add<Transform>("Progression", view).gameObject;
+        track.FeatureView.transform.localPosition = new Vector3(0f, 5f, 0f);
+        track.Background = Sprite("Track", track.FeatureView.transform, "progression_track").gameObject;
+        track.StartTransform = Add<Transform>("Start", track.FeatureView.transform);
+        track.EndTransform = Add<Transform>("End", track.FeatureView.transform);
+        track.EndTransform.localPosition = new Vector3(10f, 0f, 0f);
+        track.AvatarPrefab = Sprite("Avatar", track.FeatureView.transform, "progression_avatar").gameObject;
+        track.GoalPrefab = Sprite("Goal", track.EndTransform, "progression_goal").gameObject;
+        track.TrophyPrefab = Sprite("Trophy", track.FeatureView.transform, "progression_trophy").gameObject;
+        track.SymbolLandVFX = Sprite("SymbolLanded", track.FeatureView.transform, "progression_symbol").gameObject;
+        track.TrophyCollectedToaster = Add<Transform>("TrophyCollected", track.FeatureView.transform).gameObject;
+        track.TrophyRewardText = Add<tk2dTextMesh>("Reward", track.TrophyCollectedToaster.transform);
+        track.GoalCompleteToaster = Add<Transform>("GoalComplete", track.FeatureView.transform).gameObject;
+        track.GoalRewardText = Add<tk2dTextMesh>("Reward", track.GoalCompleteToaster.transform);
+    }
+
+    /// <summary>
+    /// The race beside the reels: the place of the player's contender and its mark at the goal,
+    /// and the dialog of its finish with the button that collects the prize.
+    /// </summary>
+    static void Race(SimpleMachineView view)
+    {
+        RacingFeatureView race = Add<RacingFeatureView>(view.gameObject);
+        race.PlacementText = Add<tk2dTextMesh>("RacePlace", view);
+        race.GoalMarker = Sprite("RaceGoal", view.transform, "race_goal").gameObject;
+        race.GoalMarker.SetActive(false);
+        RacingFeatureDialogView finish = Add<RacingFeatureDialogView>(view.gameObject);
+        finish.EndGoalReachedDialog = Add<Transform>("RaceFinished", view).gameObject;
+        finish.PlacementText = Add<tk2dTextMesh>("Place", finish.EndGoalReachedDialog.transform);
+        finish.CollectButton = Add<tk2dUIItem>("CollectButton", finish.EndGoalReachedDialog.transform);
+        finish.EndGoalReachedDialog.SetActive(false);
+    }
+
+    /// <summary>
+    /// A sprite of the scene under parent, showing the named sprite (a blank placeholder).
+    /// </summary>
+    static tk2dSprite Sprite(string name, Component parent, string sprite)
+    {
+        tk2dSprite added = Add<tk2dSprite>(name, parent);
+        added.SetSprite(sprite);
+        return added;
     }
 
     static LoadingBar Bar(Component parent)

@@ -1125,7 +1125,7 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
     {
         if (CreditTween != null)
         {
-            CreditTween.Kill();
+            CreditTween.Complete();
         }
 
         StopUpdateCreditsAnimations();

@@ -814,6 +814,11 @@ public class CheckBonusGameState : SlotsGameState
         // and a bonus round, before any plain Bonus or FreeSpin resource is looked at.
         if (tradeSource != null && tradeResult != null)
         {
+            // The fragments traded are spent, so the meter starts again.
+            if (GameLogic.InMachineProgressionEnabled)
+            {
+                View.DisplayAnimation(new BonusFragmentResetAnimation(GameLogic.ProgressMeter.ResetAnimationTime));
+            }
             if (tradeResult.Payout.RewardType == "FreeSpin")
             {
                 (StateMachine as SlotsStateMachine).View.RaiseFreeSpin(tradeSource.Payout.RewardType);

@@ -16,8 +16,8 @@ public class TalvirioCatFreespinHandler : MonoBehaviour {
     public List<GameObject> Boxes;
 
     /// <summary>
-    /// The reels are checked strictly in this order. Only the reel at reelCheck can advance
-    /// progress, and it is matched by a substring of the reel's GameObject name.
+    /// The reels are checked strictly in this order, by their index. Only the reel at reelCheck can
+    /// advance progress.
     /// </summary>
     private int[] reelPositionChecks = new int[]{3,4,5,6,10,14,18,17,16,15,11,7};
     private int reelCheck = 0;
@@ -153,7 +153,7 @@ public class TalvirioCatFreespinHandler : MonoBehaviour {
     {
         // reelCheck moves forward once per matching symbol found, so two respin symbols on one
         // reel move two steps along the path.
-        if (reelCheck < reelPositionChecks.Length && reel.gameObject.name.Contains(reelPositionChecks[reelCheck].ToString()))
+        if (reelCheck < reelPositionChecks.Length && AttachedMachine.Reels.IndexOf(reel) == reelPositionChecks[reelCheck])
         {
             foreach (SimpleSymbol symbol in AttachedMachine.GetStoppedSymbols(reel))
             {

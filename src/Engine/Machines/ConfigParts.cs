@@ -74,6 +74,18 @@ namespace Engine
         public string Machine { get; set; }
         public double MinBet { get; set; }
         public double GrandJackpotCap { get; set; }
+        public List<ProgressiveJackpotTier> Jackpots { get; set; } = new List<ProgressiveJackpotTier>();
+    }
+
+    /// <summary>
+    /// A jackpot of a progressive machine (Name its tier): it starts at ResetValue and gains
+    /// Contribution times the bet of each qualifying spin.
+    /// </summary>
+    public class ProgressiveJackpotTier
+    {
+        public string Name { get; set; }
+        public double ResetValue { get; set; }
+        public double Contribution { get; set; }
     }
 
     /// <summary>

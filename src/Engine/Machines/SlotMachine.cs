@@ -13,7 +13,8 @@ namespace Engine
         Spin Spin(double betAmount, User user, SpinOptions spinOptions);
 
         /// <summary>
-        /// Whether the user holds cost of the machine's bet resource.
+        /// Whether the user holds what a spin costs: cost in credits, or one of another bet
+        /// resource (a free spin, whatever the bet).
         /// </summary>
         bool CanSpin(double cost, User user);
 
@@ -70,6 +71,7 @@ namespace Engine
         {
             Config = config;
             features.AddRange(slotFeatures ?? new List<ISlotFeature>());
+            features.AddRange(FeaturesOf(config));
             foreach (ISlotFeatureParams p in featureParams ?? new List<ISlotFeatureParams>())
             {
                 ISlotFeature feature = p.CreateFeature(config);
@@ -92,7 +94,7 @@ namespace Engine
             // client takes one off after each spin.
             bool mailFreeSpin = credits && user.GetResource("mailFreespins").Count > 0;
             double cost = spinOptions.FreeSpin || mailFreeSpin ? 0 : credits ? betAmount + spinOptions.AnteBet : 1;
-            var result = new SpinResult { SpinCost = new Resource { Name = GetBetResourceName(), Count = -cost } };
+            var result = new SpinResult { BetAmount = betAmount, SpinCost = new Resource { Name = GetBetResourceName(), Count = -cost } };
             user.UpdateResource(new Resource { Name = result.SpinCost.Name, Count = result.SpinCost.Count });
             stuck = Config.StickyPattern != "Wilds" ? new List<StickySymbolBuff>()
                 : user.BuffManager.GetValidActiveBuffs(Config.Name, GetBetResourceName()).OfType<StickySymbolBuff>().ToList();
@@ -158,7 +160,7 @@ namespace Engine
 
         public virtual bool CanSpin(double cost, User user)
         {
-            return user.GetResource(GetBetResourceName()).Count >= cost;
+            return user.GetResource(GetBetResourceName()).Count >= (GetBetResourceName() == User.CreditsResource ? cost : 1);
         }
 
         public T GetFeature<T>() where T : class, ISlotFeature

@@ -398,8 +398,9 @@ namespace Engine
         }
 
         /// <summary>
-        /// Starts the jackpots of every progressive machine, and resets a grand jackpot that went
-        /// over its cap, as if another player won it: that win is returned.
+        /// Starts the jackpots of every progressive machine (at their reset value, where one is
+        /// below it), and resets a grand jackpot that went over its cap, as if another player won
+        /// it: that win is returned.
         /// </summary>
         public List<JackpotCounterInfo> InitJackpotCounters()
         {
@@ -409,6 +410,10 @@ namespace Engine
                 foreach (string name in JackpotNames)
                 {
                     GetResource(JackpotKey(config.Machine, name));
+                }
+                foreach (ProgressiveJackpotTier tier in config.Jackpots.Where(t => GetJackpot(config.Machine, t.Name) < t.ResetValue))
+                {
+                    SetResource(JackpotKey(config.Machine, tier.Name), tier.ResetValue);
                 }
                 double grand = GetJackpot(config.Machine, "GrandJackpot");
                 if (config.GrandJackpotCap > 0 && grand > config.GrandJackpotCap)
