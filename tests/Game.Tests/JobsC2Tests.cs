@@ -289,6 +289,148 @@ public class JobsC2Tests
         }
     }
 
+    /// <summary>Sets the game's QA seed on the admin's Gameplay page: the spins from here on replay from it.</summary>
+    static void Seed(HostSession game, uint seed)
+    {
+        JobsHTests.Open(game, "Gameplay");
+        JobsHTests.Type(game, "0", seed.ToString(CultureInfo.InvariantCulture));
+        JobsHTests.Press(game, "Overwrite Seed");
+        JobsHTests.Press(game, "X");
+    }
+
+    [Fact]
+    public void SummitsPromptOffersTheJackpotsBetAtWhichItsJackpotSymbolsPayTheJackpotAsItStands()
+    {
+        // Summit opens at level 2: the player's level set just short of it, a spin reaches it.
+        using HostSession game = Open("Orchard");
+        JobsHTests.Open(game, "Player Data");
+        JobsHTests.Type(game, "20", "2");
+        JobsHTests.Press(game, "Set User Level");
+        JobsHTests.Press(game, "X");
+        game.Click(MachineUI + "SpinButton");
+        game.Wait(20);
+        game.Click(MachineUI + "MenuButtonSM");
+        game.Wait(1);
+        game.Click(HostSession.Dialogs + "MenuDialog/LobbyMenuButton");
+        game.Wait(10);
+        game.Click("Lobby/ClassicTab");
+        game.Wait(1);
+        game.Click("Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/BigCardPrefab(Clone)");
+        game.Wait(10);
+
+        // Below the jackpots' bet (200) by default, the machine offers it or the lowest bet.
+        const string prompt = HostSession.Dialogs + "SimpleProgressiveBetDialog/";
+        Dictionary<string, TreeNode> tree = game.Tree();
+        Assert.Equal(("200", "100"), (tree[prompt + "QualifyingBtn/Bet"].Text, tree[prompt + "NonQualifyingBtn/Bet"].Text));
+        game.Click(prompt + "QualifyingBtn");
+        game.Wait(2);
+        Assert.Equal("$200", game.Text(MachineUI + "BetDisplay"));
+
+        // The QA seed lands five jackpot symbols: the grand jackpot, 100,000 and this spin's share.
+        Seed(game, 1760);
+        double before = Credits(Settled(game));
+        game.Click(MachineUI + "SpinButton");
+        game.Wait(8);
+        Assert.Equal("100,002", game.Text(MachineUI + "MachineProgressiveJackpotGUI/JackpotAmount"));
+        game.Click(MachineUI + "MachineProgressiveJackpotGUI/CollectButton");
+        tree = Settled(game);
+        Assert.Equal("100,002", tree[MachineUI + "WinDisplay"].Text);
+        Assert.Equal(before - 200 + 100002, Credits(tree));
+        Assert.Equal("100,000", tree[MachineUI + "GrandJackpot"].Text);
+    }
+
+    [Fact]
+    public void FishMoveThePlayerPastTheTrophiesToTheGoalWhileTheCatsRaceAndThePlayersCatsPlaceIsPaid()
+    {
+        using HostSession game = Open("AlleyCats");
+        const string reels = "AlleyCats/Reels/";
+        Seed(game, 7);
+        // Each spin's fish move the player: three of the twelve to the goal pass a trophy, which
+        // pays twice the bet.
+        for (int trophies = 2; trophies >= 0; trophies--)
+        {
+            double before = Credits(Settled(game));
+            game.Click(MachineUI + "SpinButton");
+            game.Wait(6);
+            Dictionary<string, TreeNode> tree = Settled(game);
+            Assert.Equal(trophies, Regex.Matches(game.Do("tree"), "Trophy\\(Clone\\) ").Count);
+            Assert.True(Win(tree) >= 200);
+            Assert.Equal(before - 100 + Win(tree), Credits(tree));
+        }
+        // The fourth spin brings the player to the goal (ten times the bet) as the player's cat
+        // comes home first (ten times the bet), which waits for its prize to be collected.
+        double credits = Credits(Settled(game));
+        game.Click(MachineUI + "SpinButton");
+        game.Wait(10);
+        Dictionary<string, TreeNode> finish = game.Tree();
+        Assert.Equal("1st", finish[reels + "RaceFinished/Place"].Text);
+        Assert.True(finish.ContainsKey(reels + "RaceGoal"));
+        game.Click(reels + "RaceFinished/CollectButton");
+        finish = Settled(game);
+        Assert.Equal("2,000", finish[MachineUI + "WinDisplay"].Text);
+        Assert.Equal(credits - 100 + 2000, Credits(finish));
+    }
+
+    [Fact]
+    public void StarsStartTheCatBoardWhereCatsLockAlongItsPathAsWildsEachWithOneMoreFreeSpin()
+    {
+        using HostSession game = Open("AlleyCats");
+        Seed(game, 152);
+        double before = Credits(Settled(game));
+        game.Click(MachineUI + "SpinButton");
+        // Eight free spins (five and three for the cats locked), each lock shown as a locked cat.
+        string locked = null;
+        int shown = 0;
+        Dictionary<string, TreeNode> tree = game.Tree();
+        for (int i = 0; i < 40 && (locked == null || tree.ContainsKey("AlleyCats/FreeSpinReels")); i++)
+        {
+            game.Wait(3);
+            tree = game.Tree();
+            if (tree.ContainsKey("AlleyCats/FreeSpinReels/CatsLocked"))
+            {
+                locked = tree["AlleyCats/FreeSpinReels/CatsLocked"].Text;
+                shown = Math.Max(shown, Regex.Matches(game.Do("tree"), "symbol_FGLOCKEDCAT").Count);
+            }
+        }
+        Assert.Equal(("3", 3), (locked, shown));
+        tree = Settled(game);
+        Assert.Equal("1,600", tree[MachineUI + "WinDisplay"].Text);
+        Assert.Equal(before - 100 + 1600, Credits(tree));
+    }
+
+    [Fact]
+    public void KeysFillTheMegaWheelsMeterAndFiveAreTradedForFreeSpins()
+    {
+        using HostSession game = Open("MegaWheel");
+        Seed(game, 25118);
+        // A key lights a mark of the meter; the fifth trades them for eight free spins.
+        int marks = 0;
+        Dictionary<string, TreeNode> tree = game.Tree();
+        for (int i = 0; i < 20 && !tree.ContainsKey("PersistedElements/UICamera/TransitionDialog"); i++)
+        {
+            marks = tree.Keys.Count(k => k.StartsWith("MegaWheel/FragmentMeter/Mark"));
+            game.Click(MachineUI + "SpinButton");
+            game.Wait(6);
+            tree = Settled(game);
+        }
+        Assert.Equal(4, marks);
+        Assert.DoesNotContain(tree.Keys, k => k.StartsWith("MegaWheel/FragmentMeter/Mark"));
+        double before = Credits(tree);
+        game.Click("PersistedElements/UICamera/TransitionDialog");
+        game.Wait(2);
+        Assert.Equal("8", game.Text(MachineUI + "FreeSpinButtonText"));
+        for (int i = 0; i < 20 && game.Tree().ContainsKey(MachineUI + "FreeSpinButtonText"); i++)
+        {
+            game.Wait(5);
+        }
+        // Back on the slot, the free spins' wins are the spin's win, paid as the player moves on.
+        game.Wait(10);
+        tree = Settled(game);
+        game.Click(MachineUI + "MenuButtonSM");
+        Assert.Equal(before + Win(tree), Credits(Settled(game)));
+        Assert.True(Win(tree) > 0);
+    }
+
     [Fact]
     public void TheWeeksWatermarkEventPaysItsRewardOnTheFeaturedMachine()
     {
@@ -313,13 +455,13 @@ public class JobsC2Tests
         Assert.Equal(celebration.Contains("_Small") ? "500" : "2,000", tree[celebration].Text);
     }
 
-    /// <summary>A bonus config as the machine ships it, built by its "Type" as the game builds it.</summary>
+    /// <summary>A config as the machine ships it, built by its "Type" as the game builds it (none: a reel machine's).</summary>
     static T Shipped<T>(string name) where T : MachineConfig
     {
         using Stream stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Resources", "Machines", name + ".json"));
         string type = MachineConfig.PeekType(stream);
         stream.Position = 0;
-        return (T)MachineConfig.CreateBonusConfigBasedOnType(type, stream);
+        return (T)(MachineConfig.CreateBonusConfigBasedOnType(type, stream) ?? new SlotConfig(stream));
     }
 
     [Fact]
@@ -412,5 +554,138 @@ public class JobsC2Tests
         var pachinko = new PachinkoBonusMachine(Shipped<PachinkoConfig>("Pachinko_Bonus"));
         Assert.Equal(2000, pachinko.GetReward(2, 100, 2).Reward.Count);
         Assert.Equal(300, pachinko.GetReward(3, 100, 0).Reward.Count);
+    }
+
+    static Spin SpinAt(SlotMachine machine, User user, double bet, params int[] stops)
+    {
+        return machine.Spin(bet, user, new SpinOptions { FinalPositionsOverride = stops.ToList(), ProgressiveJackpotEnabled = true });
+    }
+
+    [Fact]
+    public void AJackpotPaysItsTierAsItStandsOnlyAtAQualifyingBetAndEachQualifyingSpinRaisesEveryJackpot()
+    {
+        // The game's progressive jackpots as it ships them (the game loads them so).
+        string game = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Game.json"));
+        GameConfig.Instance.ProgressiveJackpotConfigs = Newtonsoft.Json.JsonConvert.DeserializeObject<GameConfig>(game).ProgressiveJackpotConfigs;
+        var summit = new SlotMachine(Shipped<SlotConfig>("Summit"), null, null);
+        var user = new User();
+        user.SetResource("Credits", 100000);
+        user.InitJackpotCounters();
+        Assert.Equal(new[] { 5000.0, 25000, 100000 }, User.JackpotNames.Select(j => user.GetJackpot("Summit", j)));
+
+        // Three, four and five jackpot symbols pay the mini, major and grand jackpot, raised by
+        // this spin's share of the bet (a twentieth, a fiftieth, a hundredth); once shown it
+        // starts again from its reset value.
+        foreach ((int[] stops, string tier, double share) in new[] { (new[] { 7, 7, 7 }, "MiniJackpot", 10.0), (new[] { 5, 7, 7 }, "MajorJackpot", 4), (new[] { 5, 5, 7 }, "GrandJackpot", 2) })
+        {
+            double jackpot = user.GetJackpot("Summit", tier);
+            double credits = user.Credits;
+            WinningProgressiveJackpot won = SpinAt(summit, user, 200, stops).Result.Winnings.OfType<WinningProgressiveJackpot>().Single();
+            Assert.Equal(tier, won.JackPotTier);
+            Assert.Equal(jackpot + share, won.Payout.Amount);
+            Assert.Equal(credits - 200 + jackpot + share, user.Credits);
+            user.ResetJackpot("Summit", tier);
+            user.InitJackpotCounters();
+        }
+        Assert.Equal(new[] { 5020.0, 25004, 100000 }, User.JackpotNames.Select(j => user.GetJackpot("Summit", j)));
+
+        // Below the minimum bet, or on a view that is not progressive, the symbols pay nothing and
+        // the jackpots stand still.
+        foreach (Spin spin in new[] { SpinAt(summit, user, 100, 7, 7, 7),
+            summit.Spin(200, user, new SpinOptions { FinalPositionsOverride = new List<int> { 7, 7, 7 } }) })
+        {
+            Assert.Empty(spin.Result.Winnings);
+            Assert.Empty(spin.AllWinnings());
+        }
+        Assert.Equal(new[] { 5020.0, 25004, 100000 }, User.JackpotNames.Select(j => user.GetJackpot("Summit", j)));
+    }
+
+    [Fact]
+    public void FishMoveThePlayerPastTheTrophiesToTheGoalAndTheRacersPlaceIsPaidAsItComesHome()
+    {
+        // Reels of one row: a blank (0), a fish (1), and the racers Tabby (2) and Siamese (3).
+        var track = new SlotMachine(new SlotConfig(System.Text.Encoding.UTF8.GetBytes(@"{ ""Name"": ""Track"", ""VisibleSymbolsPerReel"": 1,
+            ""Symbols"": [ { ""Name"": ""Blank"" }, { ""Name"": ""Fish"" }, { ""Name"": ""Tabby"" }, { ""Name"": ""Siamese"" } ],
+            ""Layout"": [ [ ""Blank"", ""Fish"", ""Tabby"", ""Siamese"" ], [ ""Blank"", ""Fish"", ""Tabby"", ""Siamese"" ], [ ""Blank"", ""Fish"", ""Tabby"", ""Siamese"" ] ],
+            ""Paylines"": [ [ 0, 0, 0 ] ],
+            ""MachineProgressionConfigs"": [ { ""SymbolName"": ""Fish"", ""TrophySpawnLocation"": [ 0.5 ], ""SymbolsToGoal"": 4, ""TrophyReward"": 2, ""GoalReward"": 10 },
+                { ""SymbolName"": ""Fish"", ""TrophySpawnLocation"": [ 0.5 ], ""SymbolsToGoal"": 2, ""TrophyReward"": 3, ""GoalReward"": 20 } ],
+            ""RacingConfigs"": [ { ""Contenders"": [ ""Tabby"", ""Siamese"" ], ""Goal"": 3, ""PlacementPrizes"": [ 10, 4 ] } ] }")), null, null);
+        var user = new User();
+        user.SetResource("Credits", 100000);
+
+        // A fish is a quarter of the first track: the trophy at its half pays twice the bet, the
+        // goal ten times (the fish past it count for nothing); the spin after the goal starts the
+        // second track, whose trophy pays three times.
+        foreach ((int[] stops, float progress, double paid) in new[] { (new[] { 1, 0, 0 }, 0.25f, 0.0), (new[] { 1, 1, 0 }, 0.75f, 200), (new[] { 1, 1, 1 }, 1f, 1000), (new[] { 1, 0, 0 }, 0.5f, 300) })
+        {
+            double credits = user.Credits;
+            SpinAt(track, user, 100, stops);
+            MachineProgressionData data = user.MachineProgressions["Track"];
+            Assert.Equal(progress, data.Progress);
+            Assert.Equal(credits - 100 + paid, user.Credits);
+            Assert.Equal(progress == 1 ? paid : 0, data.GoalAmount);
+        }
+        Assert.Equal((1, 300.0), (user.MachineProgressions["Track"].CurrentStage, user.MachineProgressions["Track"].CurrentTrophyRewardAmount));
+
+        // The race: the other racer home first leaves the player's second, which pays four times
+        // the bet as it comes home; the next race, the player's racer home first pays ten times.
+        RacingFeature race = track.GetFeature<RacingFeature>();
+        foreach (double prize in new[] { 400.0, 1000 })
+        {
+            SpinAt(track, user, 100, 0, 0, 0);
+            int player = race.ChosenContender.Symbol == "Tabby" ? 2 : 3, other = 5 - player;
+            SpinAt(track, user, 100, prize == 400 ? new[] { other, other, other } : new[] { player, player, other });
+            Assert.False(race.GoalReached);
+            double credits = user.Credits;
+            SpinAt(track, user, 100, player, player, player);
+            Assert.True(race.GoalReached);
+            Assert.Equal(prize == 400 ? 2 : 1, race.ChosenContender.Placement);
+            Assert.Equal(credits - 100 + prize, user.Credits);
+        }
+    }
+
+    [Fact]
+    public void CatsLockOnlyInThePathsOrderAndPlayAsWildsAndFragmentsAreTradedForFreeSpinsOnceEnoughAreHeld()
+    {
+        // Free spins on four reels of one row, whose path runs over the third, second and fourth.
+        var board = new SlotMachine(new SlotConfig(System.Text.Encoding.UTF8.GetBytes(@"{ ""Name"": ""Board"", ""BetResource"": ""FreeSpin"", ""VisibleSymbolsPerReel"": 1,
+            ""StickyPattern"": ""Wilds"", ""LockPath"": { ""Symbol"": ""Cat"", ""LockedSymbol"": ""Locked"", ""Reels"": [ 2, 1, 3 ] },
+            ""Symbols"": [ { ""Name"": ""A"" }, { ""Name"": ""Cat"" }, { ""Name"": ""Locked"", ""Type"": ""Wild"" } ],
+            ""Layout"": [ [ ""A"", ""Cat"" ], [ ""A"", ""Cat"" ], [ ""A"", ""Cat"" ], [ ""A"", ""Cat"" ] ],
+            ""Paylines"": [ [ 0, 0, 0, 0 ] ], ""Payouts"": [ { ""Symbols"": [ ""A"" ], ""Count"": 4, ""Amount"": 5 } ] }")), null, null);
+        var user = new User();
+        user.SetResource("FreeSpin", 1);
+        Assert.True(board.CanSpin(100, user));
+
+        // The reels stop in order: a cat on the second reel, stopped before the path's first step,
+        // stays; each lock adds a free spin.
+        Assert.Equal(1, SpinAt(board, user, 100, 0, 1, 1, 0).AllWinnings().SumResource("FreeSpin"));
+        Assert.Equal(2, SpinAt(board, user, 100, 0, 1, 0, 1).AllWinnings().SumResource("FreeSpin"));
+        Assert.Equal(2, user.GetResource("FreeSpin").Count);
+        Assert.Equal(new[] { "A", "Locked", "Locked", "Locked" }, SpinAt(board, user, 100, 0, 0, 0, 0).Result.MachineSymbols.Select(r => r[0].Name));
+        Assert.Equal(500, user.Credits);
+
+        // Leaving the free spins clears the locks, and the path starts again from its first step.
+        user.BuffManager.ClearBuffs("Board", "FreeSpin");
+        Assert.Equal(new[] { "A", "Cat", "A", "A" }, SpinAt(board, user, 100, 0, 1, 0, 0).Result.MachineSymbols.Select(r => r[0].Name));
+        Assert.Equal(500, user.Credits);
+
+        // Bonus fragments (one a spin that shows a key) are traded, three for five free spins.
+        var keys = new SlotMachine(new SlotConfig(System.Text.Encoding.UTF8.GetBytes(@"{ ""Name"": ""Keys"", ""VisibleSymbolsPerReel"": 1,
+            ""Symbols"": [ { ""Name"": ""A"" }, { ""Name"": ""Key"", ""Type"": ""Scatter"" } ], ""Layout"": [ [ ""A"", ""Key"" ], [ ""A"", ""Key"" ] ], ""Paylines"": [ [ 0, 0 ] ],
+            ""Payouts"": [ { ""Type"": ""Scatter"", ""Symbols"": [ ""Key"" ], ""Count"": 1, ""Amount"": 1, ""RewardType"": ""BonusFragmentKeys"" } ],
+            ""Trade"": { ""Count"": 3, ""RewardType"": ""FreeSpin"", ""Amount"": 5 } }")), null, null);
+        user = new User();
+        user.SetResource("Credits", 1000);
+        foreach (int[] stops in new[] { new[] { 1, 0 }, new[] { 0, 0 }, new[] { 1, 1 } })
+        {
+            Assert.DoesNotContain(SpinAt(keys, user, 100, stops).Result.Winnings, w => w is TradeSource || w is TradeResult);
+        }
+        Assert.Equal(2, user.GetResource("BonusFragmentKeys").Count);
+        List<Winning> trade = SpinAt(keys, user, 100, 0, 1).Result.Winnings;
+        Assert.Equal("BonusFragmentKeys", trade.OfType<TradeSource>().Single().Payout.RewardType);
+        Assert.Equal("FreeSpin", trade.OfType<TradeResult>().Single().Payout.RewardType);
+        Assert.Equal((0.0, 5.0), (user.GetResource("BonusFragmentKeys").Count, user.GetResource("FreeSpin").Count));
     }
 }

@@ -18,12 +18,12 @@ public class JobsHTests
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)";
 
     /// <summary>Presses the GUI button; fails where the last frame drew none.</summary>
-    static void Press(HostSession game, string label) => Assert.Equal("", game.Do("press " + label));
+    internal static void Press(HostSession game, string label) => Assert.Equal("", game.Do("press " + label));
 
-    static void Type(HostSession game, string field, string text) => Assert.Equal("", game.Do("gtype " + field + " " + text));
+    internal static void Type(HostSession game, string field, string text) => Assert.Equal("", game.Do("gtype " + field + " " + text));
 
     /// <summary>Opens the page from the launcher.</summary>
-    static void Open(HostSession game, string page)
+    internal static void Open(HostSession game, string page)
     {
         Press(game, Launcher);
         Press(game, page);
