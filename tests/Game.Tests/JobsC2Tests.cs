@@ -289,11 +289,14 @@ public class JobsC2Tests
         }
     }
 
-    /// <summary>Sets the game's QA seed on the admin's Gameplay page: the spins from here on replay from it.</summary>
-    static void Seed(HostSession game, uint seed)
+    /// <summary>
+    /// Sets the game's QA seed on the admin's Gameplay page (its field showing the seed set last,
+    /// or 0): the spins from here on replay from it.
+    /// </summary>
+    static void Seed(HostSession game, uint seed, uint last = 0)
     {
         JobsHTests.Open(game, "Gameplay");
-        JobsHTests.Type(game, "0", seed.ToString(CultureInfo.InvariantCulture));
+        JobsHTests.Type(game, last.ToString(CultureInfo.InvariantCulture), seed.ToString(CultureInfo.InvariantCulture));
         JobsHTests.Press(game, "Overwrite Seed");
         JobsHTests.Press(game, "X");
     }
@@ -301,8 +304,10 @@ public class JobsC2Tests
     [Fact]
     public void SummitsPromptOffersTheJackpotsBetAtWhichItsJackpotSymbolsPayTheJackpotAsItStands()
     {
-        // Summit opens at level 2: the player's level set just short of it, a spin reaches it.
+        // Summit opens at level 2: the player's level set just short of it, a spin (the QA seed's
+        // plain win) reaches it.
         using HostSession game = Open("Orchard");
+        Seed(game, 5);
         JobsHTests.Open(game, "Player Data");
         JobsHTests.Type(game, "20", "2");
         JobsHTests.Press(game, "Set User Level");
@@ -327,7 +332,7 @@ public class JobsC2Tests
         Assert.Equal("$200", game.Text(MachineUI + "BetDisplay"));
 
         // The QA seed lands five jackpot symbols: the grand jackpot, 100,000 and this spin's share.
-        Seed(game, 1760);
+        Seed(game, 1760, 5);
         double before = Credits(Settled(game));
         game.Click(MachineUI + "SpinButton");
         game.Wait(8);
