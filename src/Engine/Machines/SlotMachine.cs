@@ -13,7 +13,8 @@ namespace Engine
         Spin Spin(double betAmount, User user, SpinOptions spinOptions);
 
         /// <summary>
-        /// Whether the user holds cost of the machine's bet resource.
+        /// Whether the user holds what a spin costs: cost in credits, or one of another bet
+        /// resource (a free spin, whatever the bet).
         /// </summary>
         bool CanSpin(double cost, User user);
 
@@ -70,10 +71,7 @@ namespace Engine
         {
             Config = config;
             features.AddRange(slotFeatures ?? new List<ISlotFeature>());
-            if (config.LockedReelsConfigs != null)
-            {
-                features.Add(new LockedReelsFeature(config));
-            }
+            features.AddRange(FeaturesOf(config));
             foreach (ISlotFeatureParams p in featureParams ?? new List<ISlotFeatureParams>())
             {
                 ISlotFeature feature = p.CreateFeature(config);
@@ -98,7 +96,7 @@ namespace Engine
             // So are the respins of a locked-reels round, its locked reels held.
             held = user.BuffManager.GetLockedReels(Config.Name).Where(b => b.TurnsRemaining > 0).ToList();
             double cost = spinOptions.FreeSpin || mailFreeSpin || held.Count > 0 ? 0 : credits ? betAmount + spinOptions.AnteBet : 1;
-            var result = new SpinResult { SpinCost = new Resource { Name = GetBetResourceName(), Count = -cost } };
+            var result = new SpinResult { BetAmount = betAmount, SpinCost = new Resource { Name = GetBetResourceName(), Count = -cost } };
             user.UpdateResource(new Resource { Name = result.SpinCost.Name, Count = result.SpinCost.Count });
             stuck = Config.StickyPattern != "Wilds" ? new List<StickySymbolBuff>()
                 : user.BuffManager.GetValidActiveBuffs(Config.Name, GetBetResourceName()).OfType<StickySymbolBuff>().ToList();
@@ -179,7 +177,7 @@ namespace Engine
         /// </summary>
         public virtual bool CanSpin(double cost, User user)
         {
-            return user.GetResource(GetBetResourceName()).Count >= (GetBetResourceName() == "Credits" ? cost : 1);
+            return user.GetResource(GetBetResourceName()).Count >= (GetBetResourceName() == User.CreditsResource ? cost : 1);
         }
 
         public T GetFeature<T>() where T : class, ISlotFeature
