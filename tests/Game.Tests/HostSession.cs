@@ -95,6 +95,16 @@ public sealed class HostSession : IDisposable
         }
     }
 
+    /// <summary>Declines the player's e-mail that a level up may ask for (not while other dialogs wait).</summary>
+    public void DeclineEmailRequest()
+    {
+        if (Tree().ContainsKey(Dialogs + "EmailRequest"))
+        {
+            Click(Dialogs + "EmailRequest/CloseButton");
+            Click(Dialogs + "EmailRequest/ForfeitConfirmationPage/ForfeitButton");
+        }
+    }
+
     /// <summary>The active objects as `tree` shows them, by path.</summary>
     public Dictionary<string, TreeNode> Tree()
     {

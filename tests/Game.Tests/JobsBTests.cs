@@ -298,15 +298,10 @@ public class JobsBTests
         Assert.Equal("Next: $15,000", game.Text(UI + "LevelUI/NextLevel"));
 
         // Stopped, and past any free spins: level 2 opens the bet of 500, one step above 200. The
-        // level up may ask for the player's e-mail (not when other dialogs wait), which the player
-        // declines.
+        // player declines the e-mail the level up may ask for.
         game.Click(UI + "SpinButton");
         game.Wait(30);
-        if (game.Tree().ContainsKey(HostSession.Dialogs + "EmailRequest"))
-        {
-            game.Click(HostSession.Dialogs + "EmailRequest/CloseButton");
-            game.Click(HostSession.Dialogs + "EmailRequest/ForfeitConfirmationPage/ForfeitButton");
-        }
+        game.DeclineEmailRequest();
         for (int i = 0; i < 30 && game.Text(UI + "FreeSpinButtonText") != null; i++)
         {
             game.Wait(10);

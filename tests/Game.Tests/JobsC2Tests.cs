@@ -314,6 +314,7 @@ public class JobsC2Tests
         JobsHTests.Press(game, "X");
         game.Click(MachineUI + "SpinButton");
         game.Wait(20);
+        game.DeclineEmailRequest();
         game.Click(MachineUI + "MenuButtonSM");
         game.Wait(1);
         game.Click(HostSession.Dialogs + "MenuDialog/LobbyMenuButton");
