@@ -39,7 +39,8 @@ public static class Scenes
         {
             EngineHost.RegisterScene(machine, () => Machine(machine));
         }
-        EngineHost.RegisterScene("Cherries", () => Machine("Cherries"));
+        // The missions' machine: its reels carry the chains that a chains mission breaks.
+        EngineHost.RegisterScene("Cherries", () => Add<ChainsMachineFeatureView>(Machine("Cherries").MainMachineView.gameObject));
         foreach (string machine in ClassicMachines)
         {
             EngineHost.RegisterScene(machine, () => Classic(machine));
@@ -86,6 +87,13 @@ public static class Scenes
         Add<AdminRunner>(manager.gameObject);
         Add<BundleTracker>(Add<GUIText>("BundleTracker", manager).gameObject);
         ui.TournamentWindow = Add<TournamentWindow>("TournamentWindow", ui.Camera);
+        // The machine's banner for a sister app, saved hidden: a machine shows it where it may.
+        GameObject promo = new GameObject("CrossPromoWindow");
+        promo.SetActive(false);
+        promo.transform.SetParent(ui.Camera.transform, false);
+        ui.CrossPromoWindow = Add<CrossPromoMachineLogic>(promo);
+        ui.CrossPromoWindow.Sprite = Add<tk2dSprite>("Sprite", ui.CrossPromoWindow);
+        ui.CrossPromoWindow.ClickableArea = Add<tk2dUIItem>("ClickableArea", ui.CrossPromoWindow);
         Instance<LevelUpV3Dialog>(ui.Camera);
         // A classic machine's touch-to-begin dialog: a tap confirms the transition.
         tk2dUIItem begin = Add<tk2dUIItem>("TransitionDialog", ui.Camera);
@@ -208,7 +216,7 @@ public static class Scenes
     /// in place of the main one between the transitions into and out of free spins; the same for
     /// a bonus config (Bonus).
     /// </summary>
-    static void Machine(string name)
+    static SimpleMachineRoot Machine(string name)
     {
         SimpleMachineRoot root = Add<SimpleMachineRoot>(name);
         root.PhysicalConfigAsset = Resources.Load<TextAsset>("Machines/" + name);
@@ -257,6 +265,7 @@ public static class Scenes
             meters.MachineName = name;
             meters.ProgMeters.AddRange(progressives.Select(p => new ProgMeterData { ID = p.Level, TextAsset = Add<tk2dTextMesh>("Progressive" + p.Level, meters) }));
         }
+        return root;
     }
 
     /// <summary>

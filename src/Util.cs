@@ -86,12 +86,15 @@ public static class Util
     }
 
     /// <summary>
-    /// The machine being played, or null outside a machine.
+    /// The machine being played (a simple, classic or multi-machine screen), or null outside one.
     /// </summary>
     public static string GetMachineName()
     {
         SimpleMachineRoot root = UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>();
-        return root != null ? root.MachineName : null;
+        GameLogic classic = UnityEngine.Object.FindObjectOfType<GameLogic>();
+        MultiSlotView multi = UnityEngine.Object.FindObjectOfType<MultiSlotView>();
+        return root != null ? root.MachineName : classic != null && classic.CurrentSlotMachine != null ? classic.CurrentSlotMachine.Config.Name
+            : multi != null ? multi.GameLogic.MultiMachineConfig.Name : null;
     }
 
     #region Formats

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -37,24 +38,111 @@ public sealed class HostSession : IDisposable
         process = Process.Start(start);
     }
 
-    /// <summary>A new player in the lobby, past the terms and the sign-in offer.</summary>
+    /// <summary>A new player in the lobby, past the forced update, the terms and the sign-in offer.</summary>
     public static HostSession NewPlayerInLobby()
     {
         HostSession game = new HostSession();
-        game.Wait(15);
-        game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
-        game.Click(Dialogs + "FBConnectDialogue/Guest");
+        Greet(game.Do);
         return game;
     }
 
-    /// <summary>A new player in the lobby who has collected the day's bonus.</summary>
+    /// <summary>A new player in the lobby who has collected the day's bonus and answered the lobby's prompts.</summary>
     public static HostSession PlayerPastDailyBonus()
     {
         HostSession game = NewPlayerInLobby();
         game.Wait(7);
         game.Click(Dialogs + "DailyBonusDialog/CollectButton");
         game.Wait(10);
+        ClosePrompts(game.Do);
         return game;
+    }
+
+    /// <summary>
+    /// A new player's first lobby through run (a command, what it printed): the forced update closed,
+    /// the terms accepted, connected as a guest.
+    /// </summary>
+    public static void Greet(Func<string, string> run)
+    {
+        run("wait 15");
+        foreach (string button in new[] { "ForceUpdateDialogue/CloseDialogueButton", "GDPRComplianceDialog/AcceptButton", "FBConnectDialogue/Guest" })
+        {
+            string output = run("click " + Dialogs + button);
+            if (output.Length > 0)
+            {
+                throw new InvalidOperationException(output + run("tree"));
+            }
+        }
+    }
+
+    /// <summary>
+    /// The prompts a lobby shows after its greetings, answered through run as they come, up to the
+    /// optional update, which each entry to the lobby offers last (its file comes after the config):
+    /// notifications taken, the sister app's offer, the limited-time offer and the update closed.
+    /// </summary>
+    public static void ClosePrompts(Func<string, string> run)
+    {
+        for (int i = 0; i < 600; i++)
+        {
+            string tree = run("tree");
+            string prompt = tree.Contains("\n    GenericYesNoDialog") ? "GenericYesNoDialog/YesButton"
+                : tree.Contains("\n    XPromoDialog") ? "XPromoDialog/XButton"
+                : tree.Contains("\n    LimitedTimeOfferDialog") ? "LimitedTimeOfferDialog/CloseButton"
+                : tree.Contains("TitleText \"Install Update?\"") ? "GenericDialog/XButton" : null;
+            if (prompt != null)
+            {
+                run("click " + Dialogs + prompt);
+                if (prompt.StartsWith("GenericDialog"))
+                {
+                    run("wait 1");
+                    return;
+                }
+            }
+            run("wait 0.1");
+        }
+        throw new InvalidOperationException("The lobby offered no update.");
+    }
+
+    /// <summary>
+    /// The lobby card that shows the machine, the lobby scrolled (swiped) a fifth of its length at a
+    /// time where the card is past the columns in view.
+    /// </summary>
+    public static string CardInView(Func<string, string> run, string machine)
+    {
+        for (int i = 1; ; i++)
+        {
+            string tree = run("tree");
+            if (tree.Contains("Image [" + machine + "]") || i > 5)
+            {
+                return Card(tree, machine);
+            }
+            run("scroll Lobby/ScrollArea " + (0.2 * i).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            run("wait 1");
+        }
+    }
+
+    /// <summary>
+    /// The path of the lobby card that shows the machine, each part numbered among its namesakes
+    /// (NAME#N) in the order tree lists them.
+    /// </summary>
+    public static string Card(string tree, string machine)
+    {
+        List<string> parts = new List<string>();
+        List<Dictionary<string, int>> named = new List<Dictionary<string, int>> { new Dictionary<string, int>() };
+        foreach (string line in tree.Split('\n'))
+        {
+            int depth = (line.Length - line.TrimStart().Length) / 2;
+            string name = line.Trim().Split(new[] { " \"", " [", " (button)" }, StringSplitOptions.None)[0];
+            parts.RemoveRange(depth, parts.Count - depth);
+            named.RemoveRange(depth + 1, named.Count - depth - 1);
+            named[depth][name] = named[depth].GetValueOrDefault(name) + 1;
+            parts.Add(name + "#" + named[depth][name]);
+            named.Add(new Dictionary<string, int>());
+            if (line.Trim() == "Image [" + machine + "]")
+            {
+                return string.Join("/", parts.Take(depth));
+            }
+        }
+        throw new InvalidOperationException("no lobby card for " + machine);
     }
 
     /// <summary>Runs one command and gives what it printed.</summary>
@@ -190,6 +278,21 @@ public static class InProcess
         {
             GameHost.Execute(command, TextWriter.Null);
         }
+    }
+
+    /// <summary>
+    /// The player's credits raised past the first-time experience's balance (20,000, the start) as
+    /// the day's first bonus raises them: its spins then stop where the reels, or the game's QA
+    /// seed, stop them, not where the experience scripts a win.
+    /// </summary>
+    public static void PastScriptedWins() => UserManager.Instance.User.Credits = 25000;
+
+    /// <summary>Runs one command and gives what it printed.</summary>
+    public static string Run(string command)
+    {
+        StringWriter screen = new StringWriter();
+        GameHost.Execute(command, screen);
+        return screen.ToString();
     }
 
     /// <summary>Runs frames until done, for at most half a minute: a server's answer takes real time.</summary>

@@ -29,7 +29,7 @@ public class JobsATests
             Assert.Contains("Five reels of fruit", game.Do("tree"));
             game.Click("Lobby/VideoTab");
             game.Wait(1);
-            game.Click(Cards + "TallCardPrefab(Clone)");
+            game.Click(Cards + "TallCardPrefab(Clone)#1");
             game.Wait(10);
             game.Click(MachineUI + "SpinButton");
             game.Wait(10);
@@ -45,10 +45,12 @@ public class JobsATests
     }
 
     [Fact]
-    public void TheLobbyGreetsANewPlayerWithConsentThenConnectThenTheDailyBonus()
+    public void TheLobbyGreetsANewPlayerWithTheUpdateConsentConnectTheDailyBonusNotificationsASisterAppAndTheUpdateAgain()
     {
         using HostSession game = new HostSession();
         game.Wait(15);
+        Assert.Equal("A new version is out: update for 50,000 credits!", game.Text(Dialogs + "ForceUpdateDialogue/ModalText"));
+        game.Click(Dialogs + "ForceUpdateDialogue/CloseDialogueButton");
         Dictionary<string, TreeNode> tree = game.Tree();
         Assert.True(tree[Dialogs + "GDPRComplianceDialog/AcceptButton"].Button);
         Assert.DoesNotContain(Dialogs + "FBConnectDialogue", tree.Keys);
@@ -61,6 +63,12 @@ public class JobsATests
         game.Click(Dialogs + "DailyBonusDialog/CollectButton");
         game.Wait(10);
         Assert.Equal("25,000", game.Text("Lobby/CreditView/CreditText"));
+        Assert.Equal("Would you like to get extra rewards through notifications?", game.Text(Dialogs + "GenericYesNoDialog/BodyText"));
+        game.Click(Dialogs + "GenericYesNoDialog/YesButton");
+        Assert.Equal("Image", game.Tree()[Dialogs + "XPromoDialog/CrossPromoSprite"].Sprite);
+        game.Click(Dialogs + "XPromoDialog/XButton");
+        game.Wait(1);
+        Assert.Equal("Install Update?", game.Text(Dialogs + "GenericDialog/TitleText"));
     }
 
     [Fact]
@@ -74,7 +82,7 @@ public class JobsATests
         Assert.DoesNotContain("Five reels of fruit", tree);
         Assert.Contains("Flowers in bloom", tree);
         Assert.Equal(4, tree.Split("Coming soon").Length - 1);
-        game.Click(Cards + "TallCardPrefab(Clone)/FavoritesButton");
+        game.Click(Cards + "TallCardPrefab(Clone)#1/FavoritesButton");
         // Scrolled to the end, the last column comes into view and the first leaves.
         game.Do("scroll Lobby/ScrollArea 1");
         game.Wait(1);
@@ -106,7 +114,7 @@ public class JobsATests
         game.Wait(15);
         game.Click("Lobby/VideoTab");
         game.Wait(1);
-        game.Click(Cards + "TallCardPrefab(Clone)");
+        game.Click(Cards + "TallCardPrefab(Clone)#1");
         game.Wait(10);
         Dictionary<string, TreeNode> tree = game.Tree();
         Assert.DoesNotContain("Lobby/CreditView/CreditText", tree.Keys);
@@ -121,7 +129,7 @@ public class JobsATests
         game.Wait(15);
         game.Click("Lobby/VideoTab");
         game.Wait(1);
-        game.Click(Cards + "TallCardPrefab(Clone)");
+        game.Click(Cards + "TallCardPrefab(Clone)#1");
         game.Wait(10);
         game.Click(MachineUI + "SpinButton");
         game.Wait(8);
@@ -140,9 +148,8 @@ public class JobsATests
     [Fact]
     public void ALockedMachineShowsItsLevelAndOpensFromTheToasterOnceThePlayerReachesIt()
     {
-        const string Summit = Cards + "BigCardPrefab(Clone)";
-        using HostSession game = new HostSession();
-        game.Wait(15);
+        const string Summit = Cards + "BigCardPrefab(Clone)#1";
+        using HostSession game = HostSession.NewPlayerInLobby();
         game.Click("Lobby/ClassicTab");
         game.Wait(1);
         Assert.Equal("lobby_lock", game.Tree()[Summit + "/LockIcon"].Sprite);
@@ -155,7 +162,7 @@ public class JobsATests
         // Level 2 comes with 5,000 points of play: Meadow at 200 a spin.
         game.Click("Lobby/VideoTab");
         game.Wait(1);
-        game.Click(Cards + "TallCardPrefab(Clone)");
+        game.Click(Cards + "TallCardPrefab(Clone)#1");
         game.Wait(10);
         game.Click(MachineUI + "BetAddButton");
         for (int i = 0; i < 40 && game.Text(MachineUI + "LevelUI/LevelText") != "2"; i++)
@@ -175,23 +182,23 @@ public class JobsATests
         using (HostSession game = new HostSession())
         {
             data = game.DataFolder;
-            game.Wait(15);
-            game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
-            game.Wait(1);
-            game.Click(Dialogs + "FBConnectDialogue/Guest");
+            HostSession.Greet(game.Do);
             game.Wait(6);
             Assert.DoesNotContain("GameEventDialogMachine", game.Do("tree"));
             game.Click(Dialogs + "DailyBonusDialog/CollectButton");
             game.Wait(5);
+            HostSession.ClosePrompts(game.Do);
         }
         using (HostSession game = new HostSession(data))
         {
             game.Wait(15);
+            // The sister app's offer comes with each session.
+            game.Click(Dialogs + "XPromoDialog/XButton");
             Dictionary<string, TreeNode> tree = game.Tree();
             Assert.Equal("Meadow is in bloom", tree[Dialogs + "GameEventDialogMachine/ComingSoon"].Text);
             Assert.Equal("Image", tree[Dialogs + "GameEventDialogMachine/EventImage"].Sprite);
-            // The event's promo card shows its image among the machines' cards.
-            Assert.Contains(game.Do("tree").Split('\n'), line => line.Trim() == "Image [Image]");
+            // The event's promo card shows its image among the machines' cards, beside the lobby's two.
+            Assert.Equal(3, game.Do("tree").Split('\n').Count(line => line.Trim() == "Image [Image]"));
             game.Click(Dialogs + "GameEventDialogMachine/ActionButton");
             game.Wait(10);
             Assert.Contains("Meadow/Reels/Reel1", game.Tree().Keys);
@@ -224,7 +231,6 @@ public class JobsATests
         }
         finally
         {
-            UserManager.Instance.Experiments.Remove("FtueForceWin");
             HostSession.EndInProcess(console);
         }
     }
@@ -234,7 +240,7 @@ public class JobsATests
         run("wait 15");
         run("click Lobby/VideoTab");
         run("wait 1");
-        run("click " + Cards + "TallCardPrefab(Clone)");
+        run("click " + Cards + "TallCardPrefab(Clone)#1");
         run("wait 10");
     }
 
@@ -244,8 +250,6 @@ public class JobsATests
         InProcess(run =>
         {
             OpenMeadow(run);
-            // The first-time experience runs for the players the experiment puts in it.
-            UserManager.Instance.SetExperimentOverrideAdmin("FtueForceWin", 1);
             User user = UserManager.Instance.User;
             List<Spin> spins = new List<Spin>();
             UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().OnSpinObserver += s => spins.Add(s);
@@ -290,7 +294,7 @@ public class JobsATests
             Assert.Contains("Five reels of fruit", run("tree"));
             run("click Lobby/VideoTab");
             run("wait 1");
-            run("click " + Cards + "TallCardPrefab(Clone)");
+            run("click " + Cards + "TallCardPrefab(Clone)#1");
             run("wait 10");
             Assert.Null(UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>());
             Assert.Contains("Flowers in bloom", run("tree"));
@@ -382,6 +386,8 @@ public class JobsATests
             UserManager.Instance.SessionStartingCredits = 25000;
             LobbyOrthoLogic lobby = UnityEngine.Object.FindObjectOfType<LobbyOrthoLogic>();
             var dialogs = UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager;
+            // The lobby's greetings closed: an event's dialog waits a second for each one queued.
+            dialogs.CloseAllDialogs();
             Func<bool> shown = () => dialogs.GetQueuedDialogs().Concat(dialogs.GetCurrentDialogs()).OfType<GameEventDialog>().Any();
             UserManager.Instance.User.Dates["Event_MeadowInBloom_DialogSeen"] = DateTime.Now.AddHours(-3.9);
             lobby.StartCoroutine(lobby.QueueEventDialogs());
@@ -400,7 +406,6 @@ public class JobsATests
         InProcess(run =>
         {
             OpenMeadow(run);
-            UserManager.Instance.SetExperimentOverrideAdmin("FtueForceWin", 1);
             User user = UserManager.Instance.User;
             user.Stats.InstallDate = DateTime.UtcNow.AddDays(-10);
             List<Spin> spins = new List<Spin>();

@@ -25,50 +25,9 @@ public class JobsBTests
     {
         HostSession game = new HostSession();
         game.Wait(15);
-        game.Click(CardInView(game.Do, machine));
+        game.Click(HostSession.CardInView(game.Do, machine));
         game.Wait(10);
         return game;
-    }
-
-    /// <summary>
-    /// The lobby card that shows the machine, the lobby scrolled to its end (swiped) where the card
-    /// is past the columns in view.
-    /// </summary>
-    static string CardInView(Func<string, string> run, string machine)
-    {
-        string tree = run("tree");
-        if (!tree.Contains("Image [" + machine + "]"))
-        {
-            run("scroll Lobby/ScrollArea 1");
-            run("wait 1");
-            tree = run("tree");
-        }
-        return Card(tree, machine);
-    }
-
-    /// <summary>
-    /// The path of the lobby card that shows the machine, each part numbered among its namesakes
-    /// (NAME#N) in the order tree lists them.
-    /// </summary>
-    static string Card(string tree, string machine)
-    {
-        List<string> parts = new List<string>();
-        List<Dictionary<string, int>> named = new List<Dictionary<string, int>> { new Dictionary<string, int>() };
-        foreach (string line in tree.Split('\n'))
-        {
-            int depth = (line.Length - line.TrimStart().Length) / 2;
-            string name = line.Trim().Split(new[] { " \"", " [", " (button)" }, StringSplitOptions.None)[0];
-            parts.RemoveRange(depth, parts.Count - depth);
-            named.RemoveRange(depth + 1, named.Count - depth - 1);
-            named[depth][name] = named[depth].GetValueOrDefault(name) + 1;
-            parts.Add(name + "#" + named[depth][name]);
-            named.Add(new Dictionary<string, int>());
-            if (line.Trim() == "Image [" + machine + "]")
-            {
-                return string.Join("/", parts.Take(depth));
-            }
-        }
-        throw new InvalidOperationException("no lobby card for " + machine);
     }
 
     /// <summary>
@@ -78,23 +37,20 @@ public class JobsBTests
     static void InProcess(string machine, Action play, Action atLobby = null)
     {
         TextWriter console = Console.Out;
-        Dictionary<string, ExperimentData> experiments = new Dictionary<string, ExperimentData>(UserManager.Instance.Experiments);
         GameHost.Start(Path.Combine(Path.GetTempPath(), "game-jobs-b-" + Guid.NewGuid().ToString("N")));
         try
         {
             Do("wait 15");
-            atLobby?.Invoke();
-            Do("click " + CardInView(command => { StringWriter screen = new StringWriter(); GameHost.Execute(command, screen); return screen.ToString(); }, machine));
+            // Before the card's tap: by default, the player past the scripted wins, for the QA seed's spins.
+            (atLobby ?? global::InProcess.PastScriptedWins)();
+            Do("click " + HostSession.CardInView(global::InProcess.Run, machine));
             Do("wait 10");
             play();
         }
         finally
         {
-            UserManager.Instance.Experiments = experiments;
             SlotLogic.SeedOverwrite = 0;
-            Console.SetOut(console);
-            GameServerHost.Stop();
-            EngineHost.Reset();
+            HostSession.EndInProcess(console);
         }
     }
 
@@ -147,7 +103,7 @@ public class JobsBTests
         AtTheMachineInProcess(65, root =>
         {
             User user = UserManager.Instance.User;
-            user.Credits = 10000;
+            user.Credits = 30000;
 
             // Seven, Wild, Seven, Seven on the bottom line: four sevens, 4 times the bet.
             Spin spin = root.Logic.Spin().Spin;
@@ -155,7 +111,7 @@ public class JobsBTests
             WinningLine line = Assert.Single(spin.Result.Winnings.OfType<WinningLine>());
             Assert.Equal("Seven", line.Payout.Symbol.Name);
             Assert.Equal(new[] { "Seven", "Wild", "Seven", "Seven" }, line.GetWinningPaylineSymbols().Select(s => s.Symbol.Name));
-            Assert.Equal(10000 - 100 + 400, user.Credits);
+            Assert.Equal(30000 - 100 + 400, user.Credits);
 
             // Three scatters: five free spins, played on the free-spin machine at a free spin each.
             SlotLogic.OverwriteSeed(25);
@@ -332,9 +288,12 @@ public class JobsBTests
             MachineMasteryLevel mastery = UserManager.Instance.GetMasteryLevelForMachine("GoldOrchard");
             Assert.Equal("Bronze", mastery.Name);
             Assert.Equal(2, mastery.Level);
-        },
-        // Mastery is an experiment, here turned on for this player as the admin's experiments page does.
-        () => UserManager.Instance.SetExperimentOverrideAdmin("MachineMastery", 1));
+            // The toaster shows the tier reached, its levels passed lit.
+            const string Toaster = "PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/MasteryToaster/";
+            Assert.NotNull(GameObject.Find(Toaster + "Bronze/Level2/StateAchieved"));
+            Assert.NotNull(GameObject.Find(Toaster + "Bronze/Level3/StateUnachieved"));
+            Assert.Null(GameObject.Find(Toaster + "Silver"));
+        });
     }
 
     // Job 15: progressive jackpots.

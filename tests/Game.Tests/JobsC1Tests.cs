@@ -36,18 +36,12 @@ public class JobsC1Tests
     static void Play(string machine, uint seed, Action<List<Spin>> test)
     {
         TextWriter console = Console.Out;
-        // The hot seat is a singleton that other tests configure; here it stays out of the way.
-        HotSeatManager.Instance.ParseConfig(new Dictionary<string, object> { { "Enabled", false } });
         GameHost.Start(Path.Combine(Path.GetTempPath(), "game-c1-" + Guid.NewGuid().ToString("N")));
         try
         {
             Do("wait 15");
-            // The cards, as tree lists them, in screen order.
-            const string cards = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent";
-            int card = 1 + GameObject.Find(cards).transform.Cast<Transform>().Where(c => c.gameObject.activeInHierarchy && c.name == "SingleCardPrefab(Clone)")
-                .OrderBy(c => -Math.Round(c.position.y, 2)).ThenBy(c => Math.Round(c.position.x, 2))
-                .TakeWhile(c => c.GetComponent<LobbyCard>().Bundle.Name != machine).Count();
-            Do("click " + cards + "/SingleCardPrefab(Clone)#" + card);
+            InProcess.PastScriptedWins();
+            Do("click " + HostSession.CardInView(InProcess.Run, machine));
             Do("wait 10");
             List<Spin> spins = new List<Spin>();
             UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().OnSpinObserver += spins.Add;
@@ -77,7 +71,7 @@ public class JobsC1Tests
             Assert.Equal(0, Player.GetResource("FreeSpin").Count);
             Assert.True(Won(spins) > 0);
             Assert.Equal(Won(spins).ToString("#,###0"), Text(UI + "WinDisplay"));
-            Assert.Equal((20000 - 100 + Won(spins)).ToString("#,###0"), Text(UI + "CreditDisplay"));
+            Assert.Equal((25000 - 100 + Won(spins)).ToString("#,###0"), Text(UI + "CreditDisplay"));
         });
     }
 
@@ -140,7 +134,7 @@ public class JobsC1Tests
             Assert.True(Shows("Cascade/Reels") && !Shows("Cascade/Cascade"));
             Assert.Equal(2220, Won(spins));
             Assert.Equal("2,220", Text(UI + "WinDisplay"));
-            Assert.Equal("22,120", Text(UI + "CreditDisplay"));
+            Assert.Equal("27,120", Text(UI + "CreditDisplay"));
         });
     }
 
@@ -160,7 +154,7 @@ public class JobsC1Tests
 
             Assert.True(Shows("PickBonus/Reels") && !Shows("PickBonus/Picks"));
             Assert.Equal("700", Text(UI + "WinDisplay"));
-            Assert.Equal("20,600", Text(UI + "CreditDisplay"));
+            Assert.Equal("25,600", Text(UI + "CreditDisplay"));
             // The next spin is the reels' again: it is charged and earns experience.
             Do("click " + UI + "SpinButton");
             Assert.Equal(200, Player.Exp);
@@ -206,7 +200,7 @@ public class JobsC1Tests
 
             Assert.True(Shows("CashGrab/Reels"));
             Assert.Equal("900", Text(UI + "WinDisplay"));
-            Assert.Equal("20,800", Text(UI + "CreditDisplay"));
+            Assert.Equal("25,800", Text(UI + "CreditDisplay"));
         });
     }
 

@@ -12,7 +12,7 @@ using static InProcess;
 public class JobsD2Tests
 {
     const string Calendar = Dialogs + "AdventCalendarDialog/CellGrids/CalendarCell(Clone)";
-    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
+    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#1";
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
     const string Promo = Dialogs + "PromoCodeDialog/";
 

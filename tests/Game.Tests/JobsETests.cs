@@ -15,7 +15,7 @@ using static ConfigData;
 public class JobsETests
 {
     const string Dialogs = "PersistedElements/Dialogs/";
-    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
+    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#1";
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
 
     /// <summary>
@@ -160,7 +160,7 @@ public class JobsETests
         Assert.Equal("+20,000", game.Text(Dialogs + "MissionCompleteDialog/CreditReward"));
     }
 
-    const string VIPCard = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/TallCardPrefab(Clone)";
+    const string VIPCard = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/TallCardPrefab(Clone)#1";
 
     /// <summary>
     /// The machine for Silver members and up (in the lobby's Classic tab) offers the tier; the store is paid.

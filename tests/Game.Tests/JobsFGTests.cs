@@ -14,7 +14,7 @@ using Xunit;
 [Collection("Engine")]
 public class JobsFGTests
 {
-    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
+    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#1";
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
     const string Dialogs = "PersistedElements/Dialogs/";
 

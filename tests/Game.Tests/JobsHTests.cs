@@ -14,7 +14,7 @@ using static ConfigData;
 public class JobsHTests
 {
     const string Launcher = @"A\nD\nM\nI\nN";
-    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
+    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#1";
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)";
 
     /// <summary>Presses the GUI button; fails where the last frame drew none.</summary>

@@ -19,7 +19,8 @@ public class StartTests
         try
         {
             GameHost.Execute("wait 15", screen);
-            GameHost.Execute("click Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)", screen);
+            InProcess.PastScriptedWins();
+            GameHost.Execute("click Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#1", screen);
             GameHost.Execute("wait 10", screen);
             User user = UserManager.Instance.User;
             double credits = user.Credits;

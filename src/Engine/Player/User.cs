@@ -640,11 +640,11 @@ namespace Engine
         }
 
         /// <summary>
-        /// Stamps the save: the last time played.
+        /// Readies the player for a save. The session's stamps are left as they are: the stats
+        /// manager reads LastPlayed as the start of the last session and stamps it after.
         /// </summary>
         public void PrepForSave()
         {
-            Stats.LastPlayed = DateTime.UtcNow;
         }
 
         private static readonly JsonSerializerSettings CopySettings = new JsonSerializerSettings
