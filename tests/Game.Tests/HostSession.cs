@@ -77,16 +77,19 @@ public sealed class HostSession : IDisposable
     /// <summary>
     /// The prompts a lobby shows after its greetings, answered through run as they come, up to the
     /// optional update, which each entry to the lobby offers last (its file comes after the config):
-    /// notifications taken, the sister app's offer, the limited-time offer and the update closed.
+    /// notifications taken, the sister app's offer, the limited-time offer, the news of the doubled
+    /// hourly bonus and the update closed.
     /// </summary>
     public static void ClosePrompts(Func<string, string> run)
     {
+        string tree = "";
         for (int i = 0; i < 600; i++)
         {
-            string tree = run("tree");
+            tree = run("tree");
             string prompt = tree.Contains("\n    GenericYesNoDialog") ? "GenericYesNoDialog/YesButton"
                 : tree.Contains("\n    XPromoDialog") ? "XPromoDialog/XButton"
                 : tree.Contains("\n    LimitedTimeOfferDialog") ? "LimitedTimeOfferDialog/CloseButton"
+                : tree.Contains("\n    GenericTextDialog") ? "GenericTextDialog/CloseButton"
                 : tree.Contains("TitleText \"Install Update?\"") ? "GenericDialog/XButton" : null;
             if (prompt != null)
             {
@@ -99,7 +102,7 @@ public sealed class HostSession : IDisposable
             }
             run("wait 0.1");
         }
-        throw new InvalidOperationException("The lobby offered no update.");
+        throw new InvalidOperationException("The lobby offered no update:\n" + tree);
     }
 
     /// <summary>
@@ -232,7 +235,8 @@ public sealed class HostSession : IDisposable
 
     /// <summary>
     /// Ends a game run in this process: the output put back, the server stopped, the engine reset,
-    /// and the login cleared, so that the next game signs in to its own server.
+    /// the login cleared, so that the next game signs in to its own server, and the hourly bonus
+    /// overrides it added dropped.
     /// </summary>
     public static void EndInProcess(TextWriter console)
     {
@@ -240,6 +244,9 @@ public sealed class HostSession : IDisposable
         GameServerHost.Stop();
         EngineHost.Reset();
         Talvirio.RocketNetwork.AuthenticationState = Talvirio.RocketNetwork.State.NotAuthenticated;
+        // The config's singleton outlives the game: the hourly bonus overrides a game added (the
+        // first-time experience's doubled bonus) go with it.
+        ConfigManager.Instance.HourlyBonusOverrides.Clear();
     }
 }
 

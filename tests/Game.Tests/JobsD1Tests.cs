@@ -16,21 +16,26 @@ public class JobsD1Tests
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
 
     /// <summary>
-    /// The data folder of a player who collected the day's bonus and spun once, which ends the
-    /// first-time flow (ads wait for its end); the session has quit.
+    /// The data folder of a player past the first-time experience (ads wait for its end): the day's
+    /// bonus collected, spins at 200 up to level 2, where the next tap of spin shows the
+    /// experience's last dialog; the session has quit.
     /// </summary>
-    static string PlayerPastFirstSpin()
+    static string PlayerPastFirstTimeExperience()
     {
         using HostSession game = PlayerPastDailyBonus();
         game.Click(Card);
         game.Wait(10);
-        // A session started on exactly 25,000 credits has the event for them: spin off that amount.
-        do
+        game.Click(MachineUI + "BetAddButton");
+        for (int i = 0; i < 40 && game.Text(MachineUI + "LevelUI/LevelText") != "2"; i++)
         {
             game.Click(MachineUI + "SpinButton");
-            game.Wait(10);
+            game.Wait(7);
         }
-        while (game.Text(MachineUI + "CreditDisplay") == "25,000");
+        // The level-up banner closes on its own.
+        game.Wait(5);
+        game.Click(MachineUI + "SpinButton");
+        game.Wait(2);
+        Assert.Contains(Dialogs + "Bet_Level_Up", game.Tree().Keys);
         return game.DataFolder;
     }
 
@@ -67,8 +72,9 @@ public class JobsD1Tests
     [Fact]
     public void ARewardedVideoPaysCreditsAndAnotherResetsTheHourlyBonus()
     {
-        using HostSession game = new HostSession(PlayerPastFirstSpin());
+        using HostSession game = new HostSession(PlayerPastFirstTimeExperience());
         game.Wait(15);
+        ClosePrompts(game.Do);
         double credits = double.Parse(game.Text("Lobby/CreditView/CreditText"), System.Globalization.NumberStyles.Number);
         Assert.Equal("1,000", game.Text("Lobby/RewardedVideo/Button/CreditText"));
         game.Click("Lobby/RewardedVideo/Button");
@@ -88,9 +94,9 @@ public class JobsD1Tests
     }
 
     [Fact]
-    public void OpeningAMachineShowsAnInterstitialOnceTheFirstSpinIsBehind()
+    public void OpeningAMachineShowsAnInterstitialOnceTheFirstTimeExperienceIsBehind()
     {
-        using HostSession game = new HostSession(PlayerPastFirstSpin());
+        using HostSession game = new HostSession(PlayerPastFirstTimeExperience());
         game.Wait(15);
         game.Click(Card);
         game.Wait(10);
@@ -124,42 +130,48 @@ public class JobsD1Tests
     }
 
     [Fact]
-    public void AWinLandsInTheHotSeatAndALosingStreakOffersFreeSpinsAtTheBet()
+    public void AWinOnSummitLandsInTheHotSeatAndALosingStreakOffersFreeSpinsAtTheBet()
     {
+        const string Summit = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
         InLobby((ui, lobby, user) =>
         {
-            Do("click " + Card, "wait 10");
-            // A player down to 5,000 credits (free play's condition), with the remote config's
-            // hot seat; the game's QA seeds: a win of 50, then three losses.
-            user.Credits = 5000;
-            HotSeatManager.Instance.ParseConfig(new Dictionary<string, object> { { "Chance", 1.0 }, { "WinMultiplier", 2.0 }, { "Cooldown", 60.0 } });
+            // A player at level 2, where Summit opens (the remote config's hot seat plays there); its
+            // first tap of spin shows the first-time experience's last dialog.
+            user.Exp = 5000;
+            user.UpdateLevel();
+            Do("click " + CardInView(InProcess.Run, "Summit"), "wait 10", "click " + Summit + "SpinButton", "wait 1");
+            ui.DialogManager.CloseAllDialogs();
+            // The game's QA seeds: three eagles, 300; then three losses.
             try
             {
-                SlotLogic.OverwriteSeed(5);
-                Do("click " + MachineUI + "SpinButton", "wait 8");
-                Assert.Equal("+100", Text(Dialogs + "HotSeatDialog/BonusText"));
-                Assert.Equal(5050, user.Credits);
+                SlotLogic.OverwriteSeed(16);
+                double credits = user.Credits;
+                Do("click " + Summit + "SpinButton", "wait 20");
+                Assert.Equal("+300", Text(Dialogs + "HotSeatDialog/BonusText"));
+                // The win, the hot seat's as much again, and level 2's grant, paid with its first spin.
+                Assert.Equal(credits - 100 + 300 + 300 + 2000, user.Credits);
                 Do("click " + Dialogs + "HotSeatDialog/OKButton");
 
-                SlotLogic.OverwriteSeed(12);
+                // Down to 5,000 credits (free play's condition).
+                user.Credits = 5000;
+                SlotLogic.OverwriteSeed(1);
                 for (int i = 0; i < 3; i++)
                 {
-                    Do("click " + MachineUI + "SpinButton", "wait 6");
+                    Do("click " + Summit + "SpinButton", "wait 6");
                 }
                 Assert.Equal("5", Text(Dialogs + "FreePlayDialog/SpinCountTextMesh"));
-                Assert.Equal(4750, user.Credits);
+                Assert.Equal(4700, user.Credits);
                 Do("click " + Dialogs + "FreePlayDialog/ActionButton", "wait 3");
-                Assert.Equal("5", Text(MachineUI + "MailboxFreespinUI/FreespinUI/Counter"));
+                Assert.Equal("5", Text(Summit + "MailboxFreespinUI/FreespinUI/Counter"));
                 Do("wait 60");
-                // Five spins at the bet of 100 that cost nothing and paid 200.
-                Assert.Equal(4950, user.Credits);
+                // Five spins at the bet of 100 that cost nothing; the hot seat waits out its day.
+                Assert.Equal(4700, user.Credits);
                 Assert.Equal(0, user.GetResource("mailFreespins").Count);
-                Assert.Null(Text(MachineUI + "MailboxFreespinUI/FreespinUI/Counter"));
+                Assert.Null(Text(Summit + "MailboxFreespinUI/FreespinUI/Counter"));
             }
             finally
             {
                 SlotLogic.SeedOverwrite = 0;
-                HotSeatManager.Instance.ParseConfig(new Dictionary<string, object> { { "Enabled", false } });
             }
         });
     }
@@ -328,6 +340,8 @@ public class JobsD1Tests
     {
         InLobby((ui, lobby, user) =>
         {
+            // At a machine, which free play's blacklist is looked up for.
+            Do("click " + Card, "wait 10");
             FreePlayManager freePlay = FreePlayManager.Instance;
             void Spins(params double[] wins)
             {
