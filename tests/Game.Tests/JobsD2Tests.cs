@@ -16,11 +16,12 @@ public class JobsD2Tests
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
     const string Promo = Dialogs + "PromoCodeDialog/";
 
-    /// <summary>The lobby entered again, past its terms and daily bonus.</summary>
+    /// <summary>The lobby entered again, past its terms, daily bonus and notifications' opt-in.</summary>
     static void BackToTheLobby()
     {
         UnityEngine.SceneManagement.SceneManager.LoadScene("LobbyLoader");
-        Do("wait 15", "click " + Dialogs + "GDPRComplianceDialog/AcceptButton", "wait 7", "click " + Dialogs + "DailyBonusDialog/CollectButton", "wait 5");
+        Do("wait 15", "click " + Dialogs + "GDPRComplianceDialog/AcceptButton", "wait 7", "click " + Dialogs + "DailyBonusDialog/CollectButton", "wait 5",
+            "click " + Dialogs + "GenericYesNoDialog/YesButton");
     }
 
     [Fact]
@@ -31,6 +32,7 @@ public class JobsD2Tests
             // The remote config's calendar is for players past their first day.
             user.Stats.InstallDate = DateTime.UtcNow.AddDays(-1);
             BackToTheLobby();
+            ClosePrompts(InProcess.Run);
             Assert.Equal("1", Text(Calendar + "/Today/TextMeshDay"));
             Assert.Equal("Advent Calendar", Text(Dialogs + "AdventCalendarDialog/TitleText"));
             double credits = user.Credits;
@@ -103,6 +105,7 @@ public class JobsD2Tests
         using (HostSession game = new HostSession(data))
         {
             game.Wait(15);
+            ClosePrompts(game.Do);
             game.Do("open HollywoodClassic://LinkId/credits5000");
             game.Wait(3);
             Assert.Equal("Sorry, you've already claimed this reward.", game.Text(Dialogs + "GenericDialog/BodyText"));

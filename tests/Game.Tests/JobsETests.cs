@@ -19,22 +19,6 @@ public class JobsETests
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
 
     /// <summary>
-    /// A new player in the lobby, past its greetings: consent, connect (as a guest), the daily bonus.
-    /// </summary>
-    static HostSession NewPlayerInLobby()
-    {
-        HostSession game = new HostSession();
-        game.Wait(15);
-        game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
-        game.Wait(1);
-        game.Click(Dialogs + "FBConnectDialogue/Guest");
-        game.Wait(6);
-        game.Click(Dialogs + "DailyBonusDialog/CollectButton");
-        game.Wait(10);
-        return game;
-    }
-
-    /// <summary>
     /// A new player's game started in this process (where a test's own call reaches billing), in the
     /// lobby past its greetings; Dispose puts back the output, the server, billing and the engine.
     /// </summary>
@@ -48,12 +32,11 @@ public class JobsETests
             // now, listen to it; its SendBird runs on a window gone too): a new game gets a new one.
             typeof(ChatManager).GetField("m_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             GameHost.Start(Path.Combine(Path.GetTempPath(), "game-e-" + Guid.NewGuid().ToString("N")));
-            Do("wait 15");
-            Do("click " + Dialogs + "GDPRComplianceDialog/AcceptButton");
-            Do("click " + Dialogs + "FBConnectDialogue/Guest");
+            HostSession.Greet(global::InProcess.Run);
             Do("wait 6");
             Do("click " + Dialogs + "DailyBonusDialog/CollectButton");
             Do("wait 10");
+            HostSession.ClosePrompts(global::InProcess.Run);
         }
 
         public void Do(string command) => GameHost.Execute(command, TextWriter.Null);
@@ -95,12 +78,13 @@ public class JobsETests
         game.Wait(10);
         game.Click("PersistedElements/UICamera/SlotMachineUI/MissionMachineSpecificUI(Clone)/SpinButton");
         game.Wait(20);
+        HostSession.ClosePrompts(game.Do);
     }
 
     [Fact]
     public void ATimedChallengeCountsTheSpinsOnAMachineAndPaysItsRewardOnCollect()
     {
-        using HostSession game = NewPlayerInLobby();
+        using HostSession game = HostSession.PlayerPastDailyBonus();
         // The challenge is for players past the campaign's first stage.
         Assert.False(game.Tree().ContainsKey("Lobby/ChallengeButton"));
         FinishFirstStage(game);
@@ -138,7 +122,7 @@ public class JobsETests
     public void AMissionPickedInTheLobbyPlaysOnItsMachineToTheGoalAndItsStagePaysThenTheNextStageIsOffered()
     {
         const string Select = Dialogs + "MissionSelectDialog/";
-        using HostSession game = NewPlayerInLobby();
+        using HostSession game = HostSession.PlayerPastDailyBonus();
         double credits = Credits(game.Text("Lobby/CreditView/CreditText"));
         game.Click("Lobby/Missions/MissionButton");
         game.Wait(1);
@@ -151,6 +135,7 @@ public class JobsETests
         // back to the lobby.
         game.Click("PersistedElements/UICamera/SlotMachineUI/MissionMachineSpecificUI(Clone)/SpinButton");
         game.Wait(20);
+        HostSession.ClosePrompts(game.Do);
         Assert.Equal("5", game.Text("Lobby/Missions/Energy"));
         Assert.True(Credits(game.Text("Lobby/CreditView/CreditText")) >= credits - 200 + 10000);
 
@@ -249,7 +234,7 @@ public class JobsETests
     public void SpinsInAMachineRankThePlayerInTheRealTimeTournamentOfItsBet()
     {
         const string Window = "PersistedElements/UICamera/YoloTournamentWindow(Clone)/";
-        using HostSession game = NewPlayerInLobby();
+        using HostSession game = HostSession.PlayerPastDailyBonus();
         game.Click(Card);
         game.Wait(15);
         Assert.Equal("1-999", Await(game, Window + "TitleText", t => t != null));
@@ -269,7 +254,7 @@ public class JobsETests
     [Fact]
     public void TheWeeklyLeaderboardShowsANewPlayerUnrankedWithTheWeeksTimeLeft()
     {
-        using HostSession game = NewPlayerInLobby();
+        using HostSession game = HostSession.PlayerPastDailyBonus();
         // The button shows once the board has come.
         Assert.Equal("---", Await(game, "Lobby/WeeklyLeaders/Button/Rank", t => t != null));
         string left = game.Text("Lobby/WeeklyLeaders/Button/Timer/Text");
@@ -286,6 +271,7 @@ public class JobsETests
         const string Piggy = Dialogs + "PiggyBankCollectDialog/";
         using InProcess game = new InProcess();
         ReopenLobby(game, true);
+        HostSession.ClosePrompts(global::InProcess.Run);
         double credits = Credits(game.Text("Lobby/CreditView/CreditText"));
 
         // Half of each bet while the bank holds under 10,000 (free spins may have bet too).
@@ -309,6 +295,7 @@ public class JobsETests
         using InProcess game = new InProcess();
         // The sweepstakes are for the piggy bank's buyers, offered as the lobby opens.
         ReopenLobby(game, true);
+        HostSession.ClosePrompts(global::InProcess.Run);
         game.Do("click Lobby/PiggyBank/Button");
         IAP.PaysPurchases = true;
         game.Do("click " + Dialogs + "PiggyBankCollectDialog/OkButton");
@@ -317,7 +304,7 @@ public class JobsETests
         ReopenLobby(game);
         game.Do("type " + Intro + "EmailInputBox ann@mail.example");
         game.Do("click " + Intro + "SubmitButton");
-        game.Do("wait 2");
+        HostSession.ClosePrompts(global::InProcess.Run);
         Assert.NotNull(GameObject.Find(Dialogs + "SweepstakesThankYou"));
         game.Do("click " + Dialogs + "SweepstakesThankYou/CloseButton");
         // Five tickets for the e-mail, one a spin.
@@ -345,7 +332,7 @@ public class JobsETests
         ReopenLobby(game);
         Assert.Equal("A free card for our VIP members!", game.Text(Generic + "BodyText"));
         game.Do("click " + Generic + "XButton");
-        game.Do("wait 1");
+        HostSession.ClosePrompts(global::InProcess.Run);
         double credits = Credits(game.Text("Lobby/CreditView/CreditText"));
         game.Do("click Lobby/Scratcher/Button");
         Assert.Equal("You have 1 LuckyCard to scratch.", game.Text(Generic + "BodyText"));
@@ -362,6 +349,7 @@ public class JobsETests
         const string Bonus = Dialogs + "DailyBonusDialog/";
         using HostSession game = new HostSession();
         game.Wait(15);
+        game.Click(Dialogs + "ForceUpdateDialogue/CloseDialogueButton");
         game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
         game.Wait(1);
         double credits = Credits(game.Text("Lobby/CreditView/CreditText"));

@@ -250,23 +250,33 @@ public class JobsFGTests
     }
 
     [Fact]
-    public void ANewPlayerAcceptsTheTermsInTheLobbyAndIsNotAskedAgain()
+    public void ANewPlayerIsToldOfTheForcedUpdateOnceAcceptsTheTermsOnceAndIsOfferedTheUpdateWithEachLobby()
     {
         string data = NewDataFolder();
         using (HostSession game = new HostSession(data))
         {
             game.Wait(15);
+            // The forced update comes first (a view a player), then the terms.
+            Assert.Equal("A new version is out: update for 50,000 credits!", game.Text(Dialogs + "ForceUpdateDialogue/ModalText"));
+            game.Click(Dialogs + "ForceUpdateDialogue/CloseDialogueButton");
             game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
             game.Wait(1);
             Assert.DoesNotContain(game.Tree().Keys, k => k.StartsWith(Dialogs + "GDPRComplianceDialog"));
+            game.Click(Dialogs + "FBConnectDialogue/Guest");
+            game.Wait(7);
+            game.Click(Dialogs + "DailyBonusDialog/CollectButton");
+            game.Wait(10);
+            HostSession.ClosePrompts(game.Do);
         }
         using (HostSession game = new HostSession(data))
         {
             game.Wait(15);
-            // The lobby's start has shown its other dialogs, not the consent.
+            // The lobby's start has shown its other dialogs, not the forced update or the terms, and
+            // offers the optional update again.
             Dictionary<string, TreeNode> lobby = game.Tree();
             Assert.Contains(lobby.Keys, k => k.StartsWith(Dialogs));
-            Assert.DoesNotContain(lobby.Keys, k => k.StartsWith(Dialogs + "GDPRComplianceDialog"));
+            Assert.DoesNotContain(lobby.Keys, k => k.StartsWith(Dialogs + "GDPRComplianceDialog") || k.StartsWith(Dialogs + "ForceUpdateDialogue"));
+            HostSession.ClosePrompts(game.Do);
         }
     }
 

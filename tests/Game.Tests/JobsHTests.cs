@@ -29,10 +29,10 @@ public class JobsHTests
         Press(game, page);
     }
 
+    /// <summary>A player past the day's bonus (and so the first-time experience's scripted wins) at Orchard.</summary>
     static HostSession InMachine()
     {
-        HostSession game = new HostSession();
-        game.Wait(15);
+        HostSession game = HostSession.PlayerPastDailyBonus();
         game.Click(Card);
         game.Wait(10);
         return game;
@@ -111,20 +111,27 @@ public class JobsHTests
         Press(game, "[Enable Override Spin Results]");
         Press(game, "Select Symbols to Override Spin Results");
         Assert.StartsWith("Box \"Pick Symbols\"", game.Do("gui"));
-        Assert.Equal("20,000", game.Text(MachineUI + "/CreditDisplay"));
+        Assert.Equal("25,000", game.Text(MachineUI + "/CreditDisplay"));
     }
 
     [Fact]
     public void AdsShowsARewardedVideoWhoseCreditsThePlayerCollects()
     {
-        using HostSession game = InMachine();
-        // The first spin ends the first-time flow, after which ads are shown; the QA seed makes it pay 50.
-        Open(game, "Gameplay");
-        Type(game, "0", "5");
-        Press(game, "Overwrite Seed");
+        // A player a spin short of level 2, where the next tap of spin shows the first-time
+        // experience's last dialog; ads are shown after it.
+        using HostSession game = HostSession.PlayerPastDailyBonus();
+        Open(game, "Player Data");
+        Type(game, "20", "2");
+        Press(game, "Set User Level");
         Press(game, "X");
+        game.Click(Card);
+        game.Wait(10);
         game.Click(MachineUI + "/SpinButton");
         game.Wait(10);
+        game.Click(MachineUI + "/SpinButton");
+        game.Wait(2);
+        game.Click("PersistedElements/Dialogs/Bet_Level_Up/OKButton");
+        double credits = double.Parse(game.Text(MachineUI + "/CreditDisplay"), System.Globalization.NumberStyles.Number);
         Open(game, "Ads");
         Press(game, "Load Rewarded Ad1");
         Press(game, "Show Credits Rewarded Ad1");
@@ -134,7 +141,7 @@ public class JobsHTests
 
         game.Click("PersistedElements/Dialogs/GenericDialog/ActionButton");
         game.Wait(5);
-        Assert.Equal("20,950", game.Text(MachineUI + "/CreditDisplay"));
+        Assert.Equal((credits + 1000).ToString("#,0"), game.Text(MachineUI + "/CreditDisplay"));
     }
 
     /// <summary>
