@@ -39,8 +39,9 @@ public static class Scenes
         {
             EngineHost.RegisterScene(machine, () => Machine(machine));
         }
-        // The missions' machine: its reels carry the chains that a chains mission breaks.
-        EngineHost.RegisterScene("Cherries", () => Add<ChainsMachineFeatureView>(Machine("Cherries").MainMachineView.gameObject));
+        // The missions' machine: its reels carry the chains that a chains mission breaks, each break
+        // shown over its symbol.
+        EngineHost.RegisterScene("Cherries", () => Add<ChainsMachineFeatureView>(Machine("Cherries").MainMachineView.gameObject).ChainBreakPrefab = Resources.Load<GameObject>("ChainBreak"));
         foreach (string machine in ClassicMachines)
         {
             EngineHost.RegisterScene(machine, () => Classic(machine));

@@ -78,7 +78,7 @@ public sealed class HostSession : IDisposable
     /// The prompts a lobby shows after its greetings, answered through run as they come, up to the
     /// optional update, which each entry to the lobby offers last (its file comes after the config):
     /// notifications taken, the sister app's offer, the limited-time offer, the news of the doubled
-    /// hourly bonus, an event's dialog and the update closed.
+    /// hourly bonus, an event's dialog, the challenge on offer and the update closed.
     /// </summary>
     public static void ClosePrompts(Func<string, string> run)
     {
@@ -91,6 +91,7 @@ public sealed class HostSession : IDisposable
                 : tree.Contains("\n    LimitedTimeOfferDialog") ? "LimitedTimeOfferDialog/CloseButton"
                 : tree.Contains("\n    GenericTextDialog") ? "GenericTextDialog/CloseButton"
                 : tree.Contains("\n    GameEventDialogMachine") ? "GameEventDialogMachine/CloseButton"
+                : tree.Contains("\n    TimedChallengeDialog") ? "TimedChallengeDialog/OkButton"
                 : tree.Contains("TitleText \"Install Update?\"") ? "GenericDialog/XButton" : null;
             if (prompt != null)
             {

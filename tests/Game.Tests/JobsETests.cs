@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Engine;
 using GameServer;
 using Prime31;
@@ -143,6 +144,43 @@ public class JobsETests
         game.Wait(1);
         Assert.Equal("Win credits", game.Text(Dialogs + "MissionCompleteDialog/Description"));
         Assert.Equal("+20,000", game.Text(Dialogs + "MissionCompleteDialog/CreditReward"));
+    }
+
+    [Fact]
+    public void TheCampaignsChainsMissionBreaksItsChainsAndThenItsUnlockedMachineIsFreeToPlay()
+    {
+        const string Mission = "PersistedElements/UICamera/SlotMachineUI/MissionMachineSpecificUI(Clone)/";
+        using InProcess game = new InProcess();
+        User user = UserManager.Instance.User;
+        // Past the first two stages: the second unlocks its machine for free play.
+        StageManager.Instance.SkipToStage(3, false);
+        game.Do("click Lobby/Missions/MissionButton");
+        game.Do("wait 1");
+        Assert.Equal("Break the chains", game.Text(Dialogs + "MissionCompleteDialog/Description"));
+        game.Do("click " + Dialogs + "MissionCompleteDialog/MissionSelectWidgetRoot/MissionSelectWidget(Clone)/SelectButton");
+        game.Do("wait 10");
+        double credits = user.Credits;
+        // A chain on each reel's middle row breaks where a cherry lands: three of them end the mission.
+        // (The challenge that a player past the first stage is offered is put aside.)
+        int breaks = 0;
+        for (int i = 0; i < 30 && StageManager.Instance.GetActiveStage() != null; i++)
+        {
+            UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager.CloseAllDialogs();
+            game.Do("click " + Mission + "SpinButton");
+            for (int t = 0; t < 16; t++)
+            {
+                game.Do("wait 0.5");
+                breaks = Math.Max(breaks, UnityEngine.Object.FindObjectsOfType<Transform>().Count(c => c.name == "ChainBreak(Clone)"));
+            }
+        }
+        game.Do("wait 10");
+        Assert.Null(StageManager.Instance.GetActiveStage());
+        Assert.True(breaks > 0);
+        Assert.True(user.Credits > credits + 30000 - 30 * 200);
+        HostSession.ClosePrompts(global::InProcess.Run);
+        game.Do("click Lobby/Missions/MissionButton");
+        game.Do("wait 1");
+        Assert.NotNull(GameObject.Find(Dialogs + "MissionFreePlayDialog/MissionSelectWidgetRoot/MissionSelectWidget(Clone)"));
     }
 
     const string VIPCard = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/TallCardPrefab(Clone)#1";
@@ -385,41 +423,24 @@ public class JobsETests
     [Fact]
     public void ThePiggyBankFillsAtEachTiersRateUpToItsTopCutoffThenIsFull()
     {
-        var experiments = UserManager.Instance.Experiments;
-        try
-        {
-            User user = NewPlayer(D(
-                "Experiments", L(D("Name", "PiggyBank", "Type", "NotSplit", "Value", 1L)),
-                "PurchaseConfig", D("BaseCreditsPerDollar", 1000L, "RoundCreditsFactor", 100L,
-                    "Packages", L(D("Name", "Pig", "PlatformId", "pig", "Price", 199L, "Type", "module", "Modules", L(D("Type", "PiggyBank")))),
-                    "PiggyBankPage", L(D("Name", "Pig"))),
-                "PiggyBanks", L(D("Name", "Pig", "ImgName", "pig", "PurchaseLimit", -1L,
-                    "Contribution", L(D("Cutoff", 1000L, "Percentage", 50L), D("Cutoff", 5000L, "Percentage", 10L))))), true);
-            PiggyBankManager piggy = PiggyBankManager.Instance;
-            // Breaking the bank (here empty) forgets the bank chosen for an earlier config.
-            piggy.CollectMoneyInThePiggyBank("Pig");
-
-            piggy.OnBet(100);
-            Assert.Equal(50, user.MoneyInThePiggyBank);
-            user.MoneyInThePiggyBank = 990;
-            piggy.OnBet(100);
-            Assert.Equal(1040, user.MoneyInThePiggyBank);
-            piggy.OnBet(100);
-            Assert.Equal(1050, user.MoneyInThePiggyBank);
-            user.MoneyInThePiggyBank = 4995;
-            piggy.OnBet(100);
-            Assert.Equal(5000, user.MoneyInThePiggyBank);
-            Assert.True(piggy.IsPiggyBankFull());
-            piggy.OnBet(100);
-            Assert.Equal(5000, user.MoneyInThePiggyBank);
-        }
-        finally
-        {
-            UserManager.Instance.Experiments = experiments;
-            // With no piggy bank page, breaking the bank leaves none chosen for the next game.
-            new RemoteConfig().PopulateConfigData(1, D("PurchaseConfig", D("BaseCreditsPerDollar", 1000L, "RoundCreditsFactor", 100L, "MainPage", L())));
-            PiggyBankManager.Instance.CollectMoneyInThePiggyBank("Pig");
-        }
+        // The shipped config's bank: half of a bet under 10,000, a tenth under 50,000, then nothing
+        // (its last tier, with no cutoff, leaves the bank uncapped and full).
+        EngineHost.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
+        User user = NewPlayer(Util.LoadDeserializedConfigObjectFromApp("Config"), true);
+        PiggyBankManager piggy = PiggyBankManager.Instance;
+        piggy.OnBet(100);
+        Assert.Equal(50, user.MoneyInThePiggyBank);
+        user.MoneyInThePiggyBank = 9990;
+        piggy.OnBet(100);
+        Assert.Equal(10040, user.MoneyInThePiggyBank);
+        piggy.OnBet(100);
+        Assert.Equal(10050, user.MoneyInThePiggyBank);
+        user.MoneyInThePiggyBank = 49995;
+        piggy.OnBet(100);
+        Assert.Equal(50005, user.MoneyInThePiggyBank);
+        Assert.True(piggy.IsPiggyBankFull());
+        piggy.OnBet(100);
+        Assert.Equal(50005, user.MoneyInThePiggyBank);
     }
 
     [Fact]

@@ -310,6 +310,19 @@ public class JobsFGTests
     }
 
     [Fact]
+    public void AClassicMachineShowsTheSisterAppsBannerWhoseTapOpensItsStorePage()
+    {
+        const string Banner = "PersistedElements/UICamera/CrossPromoWindow/";
+        using InProcessGame game = new InProcessGame(NewDataFolder());
+        game.Do("wait 15");
+        game.Do("click " + HostSession.CardInView(InProcess.Run, "DealNoDeal"));
+        game.Do("wait 10");
+        Assert.True(game.Until(() => GameObject.Find(Banner + "Sprite")?.GetComponent<tk2dSprite>().CurrentSprite.name == "Image"));
+        game.Do("click " + Banner + "ClickableArea");
+        Assert.Equal(new[] { "https://store.example/apps/poker-night?campaign=PokerNight&adgroup=Game&deep_link=HollywoodClassic%3A%2F%2F" }, EngineHost.OpenedUrls);
+    }
+
+    [Fact]
     public void ClosingTheOutOfCreditsOfferShowsASisterAppWhoseTapOpensItsStorePageUntilItsClickLimit()
     {
         const string Promo = Dialogs + "XPromoDialog/CrossPromoSprite";
