@@ -104,12 +104,13 @@ public class ScratcherManager
     {
         Scratcher scratcher = GetScratcher(key);
         UILogic ui = UnityEngine.Object.FindObjectOfType<UILogic>();
+        // The package's module grants the kind selected when the package is built.
+        SelectedScratcher = scratcher;
         PurchasePackage package = scratcher == null ? null : PlatformConstants.PurchaseManager.GetPackageByName(scratcher.Package);
         if (package == null || ui == null)
         {
             return;
         }
-        SelectedScratcher = scratcher;
         var executor = ui.DialogManager.CreateDialog<Assets.Payments.PurchaseExecutor>("PurchaseExecutor", "DialogPrefabs/");
         executor.Init(package, "scratcher", key);
         ui.DialogManager.Queue(executor, true);

@@ -380,6 +380,15 @@ public class JobsETests
         game.Do("click " + Generic + "ActionButton");
         game.Do("wait 5");
         Assert.Equal(credits + 5000, Credits(game.Text("Lobby/CreditView/CreditText")));
+        // With none left, the event sells more: its package's three cards.
+        game.Do("click Lobby/Scratcher/Button");
+        Assert.Equal("Get more LuckyCard to scratch!", game.Text(Generic + "BodyText"));
+        game.Do("click " + Generic + "ActionButton");
+        game.Do("wait 3");
+        game.Do("click " + Dialogs + "PurchaseExecutor/CelebrationDialog/CloseButton");
+        game.Do("wait 2");
+        game.Do("click Lobby/Scratcher/Button");
+        Assert.Equal("You have 3 LuckyCard to scratch.", game.Text(Generic + "BodyText"));
     }
     [Fact]
     public void APlayerSignedInWithFacebookHasTheDailyBonusDoubled()
