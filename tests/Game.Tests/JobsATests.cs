@@ -205,6 +205,23 @@ public class JobsATests
         }
     }
 
+    [Fact]
+    public void TheLobbysPromoCardsShowTheComingMachinesTeaserAndOfferTheWatermarkWeeksMachine()
+    {
+        using HostSession game = HostSession.PlayerPastDailyBonus();
+        // The promo cards lead the lobby: the watermark week's, then the coming machines' teaser.
+        game.Click(Cards + "TallCardPrefab(Clone)#2");
+        game.Wait(3);
+        Assert.Equal("Image", game.Tree()[Dialogs + "GenericImageDialog/EventImage"].Sprite);
+        game.Click(Dialogs + "GenericImageDialog/CloseButton");
+        game.Click(Cards + "TallCardPrefab(Clone)#1");
+        game.Wait(3);
+        Assert.Equal("Image", game.Tree()[Dialogs + "GenericRandomMachineLoaderDialog/BGImage"].Sprite);
+        game.Click(Dialogs + "GenericRandomMachineLoaderDialog/ActionButton");
+        game.Wait(10);
+        Assert.Contains("PreFSWheel/Reels/Reel1", game.Tree().Keys);
+    }
+
     /// <summary>
     /// The start in this process, for what only a test's own calls can set: commands through
     /// Run, the engine and the server put back at the end.
@@ -279,6 +296,15 @@ public class JobsATests
                 .Concat(UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager.GetCurrentDialogs()).OfType<LevelUpDialog>().Single();
             Assert.Equal("Bet_Level_Up", dialog.name);
             Assert.Equal("Level 2", dialog.LevelText.text);
+
+            // Its end doubles the lobby's hourly bonus for a day.
+            run("click " + Dialogs + "Bet_Level_Up/OKButton");
+            UnityEngine.Object.FindObjectOfType<UILogic>().GotoLobby();
+            run("wait 15");
+            var dialogs = UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager;
+            GenericTextDialog news = dialogs.GetQueuedDialogs().Concat(dialogs.GetCurrentDialogs()).OfType<GenericTextDialog>().Single();
+            Assert.Equal("You have double the Hourly Bonus for the next 24 hours", news.BodyText.text);
+            Assert.Equal(1000, ConfigManager.Instance.GetHourlyBonusOverride());
         });
     }
 

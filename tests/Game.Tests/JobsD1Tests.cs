@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Engine;
 using UnityEngine;
@@ -127,6 +128,33 @@ public class JobsD1Tests
         mailbox = game.Do("tree");
         Assert.DoesNotContain("A gift for you", mailbox);
         Assert.Contains("Title \"Free spins\"", mailbox);
+    }
+
+    [Fact]
+    public void APlayerPastLevel1BackAfterABreakIsOfferedItsMailsLimitedTimeOffer()
+    {
+        const string Offer = Dialogs + "LimitedTimeOfferDialog/";
+        InLobby((ui, lobby, user) =>
+        {
+            // At level 2 the local mail holds the offer; back after six hours away (as the admin's
+            // incentives page shifts the session's end), the new session shows it.
+            user.Exp = 5000;
+            user.UpdateLevel();
+            Do("pause");
+            user.Stats.LastPossibleSessionEnd = DateTime.UtcNow.AddHours(-6);
+            Do("resume", "wait 35");
+            // The dialogs before it closed (the day's bonus, the doubled hourly bonus's news).
+            for (int i = 0; i < 5 && !ui.DialogManager.GetCurrentDialogs().Any(d => d is LimitedTimeOfferDialog); i++)
+            {
+                ui.DialogManager.GetCurrentDialogs().ForEach(d => d.Close());
+                Do("wait 1");
+            }
+            Do("wait 3");
+            // Double the credits of its package.
+            Assert.Equal((2 * PlatformConstants.PurchaseManager.GetPackageByName("Credits499").GetGrantValue("Credits")).ToString("#,0"), Text(Offer + "CreditsTextMesh"));
+            Do("click " + Offer + "ActionButton", "wait 1");
+            Assert.NotNull(GameObject.Find(Dialogs + "PurchaseExecutor"));
+        });
     }
 
     [Fact]

@@ -281,7 +281,7 @@ public class JobsFGTests
     }
 
     [Fact]
-    public void EachSessionsProgressIsSavedAndTheNextStartLoadsTheLatest()
+    public void EachSessionsProgressIsSavedAndTheNextStartLoadsTheLatestAndUploadsThePlayersSaveOncePastLevel1()
     {
         string data = NewDataFolder();
         string credits = "20,000";
@@ -290,6 +290,14 @@ public class JobsFGTests
         {
             using HostSession game = InMachine(data);
             Assert.Equal(credits, game.Text(MachineUI + "CreditDisplay"));
+            if (session == 0)
+            {
+                // Level 2, as the admin's player data page sets it: the next start uploads the save.
+                foreach (string command in new[] { @"press A\nD\nM\nI\nN", "press Player Data", "gtype 20 3", "press Set User Level", "press X" })
+                {
+                    Assert.Equal("", game.Do(command));
+                }
+            }
             game.Click(MachineUI + "SpinButton");
             game.Wait(10);
             // A win may still be rolling up on the meter.
@@ -307,6 +315,7 @@ public class JobsFGTests
             Assert.Equal(credits, game.Text("Lobby/CreditView/CreditText"));
             Assert.Equal(experience, game.Text("Lobby/LevelView/ExpCount"));
         }
+        Assert.Contains(Directory.GetFiles(data, "User*.dat"), f => File.ReadAllText(f).Contains("\"PublishBlob\""));
     }
 
     [Fact]
