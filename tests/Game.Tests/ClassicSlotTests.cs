@@ -33,7 +33,8 @@ public class ClassicSlotTests
         }
         UserManager.Instance.NewUser();
         User user = UserManager.Instance.User;
-        user.Credits = 10000;
+        // Credits past the first-time experience's balance: the spin lands where the seed stops it.
+        user.Credits = 30000;
         user.SetBet(100, 0);
 
         // A seed (the game's QA seed) whose spin wins credits, but no free spins or bonus round.
@@ -94,7 +95,7 @@ public class ClassicSlotTests
         {
             Assert.Equal(slot.LastSpin.Result.FinalPositions[i], (int)view.Reels[i].ReelPosition);
         }
-        Assert.Equal(10000 - 100 + slot.LastSpin.GetCreditsAwarded(), user.Credits);
+        Assert.Equal(30000 - 100 + slot.LastSpin.GetCreditsAwarded(), user.Credits);
     }
 
     static bool WinsCreditsOnly(Spin spin)

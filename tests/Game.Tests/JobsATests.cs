@@ -148,7 +148,7 @@ public class JobsATests
     [Fact]
     public void ALockedMachineShowsItsLevelAndOpensFromTheToasterOnceThePlayerReachesIt()
     {
-        const string Summit = Cards + "BigCardPrefab(Clone)#1";
+        const string Summit = Cards + "BigCardPrefab(Clone)";
         using HostSession game = HostSession.NewPlayerInLobby();
         game.Click("Lobby/ClassicTab");
         game.Wait(1);
