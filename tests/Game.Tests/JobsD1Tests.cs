@@ -27,15 +27,18 @@ public class JobsD1Tests
         game.Click(Card);
         game.Wait(10);
         game.Click(MachineUI + "BetAddButton");
-        for (int i = 0; i < 40 && game.Text(MachineUI + "LevelUI/LevelText") != "2"; i++)
+        for (int i = 0; i < 60 && game.Text(MachineUI + "LevelUI/LevelText") != "2"; i++)
         {
             game.Click(MachineUI + "SpinButton");
             game.Wait(7);
         }
-        // The level-up banner closes on its own.
-        game.Wait(5);
-        game.Click(MachineUI + "SpinButton");
-        game.Wait(2);
+        // The next tap that is taken (the level-up banner closes on its own; free spins play out).
+        for (int i = 0; i < 10 && !game.Tree().ContainsKey(Dialogs + "Bet_Level_Up"); i++)
+        {
+            game.Wait(5);
+            game.Click(MachineUI + "SpinButton");
+            game.Wait(2);
+        }
         Assert.Contains(Dialogs + "Bet_Level_Up", game.Tree().Keys);
         return game.DataFolder;
     }

@@ -126,10 +126,11 @@ public class JobsHTests
         Press(game, "X");
         game.Click(Card);
         game.Wait(10);
-        game.Click(MachineUI + "/SpinButton");
-        game.Wait(10);
-        game.Click(MachineUI + "/SpinButton");
-        game.Wait(2);
+        for (int i = 0; i < 10 && !game.Tree().ContainsKey("PersistedElements/Dialogs/Bet_Level_Up"); i++)
+        {
+            game.Click(MachineUI + "/SpinButton");
+            game.Wait(10);
+        }
         game.Click("PersistedElements/Dialogs/Bet_Level_Up/OKButton");
         double credits = double.Parse(game.Text(MachineUI + "/CreditDisplay"), System.Globalization.NumberStyles.Number);
         Open(game, "Ads");
