@@ -37,13 +37,12 @@ public class JobsC1Tests
     static void Play(string machine, uint seed, Action<List<Spin>> test, string ui = UI)
     {
         TextWriter console = Console.Out;
-        // The hot seat is a singleton that other tests configure; here it stays out of the way.
-        HotSeatManager.Instance.ParseConfig(new Dictionary<string, object> { { "Enabled", false } });
         GameHost.Start(Path.Combine(Path.GetTempPath(), "game-c1-" + Guid.NewGuid().ToString("N")));
         try
         {
             Do("wait 15");
-            Do("click " + JobsBTests.CardInView(JobsBTests.Run, machine));
+            InProcess.PastScriptedWins();
+            Do("click " + HostSession.CardInView(InProcess.Run, machine));
             Do("wait 10");
             List<Spin> spins = new List<Spin>();
             SimpleMachineRoot root = UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>();
@@ -77,7 +76,7 @@ public class JobsC1Tests
             Assert.Equal(0, Player.GetResource("FreeSpin").Count);
             Assert.True(Won(spins) > 0);
             Assert.Equal(Won(spins).ToString("#,###0"), Text(UI + "WinDisplay"));
-            Assert.Equal((20000 - 100 + Won(spins)).ToString("#,###0"), Text(UI + "CreditDisplay"));
+            Assert.Equal((25000 - 100 + Won(spins)).ToString("#,###0"), Text(UI + "CreditDisplay"));
         });
     }
 
@@ -140,7 +139,7 @@ public class JobsC1Tests
             Assert.True(Shows("Cascade/Reels") && !Shows("Cascade/Cascade"));
             Assert.Equal(2220, Won(spins));
             Assert.Equal("2,220", Text(UI + "WinDisplay"));
-            Assert.Equal("22,120", Text(UI + "CreditDisplay"));
+            Assert.Equal("27,120", Text(UI + "CreditDisplay"));
         });
     }
 
@@ -160,7 +159,7 @@ public class JobsC1Tests
 
             Assert.True(Shows("PickBonus/Reels") && !Shows("PickBonus/Picks"));
             Assert.Equal("700", Text(UI + "WinDisplay"));
-            Assert.Equal("20,600", Text(UI + "CreditDisplay"));
+            Assert.Equal("25,600", Text(UI + "CreditDisplay"));
             // The next spin is the reels' again: it is charged and earns experience.
             Do("click " + UI + "SpinButton");
             Assert.Equal(200, Player.Exp);
@@ -206,7 +205,7 @@ public class JobsC1Tests
 
             Assert.True(Shows("CashGrab/Reels"));
             Assert.Equal("900", Text(UI + "WinDisplay"));
-            Assert.Equal("20,800", Text(UI + "CreditDisplay"));
+            Assert.Equal("25,800", Text(UI + "CreditDisplay"));
         });
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Engine;
 using GameServer;
 using Prime31;
@@ -15,7 +16,7 @@ using static ConfigData;
 public class JobsETests
 {
     const string Dialogs = "PersistedElements/Dialogs/";
-    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
+    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#1";
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
 
     /// <summary>
@@ -33,13 +34,11 @@ public class JobsETests
             // now, listen to it; its SendBird runs on a window gone too): a new game gets a new one.
             typeof(ChatManager).GetField("m_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             GameHost.Start(Path.Combine(Path.GetTempPath(), "game-e-" + Guid.NewGuid().ToString("N")));
-            Do("wait 15");
-            Do("click " + Dialogs + "GDPRComplianceDialog/AcceptButton");
-            Do("click " + Dialogs + "FBConnectDialogue/Guest");
+            HostSession.Greet(global::InProcess.Run);
             Do("wait 6");
             Do("click " + Dialogs + "DailyBonusDialog/CollectButton");
             Do("wait 10");
-            Do("click " + Dialogs + "SaleDialogB/CloseButton");
+            HostSession.ClosePrompts(global::InProcess.Run);
         }
 
         public void Do(string command) => GameHost.Execute(command, TextWriter.Null);
@@ -81,6 +80,7 @@ public class JobsETests
         game.Wait(10);
         game.Click("PersistedElements/UICamera/SlotMachineUI/MissionMachineSpecificUI(Clone)/SpinButton");
         game.Wait(20);
+        HostSession.ClosePrompts(game.Do);
     }
 
     [Fact]
@@ -144,6 +144,7 @@ public class JobsETests
         // back to the lobby.
         game.Click("PersistedElements/UICamera/SlotMachineUI/MissionMachineSpecificUI(Clone)/SpinButton");
         game.Wait(20);
+        HostSession.ClosePrompts(game.Do);
         Assert.Equal("5", game.Text("Lobby/Missions/Energy"));
         Assert.True(Credits(game.Text("Lobby/CreditView/CreditText")) >= credits - 200 + 10000);
 
@@ -153,7 +154,44 @@ public class JobsETests
         Assert.Equal("+20,000", game.Text(Dialogs + "MissionCompleteDialog/CreditReward"));
     }
 
-    const string VIPCard = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/TallCardPrefab(Clone)";
+    [Fact]
+    public void TheCampaignsChainsMissionBreaksItsChainsAndThenItsUnlockedMachineIsFreeToPlay()
+    {
+        const string Mission = "PersistedElements/UICamera/SlotMachineUI/MissionMachineSpecificUI(Clone)/";
+        using InProcess game = new InProcess();
+        User user = UserManager.Instance.User;
+        // Past the first two stages: the second unlocks its machine for free play.
+        StageManager.Instance.SkipToStage(3, false);
+        game.Do("click Lobby/Missions/MissionButton");
+        game.Do("wait 1");
+        Assert.Equal("Break the chains", game.Text(Dialogs + "MissionCompleteDialog/Description"));
+        game.Do("click " + Dialogs + "MissionCompleteDialog/MissionSelectWidgetRoot/MissionSelectWidget(Clone)/SelectButton");
+        game.Do("wait 10");
+        double credits = user.Credits;
+        // A chain on each reel's middle row breaks where a cherry lands: three of them end the mission.
+        // (The challenge that a player past the first stage is offered is put aside.)
+        int breaks = 0;
+        for (int i = 0; i < 30 && StageManager.Instance.GetActiveStage() != null; i++)
+        {
+            UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager.CloseAllDialogs();
+            game.Do("click " + Mission + "SpinButton");
+            for (int t = 0; t < 16; t++)
+            {
+                game.Do("wait 0.5");
+                breaks = Math.Max(breaks, UnityEngine.Object.FindObjectsOfType<Transform>().Count(c => c.name == "ChainBreak(Clone)"));
+            }
+        }
+        game.Do("wait 10");
+        Assert.Null(StageManager.Instance.GetActiveStage());
+        Assert.True(breaks > 0);
+        Assert.True(user.Credits > credits + 30000 - 30 * 200);
+        HostSession.ClosePrompts(global::InProcess.Run);
+        game.Do("click Lobby/Missions/MissionButton");
+        game.Do("wait 1");
+        Assert.NotNull(GameObject.Find(Dialogs + "MissionFreePlayDialog/MissionSelectWidgetRoot/MissionSelectWidget(Clone)"));
+    }
+
+    const string VIPCard = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/TallCardPrefab(Clone)#1";
 
     /// <summary>
     /// The machine for Silver members and up (in the lobby's Classic tab) offers the tier; the store is paid.
@@ -303,6 +341,7 @@ public class JobsETests
         const string Piggy = Dialogs + "PiggyBankCollectDialog/";
         using InProcess game = new InProcess();
         ReopenLobby(game, true);
+        HostSession.ClosePrompts(global::InProcess.Run);
         double credits = Credits(game.Text("Lobby/CreditView/CreditText"));
 
         // Half of each bet while the bank holds under 10,000 (free spins may have bet too).
@@ -356,6 +395,7 @@ public class JobsETests
         using InProcess game = new InProcess();
         // The sweepstakes are for the piggy bank's buyers, offered as the lobby opens.
         ReopenLobby(game, true);
+        HostSession.ClosePrompts(global::InProcess.Run);
         game.Do("click Lobby/PiggyBank/Button");
         IAP.PaysPurchases = true;
         game.Do("click " + Dialogs + "PiggyBankCollectDialog/OkButton");
@@ -364,7 +404,7 @@ public class JobsETests
         ReopenLobby(game);
         game.Do("type " + Intro + "EmailInputBox ann@mail.example");
         game.Do("click " + Intro + "SubmitButton");
-        game.Do("wait 2");
+        HostSession.ClosePrompts(global::InProcess.Run);
         Assert.NotNull(GameObject.Find(Dialogs + "SweepstakesThankYou"));
         game.Do("click " + Dialogs + "SweepstakesThankYou/CloseButton");
         // Five tickets for the e-mail, one a spin.
@@ -392,7 +432,7 @@ public class JobsETests
         ReopenLobby(game);
         Assert.Equal("A free card for our VIP members!", game.Text(Generic + "BodyText"));
         game.Do("click " + Generic + "XButton");
-        game.Do("wait 1");
+        HostSession.ClosePrompts(global::InProcess.Run);
         double credits = Credits(game.Text("Lobby/CreditView/CreditText"));
         game.Do("click Lobby/Scratcher/Button");
         Assert.Equal("You have 1 LuckyCard to scratch.", game.Text(Generic + "BodyText"));
@@ -402,6 +442,15 @@ public class JobsETests
         game.Do("click " + Generic + "ActionButton");
         game.Do("wait 5");
         Assert.Equal(credits + 5000, Credits(game.Text("Lobby/CreditView/CreditText")));
+        // With none left, the event sells more: its package's three cards.
+        game.Do("click Lobby/Scratcher/Button");
+        Assert.Equal("Get more LuckyCard to scratch!", game.Text(Generic + "BodyText"));
+        game.Do("click " + Generic + "ActionButton");
+        game.Do("wait 3");
+        game.Do("click " + Dialogs + "PurchaseExecutor/CelebrationDialog/CloseButton");
+        game.Do("wait 2");
+        game.Do("click Lobby/Scratcher/Button");
+        Assert.Equal("You have 3 LuckyCard to scratch.", game.Text(Generic + "BodyText"));
     }
     [Fact]
     public void APlayerSignedInWithFacebookHasTheDailyBonusDoubled()
@@ -409,6 +458,7 @@ public class JobsETests
         const string Bonus = Dialogs + "DailyBonusDialog/";
         using HostSession game = new HostSession();
         game.Wait(15);
+        game.Click(Dialogs + "ForceUpdateDialogue/CloseDialogueButton");
         game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
         game.Wait(1);
         double credits = Credits(game.Text("Lobby/CreditView/CreditText"));
@@ -444,41 +494,24 @@ public class JobsETests
     [Fact]
     public void ThePiggyBankFillsAtEachTiersRateUpToItsTopCutoffThenIsFull()
     {
-        var experiments = UserManager.Instance.Experiments;
-        try
-        {
-            User user = NewPlayer(D(
-                "Experiments", L(D("Name", "PiggyBank", "Type", "NotSplit", "Value", 1L)),
-                "PurchaseConfig", D("BaseCreditsPerDollar", 1000L, "RoundCreditsFactor", 100L,
-                    "Packages", L(D("Name", "Pig", "PlatformId", "pig", "Price", 199L, "Type", "module", "Modules", L(D("Type", "PiggyBank")))),
-                    "PiggyBankPage", L(D("Name", "Pig"))),
-                "PiggyBanks", L(D("Name", "Pig", "ImgName", "pig", "PurchaseLimit", -1L,
-                    "Contribution", L(D("Cutoff", 1000L, "Percentage", 50L), D("Cutoff", 5000L, "Percentage", 10L))))), true);
-            PiggyBankManager piggy = PiggyBankManager.Instance;
-            // Breaking the bank (here empty) forgets the bank chosen for an earlier config.
-            piggy.CollectMoneyInThePiggyBank("Pig");
-
-            piggy.OnBet(100);
-            Assert.Equal(50, user.MoneyInThePiggyBank);
-            user.MoneyInThePiggyBank = 990;
-            piggy.OnBet(100);
-            Assert.Equal(1040, user.MoneyInThePiggyBank);
-            piggy.OnBet(100);
-            Assert.Equal(1050, user.MoneyInThePiggyBank);
-            user.MoneyInThePiggyBank = 4995;
-            piggy.OnBet(100);
-            Assert.Equal(5000, user.MoneyInThePiggyBank);
-            Assert.True(piggy.IsPiggyBankFull());
-            piggy.OnBet(100);
-            Assert.Equal(5000, user.MoneyInThePiggyBank);
-        }
-        finally
-        {
-            UserManager.Instance.Experiments = experiments;
-            // With no piggy bank page, breaking the bank leaves none chosen for the next game.
-            new RemoteConfig().PopulateConfigData(1, D("PurchaseConfig", D("BaseCreditsPerDollar", 1000L, "RoundCreditsFactor", 100L, "MainPage", L())));
-            PiggyBankManager.Instance.CollectMoneyInThePiggyBank("Pig");
-        }
+        // The shipped config's bank: half of a bet under 10,000, a tenth under 50,000, then nothing
+        // (its last tier, with no cutoff, leaves the bank uncapped and full).
+        EngineHost.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
+        User user = NewPlayer(Util.LoadDeserializedConfigObjectFromApp("Config"), true);
+        PiggyBankManager piggy = PiggyBankManager.Instance;
+        piggy.OnBet(100);
+        Assert.Equal(50, user.MoneyInThePiggyBank);
+        user.MoneyInThePiggyBank = 9990;
+        piggy.OnBet(100);
+        Assert.Equal(10040, user.MoneyInThePiggyBank);
+        piggy.OnBet(100);
+        Assert.Equal(10050, user.MoneyInThePiggyBank);
+        user.MoneyInThePiggyBank = 49995;
+        piggy.OnBet(100);
+        Assert.Equal(50005, user.MoneyInThePiggyBank);
+        Assert.True(piggy.IsPiggyBankFull());
+        piggy.OnBet(100);
+        Assert.Equal(50005, user.MoneyInThePiggyBank);
     }
 
     [Fact]

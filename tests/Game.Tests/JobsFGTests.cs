@@ -14,7 +14,7 @@ using Xunit;
 [Collection("Engine")]
 public class JobsFGTests
 {
-    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)";
+    const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#1";
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
     const string Dialogs = "PersistedElements/Dialogs/";
 
@@ -276,28 +276,38 @@ public class JobsFGTests
     }
 
     [Fact]
-    public void ANewPlayerAcceptsTheTermsInTheLobbyAndIsNotAskedAgain()
+    public void ANewPlayerIsToldOfTheForcedUpdateOnceAcceptsTheTermsOnceAndIsOfferedTheUpdateWithEachLobby()
     {
         string data = NewDataFolder();
         using (HostSession game = new HostSession(data))
         {
             game.Wait(15);
+            // The forced update comes first (a view a player), then the terms.
+            Assert.Equal("A new version is out: update for 50,000 credits!", game.Text(Dialogs + "ForceUpdateDialogue/ModalText"));
+            game.Click(Dialogs + "ForceUpdateDialogue/CloseDialogueButton");
             game.Click(Dialogs + "GDPRComplianceDialog/AcceptButton");
             game.Wait(1);
             Assert.DoesNotContain(game.Tree().Keys, k => k.StartsWith(Dialogs + "GDPRComplianceDialog"));
+            game.Click(Dialogs + "FBConnectDialogue/Guest");
+            game.Wait(7);
+            game.Click(Dialogs + "DailyBonusDialog/CollectButton");
+            game.Wait(10);
+            HostSession.ClosePrompts(game.Do);
         }
         using (HostSession game = new HostSession(data))
         {
             game.Wait(15);
-            // The lobby's start has shown its other dialogs, not the consent.
+            // The lobby's start has shown its other dialogs, not the forced update or the terms, and
+            // offers the optional update again.
             Dictionary<string, TreeNode> lobby = game.Tree();
             Assert.Contains(lobby.Keys, k => k.StartsWith(Dialogs));
-            Assert.DoesNotContain(lobby.Keys, k => k.StartsWith(Dialogs + "GDPRComplianceDialog"));
+            Assert.DoesNotContain(lobby.Keys, k => k.StartsWith(Dialogs + "GDPRComplianceDialog") || k.StartsWith(Dialogs + "ForceUpdateDialogue"));
+            HostSession.ClosePrompts(game.Do);
         }
     }
 
     [Fact]
-    public void EachSessionsProgressIsSavedAndTheNextStartLoadsTheLatest()
+    public void EachSessionsProgressIsSavedAndTheNextStartLoadsTheLatestAndUploadsThePlayersSaveOncePastLevel1()
     {
         string data = NewDataFolder();
         string credits = "20,000";
@@ -306,6 +316,14 @@ public class JobsFGTests
         {
             using HostSession game = InMachine(data);
             Assert.Equal(credits, game.Text(MachineUI + "CreditDisplay"));
+            if (session == 0)
+            {
+                // Level 2, as the admin's player data page sets it: the next start uploads the save.
+                foreach (string command in new[] { @"press A\nD\nM\nI\nN", "press Player Data", "gtype 20 3", "press Set User Level", "press X" })
+                {
+                    Assert.Equal("", game.Do(command));
+                }
+            }
             game.Click(MachineUI + "SpinButton");
             game.Wait(10);
             // A win may still be rolling up on the meter.
@@ -323,6 +341,20 @@ public class JobsFGTests
             Assert.Equal(credits, game.Text("Lobby/CreditView/CreditText"));
             Assert.Equal(experience, game.Text("Lobby/LevelView/ExpCount"));
         }
+        Assert.Contains(Directory.GetFiles(data, "User*.dat"), f => File.ReadAllText(f).Contains("\"PublishBlob\""));
+    }
+
+    [Fact]
+    public void AClassicMachineShowsTheSisterAppsBannerWhoseTapOpensItsStorePage()
+    {
+        const string Banner = "PersistedElements/UICamera/CrossPromoWindow/";
+        using InProcessGame game = new InProcessGame(NewDataFolder());
+        game.Do("wait 15");
+        game.Do("click " + HostSession.CardInView(InProcess.Run, "DealNoDeal"));
+        game.Do("wait 10");
+        Assert.True(game.Until(() => GameObject.Find(Banner + "Sprite")?.GetComponent<tk2dSprite>().CurrentSprite.name == "Image"));
+        game.Do("click " + Banner + "ClickableArea");
+        Assert.Equal(new[] { "https://store.example/apps/poker-night?campaign=PokerNight&adgroup=Game&deep_link=HollywoodClassic%3A%2F%2F" }, EngineHost.OpenedUrls);
     }
 
     [Fact]
