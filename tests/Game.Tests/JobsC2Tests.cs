@@ -291,10 +291,19 @@ public class JobsC2Tests
 
     /// <summary>
     /// Sets the game's QA seed on the admin's Gameplay page (its field showing the seed set last,
-    /// or 0): the spins from here on replay from it.
+    /// or 0): the spins from here on replay from it. A new player's credits are first raised past
+    /// the first-time experience's balance (20,000) on the Player Data page, where its scripted
+    /// wins would stop the reels in place of the seed.
     /// </summary>
     static void Seed(HostSession game, uint seed, uint last = 0)
     {
+        if (last == 0)
+        {
+            JobsHTests.Open(game, "Player Data");
+            JobsHTests.Type(game, "100000", "5000");
+            JobsHTests.Press(game, "Set Credits");
+            JobsHTests.Press(game, "X");
+        }
         JobsHTests.Open(game, "Gameplay");
         JobsHTests.Type(game, last.ToString(CultureInfo.InvariantCulture), seed.ToString(CultureInfo.InvariantCulture));
         JobsHTests.Press(game, "Overwrite Seed");
@@ -331,6 +340,10 @@ public class JobsC2Tests
         game.Click(prompt + "QualifyingBtn");
         game.Wait(2);
         Assert.Equal("$200", game.Text(MachineUI + "BetDisplay"));
+        // The first tap of spin past the level up ends the first-time experience with its dialog.
+        game.Click(MachineUI + "SpinButton");
+        game.Wait(1);
+        game.Click(HostSession.Dialogs + "Bet_Level_Up/OKButton");
 
         // The QA seed lands five jackpot symbols: the grand jackpot, 100,000 and this spin's share.
         Seed(game, 1760, 5);

@@ -129,6 +129,7 @@ public class JobsHTests
         game.Wait(10);
         for (int i = 0; i < 10 && !game.Tree().ContainsKey("PersistedElements/Dialogs/Bet_Level_Up"); i++)
         {
+            game.DeclineEmailRequest();
             game.Click(MachineUI + "/SpinButton");
             game.Wait(10);
         }
