@@ -77,8 +77,9 @@ public sealed class HostSession : IDisposable
     /// <summary>
     /// The prompts a lobby shows after its greetings, answered through run as they come, up to the
     /// optional update, which each entry to the lobby offers last (its file comes after the config):
-    /// notifications taken, the sister app's offer, the sale, the limited-time offer, the news of the doubled
-    /// hourly bonus, an event's dialog, the challenge on offer and the update closed.
+    /// notifications taken, the sister app's offer, the sale, the rewards program (closed, then its
+    /// cancel confirmed), the limited-time offer, the news of the doubled hourly bonus, an event's
+    /// dialog, the challenge on offer and the update closed.
     /// </summary>
     public static void ClosePrompts(Func<string, string> run)
     {
@@ -89,6 +90,8 @@ public sealed class HostSession : IDisposable
             string prompt = tree.Contains("\n    GenericYesNoDialog") ? "GenericYesNoDialog/YesButton"
                 : tree.Contains("\n    XPromoDialog") ? "XPromoDialog/XButton"
                 : tree.Contains("\n    SaleDialogB") ? "SaleDialogB/CloseButton"
+                : tree.Contains("\n    MarqueeDialog\n      CancelPage") ? "MarqueeDialog/CancelPage/OKButton"
+                : tree.Contains("\n    MarqueeDialog") ? "MarqueeDialog/IntroPage/XButton"
                 : tree.Contains("\n    LimitedTimeOfferDialog") ? "LimitedTimeOfferDialog/CloseButton"
                 : tree.Contains("\n    GenericTextDialog") ? "GenericTextDialog/CloseButton"
                 : tree.Contains("\n    GameEventDialogMachine") ? "GameEventDialogMachine/CloseButton"

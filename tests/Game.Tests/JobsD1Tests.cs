@@ -32,10 +32,12 @@ public class JobsD1Tests
             game.Click(MachineUI + "SpinButton");
             game.Wait(7);
         }
-        // The next tap that is taken (the level-up banner closes on its own; free spins play out).
+        // The next tap that is taken (the level-up banner closes on its own; free spins play out;
+        // the level's e-mail request is declined).
         for (int i = 0; i < 10 && !game.Tree().ContainsKey(Dialogs + "Bet_Level_Up"); i++)
         {
             game.Wait(5);
+            game.DeclineEmailRequest();
             game.Click(MachineUI + "SpinButton");
             game.Wait(2);
         }
@@ -172,12 +174,14 @@ public class JobsD1Tests
             user.UpdateLevel();
             Do("click " + CardInView(InProcess.Run, "Summit"), "wait 10", "click " + Summit + "SpinButton", "wait 1");
             ui.DialogManager.CloseAllDialogs();
-            // The game's QA seeds: three eagles, 300; then three losses.
+            // The game's QA seeds: a win of 300; then three losses.
             try
             {
-                SlotLogic.OverwriteSeed(16);
+                SlotLogic.OverwriteSeed(29);
                 double credits = user.Credits;
                 Do("click " + Summit + "SpinButton", "wait 20");
+                // The level's e-mail request, which the spin queued first, declined.
+                Do("click " + Dialogs + "EmailRequest/CloseButton", "click " + Dialogs + "EmailRequest/ForfeitConfirmationPage/ForfeitButton", "wait 1");
                 Assert.Equal("+300", Text(Dialogs + "HotSeatDialog/BonusText"));
                 // The win, the hot seat's as much again, and level 2's grant, paid with its first spin.
                 Assert.Equal(credits - 100 + 300 + 300 + 2000, user.Credits);
@@ -214,7 +218,12 @@ public class JobsD1Tests
     {
         InLobby((ui, lobby, user) =>
         {
-            Do("click " + Card, "wait 10");
+            // A player at level 2, past the first-time experience's scripted wins once its first
+            // tap of spin has shown the experience's last dialog.
+            user.Exp = 5000;
+            user.UpdateLevel();
+            Do("click " + Card, "wait 10", "click " + MachineUI + "SpinButton", "wait 1");
+            ui.DialogManager.CloseAllDialogs();
             user.Credits = 5000;
             try
             {
@@ -224,6 +233,8 @@ public class JobsD1Tests
                 {
                     Do("click " + MachineUI + "SpinButton", "wait 6");
                 }
+                // The level's e-mail request, which its first spin queued, declined.
+                Do("click " + Dialogs + "EmailRequest/CloseButton", "click " + Dialogs + "EmailRequest/ForfeitConfirmationPage/ForfeitButton");
                 Do("click " + Dialogs + "FreePlayDialog/ActionButton");
                 SlotLogic.OverwriteSeed(25);
                 Do("wait 30");
