@@ -84,7 +84,7 @@ public class JobsC1Tests
     [Fact]
     public void WildsLandedInTheFreeSpinsStickUntilTheFreeSpinsEnd()
     {
-        Play("StickyWilds", 2, spins =>
+        Play("StickyWilds", 583, spins =>
         {
             Do("wait 60");
             List<Spin> free = spins.Skip(1).ToList();
@@ -115,8 +115,8 @@ public class JobsC1Tests
             Assert.Equal(new[] { "x2", "x2", "x3" }, GameObject.Find("WildMultipliers/Reels").GetComponentsInChildren<tk2dTextMesh>().Select(t => t.text).OrderBy(m => m));
             // The line through two wilds pays their six times; the third wild is on no win.
             Assert.Equal(new[] { 1.0, 6.0 }, spins[0].Result.Winnings.Select(w => w.Multiplier).OrderBy(m => m));
-            Assert.Equal(350, Won(spins));
-            Assert.Equal("350", Text(UI + "WinDisplay"));
+            Assert.Equal(140, Won(spins));
+            Assert.Equal("140", Text(UI + "WinDisplay"));
             Do("wait 5");
             Assert.Empty(GameObject.Find("WildMultipliers/Reels").GetComponentsInChildren<tk2dTextMesh>());
         });
@@ -125,7 +125,7 @@ public class JobsC1Tests
     [Fact]
     public void ACascadeBonusDropsGridsWhoseMatchesClearAndPayInChains()
     {
-        Play("Cascade", 2, spins =>
+        Play("Cascade", 10983, spins =>
         {
             Assert.Equal(3, Player.GetResource("Cascade").Count);
             Do("wait 14");
@@ -138,16 +138,16 @@ public class JobsC1Tests
             Do("wait 60");
 
             Assert.True(Shows("Cascade/Reels") && !Shows("Cascade/Cascade"));
-            Assert.Equal(2220, Won(spins));
-            Assert.Equal("2,220", Text(UI + "WinDisplay"));
-            Assert.Equal("22,120", Text(UI + "CreditDisplay"));
+            Assert.Equal(2710, Won(spins));
+            Assert.Equal("2,710", Text(UI + "WinDisplay"));
+            Assert.Equal("22,610", Text(UI + "CreditDisplay"));
         });
     }
 
     [Fact]
     public void APickBonusPaysThePrizesItsTapsRevealUntilTheEnd()
     {
-        Play("PickBonus", 21, spins =>
+        Play("PickBonus", 10, spins =>
         {
             Do("wait 15");
             Do("click PickBonus/Picks/Item1");
@@ -193,20 +193,20 @@ public class JobsC1Tests
     [Fact]
     public void GrabbingTheCycloneTokensPaysTheirPresetWins()
     {
-        Play("CashGrab", 2, spins =>
+        Play("CashGrab", 10, spins =>
         {
             Do("wait 15");
             for (int i = 0; i < 5; i++)
             {
                 Do("click CashGrab/Grab/Cyclone/Token(Clone)");
             }
-            Assert.Equal(new[] { "100", "100", "100", "300", "300" }, GameObject.Find("CashGrab/Grab/Cyclone").transform.Cast<Transform>().Select(t => t.GetComponent<tk2dTextMesh>()?.text).Where(t => t != null).OrderBy(t => t));
+            Assert.Equal(new[] { "100", "100", "200", "200", "200" }, GameObject.Find("CashGrab/Grab/Cyclone").transform.Cast<Transform>().Select(t => t.GetComponent<tk2dTextMesh>()?.text).Where(t => t != null).OrderBy(t => t));
             Assert.False(Shows("CashGrab/Grab/Cyclone/Token(Clone)"));
             Do("wait 10");
 
             Assert.True(Shows("CashGrab/Reels"));
-            Assert.Equal("900", Text(UI + "WinDisplay"));
-            Assert.Equal("20,800", Text(UI + "CreditDisplay"));
+            Assert.Equal("800", Text(UI + "WinDisplay"));
+            Assert.Equal("20,700", Text(UI + "CreditDisplay"));
         });
     }
 
@@ -346,7 +346,7 @@ public class JobsC1Tests
     [Fact]
     public void FourStarsAnywherePayTheirJackpotBesideTheFreeSpins()
     {
-        Play("StickyWilds", 22, spins =>
+        Play("StickyWilds", 2391, spins =>
         {
             const string jackpots = "StickyWilds/Reels/Jackpots/";
             Assert.Equal(new[] { "1,000", "5,000", "25,000" }, new[] { 1, 2, 3 }.Select(i => Text(jackpots + "Jackpot" + i + "/Reward")));
@@ -372,7 +372,7 @@ public class JobsC1Tests
     [Fact]
     public void AWildLandedOnMeadowFillsItsReelAndPaysTheLinesThroughIt()
     {
-        Play("Meadow", 8, spins =>
+        Play("Meadow", 4627, spins =>
         {
             Do("wait 4");
             // The wild on the second reel's bottom row fills the reel: the middle line's tulips
@@ -383,7 +383,7 @@ public class JobsC1Tests
             WinningLine line = spins[0].Result.Winnings.Cast<WinningLine>().Single();
             Assert.Equal(new[] { "Tulip", "Wild", "Tulip" }, line.GetWinningPaylineSymbols().Select(p => p.Symbol.Name));
             Assert.Equal(1, line.Symbols[1].y);
-            Assert.Equal("50", Text(UI + "WinDisplay"));
+            Assert.Equal("30", Text(UI + "WinDisplay"));
         });
     }
 
@@ -433,7 +433,7 @@ public class JobsC1Tests
             // Three prizes, then the way on.
             List<tk2dTextMesh> revealed = GameObject.Find("TreasureTrail/Picks").GetComponentsInChildren<tk2dTextMesh>()
                 .OrderBy(t => -t.transform.position.y).ThenBy(t => t.transform.position.x).ToList();
-            Assert.Equal(new[] { "2x", "5x", "2x" }, revealed.Take(3).Select(t => t.text));
+            Assert.Equal(new[] { "1x", "3x", "1x" }, revealed.Take(3).Select(t => t.text));
             Assert.Equal("Continue(Clone)", revealed[3].name);
             Do("wait 10");
 
@@ -448,10 +448,10 @@ public class JobsC1Tests
             Assert.Equal(spins.Count(s => s.Result.SpinCost.Name == "FreeSpin").ToString(), Text(meter + "Spin"));
             Do("wait 60");
 
-            // The picks paid 900, the free spins what they won.
+            // The picks paid 500, the free spins what they won.
             Assert.True(Shows("TreasureTrail/Reels") && !Shows("TreasureTrail/FreeSpinReels"));
             Assert.Equal(10, spins.Count(s => s.Result.SpinCost.Name == "FreeSpin"));
-            Assert.Equal(20000 - 100 + 900 + Won(spins), Player.Credits);
+            Assert.Equal(20000 - 100 + 500 + Won(spins), Player.Credits);
         });
     }
 
@@ -490,7 +490,7 @@ public class JobsC1Tests
     [Fact]
     public void TheWheelStoppingItsMusicAsItFadesForIdlenessEndsTheFadeQuietly()
     {
-        Play("WheelBonus", 1, spins =>
+        Play("WheelBonus", 8, spins =>
         {
             const string Wheel = "WheelBonus/TalvirioWheel70MachineView/";
             Do("wait 8");

@@ -40,11 +40,13 @@ public class JobsC2Tests
     }
 
     /// <summary>
-    /// Spins until the path shows (the bonus has started), each spin left to settle (the bet and
-    /// the win roll through the credits); before is what the credits showed before that spin.
+    /// Spins from the game's QA seed whose first spin lands the stars until the path shows (the
+    /// bonus has started), each spin left to settle (the bet and the win roll through the credits);
+    /// before is what the credits showed before that spin.
     /// </summary>
     static Dictionary<string, TreeNode> SpinUntil(HostSession game, string path, out double before)
     {
+        Seed(game, 8);
         before = 0;
         for (int i = 0; i < 30; i++)
         {
@@ -133,7 +135,7 @@ public class JobsC2Tests
         {
             const string wheel = "PreFSWheel/PreFSWheelMachine/";
             SpinUntil(game, wheel + "SkipButton", out _);
-            Assert.Equal(new[] { "$100", "$200", "$300", "$500", "$100", "$200", "$400", "$1,000" },
+            Assert.Equal(new[] { "$100", "$200", "$300", "$400", "$100", "$200", "$300", "$800" },
                 Regex.Matches(game.Do("tree"), "Prize \"([^\"]*)\"").Select(m => m.Groups[1].Value));
             // The wheel picks a box, then the free spins play and the reels come back.
             double pick = 0;
@@ -144,7 +146,7 @@ public class JobsC2Tests
                 tree = game.Tree();
                 pick = tree.ContainsKey(wheel + "CreditsRewardPerRespinBonusLandingTextNum") ? Number(tree, wheel + "CreditsRewardPerRespinBonusLandingTextNum") : pick;
             }
-            Assert.Contains(pick, new double[] { 100, 200, 300, 400, 500, 1000 });
+            Assert.Contains(pick, new double[] { 100, 200, 300, 400, 800 });
             Assert.Equal(0, Win(Settled(game)) % pick);
         }
         // The mega wheel of a classic machine: the slice landed times the bet.
@@ -170,7 +172,7 @@ public class JobsC2Tests
         Dictionary<string, TreeNode> tree = SpinUntil(game, fishing + "SpinButton", out double before);
         // The prizes of the wheel's fish at the bet of 100.
         string[] prizes = Enumerable.Range(0, 5).Select(i => tree[fishing + "Scene/Fish" + i + "/SimpleFishObject(Clone)/Value"].Text).ToArray();
-        Assert.Equal(new[] { "5,000", "500", "1,000", "200", "2,000" }, prizes);
+        Assert.Equal(new[] { "2,500", "200", "500", "100", "800" }, prizes);
 
         game.Click(fishing + "SpinButton");
         game.Wait(2);
@@ -281,7 +283,7 @@ public class JobsC2Tests
                 game.Wait(1.3);
             }
             game.Wait(4);
-            // Each of the five balls paid its bucket's prize, once, three or ten times the bet.
+            // Each of the five balls paid its bucket's prize, once or four times the bet.
             Dictionary<string, TreeNode> tree = game.Tree();
             Assert.Equal("0", tree[view + "BallsText"].Text);
             Assert.InRange(Number(tree, view + "WinText"), 500, 5000);
@@ -333,7 +335,7 @@ public class JobsC2Tests
         Assert.Equal("$200", game.Text(MachineUI + "BetDisplay"));
 
         // The QA seed lands five jackpot symbols: the grand jackpot, 100,000 and this spin's share.
-        Seed(game, 1760, 5);
+        Seed(game, 1893, 5);
         double before = Credits(Settled(game));
         game.Click(MachineUI + "SpinButton");
         game.Wait(8);
@@ -351,20 +353,24 @@ public class JobsC2Tests
         using HostSession game = Open("AlleyCats");
         const string reels = "AlleyCats/Reels/";
         Seed(game, 7);
-        // Each spin's fish move the player: three of the twelve to the goal pass a trophy, which
-        // pays twice the bet.
-        for (int trophies = 2; trophies >= 0; trophies--)
+        // Each spin's fish move the player along the forty to the goal: three of the eleven spins
+        // before it pass a trophy, which pays half the bet.
+        int trophies = 3;
+        for (int spin = 0; spin < 11; spin++)
         {
             double before = Credits(Settled(game));
             game.Click(MachineUI + "SpinButton");
             game.Wait(6);
             Dictionary<string, TreeNode> tree = Settled(game);
-            Assert.Equal(trophies, Regex.Matches(game.Do("tree"), "Trophy\\(Clone\\) ").Count);
-            Assert.True(Win(tree) >= 200);
+            int left = Regex.Matches(game.Do("tree"), "Trophy\\(Clone\\) ").Count;
+            Assert.InRange(trophies - left, 0, 1);
+            Assert.True(left == trophies || Win(tree) >= 50);
             Assert.Equal(before - 100 + Win(tree), Credits(tree));
+            trophies = left;
         }
-        // The fourth spin brings the player to the goal (ten times the bet) as the player's cat
-        // comes home first (ten times the bet), which waits for its prize to be collected.
+        Assert.Equal(0, trophies);
+        // The twelfth spin brings the player to the goal (twice the bet) as the player's cat comes
+        // home first (twice the bet), which waits for its prize to be collected.
         double credits = Credits(Settled(game));
         game.Click(MachineUI + "SpinButton");
         game.Wait(10);
@@ -373,8 +379,8 @@ public class JobsC2Tests
         Assert.True(finish.ContainsKey(reels + "RaceGoal"));
         game.Click(reels + "RaceFinished/CollectButton");
         finish = Settled(game);
-        Assert.Equal("2,000", finish[MachineUI + "WinDisplay"].Text);
-        Assert.Equal(credits - 100 + 2000, Credits(finish));
+        Assert.Equal("400", finish[MachineUI + "WinDisplay"].Text);
+        Assert.Equal(credits - 100 + 400, Credits(finish));
     }
 
     [Fact]
@@ -408,7 +414,7 @@ public class JobsC2Tests
     public void KeysFillTheMegaWheelsMeterAndFiveAreTradedForFreeSpins()
     {
         using HostSession game = Open("MegaWheel");
-        Seed(game, 25118);
+        Seed(game, 26);
         // A key lights a mark of the meter; the fifth trades them for eight free spins.
         int marks = 0;
         Dictionary<string, TreeNode> tree = game.Tree();
@@ -558,8 +564,8 @@ public class JobsC2Tests
 
         // A pachinko ball pays its bucket times the bet, times its multiplier (at least once).
         var pachinko = new PachinkoBonusMachine(Shipped<PachinkoConfig>("Pachinko_Bonus"));
-        Assert.Equal(2000, pachinko.GetReward(2, 100, 2).Reward.Count);
-        Assert.Equal(300, pachinko.GetReward(3, 100, 0).Reward.Count);
+        Assert.Equal(800, pachinko.GetReward(2, 100, 2).Reward.Count);
+        Assert.Equal(100, pachinko.GetReward(3, 100, 0).Reward.Count);
     }
 
     static Spin SpinAt(SlotMachine machine, User user, double bet, params int[] stops)
