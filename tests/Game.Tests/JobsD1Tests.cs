@@ -177,7 +177,7 @@ public class JobsD1Tests
             // The game's QA seeds: a win of 300; then three losses.
             try
             {
-                SlotLogic.OverwriteSeed(29);
+                SlotLogic.OverwriteSeed(30);
                 double credits = user.Credits;
                 Do("click " + Summit + "SpinButton", "wait 20");
                 // The level's e-mail request, which the spin queued first, declined.
