@@ -76,6 +76,11 @@ public class HotSeatManager
         StatsManager.Instance.LogEvent("hotSeat", new Dictionary<string, object> { { "machine", machine }, { "win", creditsWon }, { "bonus", bonus } });
         if (ui != null)
         {
+            // The machine's credit meter rolls on to the balance with the bonus.
+            if (ui.CurrentSlotMachineUI != null)
+            {
+                ui.CurrentSlotMachineUI.UpdateCredits(user.Credits);
+            }
             ui.ShowHotSeatDialog(bonus);
         }
         return bonus;

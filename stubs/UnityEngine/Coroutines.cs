@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: coroutines and what they can wait for (null, WaitForSeconds,
 // WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil, WaitWhile, a nested IEnumerator or Coroutine, an
-// AsyncOperation), resumed by the frame loop.
+// AsyncOperation, a WWW in a later frame), resumed by the frame loop.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -233,6 +233,10 @@ namespace UnityEngine
                         }
                         c.wait = Coroutine.Wait.Routine;
                         return;
+                    case WWW _:
+                        // A request just sent is in flight: the coroutine goes on in a later frame.
+                        c.wait = Coroutine.Wait.Operation;
+                        return;
                     case IEnumerator nested:
                         c.stack.Push(nested);
                         continue;
@@ -257,7 +261,7 @@ namespace UnityEngine
                 case Coroutine.Wait.Seconds:
                     return later && Time.time >= c.waitTime;
                 case Coroutine.Wait.Operation:
-                    return later && ((AsyncOperation)c.waitOn).isDone;
+                    return later && (c.waitOn is WWW www ? www.isDone : ((AsyncOperation)c.waitOn).isDone);
                 case Coroutine.Wait.Routine:
                     return ((Coroutine)c.waitOn).done;
                 default:

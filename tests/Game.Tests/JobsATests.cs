@@ -82,6 +82,10 @@ public class JobsATests
     {
         using HostSession game = new HostSession();
         game.Wait(15);
+        // The whole lobby, its promo cards laid out as their images come: each machine's card once.
+        game.Do("scroll Lobby/ScrollArea 0.2");
+        game.Wait(1);
+        Assert.Equal(1, game.Do("tree").Split("Stars cast the line").Length - 1);
         game.Click("Lobby/VideoTab");
         game.Wait(1);
         string tree = game.Do("tree");

@@ -11,6 +11,7 @@ using Xunit;
 /// The bonus families as a player plays them: a machine from the lobby, spins until its stars
 /// start the bonus, then the bonus's own taps.
 /// </summary>
+[Collection("Engine")]
 public class JobsC2Tests
 {
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
@@ -356,7 +357,8 @@ public class JobsC2Tests
         game.Click(MachineUI + "MachineProgressiveJackpotGUI/CollectButton");
         tree = Settled(game);
         Assert.Equal("100,002", tree[MachineUI + "WinDisplay"].Text);
-        Assert.Equal(before - 200 + 100002, Credits(tree));
+        // The day's first win on Summit is in the hot seat too: as much again.
+        Assert.Equal(before - 200 + 2 * 100002, Credits(tree));
         Assert.Equal("100,000", tree[MachineUI + "GrandJackpot"].Text);
     }
 

@@ -185,7 +185,8 @@ public class JobsD1Tests
                 Assert.Equal("+300", Text(Dialogs + "HotSeatDialog/BonusText"));
                 // The win, the hot seat's as much again, and level 2's grant, paid with its first spin.
                 Assert.Equal(credits - 100 + 300 + 300 + 2000, user.Credits);
-                Do("click " + Dialogs + "HotSeatDialog/OKButton");
+                Do("click " + Dialogs + "HotSeatDialog/OKButton", "wait 5");
+                Assert.Equal(user.Credits.ToString("#,0"), Text(Summit + "CreditDisplay"));
 
                 // Down to 5,000 credits (free play's condition).
                 user.Credits = 5000;

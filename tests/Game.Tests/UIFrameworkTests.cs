@@ -19,8 +19,11 @@ public class EngineCollection
 /// modal ones behind the modal background and the others behind the hidden one.
 /// </summary>
 [Collection("Engine")]
-public class DialogQueueTests
+public class DialogQueueTests : IDisposable
 {
+    // The server goes with each test, so that a game started next signs in to its own.
+    public void Dispose() => GameServerHost.Stop();
+
     static UILogic NewUI()
     {
         EngineHost.Reset();
