@@ -30,7 +30,7 @@ public static class Scenes
     /// <summary>
     /// The machines of the classic kind (GameLogic), each a scene of its own too.
     /// </summary>
-    public static readonly string[] ClassicMachines = { "DealNoDeal", "MoneyBags", "HiLo", "MegaWheel", "Pachinko", "Gates" };
+    public static readonly string[] ClassicMachines = { "DealNoDeal", "MoneyBags", "HiLo", "MegaWheel", "Pachinko", "Gates", "PickPrizes", "FindPairs" };
 
     public static void Register()
     {
@@ -535,7 +535,7 @@ public static class Scenes
     /// <summary>
     /// A classic machine: the game with its main slot screen, and where the machine has them its
     /// bonus screen and its free-spin slot. The bonus view is named after its bonus config's kind
-    /// (e.g. DealNoDeal: DealNoDealBonusView), with a bag or reward text for each of the config's.
+    /// (e.g. DealNoDeal: DealNoDealBonusView), with a bag, reward text or item for each of the config's.
     /// The bonus screen comes first, so that it has started before the game hides it.
     /// </summary>
     static void Classic(string name)
@@ -610,6 +610,13 @@ public static class Scenes
         if (bonus is PachinkoBonusView pachinko)
         {
             Board(pachinko, ((PachinkoConfig)bonusConfig).Buckets.Count);
+        }
+        if (bonus is PickRandomBonusView picks)
+        {
+            // An item to pick for each of the config's, or a tile for each of the board's.
+            int items = bonusConfig is FindPairConfig pairs ? 2 * pairs.Prizes.Count + pairs.EndTiles : ((PickRandomConfig)bonusConfig).NumItems;
+            picks.Items = Items<tk2dUIItem>(picks, items, 3).ToList();
+            picks.Items.ForEach(item => Add<tk2dTextMesh>("Value", item));
         }
         return bonus;
     }

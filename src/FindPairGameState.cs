@@ -16,7 +16,8 @@ public class FindPairGameState : BonusState
     {
         Spin spin = PlayRound((Machine as FindPairBonusMachine).Config);
 
-        var tiles = new Queue<Resource>(spin.Result.TotalPicks.Cast<PickRandomResult>().Select(p => p.Reward));
+        // A tile shows its picture; the one that completes a pair shows, and adds, the pair's pay.
+        var tiles = new Queue<Resource>(spin.Result.TotalPicks.Cast<PickRandomResult>().Select(p => spin.Result.WinningResources.Contains(p.Reward) ? p.Reward : new Resource { Name = p.Asset }));
         (View as IPickRandomBonusView).InitWinnings(tiles, new Queue<Resource>());
 
         base.EnterState();

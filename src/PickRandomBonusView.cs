@@ -26,7 +26,9 @@ public class PickRandomBonusView : BonusView, IPickRandomBonusView
     {
         using (Stream stream = new MemoryStream(ConfigAsset.bytes))
         {
-            StateMachine = new BonusStateMachine(new PickRandomBonusMachine(new PickRandomConfig(stream)), UserManager.Instance.User, this, GameLogic);
+            // The board of a find-the-pair config is played here too, its tiles as the items.
+            ISlotMachine machine = MachineConfig.PeekType(new MemoryStream(ConfigAsset.bytes)) == "FindPair" ? (ISlotMachine)new FindPairBonusMachine(new FindPairConfig(stream)) : new PickRandomBonusMachine(new PickRandomConfig(stream));
+            StateMachine = new BonusStateMachine(machine, UserManager.Instance.User, this, GameLogic);
         }
         foreach (tk2dUIItem item in Items)
         {

@@ -164,6 +164,30 @@ public class JobsC1Tests
             Do("click " + UI + "SpinButton");
             Assert.Equal(200, Player.Exp);
         });
+        // The classic machines' picks: prizes until the end, or a board's tiles turned until an end
+        // tile, each showing its picture, the second of a pair the pair's pay. The round's win is
+        // what it paid.
+        foreach ((string machine, string view, uint seed, string shown, string won) in new[] { ("PickPrizes", "PickRandom", 21u, "200 200 100 200 EndBonus", "700"),
+            ("FindPairs", "FindPair", 8u, "Crown Seven Bell Cherry Bar 300 2,200 1,200 EndBonus", "3,700") })
+        {
+            Play(machine, seed, spins =>
+            {
+                Do("wait 8");
+                Do("click PersistedElements/UICamera/TransitionDialog");
+                Do("wait 12");
+                string items = machine + "/" + view + "BonusView/Item";
+                string[] picks = shown.Split(' ');
+                for (int i = 1; i <= picks.Length; i++)
+                {
+                    Do("click " + items + i);
+                }
+                Assert.Equal(picks, picks.Select((p, i) => Text(items + (i + 1) + "/Value")));
+                Assert.Equal(won, Text(machine + "/" + view + "BonusView/WinText"));
+                Do("wait 25");
+                Assert.Equal(won, Text(UI + "WinDisplay"));
+                Assert.Equal((24900 + double.Parse(won, System.Globalization.NumberStyles.Number)).ToString("#,###0"), Text(UI + "CreditDisplay"));
+            });
+        }
     }
 
     [Fact]
