@@ -76,6 +76,12 @@ public class PachinkoBonusView : BonusView, IBonusView
     /// </summary>
     public void BucketHit(PachinkoBall ball, PachinkoBucketArea bucket)
     {
+        // The ball is destroyed only at the frame's end and may enter a next bucket first: it pays once.
+        if (!ball.enabled)
+        {
+            return;
+        }
+        ball.enabled = false;
         PachinkoReward reward = Machine.GetReward(bucket.Index, Bet, ball.Multiplier);
         if (OnReward != null)
         {

@@ -284,10 +284,11 @@ public class JobsC2Tests
                 game.Wait(1.3);
             }
             game.Wait(4);
-            // Each of the five balls paid its bucket's prize, once or four times the bet.
+            // Each of the five balls paid its bucket's prize once: the bet each (the fourth, in a
+            // bucket of the bet, grazes the next one, of four times the bet, before it is destroyed).
             Dictionary<string, TreeNode> tree = game.Tree();
             Assert.Equal("0", tree[view + "BallsText"].Text);
-            Assert.InRange(Number(tree, view + "WinText"), 500, 5000);
+            Assert.Equal("500", tree[view + "WinText"].Text);
             AssertPaid(game, before, tree[view + "WinText"].Text);
         }
     }
