@@ -176,7 +176,8 @@ public class SlotLogic {
         var exceptionMachineTypes = Config.MachineCategory != MachineConfig.MACHINE_TYPE_FREE_SPIN &&
                                     Config.MachineCategory != MachineConfig.MACHINE_TYPE_BONUS;
         // Feature modifiers
-        BaseBonusFeatureModifier activeBonusEvent = GameEventManager.Instance.GetActiveBonusMachineEvent(Config.Name, exceptionMachineTypes);
+        // Only the primary machine's spins draw the feature, as only there the view plays it (IsPrimaryMachine).
+        BaseBonusFeatureModifier activeBonusEvent = GameEventManager.Instance.GetActiveBonusMachineEvent(Config.Name, exceptionMachineTypes && CurrentMachine == PrimaryMachine);
         if (activeBonusEvent != null) {
             spinOptions.ActiveBasicFeatures = spinOptions.ActiveBasicFeatures ?? new List<BasicBonusFeature>();
             spinOptions.ActiveBasicFeatures.Add(activeBonusEvent.Feature);

@@ -464,6 +464,7 @@ public class JobsC2Tests
     {
         using HostSession game = Open("PreFSWheel");
         const string overlay = MachineUI + "BasicFeatureUILayer/WatermarkBonusEventUI(Clone)/";
+        Seed(game, 7);
         Dictionary<string, TreeNode> tree = game.Tree();
         Assert.Equal("500", tree[overlay + "Reward3"].Text);
         Assert.Equal("2,000", tree[overlay + "Reward5"].Text);
@@ -481,6 +482,16 @@ public class JobsC2Tests
         // The marks matched pay their reward: three the small one, five the big one.
         string celebration = tree.Keys.Single(k => k.EndsWith("(Clone)/TextField") && k.Contains("WatermarkWinCelebration"));
         Assert.Equal(celebration.Contains("_Small") ? "500" : "2,000", tree[celebration].Text);
+
+        // From the QA seed 7 the second spin also starts the machine's free spins: each one's win
+        // shows on the meters, which end at the balance the lobby shows.
+        game.Wait(50);
+        string credits = Settled(game)[MachineUI + "CreditDisplay"].Text;
+        game.Click(MachineUI + "MenuButtonSM");
+        game.Wait(1);
+        game.Click(HostSession.Dialogs + "MenuDialog/LobbyMenuButton");
+        game.Wait(10);
+        Assert.Equal(credits, game.Text("Lobby/CreditView/CreditText"));
     }
 
     /// <summary>A config as the machine ships it, built by its "Type" as the game builds it (none: a reel machine's).</summary>
