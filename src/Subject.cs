@@ -32,9 +32,8 @@ public abstract class Subject<IObservable>
     /// </summary>
     public void Notify()
     {
-        // Attaching or detaching inside Update changes the list during enumeration and throws
-        // InvalidOperationException.
-        foreach (Observer observer in Observers)
+        // A copy of the list, so an observer may attach or detach inside Update.
+        foreach (Observer observer in Observers.ToArray())
         {
             observer.Update();
         }

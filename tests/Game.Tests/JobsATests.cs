@@ -36,11 +36,14 @@ public class JobsATests
             credits = game.Text(MachineUI + "CreditDisplay");
             Assert.Equal("$100/$5,000", game.Text(MachineUI + "LevelUI/ExpCount"));
         }
+        // The returning player starts with no network.
         using (HostSession game = new HostSession(data))
         {
+            game.Do("offline");
             game.Wait(15);
             Assert.Equal(credits, game.Text("Lobby/CreditView/CreditText"));
             Assert.Equal("$100/$5,000", game.Text("Lobby/LevelView/ExpCount"));
+            Assert.DoesNotContain("Exception", game.Log);
         }
     }
 
