@@ -1,6 +1,6 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity): a sign-in service on this machine. Init and
 // login answer on a later frame; login signs in a local player; Graph API calls answer from the
-// in-memory graph below; the app link is the link the app was opened with (AppLinkUrl), if any.
+// in-memory graph below; the app link is the link the app was opened with (AppLinkUrl), if any, given once.
 using System;
 using System.Collections.Generic;
 
@@ -243,7 +243,10 @@ namespace Facebook.Unity
 
         public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback)
         {
-            VendorFrames.Later(() => callback(new Result(new Dictionary<string, object>()) { Url = AppLinkUrl }));
+            // Given once, as the SDK clears the link it opened with once it has passed it on.
+            string url = AppLinkUrl;
+            AppLinkUrl = null;
+            VendorFrames.Later(() => callback(new Result(new Dictionary<string, object>()) { Url = url }));
         }
 
         public sealed class Mobile

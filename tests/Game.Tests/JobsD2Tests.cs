@@ -87,7 +87,7 @@ public class JobsD2Tests
     }
 
     [Fact]
-    public void ARewardLinkPaysItsCreditsOnceWithItsMessage()
+    public void ARewardLinkPaysItsCreditsOnceWithItsMessageAndAMachinesLinkFallsBackToTheLobby()
     {
         string data;
         using (HostSession game = PlayerPastDailyBonus())
@@ -100,6 +100,13 @@ public class JobsD2Tests
             game.Click(Dialogs + "GenericDialog/ActionButton");
             game.Wait(10);
             Assert.Equal("30,000", game.Text("Lobby/CreditView/CreditText"));
+            // Mystery's bundle has no download address: its machine does not load, and the lobby
+            // stays (the link is followed once).
+            game.Do("open HollywoodClassic://LinkId/entermachine_Mystery");
+            game.Wait(10);
+            Assert.Equal("Connection lost. The machine could not be downloaded.", game.Text(Dialogs + "LostConnectionDialog/Text"));
+            Assert.Equal("30,000", game.Text("Lobby/CreditView/CreditText"));
+            Assert.Equal(2, game.Log.Split("Deep-Link name: HollywoodClassic://LinkId/entermachine").Length);
             data = game.DataFolder;
         }
         using (HostSession game = new HostSession(data))

@@ -2,7 +2,7 @@
 // thread pool; its result is applied on the main thread when the request is next looked at (isDone; the
 // operation SendWebRequest returns looks at it at the start of each frame), which waits for it. When the environment variable GAME_SERVER_URL is set, every
 // request goes to that base URL with its own path and query, and its original URL in X-Original-Url. A
-// request sent while the host has the device offline ends with a network error.
+// request sent while the host has the device offline, or to an address that names no host, ends with a network error.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -99,7 +99,7 @@ namespace UnityEngine.Networking
             }
             // With the device offline (EngineHost.Offline) no host name resolves, as on a device with no network.
             pending = EngineHost.Offline ? Task.FromResult(new Reply { Failure = "Cannot resolve destination host" })
-                : Exchange(BuildMessage(), uploadHandler != null, cancel.Token);
+                : Exchange(BuildMessage, uploadHandler != null, cancel.Token);
             return new UnityWebRequestAsyncOperation(this);
         }
 
@@ -166,12 +166,12 @@ namespace UnityEngine.Networking
             public string Failure;
         }
 
-        private static async Task<Reply> Exchange(HttpRequestMessage message, bool uploading, CancellationToken token)
+        private static async Task<Reply> Exchange(Func<HttpRequestMessage> build, bool uploading, CancellationToken token)
         {
             Reply reply = new Reply();
             try
             {
-                using (message)
+                using (HttpRequestMessage message = build())
                 using (HttpResponseMessage response = await Client.SendAsync(message, token).ConfigureAwait(false))
                 {
                     reply.Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
