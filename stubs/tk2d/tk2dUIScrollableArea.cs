@@ -47,7 +47,6 @@ public class tk2dUIScrollableArea : MonoBehaviour
             if (value != percent)
             {
                 percent = value;
-                UpdateContentPosition();
                 if (OnScroll != null)
                 {
                     OnScroll(this);
@@ -57,6 +56,9 @@ public class tk2dUIScrollableArea : MonoBehaviour
                     sendMessageTarget.SendMessage(SendMessageOnScrollMethodName, this);
                 }
             }
+            // As tk2d does, the content is placed by the value set even when it is unchanged (the
+            // game may have moved the content container itself).
+            UpdateContentPosition();
         }
     }
 

@@ -155,12 +155,13 @@ public class JobsATests
     }
 
     [Fact]
-    public void TheMenusLobbyButtonLeavesTheMachineForTheLobbyAsTheFilterLeftIt()
+    public void TheMenusLobbyButtonLeavesTheMachineForTheLobbyAsTheFilterAndSwipeLeftIt()
     {
         using HostSession game = new HostSession();
         game.Wait(15);
         game.Click("Lobby/VideoTab");
         game.Wait(1);
+        game.Do("scroll Lobby/ScrollArea 0.8");
         game.Click(Cards + "TallCardPrefab(Clone)#1");
         game.Wait(10);
         game.Click(MachineUI + "SpinButton");
@@ -175,6 +176,11 @@ public class JobsATests
         Assert.Contains("Flowers in bloom", tree);
         Assert.DoesNotContain("Five reels of fruit", tree);
         Assert.Equal(credits, game.Text("Lobby/CreditView/CreditText"));
+        // The last column in view; a swipe to the start shows the first.
+        Assert.Equal(5, tree.Split("Coming soon").Length - 1);
+        game.Do("scroll Lobby/ScrollArea 0");
+        game.Wait(1);
+        Assert.Equal(4, game.Do("tree").Split("Coming soon").Length - 1);
     }
 
     [Fact]
