@@ -36,7 +36,7 @@ public class SaleManager
     /// <summary>
     /// The intervention sale, else the highest-priority sale whose conditions hold and that is
     /// inside its window. A sale never started, or whose window and cooldown have both passed,
-    /// starts now; one in its cooldown is skipped.
+    /// starts now, with its reminder scheduled; one in its cooldown is skipped.
     /// </summary>
     public Sale ActiveSale
     {
@@ -62,6 +62,7 @@ public class SaleManager
                 if (!user.SaleTimestamps.TryGetValue(sale.Key, out start) || (sale.Duration > TimeSpan.Zero && now >= start + sale.Duration + sale.Cooldown))
                 {
                     user.SaleTimestamps[sale.Key] = now;
+                    IncentiveManager.Instance.FlushAndCreateSaleIncentive();
                     return sale;
                 }
                 if (sale.Duration == TimeSpan.Zero || now < start + sale.Duration)

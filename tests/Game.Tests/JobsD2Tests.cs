@@ -71,10 +71,11 @@ public class JobsD2Tests
                 Do("resume", "wait 10");
                 Assert.Equal(credits + 500, user.Credits);
                 Assert.Equal((credits + 500).ToString("#,0"), Text("Lobby/CreditView/CreditText"));
-                // Still due: the other return rewards (days 2, 3, 5 and 7), the evening's credits
-                // and the hourly bonus, an hour on.
+                // Still due: the other return rewards (days 2, 3, 5 and 7), the evening's credits,
+                // the sale's next start and the hourly bonus, an hour on.
                 Assert.Equal(4, ELANManager.Notifications.FindAll(n => n.Title == "You won 500 FREE bonus credits!").Count);
                 Assert.Contains(ELANManager.Notifications, n => n.Title == "Free Credits! Hollywood Jackpot Slots, baby!");
+                Assert.Contains(ELANManager.Notifications, n => n.Title == "A sale just started!");
                 Assert.Contains(ELANManager.Notifications, n => n.Title == "Your credit bonus is ready to collect!" && n.DueUtc > DateTime.UtcNow.AddMinutes(58));
             }
             finally
