@@ -71,10 +71,11 @@ public class JobsD2Tests
                 Do("resume", "wait 10");
                 Assert.Equal(credits + 500, user.Credits);
                 Assert.Equal((credits + 500).ToString("#,0"), Text("Lobby/CreditView/CreditText"));
-                // Still due: the other return rewards (days 2, 3, 5 and 7), the evening's credits
-                // and the hourly bonus, an hour on.
+                // Still due: the other return rewards (days 2, 3, 5 and 7), the evening's credits,
+                // the sale's next start and the hourly bonus, an hour on.
                 Assert.Equal(4, ELANManager.Notifications.FindAll(n => n.Title == "You won 500 FREE bonus credits!").Count);
                 Assert.Contains(ELANManager.Notifications, n => n.Title == "Free Credits! Hollywood Jackpot Slots, baby!");
+                Assert.Contains(ELANManager.Notifications, n => n.Title == "A sale just started!");
                 Assert.Contains(ELANManager.Notifications, n => n.Title == "Your credit bonus is ready to collect!" && n.DueUtc > DateTime.UtcNow.AddMinutes(58));
             }
             finally
@@ -87,7 +88,7 @@ public class JobsD2Tests
     }
 
     [Fact]
-    public void ARewardLinkPaysItsCreditsOnceWithItsMessage()
+    public void ARewardLinkPaysItsCreditsOnceWithItsMessageAndAMachinesLinkFallsBackToTheLobby()
     {
         string data;
         using (HostSession game = PlayerPastDailyBonus())
@@ -100,6 +101,13 @@ public class JobsD2Tests
             game.Click(Dialogs + "GenericDialog/ActionButton");
             game.Wait(10);
             Assert.Equal("30,000", game.Text("Lobby/CreditView/CreditText"));
+            // Mystery's bundle has no download address: its machine does not load, and the lobby
+            // stays (the link is followed once).
+            game.Do("open HollywoodClassic://LinkId/entermachine_Mystery");
+            game.Wait(10);
+            Assert.Equal("Connection lost. The machine could not be downloaded.", game.Text(Dialogs + "LostConnectionDialog/Text"));
+            Assert.Equal("30,000", game.Text("Lobby/CreditView/CreditText"));
+            Assert.Equal(2, game.Log.Split("Deep-Link name: HollywoodClassic://LinkId/entermachine").Length);
             data = game.DataFolder;
         }
         using (HostSession game = new HostSession(data))
