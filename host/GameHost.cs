@@ -27,11 +27,13 @@ public static class GameHost
         GameServerHost.FreeSpinMachines = string.Join(",", Scenes.Machines);
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", GameServerHost.Start(EngineHost.ResourcesFolder));
         // The ad server's rewarded video units, as the game's data sets them up: the first pays the
-        // credits of the remote config's AdConfig, the second resets the hourly bonus.
+        // credits of the remote config's AdConfig, the second resets the hourly bonus, the third (the
+        // code's 4x video, offered after the reset) pays four times the first's credits.
         string[] units = AdPlatformConstants.GetConfig<Engine.MoPubConfig>().RewardedVideoAdUnits;
         var ads = (Dictionary<string, object>)Util.LoadDeserializedConfigObjectFromApp("Config")["AdConfig"];
         MoPubAndroid.Rewards[units[0]] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "credits", Amount = Convert.ToInt32(ads["RewardedVideoAmount"]) } };
         MoPubAndroid.Rewards[units[1]] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "dailyBonus" } };
+        MoPubAndroid.Rewards[units[2]] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "credits", Amount = 4 * Convert.ToInt32(ads["RewardedVideoAmount"]) } };
         Scenes.Register();
         SceneManager.LoadScene("PreLobby");
     }

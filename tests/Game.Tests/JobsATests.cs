@@ -86,12 +86,16 @@ public class JobsATests
         game.Do("scroll Lobby/ScrollArea 0.2");
         game.Wait(1);
         Assert.Equal(1, game.Do("tree").Split("Stars cast the line").Length - 1);
+        // The Classic tab's VIP card, used again on the Video tab, leaves its tier behind.
+        game.Click("Lobby/ClassicTab");
+        game.Wait(1);
         game.Click("Lobby/VideoTab");
         game.Wait(1);
         string tree = game.Do("tree");
         Assert.DoesNotContain("Five reels of fruit", tree);
         Assert.Contains("Flowers in bloom", tree);
         Assert.Equal(4, tree.Split("Coming soon").Length - 1);
+        Assert.DoesNotContain("SILVER", tree);
         game.Click(Cards + "TallCardPrefab(Clone)#1/FavoritesButton");
         // Scrolled to the end, the last column comes into view and the first leaves.
         game.Do("scroll Lobby/ScrollArea 1");

@@ -216,18 +216,19 @@ public class JobsBTests
     [Fact]
     public void TheMenusHelpShowsTheMachinesPaysUntilPlayClosesIt()
     {
-        using HostSession game = AtTheMachine();
-        game.Click(UI + "MenuButtonSM");
+        using HostSession game = AtTheMachine("GoldOrchard");
+        game.Click(Find(game, "/MenuButtonSM"));
         game.Click(Find(game, "/MenuDialog/HelpButton"));
 
-        string pays = Find(game, "/IndividualMachineInfoDialog/Orchard_reward_physical(Clone)/Pays");
+        string pays = Find(game, "/IndividualMachineInfoDialog/GoldOrchard_reward_physical(Clone)/Pays");
         Dictionary<string, TreeNode> tree = game.Tree();
-        Assert.Equal("0.2", tree[pays + "/Cherry3"].Text);
-        Assert.Equal("30", tree[pays + "/Wild5"].Text);
-        Assert.Equal("5", tree[pays + "/Scatter3"].Text);
+        Assert.Equal("2", tree[pays + "/Cherry3"].Text);
+        Assert.Equal("5", tree[pays + "/Bell3"].Text);
+        // Three Sevens pay the progressive jackpot.
+        Assert.Equal("Jackpot", tree[pays + "/Seven3"].Text);
         Assert.DoesNotContain(tree.Keys, k => k.EndsWith("/MenuDialog"));
 
-        game.Click(Find(game, "/Orchard_reward_physical(Clone)/PlayButton"));
+        game.Click(Find(game, "/GoldOrchard_reward_physical(Clone)/PlayButton"));
         Assert.DoesNotContain(game.Tree().Keys, k => k.Contains("IndividualMachineInfoDialog"));
     }
 

@@ -185,6 +185,14 @@ public class JobsC2Tests
         Assert.True(tree.ContainsKey("Fishing/Reels"));
         Assert.Contains(tree[MachineUI + "WinDisplay"].Text, prizes);
         Assert.Equal(before - 100 + Win(tree), Credits(tree));
+
+        // The next round (the seed again) opens with no win shown.
+        Seed(game, 8, 8);
+        game.Click(MachineUI + "SpinButton");
+        game.Wait(8);
+        tree = game.Tree();
+        Assert.True(tree.ContainsKey(fishing + "SpinButton"));
+        Assert.DoesNotContain(tree.Keys, k => k.StartsWith(fishing + "Win"));
     }
 
     [Fact]

@@ -97,6 +97,16 @@ public class JobsD1Tests
         tree = game.Tree();
         Assert.Equal("You have reset your hourly bonus!", tree[Dialogs + "GenericDialog/BodyText"].Text);
         Assert.StartsWith("00:0", tree["Lobby/DailyBonusButton/Text"].Text);
+        // Then the 4x video is offered: it pays four times the credits.
+        game.Click(Dialogs + "GenericDialog/ActionButton");
+        game.Wait(1);
+        credits = double.Parse(game.Text("Lobby/CreditView/CreditText"), System.Globalization.NumberStyles.Number);
+        Assert.Equal("Watch one more video for 4x the credits!", game.Text(Dialogs + "RewardVideoExtraBonus/Text"));
+        game.Click(Dialogs + "RewardVideoExtraBonus/ActionButton");
+        game.Wait(10);
+        tree = game.Tree();
+        Assert.Equal("You have recieved 4000 credits!", tree[Dialogs + "GenericDialog/BodyText"].Text);
+        Assert.Equal((credits + 4000).ToString("#,0"), tree["Lobby/CreditView/CreditText"].Text);
     }
 
     [Fact]
