@@ -155,6 +155,9 @@ public class JobsD2Tests
             Assert.Equal("market://details?id=com.CalreTro.HollywoodClassic", Assert.Single(EngineHost.OpenedUrls));
             // Rated this version, the player is asked no more.
             Assert.False(lobby.CanShowRateApp());
+            // The menu's row opens the store page too.
+            Do("click Lobby/MenuButtonSM", "click " + Dialogs + "MenuDialog/RateAppButton");
+            Assert.Equal(new[] { EngineHost.OpenedUrls[0], EngineHost.OpenedUrls[0] }, EngineHost.OpenedUrls);
         });
     }
 

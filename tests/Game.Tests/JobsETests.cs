@@ -419,6 +419,11 @@ public class JobsETests
             tickets = game.Text("PersistedElements/UICamera/TicketsAwardedToaster/Tickets");
         }
         Assert.Equal("6", tickets);
+        // The menu offers the postcard entry, and no e-mail row once the e-mail is given.
+        game.Do("click " + MachineUI + "MenuButtonSM");
+        Assert.Null(GameObject.Find(Dialogs + "MenuDialog/EmailButton"));
+        game.Do("click " + Dialogs + "MenuDialog/AlternateEntryButton");
+        Assert.Equal("For Washington State Residents Only", game.Text(Dialogs + "GenericScrollingTextDialog/TitleText"));
     }
 
     [Fact]

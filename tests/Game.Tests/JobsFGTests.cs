@@ -200,7 +200,13 @@ public class JobsFGTests
     {
         using HostSession game = HostSession.PlayerPastDailyBonus();
         game.Click("Lobby/MenuButtonSM");
-        Assert.Equal("50%", game.Text(Dialogs + "MenuDialog/SalePercentageDiscount"));
+        Dictionary<string, TreeNode> menu = game.Tree();
+        Assert.Equal("50%", menu[Dialogs + "MenuDialog/SalePercentageDiscount"].Text);
+        // The lobby's menu has no machine rows, and a guest no Facebook invites or disconnect.
+        foreach (string row in new[] { "HelpButton", "QuickSpinRow", "FavoritesRow", "AutoDownloadRow", "InviteFriends", "FBDisconnectButton" })
+        {
+            Assert.DoesNotContain(Dialogs + "MenuDialog/" + row, menu.Keys);
+        }
         game.Click(Dialogs + "MenuDialog/CloseButton");
         game.Click("Lobby/Sale/Button");
         game.Wait(1);
@@ -222,14 +228,23 @@ public class JobsFGTests
     }
 
     [Fact]
-    public void TheMenuMutesAllSoundShowsTheTermsAndTheGameKeepsTheMuteAfterARestart()
+    public void TheMenuMutesAllSoundTurnsOnQuickSpinAddsAFavouriteShowsTheTermsAndARestartKeepsThem()
     {
         string data = NewDataFolder();
         using (HostSession game = InMachine(data))
         {
             game.Click(MachineUI + "MenuButtonSM");
-            game.Click(Dialogs + "MenuDialog/MuteAll");
+            // The rows that the shipped experiments show in a machine; auto-download never.
             Dictionary<string, TreeNode> menu = game.Tree();
+            foreach (string row in new[] { "EmailButton", "PromoCodeButton", "RateAppButton", "SupportButton", "AboutButton", "AlternateEntryButton" })
+            {
+                Assert.Contains(Dialogs + "MenuDialog/" + row, menu.Keys);
+            }
+            Assert.DoesNotContain(Dialogs + "MenuDialog/AutoDownloadRow", menu.Keys);
+            game.Click(Dialogs + "MenuDialog/QuickSpinRow/QuickSpinOffButton");
+            game.Click(Dialogs + "MenuDialog/FavoritesRow/AddToFavoritesRow");
+            game.Click(Dialogs + "MenuDialog/MuteAll");
+            menu = game.Tree();
             Assert.Contains(Dialogs + "MenuDialog/MuteAllGray", menu.Keys);
             Assert.DoesNotContain(Dialogs + "MenuDialog/MuteAll", menu.Keys);
 
@@ -241,7 +256,10 @@ public class JobsFGTests
         using (HostSession game = InMachine(data))
         {
             game.Click(MachineUI + "MenuButtonSM");
-            Assert.Contains(Dialogs + "MenuDialog/MuteAllGray", game.Tree().Keys);
+            Dictionary<string, TreeNode> menu = game.Tree();
+            Assert.Contains(Dialogs + "MenuDialog/MuteAllGray", menu.Keys);
+            Assert.Contains(Dialogs + "MenuDialog/QuickSpinRow/QuickSpinOnButton", menu.Keys);
+            Assert.Contains(Dialogs + "MenuDialog/FavoritesRow/RemoveFromFavoritesRow", menu.Keys);
         }
     }
 
