@@ -303,11 +303,11 @@ public static class InProcess
     }
 
     /// <summary>
-    /// The player's credits raised past the first-time experience's balance (20,000, the start) as
-    /// the day's first bonus raises them: its spins then stop where the reels, or the game's QA
-    /// seed, stop them, not where the experience scripts a win.
+    /// The player's credits raised well past the first-time experience's balance (25,000, the start
+    /// and the day's first bonus): its spins, losing ones too, then stop where the reels, or the
+    /// game's QA seed, stop them, not where the experience scripts a win.
     /// </summary>
-    public static void PastScriptedWins() => UserManager.Instance.User.Credits = 25000;
+    public static void PastScriptedWins() => UserManager.Instance.User.Credits = 30000;
 
     /// <summary>Runs one command and gives what it printed.</summary>
     public static string Run(string command)

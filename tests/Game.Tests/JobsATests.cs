@@ -298,14 +298,19 @@ public class JobsATests
     {
         InProcess(run =>
         {
+            // The day's first bonus taken, as every new player does.
+            HostSession.Greet(run);
+            run("wait 7");
+            run("click " + Dialogs + "DailyBonusDialog/CollectButton");
             OpenMeadow(run);
             User user = UserManager.Instance.User;
+            Assert.Equal(25000, user.Credits);
             List<Spin> spins = new List<Spin>();
             UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().OnSpinObserver += s => spins.Add(s);
             run("click " + MachineUI + "SpinButton");
             run("wait 10");
             // The first spin lands where the game scripts a win; scripted wins go on while the
-            // player has 20,000 or less, and once ahead the player spins as anyone does.
+            // player has 25,000 or less, and once ahead the player spins as anyone does.
             Assert.Equal(spins[0].SpinOptions.FinalPositionsOverride, spins[0].Result.FinalPositions);
             Assert.True(spins[0].GetCreditsAwarded() > 0);
             Assert.False(user.HasFlag("Ftue_Has_Ended"));

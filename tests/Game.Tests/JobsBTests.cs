@@ -108,7 +108,7 @@ public class JobsBTests
             Do("click " + UI + "SpinButton");
             Do("wait 30");
             Assert.Equal("1,500", GameObject.Find(UI + "WinDisplay").GetComponent<tk2dTextMesh>().text);
-            Assert.Equal("26,400", GameObject.Find(UI + "CreditDisplay").GetComponent<tk2dTextMesh>().text);
+            Assert.Equal("31,400", GameObject.Find(UI + "CreditDisplay").GetComponent<tk2dTextMesh>().text);
         });
     }
 

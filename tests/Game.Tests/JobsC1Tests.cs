@@ -76,7 +76,7 @@ public class JobsC1Tests
             Assert.Equal(0, Player.GetResource("FreeSpin").Count);
             Assert.True(Won(spins) > 0);
             Assert.Equal(Won(spins).ToString("#,###0"), Text(UI + "WinDisplay"));
-            Assert.Equal((25000 - 100 + Won(spins)).ToString("#,###0"), Text(UI + "CreditDisplay"));
+            Assert.Equal((30000 - 100 + Won(spins)).ToString("#,###0"), Text(UI + "CreditDisplay"));
         });
     }
 
@@ -139,7 +139,7 @@ public class JobsC1Tests
             Assert.True(Shows("Cascade/Reels") && !Shows("Cascade/Cascade"));
             Assert.Equal(2710, Won(spins));
             Assert.Equal("2,710", Text(UI + "WinDisplay"));
-            Assert.Equal("27,610", Text(UI + "CreditDisplay"));
+            Assert.Equal("32,610", Text(UI + "CreditDisplay"));
         });
     }
 
@@ -159,7 +159,7 @@ public class JobsC1Tests
 
             Assert.True(Shows("PickBonus/Reels") && !Shows("PickBonus/Picks"));
             Assert.Equal("700", Text(UI + "WinDisplay"));
-            Assert.Equal("25,600", Text(UI + "CreditDisplay"));
+            Assert.Equal("30,600", Text(UI + "CreditDisplay"));
             // The next spin is the reels' again: it is charged and earns experience.
             Do("click " + UI + "SpinButton");
             Assert.Equal(200, Player.Exp);
@@ -205,7 +205,7 @@ public class JobsC1Tests
 
             Assert.True(Shows("CashGrab/Reels"));
             Assert.Equal("800", Text(UI + "WinDisplay"));
-            Assert.Equal("25,700", Text(UI + "CreditDisplay"));
+            Assert.Equal("30,700", Text(UI + "CreditDisplay"));
         });
     }
 
@@ -237,7 +237,7 @@ public class JobsC1Tests
             Do("wait 5");
             Assert.False(Shows("PersistedElements/Dialogs/RespinCounterDialog"));
             Assert.Equal("1,020", Text(UI + "WinDisplay"));
-            Assert.Equal("25,920", Text(UI + "CreditDisplay"));
+            Assert.Equal("30,920", Text(UI + "CreditDisplay"));
 
             // The next spin is charged again, the round's buffs gone.
             Do("click " + UI + "SpinButton");
@@ -268,7 +268,7 @@ public class JobsC1Tests
             Assert.Equal(new[] { 0, 1, 2 }, result.Winnings.Cast<WinningLine>().Select(w => w.Payline.Index).OrderBy(i => i));
             Assert.Equal(600, Won(spins));
             Assert.Equal("600", Text(UI + "WinDisplay"));
-            Assert.Equal("25,500", Text(UI + "CreditDisplay"));
+            Assert.Equal("30,500", Text(UI + "CreditDisplay"));
         });
     }
 
@@ -286,7 +286,7 @@ public class JobsC1Tests
             Assert.Equal(new[] { "Bell", "Bell", "Bell" }, revealed.MysteryReveal.ActualResults.Select(s => s.Name));
             Assert.Equal(new[] { "Bell", "Bell", "Bell" }, new[] { 1, 2, 3 }.Select(i => GameObject.Find("Mystery/Reels/Reel" + i).GetComponent<SimpleReelView>().GetSymbolAtIndex(1).Symbol.Name));
             Assert.Equal("500", Text(Classic + "WinDisplay"));
-            Assert.Equal("25,400", Text(Classic + "CreditDisplay"));
+            Assert.Equal("30,400", Text(Classic + "CreditDisplay"));
 
             // Three cherries replay once: the reels land so again, and the win pays twice.
             SlotLogic.OverwriteSeed(171);
@@ -297,7 +297,7 @@ public class JobsC1Tests
             Do("wait 10");
             Assert.Equal(600, spins[1].GetCreditsAwarded());
             Assert.Equal("600", Text(Classic + "WinDisplay"));
-            Assert.Equal("25,900", Text(Classic + "CreditDisplay"));
+            Assert.Equal("30,900", Text(Classic + "CreditDisplay"));
         }, Classic);
     }
 
@@ -327,7 +327,7 @@ public class JobsC1Tests
             Do("wait 12");
 
             // The round pays the prize of the kind matched, the gem's the progressive.
-            double won = Player.Credits - 24900;
+            double won = Player.Credits - 29900;
             if (matched[0] == "Gem")
             {
                 Assert.InRange(won, progressive, progressive * 1.1);
@@ -364,7 +364,7 @@ public class JobsC1Tests
             Do("wait 60");
 
             Assert.True(Shows("StickyWilds/Reels") && !Shows("StickyWilds/FreeSpinReels"));
-            Assert.Equal((25000 - 100 + Won(spins)).ToString("#,###0"), Text(UI + "CreditDisplay"));
+            Assert.Equal((30000 - 100 + Won(spins)).ToString("#,###0"), Text(UI + "CreditDisplay"));
         });
     }
 
@@ -450,7 +450,7 @@ public class JobsC1Tests
             // The picks paid 500, the free spins what they won.
             Assert.True(Shows("TreasureTrail/Reels") && !Shows("TreasureTrail/FreeSpinReels"));
             Assert.Equal(10, spins.Count(s => s.Result.SpinCost.Name == "FreeSpin"));
-            Assert.Equal(25000 - 100 + 500 + Won(spins), Player.Credits);
+            Assert.Equal(30000 - 100 + 500 + Won(spins), Player.Credits);
         });
     }
 
@@ -481,7 +481,7 @@ public class JobsC1Tests
             Assert.All(free.SelectMany(s => s.Result.Winnings), w => Assert.Equal(multiplier, w.Multiplier));
             Assert.True(Won(free) > 0);
             Assert.Equal("You won " + Won(free).ToString("#,###0") + " credits!", summary);
-            Assert.Equal(24900 + Won(free), Player.Credits);
+            Assert.Equal(29900 + Won(free), Player.Credits);
             Assert.False(Player.BuffManager.FreeSpinMultiplier.ContainsKey("Gates"));
         });
     }

@@ -295,7 +295,7 @@ public class JobsC2Tests
     /// <summary>
     /// Sets the game's QA seed on the admin's Gameplay page (its field showing the seed set last,
     /// or 0): the spins from here on replay from it. A new player's credits are first raised past
-    /// the first-time experience's balance (20,000) on the Player Data page, where its scripted
+    /// the first-time experience's balance (25,000) on the Player Data page, where its scripted
     /// wins would stop the reels in place of the seed.
     /// </summary>
     static void Seed(HostSession game, uint seed, uint last = 0)
@@ -303,7 +303,7 @@ public class JobsC2Tests
         if (last == 0)
         {
             JobsHTests.Open(game, "Player Data");
-            JobsHTests.Type(game, "100000", "5000");
+            JobsHTests.Type(game, "100000", "10000");
             JobsHTests.Press(game, "Set Credits");
             JobsHTests.Press(game, "X");
         }

@@ -82,6 +82,11 @@ public class JobsHTests
     public void GameplayOverwritesTheSeedAndForcesFreeSpins()
     {
         using HostSession game = InMachine();
+        // Past the first-time experience's balance (25,000), whose scripted wins outrank the seed.
+        Open(game, "Player Data");
+        Type(game, "100000", "5000");
+        Press(game, "Set Credits");
+        Press(game, "X");
         Open(game, "Gameplay");
         Assert.Contains("Orchard\\r\\nPayouts:", game.Do("gui"));
         // The game's QA seed: four cherries from the left on the middle line.
