@@ -152,11 +152,11 @@ public class JobsBTests
         });
     }
 
-    // Job 10: change the bet.
+    // Job 10: change the bet; on WildMultipliers an event adds an ante of a quarter of the bet.
     [Fact]
     public void TheBetStepsUpAndDownTheLaddersOpenAtThePlayersLevel()
     {
-        using HostSession game = AtTheMachine();
+        using HostSession game = AtTheMachine("WildMultipliers");
         Assert.False(game.Tree().ContainsKey(UI + "BetSubtractButton"));
 
         // At level 1 the ladder holds 100 and 200: the top hides the + button.
@@ -168,6 +168,13 @@ public class JobsBTests
         game.Click(UI + "BetSubtractButton");
         Assert.Equal("$100", game.Text(UI + "BetDisplay"));
         Assert.True(game.Tree().ContainsKey(UI + "BetAddButton"));
+
+        // The spin costs the bet and its ante.
+        double credits = Number(game.Text(UI + "CreditDisplay"));
+        game.Click(UI + "SpinButton");
+        game.Wait(30);
+        tree = game.Tree();
+        Assert.Equal(credits - 125 + Number(tree[UI + "WinDisplay"].Text), Number(tree[UI + "CreditDisplay"].Text));
     }
 
     // Bets by level, through SlotLogic.
