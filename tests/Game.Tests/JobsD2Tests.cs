@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Engine;
 using UnityEngine;
 using Xunit;
@@ -29,10 +30,26 @@ public class JobsD2Tests
     {
         InLobby((ui, lobby, user) =>
         {
-            // The remote config's calendar is for players past their first day.
+            // The remote config's calendar is for players past their first day; its doors count the
+            // days from its start, its dates here moved on to start now.
             user.Stats.InstallDate = DateTime.UtcNow.AddDays(-1);
-            BackToTheLobby();
-            ClosePrompts(InProcess.Run);
+            GameEvent calendar = GameEventManager.Instance.GetEvent("AdventCalendar");
+            DateRangeCondition dates = calendar.Conditions.OfType<DateRangeCondition>().Single();
+            (dates.StartDate, dates.EndDate) = (DateTime.Now, DateTime.Now + (dates.EndDate - dates.StartDate));
+            // Hours on (the calendar's start and the player's last sight of it as far back), the
+            // lobby checks its events as at its start.
+            void Later(double hours)
+            {
+                dates.StartDate = dates.StartDate.AddHours(-hours);
+                if (user.Dates.TryGetValue(calendar.GetDialogSeenKey(), out DateTime seen))
+                {
+                    user.Dates[calendar.GetDialogSeenKey()] = seen.AddHours(-hours);
+                }
+                lobby.StartCoroutine(lobby.QueueEventDialogs());
+                DateTime end = DateTime.Now.AddSeconds(3);
+                Until(() => DateTime.Now > end || ui.DialogManager.GetCurrentDialogs().Count > 0);
+            }
+            Later(0);
             Assert.Equal("1", Text(Calendar + "/Today/TextMeshDay"));
             Assert.Equal("Advent Calendar", Text(Dialogs + "AdventCalendarDialog/TitleText"));
             double credits = user.Credits;
@@ -41,10 +58,15 @@ public class JobsD2Tests
             Do("click " + Dialogs + "CalendarCollectDialog/ActionButton", "wait 10");
             Assert.Equal(credits + 5000, user.Credits);
             Assert.Equal((credits + 5000).ToString("#,0"), Text("Lobby/CreditView/CreditText"));
-            // Today's door open, the lobby shows the calendar no more today.
-            UnityEngine.SceneManagement.SceneManager.LoadScene("LobbyLoader");
-            Do("wait 20");
+            // Today's door open, the lobby shows the calendar no more today; the next day it opens
+            // at the second door.
+            Later(5);
             Assert.False(ui.DialogManager.HasDialogQueued(typeof(AdventCalendarDialog)));
+            Later(24);
+            Do("click " + Calendar + "#2", "wait 2");
+            Assert.Equal("10000 free credits!", Text(Dialogs + "CalendarCollectDialog/TitleText"));
+            Do("click " + Dialogs + "CalendarCollectDialog/ActionButton", "wait 10");
+            Assert.Equal(credits + 15000, user.Credits);
         });
     }
 
@@ -209,10 +231,11 @@ public class JobsD2Tests
     {
         InLobby((ui, lobby, user) =>
         {
+            DateTime start = GameEventManager.Instance.GetEvent("AdventCalendar").GetNextStartDate();
             int[] Doors(double days)
             {
                 ui.DialogManager.CloseAllDialogs();
-                ui.ShowAdventCalendarDialog(DateTime.Now.AddDays(days));
+                ui.ShowAdventCalendarDialog(start.AddDays(days));
                 AdventCalendarDialog calendar = (AdventCalendarDialog)ui.DialogManager.GetCurrentDialogs()[0];
                 return Array.ConvertAll(calendar.CellGrids.GetComponentsInChildren<CalendarCell>(), c => c.CurrentState);
             }
