@@ -185,7 +185,7 @@ public class JobsC1Tests
                 Assert.Equal(won, Text(machine + "/" + view + "BonusView/WinText"));
                 Do("wait 25");
                 Assert.Equal(won, Text(UI + "WinDisplay"));
-                Assert.Equal((24900 + double.Parse(won, System.Globalization.NumberStyles.Number)).ToString("#,###0"), Text(UI + "CreditDisplay"));
+                Assert.Equal((29900 + double.Parse(won, System.Globalization.NumberStyles.Number)).ToString("#,###0"), Text(UI + "CreditDisplay"));
             });
         }
     }
