@@ -243,7 +243,7 @@ namespace Facebook.Unity
 
         public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback)
         {
-            // Given once, as the SDK clears the link it opened with once it has passed it on.
+            // Given once: the app was opened by the link once.
             string url = AppLinkUrl;
             AppLinkUrl = null;
             VendorFrames.Later(() => callback(new Result(new Dictionary<string, object>()) { Url = url }));
