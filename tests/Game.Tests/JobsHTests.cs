@@ -30,7 +30,7 @@ public class JobsHTests
         Press(game, page);
     }
 
-    /// <summary>A player past the day's bonus (and so the first-time experience's scripted wins) at Orchard.</summary>
+    /// <summary>A player past the day's bonus at Orchard.</summary>
     static HostSession InMachine()
     {
         HostSession game = HostSession.PlayerPastDailyBonus();
