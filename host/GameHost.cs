@@ -31,9 +31,10 @@ public static class GameHost
         // code's 4x video, offered after the reset) pays four times the first's credits.
         string[] units = AdPlatformConstants.GetConfig<Engine.MoPubConfig>().RewardedVideoAdUnits;
         var ads = (Dictionary<string, object>)Util.LoadDeserializedConfigObjectFromApp("Config")["AdConfig"];
-        MoPubAndroid.Rewards[units[0]] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "credits", Amount = Convert.ToInt32(ads["RewardedVideoAmount"]) } };
+        int credits = Convert.ToInt32(ads["RewardedVideoAmount"]);
+        MoPubAndroid.Rewards[units[0]] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "credits", Amount = credits } };
         MoPubAndroid.Rewards[units[1]] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "dailyBonus" } };
-        MoPubAndroid.Rewards[units[2]] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "credits", Amount = 4 * Convert.ToInt32(ads["RewardedVideoAmount"]) } };
+        MoPubAndroid.Rewards[units[2]] = new List<MoPubBase.Reward> { new MoPubBase.Reward { Label = "credits", Amount = 4 * credits } };
         Scenes.Register();
         SceneManager.LoadScene("PreLobby");
     }

@@ -26,8 +26,11 @@ public class PickRandomBonusView : BonusView, IPickRandomBonusView
     {
         using (Stream stream = new MemoryStream(ConfigAsset.bytes))
         {
-            // The board of a find-the-pair config is played here too, its tiles as the items.
-            ISlotMachine machine = MachineConfig.PeekType(new MemoryStream(ConfigAsset.bytes)) == "FindPair" ? (ISlotMachine)new FindPairBonusMachine(new FindPairConfig(stream)) : new PickRandomBonusMachine(new PickRandomConfig(stream));
+            // The board of a find-the-pair config is played here too, its tiles as the items. PeekType
+            // reads from the stream, so it is rewound before the config is parsed.
+            bool pairs = MachineConfig.PeekType(stream) == "FindPair";
+            stream.Position = 0;
+            ISlotMachine machine = pairs ? (ISlotMachine)new FindPairBonusMachine(new FindPairConfig(stream)) : new PickRandomBonusMachine(new PickRandomConfig(stream));
             StateMachine = new BonusStateMachine(machine, UserManager.Instance.User, this, GameLogic);
         }
         foreach (tk2dUIItem item in Items)

@@ -56,8 +56,8 @@ public class tk2dUIScrollableArea : MonoBehaviour
                     sendMessageTarget.SendMessage(SendMessageOnScrollMethodName, this);
                 }
             }
-            // As tk2d does, the content is placed by the value set even when it is unchanged (the
-            // game may have moved the content container itself).
+            // The content is placed by the value set even when it is unchanged (the game may have
+            // moved the content container itself).
             UpdateContentPosition();
         }
     }
