@@ -96,15 +96,17 @@ public class AdStateMachine : BaseStateMachine
     {
         if (CurrentState is IdleAdState)
         {
+            NotIdleFailures = 0;
             TransitionTo(new ActiveCheckAdState(source, adUnitKey));
             return true;
         }
 
         ++NotIdleFailures;
-        // After more than five rejected requests the machine forces itself back to idle; the
-        // counter is not reset here, so every later rejected request forces idle again.
+        // After more than five rejected requests the machine forces itself back to idle and
+        // the counter starts again from zero.
         if (NotIdleFailures > 5)
         {
+            NotIdleFailures = 0;
             TransitionTo(new IdleAdState());
         }
 
@@ -116,6 +118,7 @@ public class AdStateMachine : BaseStateMachine
     {
         if (CurrentState is IdleAdState)
         {
+            NotIdleFailures = 0;
             TransitionTo(new AttemptLoadAdState(source, adUnitKey));
             return true;
         }
@@ -123,6 +126,7 @@ public class AdStateMachine : BaseStateMachine
         ++NotIdleFailures;
         if (NotIdleFailures > 5)
         {
+            NotIdleFailures = 0;
             TransitionTo(new IdleAdState());
         }
 
