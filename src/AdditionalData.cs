@@ -8,5 +8,5 @@ public class AdditionalData : ScriptableObject
     /// <summary>
     /// Each new instance gets a random value between 0 and 1.
     /// </summary>
-    public float value = UnityEngine.Random.value;
+    public float value = (float)new System.Random(Guid.NewGuid().GetHashCode()).NextDouble();
 }
