@@ -100,7 +100,7 @@ public class AdminAdventCalendarPage : AdminPage
         string newTime = localTime.ToString(); 
         if (operation.Equals("-"))
         {
-            newTime = localTime.AddDays(-1).ToString();  
+            newTime = (localTime >= DateTime.MinValue.AddDays(1) ? localTime.AddDays(-1) : localTime).ToString();  
         }
         else
         {
