@@ -26,8 +26,8 @@ public class AdminPromotionEvents : AdminPage
             new AdminElement(AdminElementType.TEXT_AREA, blob, (element) => {
         }),
             new AdminElement(AdminElementType.BUTTON, "See Scheduled Events", (element) => {
-            // blob is captured by the lambda and never reset, so each press appends another copy
-            // of the lists to the earlier text.
+            // blob is captured by the lambda and is reset on each press before the lists are appended.
+            blob = "Active Events:";
             scheduledRow[0].Text = "";
             // The returned list may be null and is skipped then; the scheduled list below is
             // iterated without a null check.
