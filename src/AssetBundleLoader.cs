@@ -114,6 +114,10 @@ public class AssetBundleLoader {
                     m_WWW.Dispose();
                     m_WWW = UnityWebRequestAssetBundle.GetAssetBundle(url, (uint)version, crc);
                     yield return m_WWW.Send();
+                    if (m_WWW.error == null && ((DownloadHandlerAssetBundle)m_WWW.downloadHandler).assetBundle != null) {
+                        success = true;
+                        break;
+                    }
                 } else {
                     Debug.LogWarning("[HTTP FAIL] RETRY HIT ERROR " + url + m_WWW.error);
                 }
