@@ -64,8 +64,8 @@ namespace Assets.Payments
             DateTime timeout = DateTime.UtcNow + TimeSpan.FromSeconds(30);
             bool timedOut = false;
 
-            // Keeps waiting after the timeout; the error is shown just once, but a late success or
-            // error is still handled below.
+            // Keeps waiting after the timeout; the error is shown just once, but a late success is
+            // still handled below.
             while (attempt.State == PurchaseAttempt.PurchaseState.Processing)
             {
                 if (DateTime.UtcNow >= timeout && !timedOut)
@@ -94,7 +94,7 @@ namespace Assets.Payments
 
                 ShowSuccess(attempt);
             }
-            else
+            else if (!timedOut)
             {
                 ShowError(attempt);
             }
