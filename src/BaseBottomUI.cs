@@ -388,7 +388,7 @@ public class BaseBottomUI : MonoBehaviour
                 // 200-wide bar, 0.25 gives a fill 50 wide. Values above 1 draw past the frame,
                 // since nothing clamps them.
                 ChallengeProgressSprite.dimensions = new Vector2(ChallengeProgressBarDimensions.x * (percentToCompletion), ChallengeProgressBarDimensions.y);
-                ChallengeProgressGlow.dimensions = new Vector2(ChallengeProgressBarDimensions.x * (percentToCompletion), ChallengeProgressBarDimensions.y);
+                if (ChallengeProgressGlow != null) ChallengeProgressGlow.dimensions = new Vector2(ChallengeProgressBarDimensions.x * (percentToCompletion), ChallengeProgressBarDimensions.y);
             }
 
             if (ChallengeProgressPercent != null)
