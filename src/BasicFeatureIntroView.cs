@@ -32,6 +32,7 @@ public class BasicFeatureIntroView : DialogView
     private MatchXFeatureUI FeatureUI;        
     private Camera Camera;           
     private Coroutine AutoCloseCoroutine;
+    private bool IsClosing;
     private SimpleMachineRoot Root;
     private Dictionary<string, object> RemoteImageURLs;
 
@@ -87,8 +88,7 @@ public class BasicFeatureIntroView : DialogView
 
     private void CloseButton_OnClick()
     {
-        // Stopping the timer only prevents a later close; if the timer already fired,
-        // CoTweenAndClose can still start a second time.
+        // Stopping the timer prevents a later close; CoTweenAndClose ignores any repeated start.
         StopCoroutine(AutoCloseCoroutine);
         StartCoroutine(CoTweenAndClose());
     }
@@ -102,6 +102,12 @@ public class BasicFeatureIntroView : DialogView
 
     private IEnumerator CoTweenAndClose()
     {
+        if (IsClosing)
+        {
+            yield break;
+        }
+        IsClosing = true;
+
         // Sound 
         SlotsAudioManager.Instance.PlayUnique(TransitionSound);
 
