@@ -349,7 +349,7 @@ public class ChallengeManager
         System.Random rnd = new System.Random();
 
         // Reads TierSpots from the singleton, not this instance.
-        foreach (KeyValuePair<int, int> tierSpot in instance.TierSpots)
+        foreach (KeyValuePair<int, int> tierSpot in instance.TierSpots ?? new Dictionary<int, int>())
         {
             for (int i = 0; i < tierSpot.Value; i++)
             {
@@ -1106,7 +1106,8 @@ public class ChallengeManager
                     // otherwise UTC, matching the clock the cooldown uses.
                     data.CompletedTime = DateTime.Now;
                 }
-                UpdateDailyProgress(user, ch, ui, data);
+                if (ui != null)
+                    UpdateDailyProgress(user, ch, ui, data);
             }
             if (OnChallengeCompleted != null)
             {
