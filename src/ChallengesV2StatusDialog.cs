@@ -205,10 +205,10 @@ public class ChallengesV2StatusDialog : ChallengeDialog
           this.NextButton.gameObject.SetActive(false);
         }
 
-        // Hides both buttons when everything fits on one page. That is the case when active
+        // Hides both buttons when everything fits on one page. That is the case when displayed
         // challenges number three or fewer, or when every eligible or redeemed challenge is a
         // completed bundle and there are no more than three.
-        if (ITEMS_PER_PAGE >= ChallengeManager.Instance.ActiveChallenges.Count ||
+        if (ITEMS_PER_PAGE >= (this.FinalDisplayChallenges != null ? this.FinalDisplayChallenges.Count : ChallengeManager.Instance.ActiveChallenges.Count) ||
             (ChallengeManager.Instance.CompletedChallengeBundlesCount == ChallengeManager.Instance.EligibleAndRedeemedChallenges.Count && 
              ChallengeManager.Instance.CompletedChallengeBundlesCount <= ITEMS_PER_PAGE)
            )
@@ -876,7 +876,7 @@ public class ChallengesV2StatusDialog : ChallengeDialog
     {
       List<Challenge> challenges = ChallengeManager.Instance.GetChallenges();
 
-      if (challenges != null)
+      if (challenges != null && challenges.Count > 0)
       {
         Challenge tempChallenge = challenges[0];
 
