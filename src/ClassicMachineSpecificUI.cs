@@ -610,9 +610,9 @@ public partial class ClassicMachineSpecificUI : BaseMachineSpecificUI
                 // The count comes from the user's resource store, so it can change between spins.
                 double freeSpinCount = UserManager.Instance.User.GetResource("mailFreespins").Count;
 
-                // Only a positive even count of "mailFreespins" shows FREE; odd counts keep the
+                // Any positive count of "mailFreespins" shows FREE in place of the
                 // numeric bet.
-                if (freeSpinCount > 0 && freeSpinCount % 2 == 0)
+                if (freeSpinCount > 0)
                 {
                     UpdateBetString("FREE");
                 }
