@@ -697,10 +697,10 @@ public class ConfigManager
     {
         // find out how many there are at the current highest level
         var currentBets = GetBetsForLevel(currentLevel);
-        var currentMax = currentBets[currentBets.Count - 1].BetAmount;
+        var currentMax = currentBets.Count > 0 ? currentBets[currentBets.Count - 1].BetAmount : 0;
 
         var machineBets = this.MachineBets.Find(m => m.Names.Contains("Default"));
-        for (int i = 0; i < machineBets.Bets.Count; ++i)
+        for (int i = 0; machineBets != null && i < machineBets.Bets.Count; ++i)
         {
             var machineBet = machineBets.Bets[i];
             if (machineBet.BetAmount > currentMax)
