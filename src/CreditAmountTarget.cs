@@ -109,6 +109,7 @@ public class CreditAmountTarget : MonoBehaviour
         {
             m_tweenSequenceAudio.Kill();
         }
+        CleanSound();
 
         // A positive RollUpTimeOverride always wins over the duration passed in.
         if (RollUpTimeOverride > 0)
