@@ -15,6 +15,10 @@ public class CrossPromoMachineLogic : MonoBehaviour
     public void OnEnable()
     {
         CrossPromotion = CrossPromotionManager.GetCrossPromotion();
+        if (CrossPromotion == null)
+        {
+            return;
+        }
         CrossPromotionManager.GetCrossPromoImage(CrossPromotion, CrossPromotion.Placement.Machine, SetSprite);
     }
 
