@@ -98,7 +98,7 @@ public class Doober : MonoBehaviour
             SpriteAlpha = 255;
             alphaSeq.AppendInterval(.85f);
 
-            alphaSeq.Append(HOTween.To(this, 0.15f, new TweenParms().Prop("SpriteAlpha", 255f).Ease(EaseType.EaseInQuad)));
+            alphaSeq.Append(HOTween.To(this, 0.15f, new TweenParms().Prop("SpriteAlpha", 0f).Ease(EaseType.EaseInQuad)));
             alphaSeq.Play();
         }
         
