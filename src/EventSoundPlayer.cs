@@ -25,6 +25,7 @@ public class EventSoundPlayer : MonoBehaviour
 	public bool AllSoundsStartVolumeAt1;
 
     private Coroutine DropAndPlayCoroutine;
+    private Dictionary<AudioSource, float> DuckedVolumes;
 
     public enum SoundEvent{
         free, 
@@ -34,7 +35,7 @@ public class EventSoundPlayer : MonoBehaviour
     private void OnEnable() 
     {
         // Any later instance destroys its whole GameObject.
-        if (Instance != null)
+        if (Instance != null && Instance != this)
         {
             Destroy(this.gameObject);
             return;
@@ -67,12 +68,13 @@ public class EventSoundPlayer : MonoBehaviour
             default: break;
             case SoundEvent.free: if (FreeIsReady) 
             {
-                // Only one ducking run is active. Stopping one midway leaves sources ducked, and
-                // the next run records those ducked volumes as the originals.
+                // Only one ducking run is active. Stopping one midway restores the volumes it
+                // ducked before the next run records the originals.
                 if (DropAndPlayCoroutine != null)
                 {
                     StopCoroutine(DropAndPlayCoroutine);
                     DropAndPlayCoroutine = null;
+                    RestoreDuckedVolumes();
                 }
 
                 DropAndPlayCoroutine = StartCoroutine(DropAndPlay(FreeWinSpinSound));
@@ -83,11 +85,22 @@ public class EventSoundPlayer : MonoBehaviour
                 {
                     StopCoroutine(DropAndPlayCoroutine);
                     DropAndPlayCoroutine = null;
+                    RestoreDuckedVolumes();
                 }
 
                 DropAndPlayCoroutine = StartCoroutine(DropAndPlay(WildWinSound));
                  WildIsReady = false; } break;
         }
+    }
+
+    private void RestoreDuckedVolumes()
+    {
+        if (DuckedVolumes == null) return;
+        foreach (KeyValuePair<AudioSource, float> entry in DuckedVolumes)
+        {
+            if (entry.Key != null) entry.Key.volume = AllSoundsStartVolumeAt1 ? 1 : entry.Value;
+        }
+        DuckedVolumes = null;
     }
 
 	public IEnumerator DropAndPlay(AudioClip sound)
@@ -98,6 +111,7 @@ public class EventSoundPlayer : MonoBehaviour
 		AudioSource[] otherAudioSources = GameObject.FindObjectsOfType<AudioSource>();
 
         Dictionary<AudioSource, float> originalVolumes = new Dictionary<AudioSource, float>();
+        DuckedVolumes = originalVolumes;
 
 		foreach (AudioSource source in otherAudioSources)
         {
@@ -126,5 +140,6 @@ public class EventSoundPlayer : MonoBehaviour
 				source.volume = 1;
 			}
 		}
+		DuckedVolumes = null;
 	}
 }
