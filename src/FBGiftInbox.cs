@@ -66,10 +66,11 @@ public class FBGiftInbox : MonoBehaviour
 
         foreach (FBGiftCell cell in GiftCells)
         {
-            // Cells are destroyed but the list is not cleared here. Populate replaces the list
+            // Cells are destroyed and the list is cleared below. Populate replaces the list
             // afterwards.
             Destroy(cell.gameObject);
         }
+        GiftCells.Clear();
     }
 
     public void Populate(List<FBRequest> requests, List<FBUser> friends, Action onSendGifts, Action<int> onOpenGift)
