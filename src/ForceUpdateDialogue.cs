@@ -31,10 +31,6 @@ public class ForceUpdateDialogue : DialogView
 		{
 			CloseDialogueButton.OnClick += Close;
 		}
-		else
-		{
-			CloseDialogueButton.gameObject.SetActive(false);
-		}
 
 		if (HeadlineImage != null)
 		{
@@ -108,7 +104,7 @@ public class ForceUpdateDialogue : DialogView
 			StartCoroutine(Util.LoadRemoteAsset(CloseBtnImage, assets["CloseImage"], 0f, 0f, 10));
 			CloseBtnImage.SortingOrder = 3;
 		}
-		else
+		else if (CloseDialogueButton != null)
 		{
 			CloseDialogueButton.gameObject.SetActive(false);
 		}
