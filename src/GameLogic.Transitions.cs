@@ -169,7 +169,7 @@ public partial class GameLogic : MonoBehaviour {
         CurrentScreenStateMachine.TransitionTo(new IdleGameState());
         ((SlotsStateMachine)CurrentScreenStateMachine).View.RaiseWaitComplete();
 
-        GameObject.Destroy(MachineEventBonus);
+        GameObject.Destroy(MachineEventBonus.gameObject);
     }
 
     /// <summary>
