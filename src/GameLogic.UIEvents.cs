@@ -203,7 +203,7 @@ public partial class GameLogic : MonoBehaviour {
             }
         }
         if(cbet > maxCapBetIndex && maxCapBetIndex != 0){
-            cbet = maxCapBetIndex;
+            cbet = Math.Max(maxCapBetIndex, 0);
         }
 
         // Adjusts the buttons only; the caller must store the returned amount.
@@ -315,7 +315,9 @@ public partial class GameLogic : MonoBehaviour {
 
         double current = this.Bet;
         Bet = UserManager.Instance.SetBet(AdjustBet(1, 0.00, true));
-        SlotsAudioManager.Instance.Play(UI.CurrentSlotMachineUI.BetButtonSounds[UI.CurrentSlotMachineUI.BetButtonSounds.Length-1], 1f);
+        if(UI.CurrentSlotMachineUI.BetButtonSounds.Length > 0){
+            SlotsAudioManager.Instance.Play(UI.CurrentSlotMachineUI.BetButtonSounds[UI.CurrentSlotMachineUI.BetButtonSounds.Length-1], 1f);
+        }
 
         // TOURNEY START
         UI.TournamentWindow.StartTournament("null");
