@@ -533,8 +533,9 @@ public partial class GameLogic : MonoBehaviour {
         }
         else {
             Autospinning = false;
-            // Subscribed each time a dialog blocks; OnDestroy removes it once, so several waits
-            // can stack the handler.
+            // Subscribed when a dialog blocks; any earlier subscription is removed first so the
+            // handler is held only once, and OnDestroy removes it.
+            UI.OnDialogBlockComplete -= new Action(UI_OnDialogBlockComplete);
             UI.OnDialogBlockComplete += new Action(UI_OnDialogBlockComplete);
         }
     }
