@@ -166,7 +166,7 @@ public class HTML5SlotLoader : SlotLoader
                 {
                     // Any web view error sends the player straight back to the lobby without a
                     // dialog.
-                    SceneManager.LoadScene("LobbyLoader");
+                    GoToLobby();
                 },
                 httpErr: null,
                 started: (msg) =>
