@@ -160,7 +160,10 @@ public class HeaderSwap : MonoBehaviour
 	}
 	protected virtual void TurnOnBanner()
 	{
-		CurrentBanner.SetActive(true);
+		if (CurrentBanner != null)
+		{
+			CurrentBanner.SetActive(true);
+		}
 	}
 
 	private void OnBaseSwitched()
