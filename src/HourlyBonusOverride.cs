@@ -32,9 +32,10 @@ public class HourlyBonusOverride
 	
 	public bool IsActiveFollowingDay()
 	{
-		// Only the day of the month is compared. A StartDate on the 5th of any month matches
-		// whenever tomorrow is the 5th.
-		if(System.DateTime.Now.AddDays(1).Day == StartDate.Day)
+		// Matches when tomorrow is the calendar date of StartDate and the override has not
+		// ended before tomorrow.
+		DateTime tomorrow = System.DateTime.Now.AddDays(1).Date;
+		if(tomorrow == StartDate.Date && EndDate >= tomorrow)
 		{
 			return true;
 		}
