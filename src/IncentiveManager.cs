@@ -664,10 +664,10 @@ class IncentiveManager
     FlushGenericNotifIncentives<DailyBonusCollectIncentive>();
 
     DailyBonusCollectIncentive incentive = new DailyBonusCollectIncentive();
-    if (UserManager.Instance.GetExperiment("DailyBonusNotif") != 0) {
+    // Without DailyBonusTrigger configs the default notification is made, as with the experiment off.
+    if (UserManager.Instance.GetExperiment("DailyBonusNotif") != 0 && NotificationConfigs.Exists(n => n.Trigger is DailyBonusTrigger)) {
       // The chosen config name is passed on together with the full config list for Init to
-      // resolve. With no DailyBonusTrigger configs, GetRandomNotifConfigName indexes an empty list
-      // on its first call.
+      // resolve.
       List<NotificationConfig> dailyBonusNotifConfigs = NotificationConfigs.FindAll(n => n.Trigger is DailyBonusTrigger);
       List<string> notifConfigNames = new List<string>();
       foreach (var config in dailyBonusNotifConfigs) {
@@ -705,9 +705,12 @@ class IncentiveManager
 
         // select random config in batch to apply to each hourly notif
         string notifName = GetRandomNotifConfigName(notifConfigNames, listPair.Key);
-        // Find returns null if the chosen name is not in NotificationConfigs. Init then receives
-        // null.
+        // Find returns null if the chosen name is not in NotificationConfigs, as with no config of
+        // this trigger type; that notification is then left out.
         NotificationConfig notifConfig = NotificationConfigs.Find(n => n.Name == notifName);
+        if (notifConfig == null) {
+          continue;
+        }
 
         HourlyBonusCollectIncentive incentive = new HourlyBonusCollectIncentive();
         incentive.Init(notifConfig, intialTargetTime);
@@ -730,8 +733,10 @@ class IncentiveManager
     // The last choice for each key is kept in the user's strings, so the same notification text is
     // not picked twice in a row when there is a choice.
     if (UserManager.Instance.User.Strings.ContainsKey(configKey) == false) { // first time calling this function, there is no prior value stored for last notif configuration
-      int randomConfigIndex = UnityEngine.Random.Range(0, notifConfigNames.Count);
-      notifConfigName = notifConfigNames[randomConfigIndex];
+      if (notifConfigNames.Count > 0) {
+        int randomConfigIndex = UnityEngine.Random.Range(0, notifConfigNames.Count);
+        notifConfigName = notifConfigNames[randomConfigIndex];
+      }
     }
     else {
       string previousNotifConfigName = UserManager.Instance.User.GetString(configKey);
@@ -746,13 +751,15 @@ class IncentiveManager
         }
       }
       else {
-        // With one or zero options, the previous name is reused even if it is no longer among the
-        // current configs.
-        notifConfigName = previousNotifConfigName;
+        // With one option it is taken. With zero options, the previous name is reused even if it
+        // is no longer among the current configs.
+        notifConfigName = notifConfigNames.Count == 1 ? notifConfigNames[0] : previousNotifConfigName;
       }
     }
 
-    UserManager.Instance.User.SetString(configKey, notifConfigName);
+    if (notifConfigName != null) {
+      UserManager.Instance.User.SetString(configKey, notifConfigName);
+    }
 
     return notifConfigName;
   }
