@@ -55,6 +55,7 @@ public class InitCustomer : Observer
         {
             UnityEngine.Debug.Log("InitCustomer:: Could Not Fetch GamesList");
             OnResultFailureCleanup();
+            return;
         }
         // Only the first game's token is sent to the server. An empty list counts as failure.
         if(ThirdPartyManager.Instance.GameList.Count > 0)
