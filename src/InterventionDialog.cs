@@ -48,10 +48,10 @@ public class InterventionDialog : DialogView
 			if(XPText != null)
 				XPText.text = (intervention.XP.XPMultiplier*100d).ToString()+"% XP";
 
-			if(XPDuration != null)
+			if(XPDuration != null && UserManager.Instance.User.Dates.ContainsKey("InterventionXPEnd"))
 			{
 				// Rounds up partial hours, so 90 minutes left shows "2 hours". This needs
-				// "InterventionXPEnd", which Fire sets for XP before the dialog is queued.
+				// "InterventionXPEnd", which Fire may not have set, so it is checked first.
 				int hours = (int)Math.Ceiling((UserManager.Instance.User.Dates["InterventionXPEnd"]-DateTime.UtcNow).TotalHours);
 				XPDuration.text = "Ends in "+hours.ToString()+" hours";
 			}
