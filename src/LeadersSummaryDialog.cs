@@ -64,9 +64,9 @@ public class LeadersSummaryDialog : DialogView
 						}
 					}
 					
-					// Passes i + 1, which the card shows as i + 2; the jackpot dialog passes 0 for
+					// Passes i, which the card shows as i + 1; the jackpot dialog passes 0 for
 					// first place.
-					TopRanks[i].SetInfo(player, i + 1, leaders[i].VIPLevel, leaders[i].Score);
+					TopRanks[i].SetInfo(player, i, leaders[i].VIPLevel, leaders[i].Score);
 				}
 				
 				if (TopPrizes[i] != null)
