@@ -61,8 +61,8 @@ public class LevelUpV3Dialog : MonoBehaviour
 
 	private void ShowLevelUpGUI()
 	{
-		Open();
 		InitTweens();
+		Open();
 		// StartPosition, when set, replaces the fixed x = 165 and z = -20, but the y value always
 		// comes from AnimateOutPositionY.
 		transform.localPosition = new Vector3(165, AnimateOutPositionY, -20);
@@ -101,7 +101,6 @@ public class LevelUpV3Dialog : MonoBehaviour
 			int i = 0;
 			int count = Tweens.Count;
 			CompleteEvent();
-			StopCoroutine("CloseToaster");
 			while (i < count)
 			{
 				Tweens[i].Complete();
@@ -109,6 +108,7 @@ public class LevelUpV3Dialog : MonoBehaviour
 				i++;
 			}
 			Tweens.Clear();
+			StopCoroutine("CloseToaster");
 		}
 	}
 
@@ -136,7 +136,7 @@ public class LevelUpV3Dialog : MonoBehaviour
 		// wait because the content may be hidden in the meantime.
 		if (gameObject.activeSelf && Content != null && Content.activeSelf)
 		{
-			StartCoroutine(CloseToaster());
+			StartCoroutine("CloseToaster");
 		}
 	}
 
