@@ -64,12 +64,12 @@ public class LevelView : LevelUI
     private void OnExpChanged(double exp)
     {
         LevelWithPercentage level = GameConfig.Instance.CalculateLevelForExp(exp);
-        // Finds the level after the current one; at the top level it is null and the experience
-        // text line throws.
+        // Finds the level after the current one; at the top level it is null and only the
+        // experience is shown.
         Level nextLevel = GameConfig.Instance.Levels.Find(l => l.LevelNum == level.Level.LevelNum + 1);
         if (ExpCount != null)
         {
-            ExpCount.text = Util.CreditFormat(exp, true, true, Util.DecimalFormat.NoDecimals, false) + "/" + Util.CreditFormat(nextLevel.RequiredExp, true, true, Util.DecimalFormat.NoDecimals, false);
+            ExpCount.text = Util.CreditFormat(exp, true, true, Util.DecimalFormat.NoDecimals, false) + (nextLevel != null ? "/" + Util.CreditFormat(nextLevel.RequiredExp, true, true, Util.DecimalFormat.NoDecimals, false) : "");
             ExpCount.Commit();
         }
 
