@@ -53,9 +53,10 @@ public class LightLine : MonoBehaviour
             GameObject inactive = GameObject.Instantiate(InactivePrefab) as GameObject;
             inactive.transform.position = pos;
             inactive.transform.parent = pairs.transform;
-            inactive.SetActive(false);
+            inactive.SetActive(true);
 
             Instances.Add(new LightPair(inactive, active));
+            Instances[Instances.Count - 1].SetActive(true);
         }
     }
 
