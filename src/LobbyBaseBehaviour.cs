@@ -147,9 +147,9 @@ public abstract class LobbyBaseBehaviour : MonoBehaviour {
             {
                 var rand = new System.Random();
                 int xPos = rand.Next((int)BaseScrollArea.ContentLength);
-                xPos = -xPos;
-                BaseScrollArea.Value = xPos;
-                UserManager.Instance.User.LastLobbyPosition = xPos;
+                float scrollValue = xPos / BaseScrollArea.ContentLength;
+                BaseScrollArea.Value = scrollValue;
+                UserManager.Instance.User.LastLobbyPosition = scrollValue;
             }
             else
             {
