@@ -224,7 +224,7 @@ public class LobbyCard : DownloadableLobbyCard
     /// <summary>
     /// Tap order: feature-machine overrides win first, then special cards' actions, then lock
     /// handling; only unlocked cards fire OnClick. A special item with an unhandled action falls
-    /// through to the lock logic, which needs Bundle.
+    /// through to the lock logic, which a card without a Bundle skips.
     /// </summary>
     protected virtual void OnClickInternal()
     {
@@ -353,6 +353,8 @@ public class LobbyCard : DownloadableLobbyCard
             }
         }
 
+        if (Bundle == null)
+            return;
         StatsManager.Instance.AppendGeneralHeartbeatStatsData("PlayerView", Bundle.Name);
         if (CanShowLock())
         {
@@ -562,6 +564,7 @@ public class LobbyCard : DownloadableLobbyCard
 
             if (bundle != null)
             {
+                IsProgressive = GameLogic.IsMachineProgressive(bundle.Name);
                 if (Util.RemoteLobbyCardMap.ContainsKey(bundle.Name) && cardState != CardState.FeaturedPointer)
                 {
                     if (Image.Collection.GetSpriteIdByName("Default") != -1)
@@ -604,7 +607,7 @@ public class LobbyCard : DownloadableLobbyCard
                 else
                 {
                     string spriteName = bundle.Name;
-                    if (IsProgressive && Image.Collection.GetSpriteIdByName(spriteName + "Progressive") != -1)
+                    if (IsProgressive && Image.Collection.GetSpriteIdByName(spriteName + "Progressive", -1) != -1)
                     {
                         spriteName = spriteName + "Progressive";
                     }
@@ -645,8 +648,14 @@ public class LobbyCard : DownloadableLobbyCard
             }
 
             // Card art whose untrimmed height matches this exact value is moved down by 3.8125
-            // units. The shift is cumulative on localPosition, so repeating Populate with such art
-            // moves it again.
+            // units. The shift is applied from the image's first recorded localPosition, so
+            // repeating Populate with such art does not move it again.
+            if (!m_imageBaseCaptured)
+            {
+                m_imageBasePosition = Image.transform.localPosition;
+                m_imageBaseCaptured = true;
+            }
+            Image.transform.localPosition = m_imageBasePosition;
             if (Mathf.Approximately(Image.CurrentSprite.GetUntrimmedBounds().size.y, 19.8125f))
             {
                 Image.transform.localPosition += new Vector3(0, -3.8125f, 0);
@@ -1651,6 +1660,8 @@ public class LobbyCard : DownloadableLobbyCard
 
     public GameObject OnlineOnlyMask;
     private bool m_isTextureDirty;
+    private bool m_imageBaseCaptured;
+    private Vector3 m_imageBasePosition;
     public void SetOffLineBanner(bool visible)
     {
         if (OnlineOnlyMask != null)
