@@ -439,6 +439,12 @@ public class LobbyCarousel : MonoBehaviour
 				position.x -= Spacing;
 				card.transform.localPosition = position;
 			}
+
+			// shift the container by the same amount so the same card stays in view
+			Transform container = ScrollArea.contentContainer.transform;
+			Vector3 containerPosition = container.localPosition;
+			containerPosition.x = Mathf.Min(containerPosition.x + Spacing, 0f);
+			container.localPosition = containerPosition;
 		}
 	}
 
