@@ -1867,9 +1867,6 @@ public class LobbyOrthoLogic : LobbyBaseBehaviour
 
 	private void SetActiveFilter(string key, bool resetPosition = false)
 	{
-		if (!UserManager.Instance.User.HasString("LobbyFilter"))
-			return;
-
 		UserManager.Instance.User.SetString("LobbyFilter", key);
 
 		var activeColor = new Color(38f / 255f, 106f / 255f, 154f / 255f);
