@@ -1096,7 +1096,7 @@ public class LobbyPage : MonoBehaviour
 		// Featured Pointers all have Unique Prefabs.
 		if (card.IsFeaturePointer())
 		{
-			Destroy(card);
+			Destroy(card.gameObject);
 		}
 		else
 		{
