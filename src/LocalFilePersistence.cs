@@ -36,11 +36,11 @@ public class LocalFilePersistence : IPersistence
         // Roughly one instance in ten reports save stats, since Range(0, 10) returns 0 to 9 and
         // only 1 matches.
         SendStats = (UnityEngine.Random.Range(0, 10) == 1);
-        // The lock and the thread are created on the main thread through the queue, so SaveUser
-        // called before that runs would lock on a null object.
+        // The lock is created here so SaveUser can use it at once; the thread is created on the
+        // main thread through the queue.
+        SaveLock = new object();
         UnityRunner.QueueActionStatic(() =>
         {
-            SaveLock = new object();
             SaveThread = new System.Threading.Thread(SaveThreadLogic);
             SaveThread.Start();
         });
