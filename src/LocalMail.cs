@@ -21,7 +21,7 @@ public class LocalMail : Mail
         {
             return false;
         }
-		DateTime convertedNow = Util.ConvertToLocal(DateTime.UtcNow);
+		DateTime convertedNow = Util.ToPST(DateTime.UtcNow);
         return convertedNow >= ExpiresAt;
 	}
 
