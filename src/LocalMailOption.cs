@@ -106,7 +106,7 @@ public class LocalMailOption
 			// throwing.
 			string dropChance = configObject["DropChance"] as string;
 			if (dropChance != null) {
-				double realDropChance = double.Parse (dropChance);
+				double realDropChance = double.Parse (dropChance, System.Globalization.CultureInfo.InvariantCulture);
 				if (realDropChance < 0 || realDropChance > 1) {
 					throw new System.Exception ("Must have a DropChance between 0 and 1");
 				}
@@ -223,7 +223,7 @@ public class LocalMailOption
         if (lastDate == null)
             return true;
         System.DateTime cooldownEnd = lastDate.Value.AddMinutes(DropMissCooldown);
-        bool cooledDown = Util.ToPST(System.DateTime.UtcNow) > cooldownEnd;
+        bool cooledDown = System.DateTime.UtcNow > cooldownEnd;
 
         return cooledDown;
     }
