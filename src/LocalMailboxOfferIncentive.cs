@@ -23,7 +23,9 @@ public class LocalMailboxOfferIncentive : NotifIncentive
            currentTime = currentTime.AddDays(numberOfDays);
         }
         CreationTime = DateTime.Now;
-		// The notification goes at 22:00 on the chosen day.
+		// The notification goes at 22:00 on the chosen day, or the day before when that is after
+		// the end.
+		if (currentTime.Date.AddHours(22) > endTime) currentTime = currentTime.AddDays(-1);
 		TargetTime = Util.SetFixedTime(currentTime, 22);
         ExpireTime = Util.ConvertToUTC(endTime);
         TalvirioId = talvirioId;
