@@ -328,9 +328,9 @@ public class LockedReelsFeatureView : MonoBehaviour {
 					TriggerVFXStarted = false;
 					VFXTriggerComplete = true;
 					if (ShouldDestroyTriggerVFXBeforeRespin) {
-						// This deactivates the VFXOnTrigger prefab asset, not the SpawnedVFX
-						// instance.
-						VFXOnTrigger.SetActive(false);
+						// This destroys the SpawnedVFX instance, leaving the VFXOnTrigger prefab
+						// asset untouched.
+						DestroyVFX(SpawnedVFX);
 					}
 				});
 				vfxTriggerSequence.Play();
