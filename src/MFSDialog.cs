@@ -277,13 +277,15 @@ public class MFSDialog : MonoBehaviour {
             {"friendId", cell.User.Id}
         });
 
-        // GiftConfig is not null-checked here, unlike the send-all path.
-        FacebookManager.Instance.SendGift(GiftConfig.ObjectId, GiftConfig.Message, new string[] { cell.User.Id }, GiftConfig.Title, GiftConfig.Data, () => {
-            if (PopulatedFriends.Contains(cell.User)) {
-                PopulatedFriends.Remove(cell.User);
-            }
-            ClearCell(cell);
-        });
+        // The send is skipped when no gift config was loaded, like the send-all path.
+        if (GiftConfig != null) {
+            FacebookManager.Instance.SendGift(GiftConfig.ObjectId, GiftConfig.Message, new string[] { cell.User.Id }, GiftConfig.Title, GiftConfig.Data, () => {
+                if (PopulatedFriends.Contains(cell.User)) {
+                    PopulatedFriends.Remove(cell.User);
+                }
+                ClearCell(cell);
+            });
+        }
 
         // Runs straight away, not in the send callback, so the row stops counting toward Send All
         // at once.
@@ -367,9 +369,9 @@ public class MFSDialog : MonoBehaviour {
 
         // The collider is what takes clicks, so switching it off blocks sending while the sprite
         // only shows gray.
-        SendAllButton.GetComponent<Collider>().enabled = enable;
-
         if (SendAllButton != null) {
+            SendAllButton.GetComponent<Collider>().enabled = enable;
+
             tk2dSlicedSprite sendBtnSprite = SendAllButton.GetComponentInChildren<tk2dSlicedSprite>();
             if (sendBtnSprite != null) {
                 sendBtnSprite.SetSprite(spriteName);
