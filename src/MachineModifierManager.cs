@@ -105,9 +105,9 @@ public class MachineModifierManager {
 		{
 			yield return compressedFile.Send();
 			var CompressedRTPConfigObject = Util.LoadCompressedConfigObjectFromWeb(compressedFile, CONFIG_NAME_TEMP);
-			// A failed compressed download ends the whole coroutine, so the plain text file is not
+			// A failed compressed download skips ahead, so the plain text file is still
 			// tried.
-			if (CompressedRTPConfigObject == null) yield break;
+			if (CompressedRTPConfigObject != null) {
 
 			try {
 				PopulateConfigData (CompressedRTPConfigObject);
@@ -120,6 +120,7 @@ public class MachineModifierManager {
 				File.Move (Application.persistentDataPath + "/" + CONFIG_NAME_TEMP, Application.persistentDataPath + "/" + CONFIG_NAME);
 			} catch (Exception e) {
 				UnityEngine.Debug.LogError("MachineModifierManager.cs compressedFile: " + e.Message);
+			}
 			}
 		}
 
