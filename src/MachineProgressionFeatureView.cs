@@ -50,6 +50,8 @@ public class MachineProgressionFeatureView : MonoBehaviour
 
     Tweener AvatarTween { get; set; }
 
+    int TrophyStage { get; set; }
+
     // Use this for initialization
     void Start()
     {
@@ -135,6 +137,7 @@ public class MachineProgressionFeatureView : MonoBehaviour
         {
             currentProgressionData = UserManager.Instance.User.MachineProgressions[MachineName];
             featureConfig = featureConfigs[currentProgressionData.CurrentStage];
+            TrophyStage = currentProgressionData.CurrentStage;
         }
            
         for (int trophyIndex = 0; trophyIndex < featureConfig.TrophySpawnLocation.Count; trophyIndex++)
@@ -204,6 +207,22 @@ public class MachineProgressionFeatureView : MonoBehaviour
         Trophies.Add(trophy);
     }
 
+    void RebuildTrophiesForStage(MachineProgressionData currentProgressionData, MachineProgressionConfig featureConfig)
+    {
+        foreach (GameObject oldTrophy in Trophies)
+        {
+            UnityEngine.Object.Destroy(oldTrophy);
+        }
+        Trophies.Clear();
+        for (int trophyIndex = 0; trophyIndex < featureConfig.TrophySpawnLocation.Count; trophyIndex++)
+        {
+            CreateAndSetTrophyDistance(trophyIndex, featureConfig);
+            bool rewarded = trophyIndex < currentProgressionData.TrophiesRewarded.Count && currentProgressionData.TrophiesRewarded[trophyIndex];
+            Trophies[trophyIndex].SetActive(!rewarded);
+        }
+        TrophyStage = currentProgressionData.CurrentStage;
+    }
+
     void UpdateProgressView(List<MachineProgressionConfig> featureConfigs, Payout payout = null)
     {
         // This assumes the user already has an entry for this machine. The indexer throws if the
@@ -227,6 +246,10 @@ public class MachineProgressionFeatureView : MonoBehaviour
         // effects reach it.
         updateSequence.AppendCallback(() =>
         {
+            if (currentProgressionData.CurrentStage != TrophyStage)
+            {
+                RebuildTrophiesForStage(currentProgressionData, featureConfig);
+            }
             UpdateGUIForAvatarAndTrophyAndGoalToaster(currentProgressionData);
             foreach (GameObject vfx in symbolProgressVFXs)
             {
