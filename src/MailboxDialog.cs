@@ -126,7 +126,7 @@ public class MailboxDialog : DialogView
                 for (int i = 0; i < mail.Count; i++)
                 {
                     MailboxCellStyled cell = Instantiate((
-                        mail[i] is LocalMail ? MailboxCellPrefab : MailboxCellPrefab), Vector3.zero, Quaternion.identity) as MailboxCellStyled;
+                        mail[i] is LocalMail ? LocalMailboxCellPrefab : MailboxCellPrefab), Vector3.zero, Quaternion.identity) as MailboxCellStyled;
                     if (cell == null)
                     {
                         continue;
