@@ -23,6 +23,7 @@ public class MailboxLobbyLogic : MonoBehaviour
 	
 	void Awake()
 	{
+		m_instance = this;
 	}
 	
 	protected virtual void Start()
