@@ -202,8 +202,8 @@ public class MarqueeDialog : DialogView {
                 SaveAccountInfo((MarqueeRewardsResponse)response);
                 PopulateAccountInfo();
             },
-            OnError,
-            OnTimeout
+            error => Debug.LogWarning("Marquee Rewards background refresh failed"),
+            error => Debug.LogWarning("Marquee Rewards background refresh timed out")
         );
         TalvirioCore.Api.GetMarqueeRewards(playerId, handler);
     }
