@@ -97,10 +97,14 @@ public class MatchXMachineLoaderDialog: DialogView {
 	}
 
     public override void Close() {
-        // Both handlers are unsubscribed on close. This assumes both buttons are assigned,
-        // although Start treats them as optional.
-        ActionButton.OnClick -= ActionButton_OnClick;
-        CloseButton.OnClick -= CloseButton_OnClick;
+        // Both handlers are unsubscribed on close. Either button may be unassigned, as Start
+        // treats them as optional.
+        if (ActionButton != null) {
+            ActionButton.OnClick -= ActionButton_OnClick;
+        }
+        if (CloseButton != null) {
+            CloseButton.OnClick -= CloseButton_OnClick;
+        }
         base.Close();
     }
 }
