@@ -17,6 +17,11 @@ public class MinGameVersionCondition : Condition
         string[] gameVersionParts = gameVersion.Split('.');
         string[] minVersionParts = this.MinGameVersion.Split('.');
 
+        // treat missing trailing parts as zero so both versions have the same part count
+        int partCount = Math.Max(gameVersionParts.Length, minVersionParts.Length);
+        gameVersionParts = PadParts(gameVersionParts, partCount);
+        minVersionParts = PadParts(minVersionParts, partCount);
+
         // get more precise
         if (gameVersionParts.Length > minVersionParts.Length)
         {
@@ -55,6 +60,20 @@ public class MinGameVersionCondition : Condition
         int numericGameVersion = Convert.ToInt32(string.Join(string.Empty, gameVersionParts));
 
         return (numericGameVersion >= numericMinVersion);
+    }
+
+    private static string[] PadParts(string[] parts, int count)
+    {
+        if (parts.Length >= count)
+        {
+            return parts;
+        }
+        string[] padded = new string[count];
+        for (int i = 0; i < count; i++)
+        {
+            padded[i] = i < parts.Length ? parts[i] : "0";
+        }
+        return padded;
     }
     public const string ConfigKey = "MinGameVersion";
 }
