@@ -67,7 +67,7 @@ public class MissionCompleteDialog : MissionSelectDialog
 		// IDs.
 		base.Close();
 
-		if (UserManager.Instance.GetExperiment("PivDataPipeline") > 0)
+		if (m_previousMission != null && UserManager.Instance.GetExperiment("PivDataPipeline") > 0)
 		{
 			PivStatManager.Instance.LogEvent("gameplay", "dialog", new Dictionary<string, object>()
 			{
