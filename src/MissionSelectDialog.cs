@@ -32,6 +32,7 @@ public class MissionSelectDialog : DialogView
 	/// subclasses replace it before Init.
 	/// </summary>
 	protected string m_statsType = "Select";
+	private bool m_missionSelected;
 
 	void Start()
 	{
@@ -66,6 +67,7 @@ public class MissionSelectDialog : DialogView
 			widget.OnClick += () => {
 				if (OnMissionSelect != null)
 					OnMissionSelect();
+				m_missionSelected = true;
 				Close();
 			};
 		}
@@ -131,6 +133,7 @@ public class MissionSelectDialog : DialogView
 
 		base.Close();
 
+		if (!m_missionSelected)
 		StatsManager.Instance.LogEvent("missionSelectDialogCancel", new Dictionary<string, object>() {
 			{"stage", m_stage.ID}
 		});
