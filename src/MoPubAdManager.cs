@@ -208,7 +208,7 @@ public class MoPubAdManager : MonoBehaviour
           && AdReliefConfig.ContainsKey(adUnit))
         {
           Debug.Log("ShouldDisableAd: Starting new Cooldown AdUnit: " + adUnit + ", TS: " + adReliefDisabledUntilTS.ToString());
-          user.Stats.AdReliefTimes[adUnit] = System.DateTime.UtcNow.AddSeconds(adReliefMin);
+          user.Stats.AdReliefTimes[adUnit] = System.DateTime.UtcNow;
           return false;
         }
         else
