@@ -31,7 +31,7 @@ public class MultiProgMeterUpdater : MonoBehaviour
             //back from the server
             for (int i = 0; i < this.ProgMeters.Count; ++i)
             {
-                // This seeds the previous-state map. FixedUpdate throws for any meter ID missing
+                // This seeds the previous-state map. FixedUpdate seeds any meter ID missing
                 // here, including every meter when the manager was null at Start.
                 bool isProgressiveActive = progManager.GetIsProgressiveActive(this.ProgMeters[i].ID);
                 this.ProgActiveStatus.Add(this.ProgMeters[i].ID, isProgressiveActive);
@@ -74,7 +74,13 @@ public class MultiProgMeterUpdater : MonoBehaviour
                 // previous tick.
                 if (!this.ProgActiveStatus.TryGetValue(this.ProgMeters[i].ID, out wasProgressiveActive))
                 {
-                    throw new Exception("In MultiProgMeterUpdater for the current machine:FixedUpdate() - the current meter (ID: " + this.ProgMeters[i].ID + ") was not found in the dictionary");
+                    // First tick with a manager for this meter: take the current state without a reveal.
+                    wasProgressiveActive = isProgressiveActive;
+                    if (this.ProgMeters[i].ScrimAsset != null)
+                    {
+                        this.ProgMeters[i].ScrimAsset.SetActive(!isProgressiveActive);
+                    }
+                    this.CheckForMeterAwards |= (this.ProgMeters[i].MeterAwardAsset != null);
                 }
 
                 if (isProgressiveActive != wasProgressiveActive)
