@@ -84,10 +84,15 @@ public class MultiScatterJackpotFeatureView : MonoBehaviour
         {
             if (JackpotModules[jackpotModuleIndex] != null && JackpotModules[jackpotModuleIndex].RewardText != null)
             {
-                // Colors are added only for linked texts, so a skipped module shifts later indexes
-                // relative to JackpotModules.
+                // Unlinked texts get a placeholder below, so indexes stay aligned
+                // with JackpotModules.
                 OriginalJackpotTextColors.Add(JackpotModules[jackpotModuleIndex].RewardText.color);
                 OriginalJackpotTextColors2.Add(JackpotModules[jackpotModuleIndex].RewardText.color2);
+            }
+            else
+            {
+                OriginalJackpotTextColors.Add(default(Color));
+                OriginalJackpotTextColors2.Add(default(Color));
             }
         }
     }
