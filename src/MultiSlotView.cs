@@ -476,6 +476,10 @@ public class MultiSlotView : MonoBehaviour
 
         foreach (SingleMachineView view in MachineViews)
         {
+            if (view == null)
+            {
+                continue;
+            }
             view.ResetEverything();
             view.StartSpinning();
         }
@@ -521,11 +525,12 @@ public class MultiSlotView : MonoBehaviour
         double creditWinnings = 0;
         int machineIndexWithBiggestWin = 0;
         double biggestWinForMachine = 0;
+        List<SingleMachineView> views = MachineViews.Where(v => v != null).ToList();
 
-        for (int machineIndex = 0; machineIndex < MachineViews.Count; ++machineIndex)
+        for (int machineIndex = 0; machineIndex < views.Count; ++machineIndex)
         {
-            SingleMachineView machineView = MachineViews[machineIndex];
-            // Spin results are indexed by view position, so there must be at least as many results
+            SingleMachineView machineView = views[machineIndex];
+            // Spin results are indexed by position among non-empty views, so there must be at least as many results
             // as views.
             SpinResult spinResult = spinResults[machineIndex].Result;
             List<int> stopPositions = spinResult.FinalPositions;
@@ -568,9 +573,10 @@ public class MultiSlotView : MonoBehaviour
         yield return new WaitForSeconds(0.5f);
 
         int largestWinMultiplier = 0;
-        for (int machineIndex = 0; machineIndex < MachineViews.Count; ++machineIndex)
+        for (int machineIndex = 0; machineIndex < views.Count; ++machineIndex)
         {
-            SingleMachineView machineView = MachineViews[machineIndex];
+            SingleMachineView machineView = views[machineIndex];
+            double machineCreditWinnings = 0;
             List<Resource> winnings = spinResults[machineIndex].AllWinnings();
             if (winnings.Count == 0)
             {
@@ -588,6 +594,7 @@ public class MultiSlotView : MonoBehaviour
                     }
                 }
 
+                machineCreditWinnings = machineWinnings;
                 // Multiplier is this machine's credit win over its own bet, truncated; e.g. 750 on
                 // a bet of 100 gives 7, compared against that machine's big-win threshold.
                 int winMultiplier = (int)(machineWinnings / spinResults[machineIndex].BetAmount);
@@ -600,8 +607,8 @@ public class MultiSlotView : MonoBehaviour
                 machineView.FocusCenterlineSymbols();
             }
 
-            // Receives the running total for all machines, not this machine's win alone.
-            FreePlayManager.Instance.OnSpinResult(spinResults[machineIndex].BetAmount, creditWinnings);
+            // Receives this machine's credit win alone, not the total for all machines.
+            FreePlayManager.Instance.OnSpinResult(spinResults[machineIndex].BetAmount, machineCreditWinnings);
             ChallengeManager.Instance.OnSpinResult(spinResults[machineIndex], machineView.Machine.Config);
         }
 
@@ -714,7 +721,7 @@ public class MultiSlotView : MonoBehaviour
 
     private void TrySpin()
     {
-        if (State == ViewState.Idle)
+        if (State == ViewState.Idle && GameLogic.AutoSpinning)
         {
             UISpin();
         }
