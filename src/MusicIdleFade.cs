@@ -109,7 +109,7 @@ public class MusicIdleFade : MonoBehaviour
             IdleElapsedTime += Time.fixedDeltaTime;
         }
 
-        if (this.MusicsToFade != null)
+        if (this.MusicsToFade != null && EnableMusicFade)
         {
             var elapsed = 0.0f;
             // The fade aborts when EnableMusicFade is cleared. Volume snaps to 1 in that case, or
