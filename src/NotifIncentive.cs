@@ -42,7 +42,7 @@ public class NotifIncentive : Incentive
         n.CreationTime = CreationTime;
         n.TargetTime = TargetTime;
         n.ExpireTime = ExpireTime;
-        n.Notif = Notif.DeepCopy();
+        n.Notif = Notif == null ? null : Notif.DeepCopy();
 
         return n;
     }
