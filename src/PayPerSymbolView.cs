@@ -102,8 +102,8 @@ public class PayPerSymbolView : MonoBehaviour, IPayoutScalarView
 
         if(GlowSprite != null)
         {
-            // The same TweenParms drive the glow, so the glow and the fill grow in step.
-            HOTween.To(GlowSprite, AnimateSeconds, tp);
+            // Matching TweenParms, without the callback, drive the glow, so the glow and the fill grow in step.
+            HOTween.To(GlowSprite, AnimateSeconds, new TweenParms().Prop("dimensions", new Vector2(Width * percent, FillSprite.dimensions.y)).Ease(EaseType.Linear));
             
             // The glow fades in over 15% of AnimateSeconds, holds for 35%, and fades out over 50%,
             // so the flash lasts exactly as long as the fill tween. With 0.4s that is 0.06s +
