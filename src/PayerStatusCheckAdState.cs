@@ -76,14 +76,14 @@ public class PayerStatusCheckAdState : AdState
 				// cool-down. Convert.ToInt32 throws on non-numeric values.
 				int adReliefMin = System.Convert.ToInt32(AdReliefConfig[adUnit]);
 				System.DateTime adReliefDisabledUntilTS = adReliefTS.AddSeconds(adReliefMin);
-				// Once the stored time plus the cool-down is in the past, the stamp moves to now +
-				// cool-down. The next ad is then blocked until stamp + cool-down, so the gap is
-				// two cool-downs: 300 gives 600 s.
+				// Once the stored time plus the cool-down is in the past, the stamp moves to now.
+				// The next ad is then blocked until stamp + cool-down, so the gap is
+				// one cool-down: 300 gives 300 s.
 				if (System.DateTime.Compare(adReliefDisabledUntilTS, System.DateTime.UtcNow) < 0
 				    && AdReliefConfig.ContainsKey(adUnit))
 				{
 					UnityEngine.Debug.Log("ShouldDisableAd: Starting new Cooldown AdUnit: " + adUnit + ", TS: " + adReliefDisabledUntilTS.ToString());
-					UserManager.Instance.User.Stats.AdReliefTimes[adUnit] = System.DateTime.UtcNow.AddSeconds(adReliefMin);
+					UserManager.Instance.User.Stats.AdReliefTimes[adUnit] = System.DateTime.UtcNow;
 					// Even after a cool-down expires, payers still get no ad here.
 					// MoPubAdManager.ShouldDisableAd returns false at this point instead.
 					return payerStatus;
