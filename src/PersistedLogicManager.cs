@@ -139,7 +139,7 @@ public class PersistedLogicManager : MonoBehaviour
         initThirdPartySessionCleanup = new InitThirdPartySessionCleanup();
         initCustomer = new InitCustomer();
 
-        while (!initCreateCustomer.ResultReturned && !initThirdPartySessionCleanup.ResultReturned && !initCustomer.ResultReturned)
+        while (!initCreateCustomer.ResultReturned || !initThirdPartySessionCleanup.ResultReturned || !initCustomer.ResultReturned)
         {
             yield return new WaitForSeconds(0.25f);
         }
