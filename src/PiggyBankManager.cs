@@ -78,7 +78,11 @@ public class PiggyBankManager
                     // iterate through piggybanks and find one that we haven't collected yet.
                     PiggyBank bank = PiggyBanks.Find(b => b.Name == package.Name);
                     // A package without a matching bank definition gives a null bank here, and
-                    // this line throws.
+                    // is skipped.
+                    if (bank == null)
+                    {
+                        continue;
+                    }
                     if (user.PiggyBanksPurchased.ContainsKey(bank.Name))
                     {
                         if (bank.PurchaseLimit > user.PiggyBanksPurchased[bank.Name] || bank.PurchaseLimit == -1)
