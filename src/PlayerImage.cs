@@ -62,8 +62,10 @@ public class PlayerImage
             else
             {
                 SetupProfilePicture(PersistedLogicManager.Instance.profilePicLoading);
+                var requestedId = FacebookId;
                 UnityRunner.Instance.StartCoroutine(LoadProfilePic(pictureUrl, (texture2D) =>
                 {
+                    if (FacebookId != requestedId) return;
                     // ~ SLOTS-2178
                     if (ProfilePic == null || !ProfilePic.isActiveAndEnabled) return;        
 
@@ -84,6 +86,7 @@ public class PlayerImage
                     }
                 }, () =>
                 {
+                    if (FacebookId != requestedId) return;
                     SetupProfilePicture(PersistedLogicManager.Instance.profilePicLoading);
                     profilePicId = FacebookId; //SLOTS-1462
                     if (!ProfilePictures.ContainsKey(pictureUrl))
@@ -175,8 +178,10 @@ public class PlayerImage
                 else
                 {
                     SetupProfilePicture(PersistedLogicManager.Instance.profilePicLoading);
+                    var requestedName = Name;
                     UnityRunner.Instance.StartCoroutine(LoadProfilePic(pictureUrl, (texture2D) =>
                     {
+                        if (Name != requestedName) return;
                         // ~ SLOTS-2178
                         if (ProfilePic == null || !ProfilePic.isActiveAndEnabled)
                             return;
@@ -198,6 +203,7 @@ public class PlayerImage
                         }
                     }, () =>
                     {
+                        if (Name != requestedName) return;
                         SetupProfilePicture(PersistedLogicManager.Instance.profilePicLoading);
                         profilePicId = Name; //SLOTS-1462
                         if (!ProfilePictures.ContainsKey(pictureUrl))
