@@ -90,6 +90,7 @@ public class PlayingGameState : GameState
     {
         Debug.Log("TRANSITION COMPLETE TO BONUS");
         Game.OnGotoLobby -= Game_OnGotoLobby;
+        Game.OnDirectSlotJump -= Game_OnDirectSlotJump;
         Game.TransitionComplete -= Bonus_TransitionComplete;
         StateMachine.TransitionTo(new BonusGameState());
     }
@@ -200,6 +201,7 @@ public class PlayingGameState : GameState
     private void FreeSpin_TransitionComplete(object sender, EventArgs e)
     {
         Game.OnGotoLobby -= Game_OnGotoLobby;
+        Game.OnDirectSlotJump -= Game_OnDirectSlotJump;
         Game.TransitionComplete -= FreeSpin_TransitionComplete;
         StateMachine.TransitionTo(new FreeSpinGameState());
     }
