@@ -178,7 +178,7 @@ public class PreFSWheelMachine : SimpleMachineFeature
         }));
         //start spin sequence
         OperationQueue.Push(new LambdaOperation(() => {
-            StartCoroutine(StartSelection());
+            StartCoroutine("StartSelection");
         }));
 
         OperationQueue.Execute();
@@ -273,7 +273,7 @@ public class PreFSWheelMachine : SimpleMachineFeature
                 }
 
                 // StopCoroutine by name only stops coroutines that were started by name;
-                // StartSelection is started with an IEnumerator here.
+                // StartSelection is started by name for this reason.
                 StopCoroutine("StartSelection");
                 IsSelectionSpinning = false;
 
@@ -434,7 +434,7 @@ public class PreFSWheelMachine : SimpleMachineFeature
             CurrentSelectSequence.AppendInterval(1);
             CurrentSelectSequence.Append(HOTween.To(SelectionRemainingGUI.transform, 0.2f, new TweenParms().Prop("localPosition", new Vector3(-60, 0, 0)).Ease(EaseType.EaseInBack)));
             CurrentSelectSequence.AppendCallback(() => {
-                StartCoroutine(StartSelection());
+                StartCoroutine("StartSelection");
             });
             CurrentSelectSequence.Play();
         }
