@@ -200,6 +200,7 @@ public class PrizeWalk59MachineView : SimpleMachineFeature {
 	/// </summary>
 	/// <param name="spin"></param>
 	public override void DoSpin(FeatureActionResult spin) {
+		InitializeWinAmount();
 		InitializeWinAmountUI();
 		
 		gameObject.SetActive(true);
