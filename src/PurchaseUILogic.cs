@@ -161,9 +161,16 @@ public class PurchaseUILogic : MonoBehaviour
             delegate()
             {
                 // After the deal dialog is used, the deal end is set to now, which ends the timer
-                // and hides the deal buttons on the next Update.
+                // and hides the deal buttons on the next Update, or at once when there is no timer.
                 UserManager.Instance.User.SetDate("SpecialDealEnd", DateTime.UtcNow);
-                DealTimer.SetEnd(DateTime.UtcNow);
+                if (DealTimer != null)
+                {
+                    DealTimer.SetEnd(DateTime.UtcNow);
+                }
+                else
+                {
+                    ToggleBuyButtons(false);
+                }
             }, 
             true));
     }
