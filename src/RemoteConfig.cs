@@ -32,11 +32,17 @@ public class RemoteConfig
     {
         bool inFlight = true;
         TalvirioHandler handler = new TalvirioHandler(delegate (ITalvirioResponse response) {
-            AppConfigResponse response2 = (AppConfigResponse) response;
-            this.cache.Save(response2.Revision, response2.Config);
-            this.PopulateConfigData(response2.Revision, response2.Config);
-            CONFIG_LOADED_FROM = "Talvirio";
-            inFlight = false;
+            try
+            {
+                AppConfigResponse response2 = (AppConfigResponse) response;
+                this.cache.Save(response2.Revision, response2.Config);
+                this.PopulateConfigData(response2.Revision, response2.Config);
+                CONFIG_LOADED_FROM = "Talvirio";
+            }
+            finally
+            {
+                inFlight = false;
+            }
         }, delegate (ErrorResponse e) {
             int code = e.Code;
             // A 204 status means the server holds no newer revision than the cached one, so the
@@ -53,11 +59,23 @@ public class RemoteConfig
             {
                 Debug.LogError("Failed to fetch config: " + e.Error);
             }
-            this.LoadFromDisk();
-            inFlight = false;
+            try
+            {
+                this.LoadFromDisk();
+            }
+            finally
+            {
+                inFlight = false;
+            }
         }, delegate (ErrorResponse e) {
-            this.LoadFromDisk();
-            inFlight = false;
+            try
+            {
+                this.LoadFromDisk();
+            }
+            finally
+            {
+                inFlight = false;
+            }
         });
         // The cached revision is sent so that the server can answer 204 when nothing changed.
         int lastRevision = this.cache.GetLatestRevision();
