@@ -194,7 +194,8 @@ public class RemoteSeedConfig
             return;
         }
 
-        // Enable the seed on disk
+        // Enable the seed on disk, starting its use counter from zero
+        um.User.Resources.Remove(SEED_USE_KEY);
         um.User.SetDate(DATE_KEY, DateTime.UtcNow + TimeSpan.FromHours(seedVariant.Cooldown));
 
         // Log it (even without spins so we can figure out ratio)
