@@ -13,7 +13,8 @@ public class SaveAndLoad : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.S))
         {
             // S saves the level into data, using theObject's unique identifier.
-            data = LevelSerializer.SerializeLevel(false, theObject.GetComponent<UniqueIdentifier>().Id);
+            UniqueIdentifier uid = theObject.GetComponent<UniqueIdentifier>();
+            data = LevelSerializer.SerializeLevel(false, uid != null ? uid.Id : null);
         }
 
         if (Input.GetKeyDown(KeyCode.L))
