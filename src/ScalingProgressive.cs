@@ -122,8 +122,8 @@ public class ScalingProgressive
             CurrentValue = BaselineValue * bet;
         }
 
-        // Compares the effective bet, so non-scaling progressives compare 1 against MinimumBet.
-        if (bet >= MinimumBet) IsActive = true;
+        // Compares the player's actual bet, as the constructor does, for every progressive.
+        if (currBet >= MinimumBet) IsActive = true;
         else IsActive = false;
 
         return ret;
