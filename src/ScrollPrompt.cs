@@ -13,6 +13,7 @@ public class ScrollPrompt : MonoBehaviour
     private void Start()
     {
         startPos = transform.localPosition;
+        Area.OnPageLanded += Area_OnPageLanded;
         // Only the prompt for page 0 starts visible.
         if (pageNumber == 0)
             Activate();

@@ -1,6 +1,7 @@
 // Replaces 2D Toolkit (tk2d): the scrollable area. It keeps its content length, visible length
 // and value (0 at the start, 1 at the end), places its content container by them and raises
-// OnScroll (and its send-message target) when the value changes.
+// OnScroll (and its send-message target) when the value changes, and OnPageLanded with the
+// page (a visible length each) that a set value comes to rest nearest.
 using System;
 using UnityEngine;
 
@@ -19,6 +20,7 @@ public class tk2dUIScrollableArea : MonoBehaviour
     [SerializeField] private float percent;
 
     public event Action<tk2dUIScrollableArea> OnScroll;
+    public event Action<int> OnPageLanded;
 
     public float ContentLength
     {
@@ -59,6 +61,10 @@ public class tk2dUIScrollableArea : MonoBehaviour
             // The content is placed by the value set even when it is unchanged (the game may have
             // moved the content container itself).
             UpdateContentPosition();
+            if (OnPageLanded != null && visibleAreaLength > 0f)
+            {
+                OnPageLanded(Mathf.RoundToInt(percent * Mathf.Max(0f, contentLength - visibleAreaLength) / visibleAreaLength));
+            }
         }
     }
 
