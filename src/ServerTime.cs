@@ -45,7 +45,13 @@ public static class ServerTime
                 socketRequest.Socket.ReceiveTimeout = 3000;
 
                 // DNS resolution runs on this thread, so a slow lookup doesn't block the caller.
-                socketRequest.Socket.BeginConnect(GetNextEndpoint(), OnConnectCallback, socketRequest);
+                try {
+                    socketRequest.Socket.BeginConnect(GetNextEndpoint(), OnConnectCallback, socketRequest);
+                } catch (Exception e) {
+                    Debug.LogError("ServerTime.cs Get():" + e.Message);
+                    socketRequest.Socket.Close();
+                    socketRequest.TriggerCallback(null);
+                }
             });
 
             LastThread.Start();
@@ -120,7 +126,12 @@ public static class ServerTime
             }
 
             // begin receive here, then convert it back to us timestamps
-            socket.BeginReceive(socketRequest.Buffer, 0, socketRequest.Buffer.Length, 0, OnReceiveCallback, socketRequest);
+            IAsyncResult receiveResult = socket.BeginReceive(socketRequest.Buffer, 0, socketRequest.Buffer.Length, 0, OnReceiveCallback, socketRequest);
+            ThreadPool.RegisterWaitForSingleObject(receiveResult.AsyncWaitHandle, (state, timedOut) => {
+                if (timedOut) {
+                    socket.Close();
+                }
+            }, null, socket.ReceiveTimeout, true);
 
         } catch (Exception e) {
             Debug.LogError("ServerTime.cs OnSendCallback(): " + e.Message);
