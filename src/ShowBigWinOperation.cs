@@ -186,8 +186,9 @@ public class ShowBigWinOperation : MachineViewOperation {
 			yield break;
 		}
 
-		// With ShouldShow set but no usable animation, this returns without calling Complete.
+		// With ShouldShow set but no usable animation, this completes without showing anything.
 		if (AnimationToUse == null) {
+			Complete();
 			yield break;
 		}
 
