@@ -54,6 +54,7 @@ public class ShowCustomWinOperation : MachineViewOperation
     {
         if (AnimationToUse == null)
         {
+            Complete();
             yield break;
         }
 
@@ -160,6 +161,9 @@ public class ShowCustomWinOperation : MachineViewOperation
 
     protected override void OnSkippedOrCompleted()
     {
+        if (AnimationToUse == null)
+            return;
+
         View.Root.ResetMusicIdle();
         // The credit rollup uses the spin's awarded credits, not any override amount passed to the
         // constructor.
