@@ -35,6 +35,7 @@ public class ShowMultiScatterJackpotWinOperation : MachineViewOperation
 		if (FeatureView == null || JackpotResult == null || JackpotConfig == null)
 		{
 			Debug.LogWarning("ShowMultiScatterJackpotWinOperation has null passed in on one of these: FeatureView, JackpotResult, JackpotConfig");
+			Complete();
 			yield break;
 		}
 
@@ -53,6 +54,7 @@ public class ShowMultiScatterJackpotWinOperation : MachineViewOperation
 		if (FeatureView.JackpotModules == null || FeatureView.JackpotModules.Count <= 0)
 		{
 			Debug.LogWarning("JackpotModules are not linked in the prefab.");
+			Complete();
 			yield break;
 		}
 
