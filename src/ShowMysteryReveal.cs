@@ -118,6 +118,9 @@ public class ShowMysteryReveal : MachineViewOperation
 
             yield return new WaitForSeconds(1.5f);
 
+            if (IsDone || Skipping)
+                continue;
+
             // Stop index is one before the actual symbol's place in the substitute list and wraps
             // around. With 5 substitutes, a symbol at index 0 gives stop 4 and one at index 3
             // gives stop 2.
@@ -137,10 +140,13 @@ public class ShowMysteryReveal : MachineViewOperation
             MysteryReel.StopAt(stop);
 
             // The swap must wait until the mystery reel has fully stopped.
-            while (MysteryReel.IsSpinning)
+            while (!IsDone && !Skipping && MysteryReel != null && MysteryReel.IsSpinning)
             {
                 yield return null;
             }
+
+            if (IsDone || Skipping)
+                continue;
 
             if (audioEvent != null)
             {
@@ -148,6 +154,9 @@ public class ShowMysteryReveal : MachineViewOperation
             }
 
             yield return new WaitForSeconds(0.3f);
+
+            if (IsDone || Skipping)
+                continue;
 
             // Swap out the mystery reel with the actual
             OnReelStopped(reelIndex);
