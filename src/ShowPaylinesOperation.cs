@@ -238,9 +238,9 @@ public class ShowPaylinesOperation : MachineViewOperation
                     View.Paylines.HideAllLines();
                 }
 
-                // With one win the effects from the last pass are kept, so the single win is not
-                // torn down and rebuilt every cycle. ShowWin still adds a new effect each pass.
-                if (winnings.Count > 1)
+                // Effects from the last pass are cleared before the next pass is shown, since
+                // ShowWin adds a new effect each pass.
+                if (m_animatingLines.Count > 0)
                 {
                     ClearAnimatingLines();
                 }
