@@ -1266,9 +1266,16 @@ public class SimpleMachineRoot : MonoBehaviour
         // Autospin is kept on only while a feature machine is current; back on the primary machine
         // it turns off.
         AutoSpinning = (this.Logic.CurrentMachine != this.Logic.PrimaryMachine);
-        SimpleMachineFeature currentView = this.GetMachineViewForMachine(this.Logic.CurrentMachine);
-        // Removes itself so it fires after one idle only.
-        currentView.OnIdle -= TurnOnAutospinOnce;
+        // Removes itself from every view so it fires after one idle only, whichever view it was
+        // subscribed to.
+        this.MainMachineView.OnIdle -= TurnOnAutospinOnce;
+        foreach (SecondaryMachine machine in this.SecondaryMachines)
+        {
+            if (machine.View != null)
+            {
+                machine.View.OnIdle -= TurnOnAutospinOnce;
+            }
+        }
     }
 
     private void LogSpinStat()
