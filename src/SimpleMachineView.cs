@@ -315,7 +315,10 @@ public class SimpleMachineView : SimpleMachineFeature
     this.OperationQueue.Push(new LambdaOperation((Action)(() =>
     {
       for (int index = 0; index < Reels.Count; index++)
+      {
+        Reels[index].OnReelStopped -= OnReelStopped;
         Reels[index].OnReelStopped += OnReelStopped;
+      }
     })));
     if (LastSpinResult.Spin.Result.AnyBasicFeaturesAnticipating)
       OperationQueue.Push(new PrestopBasicFeatureOperation(this, LastSpinResult.Spin));
