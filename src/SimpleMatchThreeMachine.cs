@@ -111,7 +111,8 @@ public class SimpleMatchThreeMachine : SimpleMachineFeature
         Picks = new Queue<PickRandomResult>(spin.Spin.Result.TotalPicks.Cast<PickRandomResult>());
         WinningAsset = spin.Spin.Result.WinningAssetName;
 
-        // Added on every DoSpin and never removed, so each extra spin adds another handler.
+        // Removed before being added, so only one handler is attached however many spins run.
+        OperationQueue.OnQueueEmpty -= OnQueueEmpty;
         OperationQueue.OnQueueEmpty += OnQueueEmpty;
 
         SlotLogic.PostSpinSetup(Root.Logic.Config, options);
