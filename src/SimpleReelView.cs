@@ -141,15 +141,15 @@ public class SimpleReelView : MonoBehaviour
         SymbolWidth = size.x;
         SymbolHeight = ReelHeight / (float)visibleSymbolHeight;
         HalfSymbolHeight = SymbolHeight / 2;
-        // Height of the visible rows plus one buffer band at the top and one at the bottom. Used
-        // to turn positions into row numbers.
-        ExtendedReelHeight = ((float)visibleSymbolHeight + (2 * BUFFER_SYMBOL_COUNT)) * SymbolHeight;
-
         SlotConfig = config;
         if (SlotConfig.SuperSymbols != null)
         {
             BUFFER_SYMBOL_COUNT = 2;
         }
+
+        // Height of the visible rows plus one buffer band at the top and one at the bottom. Used
+        // to turn positions into row numbers.
+        ExtendedReelHeight = ((float)visibleSymbolHeight + (2 * BUFFER_SYMBOL_COUNT)) * SymbolHeight;
 
         SymbolSwaps = new List<SymbolSwapData>();
         CreateSymbolStrip();
