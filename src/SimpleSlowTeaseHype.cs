@@ -22,7 +22,7 @@ public class SimpleSlowTeaseHype : SimpleHypeEffect
             // reel; otherwise the reel is random.
             randomReel = Result.HypeHint.NearHit.ReelIndex;
         }
-        else if (Result.HypeHint.Payout is Engine.OrderedLinePayout)
+        else if (Result.HypeHint != null && Result.HypeHint.Payout is Engine.OrderedLinePayout)
         {
             randomReel = SlotConfig.ReelCount - 1;
         }
