@@ -78,14 +78,14 @@ public class SlotLogic {
             
             int multiplier = 1;
             if (jackpotEvent.MinBets != null) {
-                // Sorts the event's list in place. After sorting, MinBets[i] below no longer lines
-                // up with Machines[i] by position.
-                jackpotEvent.MinBets.Sort();
+                // Reads the smallest min bet without reordering the event's list, so MinBets[i]
+                // below still lines up with Machines[i] by position.
+                var minBet = jackpotEvent.MinBets.Min();
                 // Scaling only applies when the bet reaches the smallest min bet. For example, a
                 // bet of 500 with a min of 100 gives scale 5; the division is truncated toward
                 // zero.
-                if (UserManager.Instance.User.BetAmount >= jackpotEvent.MinBets[0] && jackpotEvent.IsScaled) {
-                    multiplier = (int)(UserManager.Instance.User.BetAmount / jackpotEvent.MinBets[0]); 
+                if (UserManager.Instance.User.BetAmount >= minBet && jackpotEvent.IsScaled) {
+                    multiplier = (int)(UserManager.Instance.User.BetAmount / minBet); 
                 }
             }
             pjOption.ProgressiveJackpotEventScale = multiplier;
@@ -257,9 +257,13 @@ public class SlotLogic {
                 }
             }
             
-            // Same exclusive upper bound: with 2 qualifying lines only index 0 is drawn. If no
-            // payout is under FtueCap, lines is empty and lines[randomNumber] throws.
-            int randomNumber = UnityEngine.Random.Range(0, lines.Count - 1);
+            // Draws only from lines that span one reel or every reel; with none, the stops are
+            // left as they are.
+            List<int> candidates = Enumerable.Range(0, lines.Count).Where(k => lines[k].Length == 1 || lines[k].Length == Root.UI.CurrentSlotMachineUI.SlotConfig.ReelCount).ToList();
+            if (candidates.Count == 0) {
+                return;
+            }
+            int randomNumber = candidates[UnityEngine.Random.Range(0, candidates.Count)];
 
             string[] pickedLine = lines[randomNumber];
 
