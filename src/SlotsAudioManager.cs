@@ -47,8 +47,8 @@ public class SlotsAudioManager : MonoBehaviour
 	public static SlotsAudioManager Instance
 	{
 		// AddComponent runs Awake before it returns, so a manager created here is already
-		// registered, kept across scenes and set up. The mixer is loaded from Resources only on
-		// this lazy path.
+		// registered, kept across scenes and set up. Setup loads the mixer from Resources, and
+		// this lazy path loads it too if it is still missing.
 		get
 		{
 			if (instance == null) 
@@ -99,6 +99,11 @@ public class SlotsAudioManager : MonoBehaviour
 	{
 		m_playingSources = new List<AudioSource>();
 
+		if(m_mixer == null)
+		{
+			m_mixer = Resources.Load("Audio/SimpleAudioMixer") as AudioMixer;
+		}
+
 		// Setup the one shot audio source
 		if(m_oneShotSource == null)
 		{
@@ -147,6 +152,11 @@ public class SlotsAudioManager : MonoBehaviour
 				src.clip = clip;
 				src.time = offset;
 				src.outputAudioMixerGroup = mixerGroup;
+				src.volume = vol;
+				if(length == -1f)
+				{
+					length = clip.length - offset;
+				}
 				src.Play();
 				
 				StartCoroutine(LoopEnd(src, length, vol));
@@ -221,6 +231,10 @@ public class SlotsAudioManager : MonoBehaviour
 			{
 				m_playingSources.Add(src);
 				src.time = offset;
+				if(length == -1f)
+				{
+					length = src.clip.length - offset;
+				}
 				
 				src.Play ();
 				
@@ -242,7 +256,7 @@ public class SlotsAudioManager : MonoBehaviour
 		// An empty list plays nothing and returns 0.
 		if(soundFiles.Count > 0)
 		{
-			return Instance.Play(soundFiles[Random.Range(0, soundFiles.Count)]);
+			return Instance.Play(soundFiles[Random.Range(0, soundFiles.Count)], vol, offset);
 		}
 		
 		return 0f;
@@ -252,7 +266,7 @@ public class SlotsAudioManager : MonoBehaviour
 	{
 		// soundNames must not be empty, because indexing an empty list throws.
 		string name = soundNames[Random.Range(0, soundNames.Count)];
-		return Instance.Play(Resources.Load("Audio/"+name) as AudioClip);
+		return Instance.Play(Resources.Load("Audio/"+name) as AudioClip, vol, offset);
 	}
 	
 	//stop the last played audio source
@@ -280,6 +294,7 @@ public class SlotsAudioManager : MonoBehaviour
 			m_playingSources.Add(src);
 			src.clip = clip;
 			src.loop = true;
+			src.volume = vol;
 			src.time = startOffset;
 			// src.time is set first, so a delayed start still begins at startOffset.
 			if(delay <= 0f)
