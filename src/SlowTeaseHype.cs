@@ -19,7 +19,7 @@ public class SlowTeaseHype : HypeEffect
 
 		if (Result.HypeHint != null && Result.HypeHint.NearHit != null)
 			randomReel = Result.HypeHint.NearHit.ReelIndex;
-		else if (Result.HypeHint.Payout is OrderedLinePayout)
+		else if (Result.HypeHint != null && Result.HypeHint.Payout is OrderedLinePayout)
 			randomReel = SlotConfig.ReelCount-1;
 
 		for (int i = 0; i < SlotConfig.ReelCount; ++i )
