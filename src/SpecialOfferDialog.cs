@@ -117,7 +117,11 @@ public class SpecialOfferDialog : DialogView
         if (PercentageDiscount != null && PercentageDiscount.gameObject != null)
         {
 			// PercentageDiscount is a fraction, so 0.35 shows as "35".
-			PercentageDiscountShadow.text = PercentageDiscount.text = string.Format("{0:n0}", Mathf.Floor(CurrentOffer.PercentageDiscount*100.0f));
+			PercentageDiscount.text = string.Format("{0:n0}", Mathf.Floor(CurrentOffer.PercentageDiscount*100.0f));
+			if (PercentageDiscountShadow != null)
+			{
+				PercentageDiscountShadow.text = PercentageDiscount.text;
+			}
         }
 
 		// Handlers are added on every call, so calling Initialize twice on one instance makes a
