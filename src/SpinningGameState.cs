@@ -124,14 +124,14 @@ public class SpinningGameState : SlotsGameState
             int jackpotScale = 1;
             if (jackpotMachine.MinBets != null)
             {
-                // This sorts MinBets in place on the shared jackpot object. The per-machine lookup
-                // above must run first, or the indexes would no longer line up with Machines.
-                jackpotMachine.MinBets.Sort();
-                if (UserManager.Instance.User.BetAmount >= jackpotMachine.MinBets[0] && jackpotMachine.IsScaled)
+                // This sorts a copy of MinBets, so the shared jackpot object keeps its order and its
+                // indexes still line up with Machines.
+                var sortedMinBets = jackpotMachine.MinBets.OrderBy(b => b).ToList();
+                if (UserManager.Instance.User.BetAmount >= sortedMinBets[0] && jackpotMachine.IsScaled)
                 {
                     // Integer scale from the smallest min bet. For example, a bet of 250 with a
                     // smallest min bet of 100 gives a scale of 2.
-                    jackpotScale = (int)(UserManager.Instance.User.BetAmount / jackpotMachine.MinBets[0]);
+                    jackpotScale = (int)(UserManager.Instance.User.BetAmount / sortedMinBets[0]);
                 }
             }
             PJEventSpinOption.ProgressiveJackpotEventScale = jackpotScale;
@@ -639,14 +639,18 @@ public class SpinningGameState : SlotsGameState
         }
 
         // SET UP PRESET SPIN VALUES
-        int payoutIndex2 = UnityEngine.Random.Range(0, eligiblePayouts.Count - 1);
+        if (!eligiblePayouts.Any(p => p.Length == 1 || p.Length == GameLogic.UI.CurrentSlotMachineUI.SlotConfig.ReelCount))
+        {
+            return;
+        }
+        int payoutIndex2 = UnityEngine.Random.Range(0, eligiblePayouts.Count);
         string[] layout = eligiblePayouts[payoutIndex2];
 
 
         //this stops us from getting 4 wilds, our game uses 2 
         while (!(layout.Length == 1 | layout.Length == GameLogic.UI.CurrentSlotMachineUI.SlotConfig.ReelCount))
         {
-            payoutIndex2 = UnityEngine.Random.Range(0, eligiblePayouts.Count - 1);
+            payoutIndex2 = UnityEngine.Random.Range(0, eligiblePayouts.Count);
             layout = eligiblePayouts[payoutIndex2];
         }
 
