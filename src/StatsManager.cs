@@ -369,12 +369,11 @@ public class StatsManager {
 						sessionStats["deepLink"] = url;
 
 					    string[] deepLink = url.Split(new char[] { '?' });
-						// Only the part before '?' is split on '&'. Index 0 is the base link and
-						// is skipped. Each later part must contain '=', otherwise indexing [1]
-						// throws.
-						deepLinkStats = deepLink[0].Split(new char[] { '&' });
+						// The link is split on '?' and '&'. Index 0 is the base link and
+						// is skipped, and so is a later part without '='.
+						deepLinkStats = url.Split(new char[] { '?', '&' });
 						for (int i = 0; i < deepLinkStats.Length; i++) {
-							if (i > 0) {
+							if (i > 0 && deepLinkStats[i].Contains("=")) {
 								string[] deepLinkStatsSplit = deepLinkStats[i].Split(new char[] { '=' });
 							    sessionStats[deepLinkStatsSplit[0]] = deepLinkStatsSplit[1];
 							}
@@ -395,9 +394,9 @@ public class StatsManager {
 							IncentiveManager.DefferedAppLink = url;
 
 						    string[] defferedResultDeepLink = url.Split(new char[] { '?' });
-							deepLinkStats = defferedResultDeepLink[0].Split(new char[] { '&' });
+							deepLinkStats = url.Split(new char[] { '?', '&' });
 							for (int i = 0; i < deepLinkStats.Length; i++) {
-								if (i > 0) {
+								if (i > 0 && deepLinkStats[i].Contains("=")) {
 									string[] deepLinkStatsSplit = deepLinkStats[i].Split(new char[] { '=' });
 								    sessionStats[deepLinkStatsSplit[0]] = deepLinkStatsSplit[1];
 								}
@@ -448,7 +447,7 @@ public class StatsManager {
 				
 				if (deepLinkStats != null) {
 					for (int j = 0; j < deepLinkStats.Length; j++) {
-						if (j > 0) {
+						if (j > 0 && deepLinkStats[j].Contains("=")) {
 							String[] deepLinkStatsSplit = deepLinkStats[j].Split(new char[] { '='});
 						    stats[deepLinkStatsSplit[0]] = deepLinkStatsSplit[1];
 						}
@@ -755,7 +754,7 @@ public class StatsManager {
 				{
 					{"domain",netExpName},
 					{"kingdom","network"},
-					{"value1",UserManager.Instance.GetExperiment(netExpName)}
+					{"value1",NetworkConfig.Experiments.GetVariant(netExpName)}
 				});
             }
 			LogEvent("Experiments_" + PlatformConstants.STATS_GAME_VERSION, stats, false, 0, true);
