@@ -133,7 +133,7 @@ public class StickyWildsFeatureView : MonoBehaviour
 
                     if (symbol.Symbol.StickyWildReplacement == "Wonus")
                     {
-                        this.CreatePrefabAt(StickyWildSymbol, meltingSymbolBuff.X, meltingSymbolBuff.Y, reel);
+                        this.CreatePrefabAt(StickyWildSymbolWonus, meltingSymbolBuff.X, meltingSymbolBuff.Y, reel);
                     }
                     else
                     {
