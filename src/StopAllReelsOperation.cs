@@ -1078,8 +1078,8 @@ public class StopAllReelsOperation : MachineViewOperation
 				foreach (int index in foundTallSymbolIndices)
 				{
 					if (reelView.GetSymbolAtIndex(index).SymbolName == tallSymbol.SymbolName)
-						if (tallSymbol is GenericSymbol)
-							((GenericSymbol)tallSymbol).SetOriginalSpriteSymbolVisibility(false);
+						if (reelView.GetSymbolAtIndex(index) is GenericSymbol)
+							((GenericSymbol)reelView.GetSymbolAtIndex(index)).SetOriginalSpriteSymbolVisibility(false);
 				}
 
 				SymbolAnimation symbolAnimation = instance.GetComponent<SymbolAnimation>();
