@@ -58,6 +58,8 @@ public class StopSpinningGameState : SlotsGameState
 
         SyncReelStopData sync = new SyncReelStopData();
 
+        TimerEntry musicTimer = null;
+
         bool isFirst = true;
 
         for (int i = 0; i < SlotMachine.Config.ReelCount; i++)
@@ -216,11 +218,16 @@ public class StopSpinningGameState : SlotsGameState
             // which is slightly ahead of that reel's stop.
             if (SlotMachine.Config.StopMusicBeforeFinalReel && i == (SlotMachine.Config.ReelCount - 2))
             {
-                StopTimers.Add(View.AddTimerEntry(stopTime + SlotMachine.Config.SpinTimeBetweenEachStop * GameLogic.SpinSpeedModifier * 0.95f, () =>
+                musicTimer = View.AddTimerEntry(stopTime + SlotMachine.Config.SpinTimeBetweenEachStop * GameLogic.SpinSpeedModifier * 0.95f, () =>
                 {
                     GameLogic.Background.SendMessage("SpinEndInstant", SendMessageOptions.DontRequireReceiver);
-                }));
+                });
             }
+        }
+
+        if (musicTimer != null)
+        {
+            StopTimers.Add(musicTimer);
         }
 
         base.EnterState();
