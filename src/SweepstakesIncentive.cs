@@ -68,7 +68,7 @@ public class SweepstakesIncentive : EventStartIncentive
 
     public override Incentive DeepCopy()
     {
-        var n = new EventStartIncentive();
+        var n = new SweepstakesIncentive(sweepstakesNotification, addId) { Name = Name, ForcedNotifID = ForcedNotifID };
         n.Collected = Collected;
         n.Reward = Reward == null ? null : Reward.DeepCopy();
         n.CreationTime = CreationTime;
