@@ -14,19 +14,21 @@ public class SweepstakesRemoteAssets : MonoBehaviour {
     public tk2dSprite LobbyBuyCreditsSprite;
 
     void Start () {
-	    SweepstakesEvent activeEvent = null;
+	    SweepstakesEvent activeEvent = SweepstakesMananger.Instance.GetActiveSweepstakesOrNull();
 
         if(this.SweepstakesContainer != null)
         {
-            activeEvent = SweepstakesMananger.Instance.GetActiveSweepstakesOrNull();
             if (activeEvent == null) // NO SWEEPSTAKE! NO ASSETS!
             {
                 SweepstakesContainer.SetActive(false);
                 return;
             }
+            SweepstakesContainer.SetActive(true);
         }
-        
-        SweepstakesContainer.SetActive(true);
+        else if (activeEvent == null)
+        {
+            return;
+        }
 
         // The purchase banner is left alone while VIPDeluxePurchaseDialog has an override banner.
         if (this.PurchaseBannerSprite != null && VIPDeluxePurchaseDialog.InstanceBannerOverride == null)
