@@ -776,7 +776,7 @@ namespace Talvirio.Api
                 {
                     var timeToRespond = DateTime.Now - StartRequestTime;
 
-                    if (UserManager.Instance.User.Stats.PayerStatus && UserManager.Instance.GetExperiment("InstrumentTalvirioNetwork") > 0)
+                    if (UserManager.Instance.User != null && UserManager.Instance.User.Stats.PayerStatus && UserManager.Instance.GetExperiment("InstrumentTalvirioNetwork") > 0)
                     {
 	                    StatsManager.Instance.LogEvent("TalvirioResponseTime", new Dictionary<string, object>{
 		                    {"seconds", timeToRespond.TotalSeconds}
@@ -1024,7 +1024,12 @@ namespace Talvirio.Api
                     var error = Util.CheckRequestForError(connection);
 
                     // first check protocol or data processing errors
-                    if (error)
+                    if (error && request.Retries >= TalvirioCore.Config.MaxRetriesPerRequest)
+                    {
+                        request.State = RequestState.Fault;
+                        request.ExceedeRetries();
+                    }
+                    else if (error)
                     {
                         request.Retries++;
                         Log(connection.url + " error: " + connection.error + " code: " + code + ", queuing for retry in " + request.RetryTime);
