@@ -108,9 +108,10 @@ namespace Talvirio
             }
 
 			TalvirioCore.Log("Parsing network experiments");
-			// ConfigState is not set here, so it stays Initializing after a good parse.
+			// ConfigState becomes Initialized once the parse has finished.
 			Experiments = new NetworkExperiments(RocketNetwork.Id, networkConfigResponse);
 			TalvirioCore.Cache.UpdateConfigVersion(networkConfigResponse.FileVersion);
+			ConfigState = State.Initialized;
 		}
     }
 }
