@@ -350,6 +350,7 @@ namespace Talvirio
                 AuthenticationState = State.NotAuthenticated;
                 return;
             }
+            AuthenticationState = State.Authenticated;
             
             UpdateNetworkData(response);
             
@@ -417,7 +418,7 @@ namespace Talvirio
 
         /// <summary>
         /// Getter reads the merged network total; setter writes this game's row only when the value
-        /// exceeds that total, then saves. Before auth it only starts authentication and the value
+        /// exceeds this game's stored spend, then saves. Before auth it only starts authentication and the value
         /// is dropped.
         /// </summary>
         public static float TotalSpend
@@ -439,7 +440,7 @@ namespace Talvirio
                     return;
                 }
                 
-                if (value > NetworkData.TotalSpend)
+                if (value > GameData.TotalSpend)
                 {
                     GameData.TotalSpend = value;
                     CheckAuthenticationAndSave();
