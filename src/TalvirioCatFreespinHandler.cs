@@ -25,6 +25,7 @@ public class TalvirioCatFreespinHandler : MonoBehaviour {
     /// Starts at 1. The locked count shown is always respinCount - 1.
     /// </summary>
     private int respinCount = 1;
+    private int shownBoxCount = 1;
     private List<int> IndividualReelHeights;
     private List<SimpleSymbol> LockedWildSymbols;
     private Symbol RespinSymbol;
@@ -77,6 +78,7 @@ public class TalvirioCatFreespinHandler : MonoBehaviour {
     {
         reelCheck = 0;
         respinCount = 1;
+        shownBoxCount = 1;
         // Locked symbols are turned back into the respin symbol before the list is cleared. On the
         // first enable, RespinSymbol can still be null here.
         foreach(SimpleSymbol sym in LockedWildSymbols)
@@ -127,15 +129,19 @@ public class TalvirioCatFreespinHandler : MonoBehaviour {
     }
 
     /// <summary>
-    /// Shows the box for the current respin count, sliding in from the previous box. It only runs
+    /// Shows each box not yet shown up to the current respin count, sliding in from the previous box. It only runs
     /// for counts from 2 up to the number of boxes.
     /// </summary>
     private void AnimationNextBox()
     {
         if(respinCount > 1 && respinCount <= Boxes.Count)
         {
-            Boxes[respinCount-1].GetComponent<tk2dSprite>().color = new Color(1,1,1,1);
-            HOTween.From(Boxes[respinCount-1].transform, 0.5f, new TweenParms().Prop("localPosition", Boxes[respinCount-2].transform.localPosition).Ease(EaseType.Linear));
+            for (int i = shownBoxCount; i < respinCount; i++)
+            {
+                Boxes[i].GetComponent<tk2dSprite>().color = new Color(1,1,1,1);
+                HOTween.From(Boxes[i].transform, 0.5f, new TweenParms().Prop("localPosition", Boxes[i-1].transform.localPosition).Ease(EaseType.Linear));
+            }
+            shownBoxCount = Mathf.Max(shownBoxCount, respinCount);
         }
     }
 
