@@ -176,11 +176,12 @@ public class TalvirioWheel70MachineView : SimpleMachineFeature
             // Spin steps and award steps are pushed as pairs, so each wheel's resources are
             // granted only after that wheel and its ring animation finish.
             this.OperationQueue.Push(new CoroutineOperation(this.CoSpinWheel(i, stopIndex, wheelResult.WinType)));
-            // The closure reads wheelResult and currentWinTotal, both declared inside the loop
+            // The closure reads wheelResult and stepWinTotal, both declared inside the loop
             // body, so each award step sees the values from its own iteration.
+            var stepWinTotal = currentWinTotal;
             this.OperationQueue.Push(new LambdaOperation(() =>
                 {
-                    this.AwardWheelResources(wheelResult.Resources, user, currentWinTotal);
+                    this.AwardWheelResources(wheelResult.Resources, user, stepWinTotal);
                 }));
         }
 
