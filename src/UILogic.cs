@@ -263,9 +263,12 @@ public class UILogic : MonoBehaviour
 			
 			CurrentSlotMachineUI.gameObject.SetParent(SlotMachineUIParent);
 
-			// This needs the config set on the line above, and it fails if config was null,
+			// This needs the config set on the line above, so it is skipped when config is null,
 			// because it reads SlotConfig.ReelCount.
-			InitFinalPositionsOverride();
+			if (config != null)
+			{
+				InitFinalPositionsOverride();
+			}
 		}
 	}
 
