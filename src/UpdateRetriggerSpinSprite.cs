@@ -48,7 +48,7 @@ public class UpdateRetriggerSpinSprite : MonoBehaviour
                                 // counts can match.
                                 if (name.RetriggerAmount == retriggers)
                                 {
-                                    retriggerSprite.CurrentSprite.name = name.SpriteName;
+                                    retriggerSprite.SetSprite(name.SpriteName);
                                 }
                             }
                         }
