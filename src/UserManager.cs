@@ -408,16 +408,20 @@ public class UserManager {
             if( resources == null ) {
                 return;
             }
-            user.UserID = data["id"] as string;
-            user.Credits = Convert.ToDouble(resources["credits"]);
-            user.SetResource("VIPPoints", Convert.ToDouble(resources["VIPPoints"]));
-            user.Exp = Convert.ToDouble(resources["exp"]);
+            string importedId = data["id"] as string;
+            double importedCredits = Convert.ToDouble(resources["credits"]);
+            double importedVIPPoints = Convert.ToDouble(resources["VIPPoints"]);
+            double importedExp = Convert.ToDouble(resources["exp"]);
+            Dictionary<string, object> ints = data["ints"] as Dictionary<string, object>;
+            user.UserID = importedId;
+            user.Credits = importedCredits;
+            user.SetResource("VIPPoints", importedVIPPoints);
+            user.Exp = importedExp;
             user.UpdateLevel();
             // Highest granted level matches the imported level so CheckPlayerLevelFallback cannot
             // pull the user below it.
             user.HighestGrantedLevel = user.Level.LevelNum;
 
-            Dictionary<string, object> ints = data["ints"] as Dictionary<string, object>;
             if (ints != null && ints.ContainsKey("ConsecutiveDailyBonus")) {
                 user.SetResource("ConsecutiveDailyBonus", Convert.ToDouble(ints["ConsecutiveDailyBonus"]));
             }
