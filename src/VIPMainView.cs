@@ -273,8 +273,17 @@ public class VIPMainView
     private void PulseGems()
     {
         // The shrink and grow tweens run back to back, 2 seconds each, giving a 4-second cycle.
-        HOTween.To(this.CurrentLevelIcon.transform, 2f, new TweenParms().Prop("localScale", new Vector3(0.9f, .9f, 0.9f)).Ease(EaseType.EaseInOutSine));
-        HOTween.To(this.CurrentLevelIcon.transform, 2f, new TweenParms().Prop("localScale", new Vector3(1.1f, 1.1f, 1.1f)).Delay(2f).Ease(EaseType.EaseInOutSine));
+        if (this.CurrentLevelIcon != null)
+        {
+            HOTween.To(this.CurrentLevelIcon.transform, 2f, new TweenParms().Prop("localScale", new Vector3(0.9f, .9f, 0.9f)).Ease(EaseType.EaseInOutSine));
+            HOTween.To(this.CurrentLevelIcon.transform, 2f, new TweenParms().Prop("localScale", new Vector3(1.1f, 1.1f, 1.1f)).Delay(2f).Ease(EaseType.EaseInOutSine));
+        }
+
+        if (this.NextLevelIcon == null)
+        {
+            return;
+        }
+
         HOTween.To(this.NextLevelIcon.transform, 2f, new TweenParms().Prop("localScale", new Vector3(0.9f, .9f, 0.9f)).Ease(EaseType.EaseInOutSine));
 
         HOTween.To(this.NextLevelIcon.transform, 2f, new TweenParms().Prop("localScale", new Vector3(1.1f, 1.1f, 1.1f)).Delay(2f).Ease(EaseType.EaseInOutSine).OnComplete(() =>
