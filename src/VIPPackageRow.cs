@@ -128,7 +128,7 @@ public class VIPPackageRow : MonoBehaviour
                 if (UserManager.Instance.GetExperiment("AddsToVIP") > 0)
                 {
                     credits = baseCredits;
-                    UpdateCredits(numCredits, 0, 1);
+                    HOTween.To(this, TransitionTimeSec, new TweenParms().Prop("Credits", new PlugDouble(numCredits)).Delay(1));
                 }
                 else
                 {
@@ -140,24 +140,24 @@ public class VIPPackageRow : MonoBehaviour
                 // Without a sale the count-up runs only when the package grants more than its base
                 // amount; otherwise the base text stays.
                 credits = baseCredits;
-                UpdateCredits(numCredits, 0, 1);
+                HOTween.To(this, TransitionTimeSec, new TweenParms().Prop("Credits", new PlugDouble(numCredits)).Delay(1));
             }
         }
 
         if (BuyButton != null)
         {
             // Price is held in cents. Example: 1999 gives 19.99, shown as "$19" and ".99";
-            // truncation rather than formatting keeps the two parts, so 500 shows ".0" for cents.
+            // truncation rather than formatting keeps the two parts, so 500 shows ".00" for cents.
             decimal price = (decimal)package.Price / 100;
             ButtonDollarText.text = "$" + decimal.Truncate(price);
 
             if (ButtonCentsText != null)
             {
-                ButtonCentsText.text = "." + decimal.Truncate((price - decimal.Truncate(price)) * 100);
+                ButtonCentsText.text = "." + decimal.Truncate((price - decimal.Truncate(price)) * 100).ToString("00");
             }
             else
             {
-                ButtonDollarText.text += "." + decimal.Truncate((price - decimal.Truncate(price)) * 100);
+                ButtonDollarText.text += "." + decimal.Truncate((price - decimal.Truncate(price)) * 100).ToString("00");
             }
         }
 
