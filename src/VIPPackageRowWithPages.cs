@@ -76,7 +76,7 @@ public class VIPPackageRowWithPages : VIPPackageRow
             ButtonDollarText.text = "$" + decimal.Truncate(price);
             // Unlike the base row there is no fallback to the dollar text, so ButtonCentsText must
             // be assigned whenever BuyButton is.
-            ButtonCentsText.text = "." + decimal.Truncate((price - decimal.Truncate(price)) * 100);
+            ButtonCentsText.text = "." + decimal.Truncate((price - decimal.Truncate(price)) * 100).ToString("00");
         }
 
         if (VIPPointText != null)
