@@ -231,7 +231,10 @@ public class VIPPurchaseDialogWithPages : VIPPurchaseDialog
 
 				SaleHeaderPercentageDiscount.text = string.Format("{0}%", SaleManager.Instance.ActiveSale.PercentageDiscount * 100f);
 
-				SaleContainer.SetActive(false);
+				if (SaleContainer != null)
+				{
+					SaleContainer.SetActive(false);
+				}
 			}
 			else
 			{
