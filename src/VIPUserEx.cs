@@ -44,6 +44,7 @@ public static class VIPUserEx
 		VIPTier newTier = user.GetVIPTierConfig();
 		bool shouldShowVIP2RewardDialog =
 			user.CanUseVIP2() &&
+			newTier != null &&
 			newTier != previousTier &&
 			newTier.CreditReward > 0;
 		if (shouldShowVIP2RewardDialog)
@@ -89,7 +90,7 @@ public static class VIPUserEx
 	public static VIPTier GetVIPTierConfig(this User user, VIPTier[] tiers)
 	{
 		int currentTier = user.GetVIPTierIndex(tiers);
-		return tiers[currentTier];
+		return currentTier < 0 ? null : tiers[currentTier];
 	}
 
 	/// <summary>
