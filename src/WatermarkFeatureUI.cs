@@ -66,6 +66,10 @@ public class WatermarkFeatureUI : BasicFeatureUI {
 			gameObject.transform.localScale = Root.MainMachineView.gameObject.transform.localScale;
 		}
 
+		if (Root == null) {
+			return;
+		}
+
 		BaseBonusFeatureModifier activeBonus = GameEventManager.Instance.GetActiveBonusMachineEvent(Root.MachineName, true);
 		if (activeBonus != null && activeBonus is WatermarkBonusFeatureModifier) {
 
