@@ -40,6 +40,7 @@ public class YoloTournamentWinners : MonoBehaviour
         {
             if (card == null)
             {
+                ++i;
                 continue;
             }
 
