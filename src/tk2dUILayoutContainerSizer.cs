@@ -98,7 +98,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer {
 		for (int i = 0; i < itemCount; ++i)
 		{			
 			tk2dUILayoutItem item = layoutItems[i];
-			Matrix4x4 xform = item.gameObj.transform.localToWorldMatrix * transform.worldToLocalMatrix;
+			Matrix4x4 xform = transform.worldToLocalMatrix * item.gameObj.transform.localToWorldMatrix;
 
 			if (horizontal)
 			{
