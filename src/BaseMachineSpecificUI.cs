@@ -347,7 +347,8 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
             if (ChallengeProgressBarDimensions.x > 0)
             {
                 ChallengeProgressSprite.dimensions = new Vector2(ChallengeProgressBarDimensions.x * progress, ChallengeProgressBarDimensions.y);
-                ChallengeProgressGlow.dimensions = new Vector2(ChallengeProgressBarDimensions.x * progress, ChallengeProgressBarDimensions.y);
+                if (ChallengeProgressGlow != null)
+                    ChallengeProgressGlow.dimensions = new Vector2(ChallengeProgressBarDimensions.x * progress, ChallengeProgressBarDimensions.y);
             }
             if (ChallengeProgressPercent != null)
             {
