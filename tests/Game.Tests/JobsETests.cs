@@ -127,6 +127,40 @@ public class JobsETests
         Assert.False(game.Tree().ContainsKey(MachineUI + "ChallengeUI"));
     }
 
+    // The server may put a player in the randomized challenges' experiment where the config has no
+    // section for it: there are no challenges to draw then, and the machine's spins play on.
+    [Fact]
+    public void ARandomizedChallengesExperimentWithoutItsConfigLeavesTheSpinsPlaying()
+    {
+        using InProcess game = new InProcess();
+        User user = UserManager.Instance.User;
+        UserManager.Instance.Experiments["RandomizeChallenges"] = new ExperimentData { Name = "RandomizeChallenges", Type = "NotSplit", Value = 1 };
+        try
+        {
+            // A player at level 2, past the first-time experience's scripted wins once its first
+            // tap of spin has shown the experience's last dialog.
+            user.Exp = 5000;
+            user.UpdateLevel();
+            game.Do("click " + Card);
+            game.Do("wait 10");
+            game.Do("click " + MachineUI + "SpinButton");
+            game.Do("wait 1");
+            UnityEngine.Object.FindObjectOfType<UILogic>().DialogManager.CloseAllDialogs();
+            double credits = user.Credits;
+            // The game's QA seed: a loss; the bet of 100 is spent and level 2's grant paid with it.
+            SlotLogic.OverwriteSeed(12);
+            game.Do("click " + MachineUI + "SpinButton");
+            game.Do("wait 6");
+            Assert.Equal(credits - 100 + 2000, user.Credits);
+            Assert.Empty(ChallengeManager.Instance.GetChallenges());
+        }
+        finally
+        {
+            SlotLogic.SeedOverwrite = 0;
+            UserManager.Instance.Experiments.Remove("RandomizeChallenges");
+        }
+    }
+
     [Fact]
     public void AMissionPickedInTheLobbyPlaysOnItsMachineToTheGoalAndItsStagePaysThenTheNextStageIsOffered()
     {
