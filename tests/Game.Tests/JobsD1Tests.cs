@@ -320,6 +320,34 @@ public class JobsD1Tests
     }
 
     [Fact]
+    public void WithTheBonusNotificationExperimentsOnAndNoNotificationConfigsTheDailyAndHourlyBonusesStillPay()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            UserManager.Instance.SetExperimentOverrideAdmin("DailyBonusNotif", 1);
+            UserManager.Instance.SetExperimentOverrideAdmin("HourlyBonusNotif", 1);
+            try
+            {
+                // Day 2 of the streak: twice the base of 5,000; then the hourly bonus of 500.
+                user.SetDate("ConsecutiveDailyBonusLocal", DateTime.Now.AddDays(-1));
+                user.SetResource("ConsecutiveDailyBonus", 1);
+                lobby.CheckForConsecutiveDailyBonus(ui);
+                double credits = user.Credits;
+                Do("wait 6", "click " + Dialogs + "DailyBonusDialog/CollectButton");
+                Assert.Equal(credits + 10000, user.Credits);
+                user.LastCollection = DateTime.Now.AddMinutes(-61);
+                lobby.CollectHourlyBonus();
+                Assert.Equal(credits + 10500, user.Credits);
+            }
+            finally
+            {
+                UserManager.Instance.Experiments.Remove("DailyBonusNotif");
+                UserManager.Instance.Experiments.Remove("HourlyBonusNotif");
+            }
+        });
+    }
+
+    [Fact]
     public void ASymbolUpgradeChargesItsLevelsCostAndStopsShortOfTokensOrAtTheTop()
     {
         EngineHost.Reset();
