@@ -191,6 +191,23 @@ public class JobsATests
     }
 
     [Fact]
+    public void BackFromAMachineWithNoLobbyFilterSavedTheLobbyShowsItsCards()
+    {
+        InProcess(run =>
+        {
+            OpenMeadow(run);
+            // No filter saved, as for a player whose data the admin page has reset.
+            UserManager.Instance.User.Strings.Remove("LobbyFilter");
+            run("click " + MachineUI + "MenuButtonSM");
+            run("wait 1");
+            run("click " + Dialogs + "MenuDialog/LobbyMenuButton");
+            run("wait 10");
+            Assert.Contains("SingleCardPrefab(Clone)", run("tree"));
+            Assert.Equal("All", UserManager.Instance.User.GetString("LobbyFilter"));
+        });
+    }
+
+    [Fact]
     public void ALockedMachineShowsItsLevelAndOpensFromTheToasterOnceThePlayerReachesIt()
     {
         const string Summit = Cards + "BigCardPrefab(Clone)";
