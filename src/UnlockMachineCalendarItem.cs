@@ -11,7 +11,7 @@ public class UnlockMachineCalendarItem : CalendarItem
 	public UnlockMachineCalendarItem (Dictionary<string, object> value) : base (value)
 	{
 		// A non-empty MachineName on the day entry takes precedence over the award config value.
-		if (value.ContainsKey ("MachineName") && !value["MachineName"].Equals (string.Empty))
+		if (value.ContainsKey ("MachineName") && value["MachineName"] != null && !value["MachineName"].Equals (string.Empty))
 		{
 			MachineName = value ["MachineName"] as string;
 		}
