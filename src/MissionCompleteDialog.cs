@@ -77,6 +77,7 @@ public class MissionCompleteDialog : MissionSelectDialog
 			});
 		}
 
+		if (!m_missionSelected)
 		StatsManager.Instance.LogEvent("missionCompleteDialogCancel", new Dictionary<string, object>() {
 			{"completedStage", m_previousStage.ID},
 			{"nextStage", m_stage.ID}

@@ -32,7 +32,7 @@ public class MissionSelectDialog : DialogView
 	/// subclasses replace it before Init.
 	/// </summary>
 	protected string m_statsType = "Select";
-	private bool m_missionSelected;
+	protected bool m_missionSelected;
 
 	void Start()
 	{
