@@ -65,7 +65,7 @@ public class JobsFGTests
         EngineHost.PersistentDataPath = NewDataFolder();
         Directory.CreateDirectory(EngineHost.PersistentDataPath);
         UserManager.Instance.User = new User();
-        // The saves' lock is made on a frame (LocalFilePersistence queues it on UnityRunner).
+        // The saves' thread is started on a frame (LocalFilePersistence queues it on UnityRunner).
         _ = UnityRunner.Instance;
         EngineHost.RunFor(0.2f);
         new RemoteConfig().PopulateConfigData(1, (Dictionary<string, object>)MiniJSON.Json.Deserialize(config));

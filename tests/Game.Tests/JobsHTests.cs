@@ -330,7 +330,7 @@ public class JobsHTests
         try
         {
             UserManager.Instance.User = new User();
-            // The saves' lock is made on a frame (LocalFilePersistence queues it on UnityRunner).
+            // The saves' thread is started on a frame (LocalFilePersistence queues it on UnityRunner).
             _ = UnityRunner.Instance;
             EngineHost.RunFor(0.2f);
             new RemoteConfig().PopulateConfigData(1, config);

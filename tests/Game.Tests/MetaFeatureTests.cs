@@ -17,7 +17,7 @@ public class MetaFeatureTests
         EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "meta-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(EngineHost.PersistentDataPath);
         UserManager.Instance.User = new User();
-        // The saves' lock is made on a frame (LocalFilePersistence queues it on UnityRunner).
+        // The saves' thread is started on a frame (LocalFilePersistence queues it on UnityRunner).
         _ = UnityRunner.Instance;
         EngineHost.RunFor(0.2f);
         new RemoteConfig().PopulateConfigData(1, config);
