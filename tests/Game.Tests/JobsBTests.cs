@@ -407,6 +407,29 @@ public class JobsBTests
         Assert.Equal(won, Number(game.Text(Multi + "WinDisplay")));
     }
 
+    // Job 16: a tap ends the screen's autospin; that tap's spin, stopped at once by a second tap, is
+    // the last: none follows of itself.
+    [Fact]
+    public void TheMultiMachineScreenSpinsNoMoreOnceATapHasEndedItsAutospin()
+    {
+        const string Spin = "PersistedElements/UICamera/SlotMachineUI/MultiMachineSpecificUI(Clone)/SpinButton";
+        InProcess("OrchardTrio", () =>
+        {
+            User user = UserManager.Instance.User;
+            double exp = user.Exp;
+            // Held: a spin, then autospin. The reels spin for half a second of the clock on the
+            // wall, then stop; the tap comes while autospin waits for its next spin.
+            Do("hold " + Spin + " 1.5");
+            Thread.Sleep(600);
+            Do("wait 1.65");
+            Do("click " + Spin);
+            Do("click " + Spin);
+            Do("wait 2");
+            // Two spins of the three machines at the bet of 100.
+            Assert.Equal(exp + 2 * 3 * 100, user.Exp);
+        });
+    }
+
     // Job 17: a partner's web slot.
     [Fact]
     public void APartnersWebGamePlaysOnThePlayersBalanceAndTheLobbyShowsWhatItLeaves()
