@@ -17,8 +17,8 @@ public class OneTimePurchaseCalendarItem : CalendarItem
 		PackageName = AwardConfig.ContainsKey("PackageName") ? AwardConfig ["PackageName"] as string : null;
 		// Override and multiplier are read as strings and parsed; a missing key gives 0, which
 		// disables that path in GetCreditGrantAmount.
-		PackageAmountOverride = AwardConfig.ContainsKey("PackageAmountOverride") ? (float)Convert.ToDouble(AwardConfig["PackageAmountOverride"] as string) : 0.0f;
-		PackageMultiplier = AwardConfig.ContainsKey("PackageMultiplier") ? (float)Convert.ToDouble(AwardConfig["PackageMultiplier"] as string) : 0.0f;
+		PackageAmountOverride = AwardConfig.ContainsKey("PackageAmountOverride") ? (float)Convert.ToDouble(AwardConfig["PackageAmountOverride"] as string, System.Globalization.CultureInfo.InvariantCulture) : 0.0f;
+		PackageMultiplier = AwardConfig.ContainsKey("PackageMultiplier") ? (float)Convert.ToDouble(AwardConfig["PackageMultiplier"] as string, System.Globalization.CultureInfo.InvariantCulture) : 0.0f;
 	}
 
 	public float GetCreditGrantAmount()
