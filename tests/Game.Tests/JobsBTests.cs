@@ -377,6 +377,32 @@ public class JobsBTests
         });
     }
 
+    // A progressive won at a bet it pays under ten times is no big win; the machine takes the next
+    // spin.
+    [Fact]
+    public void AProgressiveWonAtTheTopBetLeavesTheMachineReadyForTheNextSpin()
+    {
+        InProcess("GoldOrchard", () =>
+        {
+            const string Classic = "PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/";
+            User user = UserManager.Instance.User;
+            // A player whose level opens the bet of 2,500.
+            user.Exp = 200000;
+            user.UpdateLevel();
+            Do("click " + Classic + "BetMaxButton");
+            Assert.Equal(2500, user.BetAmount);
+
+            // The game's QA seed: three sevens on the line.
+            SlotLogic.OverwriteSeed(1217);
+            Do("click " + Classic + "SpinButton");
+            Do("wait 20");
+            double credits = user.Credits;
+            Do("click " + Classic + "SpinButton");
+            Do("wait 20");
+            Assert.NotEqual(credits, user.Credits);
+        });
+    }
+
     // Job 16: a multi-machine screen.
     [Fact]
     public void TheMultiMachineScreenChargesTheBetOnEachMachineAndPaysTheirWinsTogether()
