@@ -271,6 +271,23 @@ public class JobsC1Tests
     }
 
     [Fact]
+    public void ALockedReelsRoundOnAMachineWithNoCustomWinAnimationEndsAndTheNextSpinPlays()
+    {
+        Play("Respins", 1834, spins =>
+        {
+            // With no custom win animation the round's big total has nothing to celebrate: the
+            // round still ends, paid, and the machine spins again.
+            UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().CustomWinAnimation = null;
+            Do("wait 40");
+            Assert.Equal(4, spins.Count);
+            Assert.Equal("30,920", Text(UI + "CreditDisplay"));
+
+            Do("click " + UI + "SpinButton");
+            Assert.Equal(-100, spins[4].Result.SpinCost.Count);
+        });
+    }
+
+    [Fact]
     public void AMegaSymbolAndABurstOfWildsCoverTheReelsAndPayAsTheyCover()
     {
         Play("Respins", 1001, spins =>
