@@ -410,6 +410,19 @@ public class JobsC1Tests
     }
 
     [Fact]
+    public void FourStarsOnAMachineWithNoJackpotModulesStillPayAndPlayTheFreeSpins()
+    {
+        Play("StickyWilds", 2391, spins =>
+        {
+            // Nothing to highlight: the jackpot is paid all the same and the free spins play out.
+            UnityEngine.Object.FindObjectOfType<MultiScatterJackpotFeatureView>().JackpotModules.Clear();
+            Do("wait 60");
+            Assert.Equal(0, Player.GetResource("FreeSpin").Count);
+            Assert.Equal((30000 - 100 + Won(spins)).ToString("#,###0"), Text(UI + "CreditDisplay"));
+        });
+    }
+
+    [Fact]
     public void AWildLandedOnMeadowFillsItsReelAndPaysTheLinesThroughIt()
     {
         Play("Meadow", 4627, spins =>
