@@ -1661,17 +1661,17 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
         if (modifier != null && modifier.MinJackpotAmount > 0 &&
             modifier.MaxJackpotAmount > 0 && GrandJackpot != null && modifier.MinBets != null)
         {
-            // Sorting is done in place on the modifier's shared list, so MinBets[0] is its
-            // smallest entry. This also reorders MinBets for InitProgressives, which indexes the
-            // list by machine position.
-            modifier.MinBets.Sort();
+            // A sorted copy gives the smallest entry at minBets[0], so the modifier's shared list
+            // keeps the machine order that InitProgressives indexes.
+            List<int> minBets = new List<int>(modifier.MinBets);
+            minBets.Sort();
             // Bets below the smallest minimum, or modifiers that are not scaled, keep a scale of
             // 1.
-            if (UserManager.Instance.User.BetAmount >= modifier.MinBets[0] && modifier.IsScaled)
+            if (UserManager.Instance.User.BetAmount >= minBets[0] && modifier.IsScaled)
             {
-                // The scale is the integer number of minimum bets covered. Example: MinBets[0] =
+                // The scale is the integer number of minimum bets covered. Example: minBets[0] =
                 // 500 and a bet of 1,750 gives a scale of 3.
-                int scale = (int)(UserManager.Instance.User.BetAmount / modifier.MinBets[0]);
+                int scale = (int)(UserManager.Instance.User.BetAmount / minBets[0]);
                 jackpotScale *= scale;
             }
         }
