@@ -73,12 +73,13 @@ public class ProgressiveJackpotMachineGUI : MonoBehaviour
         // minimum bets. Sorting puts the smallest bet at index 0.
         if (jackpotMachineModifier != null && jackpotMachineModifier.MinJackpotAmount > 0 && jackpotMachineModifier.MaxJackpotAmount > 0 && jackpotMachineModifier.MinBets != null)
         {
-            jackpotMachineModifier.MinBets.Sort();
-            if (UserManager.Instance.User.BetAmount >= jackpotMachineModifier.MinBets[0] && jackpotMachineModifier.IsScaled == true)
+            System.Collections.Generic.List<int> minBets = new System.Collections.Generic.List<int>(jackpotMachineModifier.MinBets);
+            minBets.Sort();
+            if (UserManager.Instance.User.BetAmount >= minBets[0] && jackpotMachineModifier.IsScaled == true)
             {
                 // Truncating multiplier, for example a bet of 2500 with a smallest minimum bet of
                 // 1000 gives 2, doubling the amount.
-                int difference = (int) (UserManager.Instance.User.BetAmount / jackpotMachineModifier.MinBets[0]);
+                int difference = (int) (UserManager.Instance.User.BetAmount / minBets[0]);
                 jackpotAmount = jackpotAmount * difference;
             }
         }
