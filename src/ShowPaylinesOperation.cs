@@ -1437,9 +1437,9 @@ public class ShowPaylinesOperation : MachineViewOperation
                     // replacement art stay visible.
                     if (simpleReelView.GetSymbolAtIndex(index).SymbolName == firstSymbol.SymbolName)
                     {
-                        if (firstSymbol is GenericSymbol)
+                        if (simpleReelView.GetSymbolAtIndex(index) is GenericSymbol)
                         {
-                            (firstSymbol as GenericSymbol).SetOriginalSpriteSymbolVisibility(false);
+                            (simpleReelView.GetSymbolAtIndex(index) as GenericSymbol).SetOriginalSpriteSymbolVisibility(false);
                         }
                     }
                 }
