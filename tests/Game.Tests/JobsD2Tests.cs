@@ -352,4 +352,21 @@ public class JobsD2Tests
             Assert.Equal(credits, user.Credits);
         });
     }
+
+    [Fact]
+    public void ACodeSentAsTheNetworkDropsGetsTheErrorPageOnceItsRetriesAreSpent()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            Do("click " + Card, "wait 10", "click " + MachineUI + "MenuButtonSM", "click " + Dialogs + "MenuDialog/PromoCodeButton",
+                "type " + Promo + "InputPage/InputBox WELCOME");
+            double credits = user.Credits;
+            // The code goes out just as the device loses its network.
+            GameObject.Find(Promo + "InputPage/SubmitButton").GetComponent<tk2dUIItem>().SimulateClick();
+            EngineHost.Offline = true;
+            Do("wait 30");
+            Assert.Equal("Sorry! Something went wrong with your promo code request. Please try again later.", Text(Promo + "FailPage/FailText"));
+            Assert.Equal(credits, user.Credits);
+        });
+    }
 }
