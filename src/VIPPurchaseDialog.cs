@@ -281,7 +281,9 @@ public class VIPPurchaseDialog : DialogView
                 this.SaleHeader.SetActive(true);
                 // The discount is stored as a fraction, so 0.25 displays as "25%".
                 this.SaleHeaderPercentageDiscount.text = String.Format("{0}%", SaleManager.Instance.ActiveSale.PercentageDiscount * 100f);
-                this.SaleContainer.SetActive(false);
+                if (this.SaleContainer != null) {
+                    this.SaleContainer.SetActive(false);
+                }
             } else {
                 if (this.SalePercentageDiscount != null) {
                     this.SalePercentageDiscount.text = String.Format("{0}%", SaleManager.Instance.ActiveSale.PercentageDiscount*100f);
