@@ -41,7 +41,6 @@ public class PlayerImage
         FacebookId = facebookId;
         ProfilePic = profilePic;
 
-        // ~ SLOTS-2178
         if (ProfilePic == null || !ProfilePic.isActiveAndEnabled) return;
 
         if (!string.IsNullOrEmpty(FacebookId))
@@ -56,7 +55,7 @@ public class PlayerImage
             //a take my chances way of finding the pic w/ success.. 
             if (ProfilePictures.ContainsKey(pictureUrl))
             {
-                profilePicId = FacebookId; //SLOTS-1462
+                profilePicId = FacebookId;
                 SetupProfilePicture(ProfilePictures[pictureUrl]);
             }
             else
@@ -66,7 +65,6 @@ public class PlayerImage
                 UnityRunner.Instance.StartCoroutine(LoadProfilePic(pictureUrl, (texture2D) =>
                 {
                     if (FacebookId != requestedId) return;
-                    // ~ SLOTS-2178
                     if (ProfilePic == null || !ProfilePic.isActiveAndEnabled) return;        
 
                     if (texture2D != null)
@@ -74,13 +72,13 @@ public class PlayerImage
                         if (!ProfilePictures.ContainsKey(pictureUrl))
                             ProfilePictures[pictureUrl] = texture2D;
 
-                        profilePicId = FacebookId; //SLOTS-1462
+                        profilePicId = FacebookId;
                         SetupProfilePicture(texture2D);
                     }
                     else
                     {
                         SetupProfilePicture(PersistedLogicManager.Instance.profilePicLoading);
-                        profilePicId = FacebookId; //SLOTS-1462
+                        profilePicId = FacebookId;
                         if (!ProfilePictures.ContainsKey(pictureUrl))
                             ProfilePictures[pictureUrl] = null;
                     }
@@ -88,7 +86,7 @@ public class PlayerImage
                 {
                     if (FacebookId != requestedId) return;
                     SetupProfilePicture(PersistedLogicManager.Instance.profilePicLoading);
-                    profilePicId = FacebookId; //SLOTS-1462
+                    profilePicId = FacebookId;
                     if (!ProfilePictures.ContainsKey(pictureUrl))
                         ProfilePictures[pictureUrl] = null;
                 }));
@@ -139,7 +137,7 @@ public class PlayerImage
         // "You" uses the local player's picture. "VIPYou" hides the sprite.
         if (Name == "You")
         {
-            profilePicId = Name; //SLOTS-1462
+            profilePicId = Name;
             SetupProfilePicture(PersistedLogicManager.Instance.profilePicYou);
         }
         else if (Name == "VIPYou")
@@ -172,7 +170,7 @@ public class PlayerImage
                 //a take my chances way of finding the pic w/ success.. 
                 if (ProfilePictures.ContainsKey(pictureUrl))
                 {
-                    profilePicId = Name; //SLOTS-1462
+                    profilePicId = Name;
                     SetupProfilePicture(ProfilePictures[pictureUrl]);
                 }
                 else
@@ -182,7 +180,6 @@ public class PlayerImage
                     UnityRunner.Instance.StartCoroutine(LoadProfilePic(pictureUrl, (texture2D) =>
                     {
                         if (Name != requestedName) return;
-                        // ~ SLOTS-2178
                         if (ProfilePic == null || !ProfilePic.isActiveAndEnabled)
                             return;
 
@@ -191,13 +188,13 @@ public class PlayerImage
                             if (!ProfilePictures.ContainsKey(pictureUrl))
                                 ProfilePictures[pictureUrl] = texture2D;
 
-                            profilePicId = Name; //SLOTS-1462
+                            profilePicId = Name;
                             SetupProfilePicture(texture2D);
                         }
                         else
                         {
                             SetupProfilePicture(PersistedLogicManager.Instance.profilePicLoading);
-                            profilePicId = Name; //SLOTS-1462
+                            profilePicId = Name;
                             if (!ProfilePictures.ContainsKey(pictureUrl))
                                 ProfilePictures[pictureUrl] = null;
                         }
@@ -205,7 +202,7 @@ public class PlayerImage
                     {
                         if (Name != requestedName) return;
                         SetupProfilePicture(PersistedLogicManager.Instance.profilePicLoading);
-                        profilePicId = Name; //SLOTS-1462
+                        profilePicId = Name;
                         if (!ProfilePictures.ContainsKey(pictureUrl))
                             ProfilePictures[pictureUrl] = null;
                     }));
