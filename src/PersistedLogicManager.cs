@@ -129,13 +129,13 @@ public class PersistedLogicManager : MonoBehaviour
 
     }
 
-    private InitCreateCustomercs initCreateCustomer;
+    private InitCreateCustomer initCreateCustomer;
     private InitThirdPartySessionCleanup initThirdPartySessionCleanup;
     private InitCustomer initCustomer;
 
     private IEnumerator InitThirdPartyWebGames()
     {
-        initCreateCustomer = new InitCreateCustomercs(UnityRunner.Instance);
+        initCreateCustomer = new InitCreateCustomer(UnityRunner.Instance);
         initThirdPartySessionCleanup = new InitThirdPartySessionCleanup();
         initCustomer = new InitCustomer();
 

@@ -2,7 +2,7 @@ using Talvirio.Api.Responses;
 using Talvirio.Plugins.Transactions;
 using UnityEngine;
 
-public class InitCreateCustomercs
+public class InitCreateCustomer
 {   
     MonoBehaviour UnityRunner;   
     public bool ResultReturned;
@@ -11,7 +11,7 @@ public class InitCreateCustomercs
     /// The request starts here in the constructor. Callers poll ResultReturned, which becomes true
     /// on both success and failure.
     /// </summary>
-    public InitCreateCustomercs(MonoBehaviour unityRunner)
+    public InitCreateCustomer(MonoBehaviour unityRunner)
     {
         UnityRunner = unityRunner;
         ResultReturned = false;
