@@ -437,7 +437,7 @@ public class LobbyCard : DownloadableLobbyCard
             if (this.IsFlipped && !m_unlocking)
             {
                 HOTween.To(this.gameObject.transform, 0.2f, new TweenParms()
-                .Delay(4f)
+                .Delay(StayFlippedSeconds)
                 .Prop("rotation", new Vector3(0f, -180f, 0f), true)
                 .OnComplete((TweenEvent t2) =>
                 {
