@@ -79,7 +79,7 @@ public class AdminController
 	{
 		// Font size scales with screen width. 40^1.05 ≈ 48.1, so a 1920-pixel width gives 1920 /
 		// 48.1 ≈ 39.9, rounded to 40.
-		int fontSize = (int)Mathf.Round((float)Screen.width / Mathf.Pow(40f, 1.05f));
+		int fontSize = (int)Mathf.Round((float)Screen.width / Mathf.Pow(FONT_RATIO, 1.05f));
 		GUI.skin.label.fontSize = fontSize;
 		GUI.skin.button.fontSize = fontSize;
 		GUI.skin.textField.fontSize = fontSize;
