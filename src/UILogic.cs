@@ -1359,9 +1359,9 @@ public class UILogic : MonoBehaviour
 			{
 				SweepstakesMananger.Instance.IncreaseTicketCountBy(sweepstakes, ticketsGranted);
 				ToasterConfig toasterConfig = new ToasterConfig {
-					AnimateInTimeInSec = 0.5f,
-					AnimateStayOnTimeInSec = 3f,
-					AnimateOutTimeInSec = 0.5f,
+					AnimateInTimeInSec = TOASTER_ANIMATION_IN_OUT_TIME,
+					AnimateStayOnTimeInSec = TOASTER_ANIMATION_STAY_TIME,
+					AnimateOutTimeInSec = TOASTER_ANIMATION_IN_OUT_TIME,
 					StartPosition = new Vector3(TOASTER_POSITION_X, TOASTER_START_POSITION_Y, TOASTER_POSITION_Z),
 					EndPosition = new Vector3(TOASTER_POSITION_X, TOASTER_END_POSITION_Y, TOASTER_POSITION_Z),
 					Count = ticketsGranted,
@@ -1385,9 +1385,9 @@ public class UILogic : MonoBehaviour
 	{
 		ToasterConfig toasterConfig = new ToasterConfig
 		{
-			AnimateInTimeInSec = 0.5f,
-			AnimateStayOnTimeInSec = 3f,
-			AnimateOutTimeInSec = 0.5f,
+			AnimateInTimeInSec = TOASTER_ANIMATION_IN_OUT_TIME,
+			AnimateStayOnTimeInSec = TOASTER_ANIMATION_STAY_TIME,
+			AnimateOutTimeInSec = TOASTER_ANIMATION_IN_OUT_TIME,
 			StartPosition = new Vector3(TOASTER_POSITION_X, TOASTER_START_POSITION_Y, TOASTER_POSITION_Z),
 			EndPosition = new Vector3(TOASTER_POSITION_X, TOASTER_END_POSITION_Y, TOASTER_POSITION_Z),
 			Description = "COMPLETED",
