@@ -262,7 +262,7 @@ public class ChallengesV2StatusDialog : ChallengeDialog
     }
 
     // iterate max ITEMS_PER_PAGE times
-    for (int i = 0; i < 3; i++)
+    for (int i = 0; i < ITEMS_PER_PAGE; i++)
     {
       int index = startIndex + i;
       bool isCompleted = false;
@@ -399,7 +399,7 @@ public class ChallengesV2StatusDialog : ChallengeDialog
     }
 
     // iterate max ITEMS_PER_PAGE times
-    for (int i = 0; i < 3; i++)
+    for (int i = 0; i < ITEMS_PER_PAGE; i++)
     {
       int index = startIndex + i;
       bool isCompleted = false;
