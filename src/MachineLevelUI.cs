@@ -1,5 +1,5 @@
 using UnityEngine;
-using HoloTween = Holoville.HOTween.HOTween;
+using Holoville.HOTween;
 using Engine;
 using Engine.Config;
 
@@ -41,11 +41,11 @@ public class MachineLevelUI : MonoBehaviour
         // killed first.
         if (existingExpGrow != null)
         {
-            HoloTween.Kill(existingExpGrow);
+            HOTween.Kill(existingExpGrow);
             existingExpGrow = null;
         }
 
-        HoloTween.To(this, 0.2f, new Holoville.HOTween.TweenParms()
+        HOTween.To(this, 0.2f, new Holoville.HOTween.TweenParms()
             .Delay(delay + 0.2f)
             .Prop("BarAlpha", 1.0f)
             .OnStart(() =>
@@ -62,7 +62,7 @@ public class MachineLevelUI : MonoBehaviour
             // Counts overlapping experience tweens so only the last one to finish starts the
             // fade-out.
             animating++;
-            HoloTween.To(this, 1f, new Holoville.HOTween.TweenParms()
+            HOTween.To(this, 1f, new Holoville.HOTween.TweenParms()
                 .Delay(delay + 0.2f)
                 .Prop("Exp", new Holoville.HOTween.Plugins.Core.PlugDouble(newExp))
                 .OnComplete(() =>
@@ -73,7 +73,7 @@ public class MachineLevelUI : MonoBehaviour
                     animating--;
                     if (animating == 0)
                     {
-                        existingExpGrow = HoloTween.To(this, 0.7f, new Holoville.HOTween.TweenParms()
+                        existingExpGrow = HOTween.To(this, 0.7f, new Holoville.HOTween.TweenParms()
                         .Prop("BarAlpha", 0f)
                         .OnComplete(() =>
                         {
@@ -88,7 +88,7 @@ public class MachineLevelUI : MonoBehaviour
         }
         else if (animating == 0)
         {
-            existingExpGrow = HoloTween.To(this, 0.7f, new Holoville.HOTween.TweenParms()
+            existingExpGrow = HOTween.To(this, 0.7f, new Holoville.HOTween.TweenParms()
                 .Prop("BarAlpha", 0f)
                 .Delay(delay + 0.2f)
                 .OnComplete(() =>
