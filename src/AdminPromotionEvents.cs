@@ -8,7 +8,7 @@ using System.Collections.Generic;
 /// </summary>
 public class AdminPromotionEvents : AdminPage
 {
-    private const String PLAYER_DATA_TITLE_TEXT = "Promotion Events";
+    private const String PROMOTION_EVENTS_TITLE_TEXT = "Promotion Events";
     private List<List<AdminElement>> Rows;
     private bool PlayerDataUnlockAllMachines;
 
@@ -57,7 +57,7 @@ public class AdminPromotionEvents : AdminPage
     }
     protected override string GetTitle()
     {
-        return PLAYER_DATA_TITLE_TEXT;
+        return PROMOTION_EVENTS_TITLE_TEXT;
     }
 
     protected override void Draw()
