@@ -12,7 +12,7 @@ using static ConfigData;
 // The admin / QA overlay and its pages, as a QA user drives them: the launcher and the pages'
 // buttons and text fields (the host's gui, press and gtype).
 [Collection("Engine")]
-public class JobsHTests
+public class AdminPageTests
 {
     const string Launcher = @"A\nD\nM\nI\nN";
     const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#1";

@@ -7,10 +7,10 @@ using Xunit;
 using static HostSession;
 using static InProcess;
 
-// Jobs 39 to 44: the advent calendar, reminders and return rewards, reward links, promo codes,
+// The advent calendar, reminders and return rewards, reward links, promo codes,
 // rating the app and the survey, CRM interventions, as a player runs them.
 [Collection("Engine")]
-public class JobsD2Tests
+public class CalendarAndPromotionTests
 {
     const string Calendar = Dialogs + "AdventCalendarDialog/CellGrids/CalendarCell(Clone)";
     const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#1";

@@ -10,10 +10,10 @@ using UnityEngine;
 using Xunit;
 using static ConfigData;
 
-// Group E's jobs (challenges, missions, VIP, chat, tournaments, the weekly leaderboard, the piggy
-// bank, sweepstakes, scratchers, Facebook), played through the start as a player plays them.
+// Challenges, missions, VIP, chat, tournaments, the weekly leaderboard, the piggy bank,
+// sweepstakes, scratchers and Facebook, played through the start as a player plays them.
 [Collection("Engine")]
-public class JobsETests
+public class SocialAndProgressionTests
 {
     const string Dialogs = "PersistedElements/Dialogs/";
     const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#1";
@@ -33,7 +33,7 @@ public class JobsETests
             // The chat's singleton outlives a game run in this process (earlier runs' windows, gone
             // now, listen to it; its SendBird runs on a window gone too): a new game gets a new one.
             typeof(ChatManager).GetField("m_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-            GameHost.Start(Path.Combine(Path.GetTempPath(), "game-e-" + Guid.NewGuid().ToString("N")));
+            GameHost.Start(Path.Combine(Path.GetTempPath(), "game-social-" + Guid.NewGuid().ToString("N")));
             HostSession.Greet(global::InProcess.Run);
             Do("wait 6");
             Do("click " + Dialogs + "DailyBonusDialog/CollectButton");

@@ -7,9 +7,9 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-// Group A's jobs (startup and lobby), played through the start as a player plays them.
+// Startup and the lobby, played through the start as a player plays them.
 [Collection("Engine")]
-public class JobsATests
+public class StartAndLobbyTests
 {
     const string Dialogs = "PersistedElements/Dialogs/";
     const string Cards = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/";
@@ -298,7 +298,7 @@ public class JobsATests
         {
             GameServerHost.Start(server);
         }
-        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-a-" + Guid.NewGuid().ToString("N")));
+        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-lobby-" + Guid.NewGuid().ToString("N")));
         try
         {
             play(command =>

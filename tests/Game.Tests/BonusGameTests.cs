@@ -12,7 +12,7 @@ using Xunit;
 /// start the bonus, then the bonus's own taps.
 /// </summary>
 [Collection("Engine")]
-public class JobsC2Tests
+public class BonusGameTests
 {
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
 
@@ -311,15 +311,15 @@ public class JobsC2Tests
     {
         if (last == 0)
         {
-            JobsHTests.Open(game, "Player Data");
-            JobsHTests.Type(game, "100000", "10000");
-            JobsHTests.Press(game, "Set Credits");
-            JobsHTests.Press(game, "X");
+            AdminPageTests.Open(game, "Player Data");
+            AdminPageTests.Type(game, "100000", "10000");
+            AdminPageTests.Press(game, "Set Credits");
+            AdminPageTests.Press(game, "X");
         }
-        JobsHTests.Open(game, "Gameplay");
-        JobsHTests.Type(game, last.ToString(CultureInfo.InvariantCulture), seed.ToString(CultureInfo.InvariantCulture));
-        JobsHTests.Press(game, "Overwrite Seed");
-        JobsHTests.Press(game, "X");
+        AdminPageTests.Open(game, "Gameplay");
+        AdminPageTests.Type(game, last.ToString(CultureInfo.InvariantCulture), seed.ToString(CultureInfo.InvariantCulture));
+        AdminPageTests.Press(game, "Overwrite Seed");
+        AdminPageTests.Press(game, "X");
     }
 
     [Fact]
@@ -329,10 +329,10 @@ public class JobsC2Tests
         // plain win) reaches it.
         using HostSession game = Open("Orchard");
         Seed(game, 5);
-        JobsHTests.Open(game, "Player Data");
-        JobsHTests.Type(game, "20", "2");
-        JobsHTests.Press(game, "Set User Level");
-        JobsHTests.Press(game, "X");
+        AdminPageTests.Open(game, "Player Data");
+        AdminPageTests.Type(game, "20", "2");
+        AdminPageTests.Press(game, "Set User Level");
+        AdminPageTests.Press(game, "X");
         game.Click(MachineUI + "SpinButton");
         game.Wait(20);
         game.DeclineEmailRequest();

@@ -9,10 +9,10 @@ using Prime31;
 using UnityEngine;
 using Xunit;
 
-// Jobs 55 to 63: purchases, offers, the menu, support, consent and connectivity, saves and
+// Purchases, offers, the menu, support, consent and connectivity, saves and
 // cross-promotion, as the player runs them.
 [Collection("Engine")]
-public class JobsFGTests
+public class StoreMenuAndSavesTests
 {
     const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#1";
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
@@ -72,7 +72,7 @@ public class JobsFGTests
         return UserManager.Instance.User;
     }
 
-    static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "game-fg-" + Guid.NewGuid().ToString("N"));
+    static string NewDataFolder() => Path.Combine(Path.GetTempPath(), "game-store-" + Guid.NewGuid().ToString("N"));
 
     /// <summary>
     /// The screen once something shows at the path, waiting a tenth of a second at a time: the

@@ -8,12 +8,12 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The bonus families (jobs 19-25), each played from the start as a player plays it: the lobby,
+/// The bonus families, each played from the start as a player plays it: the lobby,
 /// the machine's card, a spin that triggers the bonus (the game's QA seed, SlotLogic.SeedOverwrite,
 /// makes it land) and the player's taps, in the game's own process.
 /// </summary>
 [Collection("Engine")]
-public class JobsC1Tests
+public class SeededBonusTests
 {
     const string UI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
     const string Classic = "PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/";
@@ -37,7 +37,7 @@ public class JobsC1Tests
     static void Play(string machine, uint seed, Action<List<Spin>> test, string ui = UI)
     {
         TextWriter console = Console.Out;
-        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-c1-" + Guid.NewGuid().ToString("N")));
+        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-seeded-bonus-" + Guid.NewGuid().ToString("N")));
         try
         {
             Do("wait 15");

@@ -13,10 +13,10 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-// Jobs 9 to 18: machine play, as a player runs it; with each, the rules of the slot library it
+// Machine play, as a player runs it; with each, the rules of the slot library it
 // rests on, played through SlotLogic and the game's other callers.
 [Collection("Engine")]
-public class JobsBTests
+public class MachinePlayTests
 {
     const string UI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
 
@@ -37,7 +37,7 @@ public class JobsBTests
     static void InProcess(string machine, Action play, Action atLobby = null)
     {
         TextWriter console = Console.Out;
-        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-jobs-b-" + Guid.NewGuid().ToString("N")));
+        GameHost.Start(Path.Combine(Path.GetTempPath(), "game-machine-play-" + Guid.NewGuid().ToString("N")));
         try
         {
             Do("wait 15");
@@ -79,7 +79,7 @@ public class JobsBTests
 
     static double Number(string text) => double.Parse(text.TrimStart('$'), NumberStyles.Number, CultureInfo.InvariantCulture);
 
-    // Job 9: spin and get paid.
+    // Spin and get paid.
     [Fact]
     public void ASpinChargesTheBetAndCreditsTheWinAndTheExperience()
     {
@@ -112,7 +112,7 @@ public class JobsBTests
         });
     }
 
-    // The slot library's rules under job 9, through SlotLogic as SimpleMachineRoot calls it.
+    // The slot library's rules under a paid spin, through SlotLogic as SimpleMachineRoot calls it.
     [Fact]
     public void ASeededSpinChargesTheBetPaysTheLineAWildCompletesAndAScatterOpensTheFreeSpins()
     {
@@ -152,7 +152,7 @@ public class JobsBTests
         });
     }
 
-    // Job 10: change the bet; on WildMultipliers an event adds an ante of a quarter of the bet.
+    // Change the bet; on WildMultipliers an event adds an ante of a quarter of the bet.
     [Fact]
     public void TheBetStepsUpAndDownTheLaddersOpenAtThePlayersLevel()
     {
@@ -199,7 +199,7 @@ public class JobsBTests
         });
     }
 
-    // Job 11: autospin.
+    // Autospin.
     [Fact]
     public void HoldingSpinAutospinsUntilATapStopsIt()
     {
@@ -219,7 +219,7 @@ public class JobsBTests
         });
     }
 
-    // Job 12: the paytable.
+    // The paytable.
     [Fact]
     public void TheMenusHelpShowsTheMachinesPaysUntilPlayClosesIt()
     {
@@ -239,7 +239,7 @@ public class JobsBTests
         Assert.DoesNotContain(game.Tree().Keys, k => k.Contains("IndividualMachineInfoDialog"));
     }
 
-    // Job 13: level up.
+    // Level up.
     [Fact]
     public void EnoughExperienceRaisesTheLevelAndOpensItsBets()
     {
@@ -296,7 +296,7 @@ public class JobsBTests
         });
     }
 
-    // Job 14: machine mastery.
+    // Machine mastery.
     [Fact]
     public void TheBiggestWinOnAMachineSetsItsMasteryLevel()
     {
@@ -322,14 +322,14 @@ public class JobsBTests
         });
     }
 
-    // Job 14: the trials of the high roller machine (MegaWheel): its HUD's achievement button opens
+    // The trials of the high roller machine (MegaWheel): its HUD's achievement button opens
     // them; a trial opens its info, a slot with none says it is locked, Rules opens the help that
     // leads back to them, and Play to the game.
     [Fact]
     public void TheHighRollerMachinesAchievementButtonOpensItsTrialsTheirInfoRulesAndPlay()
     {
         const string Trials = "AchievementDialog(Clone)/";
-        using HostSession game = JobsC2Tests.Open("MegaWheel");
+        using HostSession game = BonusGameTests.Open("MegaWheel");
         Assert.Equal("ui_highroller_reel_bg", game.Tree()[UI + "MachineHUD"].Sprite);
         game.Click(UI + "AchievementUI/AchievementButton");
         game.Click(Trials + "Slot1");
@@ -350,7 +350,7 @@ public class JobsBTests
         Assert.DoesNotContain("Exception", game.Log);
     }
 
-    // Job 15: progressive jackpots.
+    // Progressive jackpots.
     [Fact]
     public void ThreeSevensWinTheProgressiveShownAndItsMeterStartsAgain()
     {
@@ -403,7 +403,7 @@ public class JobsBTests
         });
     }
 
-    // Job 16: a multi-machine screen.
+    // A multi-machine screen.
     [Fact]
     public void TheMultiMachineScreenChargesTheBetOnEachMachineAndPaysTheirWinsTogether()
     {
@@ -433,7 +433,7 @@ public class JobsBTests
         Assert.Equal(won, Number(game.Text(Multi + "WinDisplay")));
     }
 
-    // Job 16: a tap ends the screen's autospin; that tap's spin, stopped at once by a second tap, is
+    // A tap ends the screen's autospin; that tap's spin, stopped at once by a second tap, is
     // the last: none follows of itself.
     [Fact]
     public void TheMultiMachineScreenSpinsNoMoreOnceATapHasEndedItsAutospin()
@@ -456,7 +456,7 @@ public class JobsBTests
         });
     }
 
-    // Job 17: a partner's web slot.
+    // A partner's web slot.
     [Fact]
     public void APartnersWebGamePlaysOnThePlayersBalanceAndTheLobbyShowsWhatItLeaves()
     {
@@ -496,7 +496,7 @@ public class JobsBTests
         });
     }
 
-    // Job 18: machine events.
+    // Machine events.
     [Fact]
     public void QualifyingSpinsCollectTheEventsTokensUntilItsRoundPays()
     {

@@ -8,10 +8,10 @@ using Xunit;
 using static HostSession;
 using static InProcess;
 
-// Jobs 32 to 38: the daily streak bonus, the hourly bonus, symbol upgrades, rewarded video,
+// The daily streak bonus, the hourly bonus, symbol upgrades, rewarded video,
 // interstitial ads, the mailbox, free play and the hot seat, as a player runs them.
 [Collection("Engine")]
-public class JobsD1Tests
+public class RewardsAdsAndMailTests
 {
     const string Card = "Lobby/ScrollArea/Pages/LobbyPage(Clone)/CardParent/SingleCardPrefab(Clone)#1";
     const string MachineUI = "PersistedElements/UICamera/SlotMachineUI/DefaultMachineSpecificUI(Clone)/";
