@@ -266,10 +266,10 @@ public class RemoteConfig
         {
             // When FTUERequirements is absent, the top-level keys are used. A result of -1 keeps
             // the current static value.
-            int num1 = Util.GetIntFromObjectByString(configObject, "MaxFtueSpins");
-            MaxFtueSpins = (num1 == -1) ? MaxFtueSpins : num1;
-            int num2 = Util.GetIntFromObjectByString(configObject, "MaxFtueCredits");
-            MaxFtueCredits = (num2 == -1) ? MaxFtueCredits : num2;
+            int maxFtueSpins = Util.GetIntFromObjectByString(configObject, "MaxFtueSpins");
+            MaxFtueSpins = (maxFtueSpins == -1) ? MaxFtueSpins : maxFtueSpins;
+            int maxFtueCredits = Util.GetIntFromObjectByString(configObject, "MaxFtueCredits");
+            MaxFtueCredits = (maxFtueCredits == -1) ? MaxFtueCredits : maxFtueCredits;
         }
         if (configObject.ContainsKey("MachineTransforms"))
         {
@@ -348,11 +348,11 @@ public class RemoteConfig
             List<object> list = dictionary["Address"] as List<object>;
             // The unboxing cast to int throws if the value was deserialized as a long or double.
             // Without the key the threshold is 0, so every tier qualifies.
-            int num = configObject.ContainsKey("VIPTierRequirement") ? ((int) configObject["VIPTierRequirement"]) : 0;
+            int vipTierRequirement = configObject.ContainsKey("VIPTierRequirement") ? ((int) configObject["VIPTierRequirement"]) : 0;
             // The second address is used only when it exists and the user's VIP tier index meets
             // the requirement. Otherwise the first address is used. An empty list leaves IPAddress
             // unchanged.
-            if ((list.Count > 1) && (VIPUserEx.GetVIPTierIndex(UserManager.Instance.User) >= num))
+            if ((list.Count > 1) && (VIPUserEx.GetVIPTierIndex(UserManager.Instance.User) >= vipTierRequirement))
             {
                 instance.IPAddress = list[1] as string;
             }
@@ -384,10 +384,10 @@ public class RemoteConfig
         if (list != null)
         {
             this.ExperimentOverrides = new List<ExperimentData>();
-            foreach (object obj2 in list)
+            foreach (object experimentEntry in list)
             {
                 ExperimentData item = new ExperimentData();
-                Dictionary<string, object> dictionary = obj2 as Dictionary<string, object>;
+                Dictionary<string, object> dictionary = experimentEntry as Dictionary<string, object>;
                 if (dictionary != null)
                 {
                     // The salt defaults to the item's initial Name and is overridden by "Salt"
@@ -514,35 +514,35 @@ public class RemoteConfig
             // Sales are cleared only when a "Sales" list exists, so a config without one keeps the
             // previous sales.
             SaleManager.Instance.ResetSales();
-            foreach (object obj2 in list)
+            foreach (object saleEntry in list)
             {
-                Dictionary<string, object> dictionary = obj2 as Dictionary<string, object>;
+                Dictionary<string, object> dictionary = saleEntry as Dictionary<string, object>;
                 if (dictionary != null)
                 {
                     string name = dictionary["Name"] as string;
                     int priority = this.GetOptionalIntData(dictionary, "Priority", 0);
                     float percentExtraCredits = Convert.ToSingle(dictionary["PercentExtraCredits"]);
-                    double num4 = Convert.ToDouble(dictionary["Duration"]);
-                    int hours = (int) num4;
+                    double duration = Convert.ToDouble(dictionary["Duration"]);
+                    int hours = (int) duration;
                     // Duration is in fractional hours, split into whole hours, minutes and seconds
                     // by truncation. Example: 1.75 gives 1 h, 45 min, 0 s, and 2.51 gives 2 h, 30
                     // min, 36 s. The fraction is taken from the double, so float rounding can drop
                     // a second.
-                    double num5 = (num4 - hours) * 60.0;
-                    double num3 = (num5 - ((int) num5)) * 60.0;
+                    double minutes = (duration - hours) * 60.0;
+                    double seconds = (minutes - ((int) minutes)) * 60.0;
                     // CoolDown is required here and uses the same fractional-hour split as
                     // Duration. A missing key throws KeyNotFoundException and aborts the whole
                     // sale list after ResetSales has already cleared it.
-                    double num8 = Convert.ToDouble(dictionary["CoolDown"]);
-                    int num7 = (int) num8;
-                    double num9 = (num8 - num7) * 60.0;
-                    double num2 = (num9 - ((int) num9)) * 60.0;
+                    double coolDown = Convert.ToDouble(dictionary["CoolDown"]);
+                    int coolDownHours = (int) coolDown;
+                    double coolDownMinutes = (coolDown - coolDownHours) * 60.0;
+                    double coolDownSeconds = (coolDownMinutes - ((int) coolDownMinutes)) * 60.0;
                     // Defaults to 0.5 hours, giving a TimeSpan of 0 h, 30 min, 0 s when the key is
                     // absent.
-                    double num11 = this.GetOptionalDoubleData(dictionary, "LobbyDialogCoolDown", 0.5);
-                    int num10 = (int) num11;
-                    double num12 = (num11 - num10) * 60.0;
-                    double num1 = (num12 - ((int) num12)) * 60.0;
+                    double lobbyDialogCoolDown = this.GetOptionalDoubleData(dictionary, "LobbyDialogCoolDown", 0.5);
+                    int lobbyDialogCoolDownHours = (int) lobbyDialogCoolDown;
+                    double lobbyDialogCoolDownMinutes = (lobbyDialogCoolDown - lobbyDialogCoolDownHours) * 60.0;
+                    double lobbyDialogCoolDownSeconds = (lobbyDialogCoolDownMinutes - ((int) lobbyDialogCoolDownMinutes)) * 60.0;
                     string titleGraphic = dictionary.ContainsKey("TitleGraphic") ? (dictionary["TitleGraphic"] as string) : "sale_text";
                     // Only a real boxed bool counts. A string "true" or the number 1 leaves the
                     // flag false instead of throwing.
@@ -556,8 +556,8 @@ public class RemoteConfig
                     List<SaleConfigOption> tableSummary = new List<SaleConfigOption>();
                     if (dictionary.ContainsKey("Table"))
                     {
-                        List<object> list2 = dictionary["Table"] as List<object>;
-                        using (List<object>.Enumerator enumerator = list2.GetEnumerator())
+                        List<object> tableEntries = dictionary["Table"] as List<object>;
+                        using (List<object>.Enumerator enumerator = tableEntries.GetEnumerator())
                         {
                             while (enumerator.MoveNext())
                             {
@@ -574,15 +574,15 @@ public class RemoteConfig
                     if (dictionary.ContainsKey("ResourceGrant"))
                     {
                         List<Engine.Resource> resources = new List<Engine.Resource>();
-                        List<object> list3 = dictionary["ResourceGrant"] as List<object>;
-                        foreach (object obj3 in list3)
+                        List<object> resourceGrants = dictionary["ResourceGrant"] as List<object>;
+                        foreach (object grantEntry in resourceGrants)
                         {
-                            Dictionary<string, object> dictionary3 = obj3 as Dictionary<string, object>;
-                            if (dictionary3 != null)
+                            Dictionary<string, object> grant = grantEntry as Dictionary<string, object>;
+                            if (grant != null)
                             {
                                 Engine.Resource resource = new Engine.Resource {
-                                    Name = dictionary3["Name"] as string,
-                                    Count = (double) Convert.ToInt64(dictionary3["Count"])
+                                    Name = grant["Name"] as string,
+                                    Count = Convert.ToInt64(grant["Count"])
                                 };
                                 resources.Add(resource);
                             }
@@ -595,7 +595,7 @@ public class RemoteConfig
                     // The same Duration, CoolDown and LobbyDialogCoolDown breakdown is passed as
                     // three TimeSpans. Hours above 23 are valid because the TimeSpan constructor
                     // carries them into days.
-                    SaleManager.Instance.AddSale(new Sale(name, titleGraphic, priority, percentExtraCredits, moduleData, conditions, new TimeSpan(hours, (int) num5, (int) num3), new TimeSpan(num7, (int) num9, (int) num2), new TimeSpan(num10, (int) num12, (int) num1), addsToVip, tableSummary, overrideSaleAction, saleBannerURL, skipToBuyPage));
+                    SaleManager.Instance.AddSale(new Sale(name, titleGraphic, priority, percentExtraCredits, moduleData, conditions, new TimeSpan(hours, (int) minutes, (int) seconds), new TimeSpan(coolDownHours, (int) coolDownMinutes, (int) coolDownSeconds), new TimeSpan(lobbyDialogCoolDownHours, (int) lobbyDialogCoolDownMinutes, (int) lobbyDialogCoolDownSeconds), addsToVip, tableSummary, overrideSaleAction, saleBannerURL, skipToBuyPage));
                 }
             }
         }
@@ -607,22 +607,22 @@ public class RemoteConfig
         if (list != null)
         {
             SpecialOfferManager.Instance.ResetOffers();
-            foreach (object obj2 in list)
+            foreach (object offerEntry in list)
             {
-                Dictionary<string, object> dictionary = obj2 as Dictionary<string, object>;
+                Dictionary<string, object> dictionary = offerEntry as Dictionary<string, object>;
                 if (((dictionary != null) && dictionary.ContainsKey("Name")) && dictionary.ContainsKey("PercentExtraCredits"))
                 {
                     string name = dictionary["Name"] as string;
                     float creditsBonus = Convert.ToSingle(dictionary["PercentExtraCredits"]);
                     double coolDown = this.GetOptionalDoubleData(dictionary, "CoolDown", 0.0);
                     int offerVersion = this.GetOptionalIntData(dictionary, "OfferVersion", 0);
-                    int num4 = this.GetOptionalIntData(dictionary, "Duration", 0);
+                    int duration = this.GetOptionalIntData(dictionary, "Duration", 0);
                     // CoolDown is fractional hours, split like sale durations: 0.25 gives 0 h, 15
                     // min, 0 s. Duration, by contrast, is read as a whole int and passed
                     // unconverted.
-                    int num5 = (int) coolDown;
-                    double num6 = (coolDown - num5) * 60.0;
-                    double num3 = (num6 - ((int) num6)) * 60.0;
+                    int coolDownHours = (int) coolDown;
+                    double coolDownMinutes = (coolDown - coolDownHours) * 60.0;
+                    double coolDownSeconds = (coolDownMinutes - ((int) coolDownMinutes)) * 60.0;
                     string imageURL = this.GetOptionalStringData(dictionary, "ImageURL");
                     string prefabOverride = this.GetOptionalStringData(dictionary, "PrefabOverride");
                     string oldPriceFormat = this.GetOptionalStringData(dictionary, "OldPriceFormat");
@@ -637,15 +637,15 @@ public class RemoteConfig
                     if (dictionary.ContainsKey("ResourceGrant"))
                     {
                         List<Engine.Resource> resources = new List<Engine.Resource>();
-                        List<object> list2 = dictionary["ResourceGrant"] as List<object>;
-                        foreach (object obj3 in list2)
+                        List<object> resourceGrants = dictionary["ResourceGrant"] as List<object>;
+                        foreach (object grantEntry in resourceGrants)
                         {
-                            Dictionary<string, object> dictionary3 = obj3 as Dictionary<string, object>;
-                            if (dictionary3 != null)
+                            Dictionary<string, object> grant = grantEntry as Dictionary<string, object>;
+                            if (grant != null)
                             {
                                 Engine.Resource resource = new Engine.Resource {
-                                    Name = dictionary3["Name"] as string,
-                                    Count = (double) Convert.ToInt64(dictionary3["Count"])
+                                    Name = grant["Name"] as string,
+                                    Count = Convert.ToInt64(grant["Count"])
                                 };
                                 resources.Add(resource);
                             }
@@ -664,7 +664,7 @@ public class RemoteConfig
                     }
                     else
                     {
-                        SpecialOfferManager.Instance.AddOffer(new SpecialOffer(name, imageURL, creditsBonus, moduleData, conditions, trigger, targetPackage, prefabOverride, oldPriceFormat, newPriceFormat, ignoreVipLogic, new TimeSpan(num5, (int) num6, (int) num3), num4, offerVersion));
+                        SpecialOfferManager.Instance.AddOffer(new SpecialOffer(name, imageURL, creditsBonus, moduleData, conditions, trigger, targetPackage, prefabOverride, oldPriceFormat, newPriceFormat, ignoreVipLogic, new TimeSpan(coolDownHours, (int) coolDownMinutes, (int) coolDownSeconds), duration, offerVersion));
                     }
                 }
             }
@@ -679,9 +679,9 @@ public class RemoteConfig
             // Events are reset only when an "Events" list exists. Each entry must carry Name,
             // ImageURL and FontColor or parsing throws.
             GameEventManager.Instance.ResetEvents();
-            foreach (object obj2 in list)
+            foreach (object eventEntry in list)
             {
-                Dictionary<string, object> dictionary = obj2 as Dictionary<string, object>;
+                Dictionary<string, object> dictionary = eventEntry as Dictionary<string, object>;
                 string name = dictionary["Name"] as string;
                 string imageURL = dictionary["ImageURL"] as string;
                 Color fontColor = Util.HexToColor(dictionary["FontColor"] as string);
@@ -709,20 +709,20 @@ public class RemoteConfig
             LocalMailboxSettings settings = new LocalMailboxSettings();
             settings.Conditions = this.GetOptionalConditionsData(optionalDictionaryData);
             // The limit defaults to 3 active local items when the key is absent.
-            int num = this.GetOptionalIntData(optionalDictionaryData, "MaxActiveLocalItems", 3);
-            settings.MaxActiveLocalItems = num;
+            int maxActiveLocalItems = this.GetOptionalIntData(optionalDictionaryData, "MaxActiveLocalItems", 3);
+            settings.MaxActiveLocalItems = maxActiveLocalItems;
             List<object> list = this.GetOptionalListObjectData(optionalDictionaryData, "Options", true);
-            List<LocalMailOption> list2 = new List<LocalMailOption>();
+            List<LocalMailOption> localMailOptions = new List<LocalMailOption>();
             // FromConfig is called twice per entry, once to test for null and once to store the
             // result.
-            foreach (object obj2 in list)
+            foreach (object optionEntry in list)
             {
-                if (LocalMailOption.FromConfig(obj2 as Dictionary<string, object>) != null)
+                if (LocalMailOption.FromConfig(optionEntry as Dictionary<string, object>) != null)
                 {
-                    list2.Add(LocalMailOption.FromConfig(obj2 as Dictionary<string, object>));
+                    localMailOptions.Add(LocalMailOption.FromConfig(optionEntry as Dictionary<string, object>));
                 }
             }
-            settings.LocalMailOptions = list2;
+            settings.LocalMailOptions = localMailOptions;
             string str = this.GetOptionalStringData(optionalDictionaryData, "LimitedTimeOfferImageURL");
             settings.LimitedTimeOfferImageURL = str;
             MailboxManager.Instance.LocalMailBoxSettings = settings;
@@ -738,20 +738,20 @@ public class RemoteConfig
             // reloading the same config adds its entries again.
             if (SweepstakesMananger.Instance.Sweepstakes == null)
             {
-                List<SweepstakesEvent> list2 = new List<SweepstakesEvent>();
-                foreach (object obj2 in list)
+                List<SweepstakesEvent> sweepstakes = new List<SweepstakesEvent>();
+                foreach (object sweepstakesEntry in list)
                 {
-                    SweepstakesEvent item = SweepstakesEvent.BuildFromConfig(obj2 as Dictionary<string, object>);
-                    list2.Add(item);
+                    SweepstakesEvent item = SweepstakesEvent.BuildFromConfig(sweepstakesEntry as Dictionary<string, object>);
+                    sweepstakes.Add(item);
                 }
-                SweepstakesMananger.Instance.Sweepstakes = list2;
+                SweepstakesMananger.Instance.Sweepstakes = sweepstakes;
             }
             else
             {
-                foreach (object obj3 in list)
+                foreach (object sweepstakesEntry in list)
                 {
-                    SweepstakesEvent event3 = SweepstakesEvent.BuildFromConfig(obj3 as Dictionary<string, object>);
-                    SweepstakesMananger.Instance.Sweepstakes.Add(event3);
+                    SweepstakesEvent sweepstakesEvent = SweepstakesEvent.BuildFromConfig(sweepstakesEntry as Dictionary<string, object>);
+                    SweepstakesMananger.Instance.Sweepstakes.Add(sweepstakesEvent);
                 }
             }
         }
@@ -769,9 +769,9 @@ public class RemoteConfig
             GameEventManager.Instance.PromotionQueueManager.Queues.Clear();
             GameEventManager.Instance.PromotionEvents.Clear();
             List<object> list = this.GetOptionalListObjectData(optionalDictionaryData, "FeatureEventsQueues", false);
-            foreach (object obj2 in list)
+            foreach (object queueEntry in list)
             {
-                Dictionary<string, object> queueData = obj2 as Dictionary<string, object>;
+                Dictionary<string, object> queueData = queueEntry as Dictionary<string, object>;
                 PromotionEventQueue queue = new PromotionEventQueue(queueData);
                 GameEventManager.Instance.AddQueue(queue);
             }
@@ -784,9 +784,9 @@ public class RemoteConfig
     {
         if (gameEvents != null)
         {
-            foreach (object obj2 in gameEvents)
+            foreach (object eventEntry in gameEvents)
             {
-                Dictionary<string, object> dictionary = obj2 as Dictionary<string, object>;
+                Dictionary<string, object> dictionary = eventEntry as Dictionary<string, object>;
                 string name = dictionary["Name"] as string;
                 string imageURL = dictionary["ImageURL"] as string;
                 Color fontColor = Util.HexToColor(dictionary["FontColor"] as string);
@@ -818,8 +818,8 @@ public class RemoteConfig
                 else if (dictionary.ContainsKey("Sweepstakes"))
                 {
                     Promotion promotion2 = new Promotion();
-                    PromotionEvent event3 = new PromotionEvent(name, imageURL, fontColor, comingSoon, startNotifTitle, startNotifSubtitle, conditions, modifiers, priority, cooldown, useCountdownTimer, targetedMachine, buyPackageName, promotion2, false);
-                    GameEventManager.Instance.AddEvent(event3);
+                    PromotionEvent sweepstakesEvent = new PromotionEvent(name, imageURL, fontColor, comingSoon, startNotifTitle, startNotifSubtitle, conditions, modifiers, priority, cooldown, useCountdownTimer, targetedMachine, buyPackageName, promotion2, false);
+                    GameEventManager.Instance.AddEvent(sweepstakesEvent);
                 }
                 else
                 {
@@ -1070,20 +1070,20 @@ public class RemoteConfig
     /// </summary>
     private void ParseFtueRequirements(Dictionary<string, object> gameConfig)
     {
-        int num1 = Util.GetIntFromObjectByString(gameConfig, "MaxFtueSpins");
-        MaxFtueSpins = (num1 == -1) ? MaxFtueSpins : num1;
-        int num2 = Util.GetIntFromObjectByString(gameConfig, "MaxFtueCredits");
-        MaxFtueCredits = (num2 == -1) ? MaxFtueCredits : num2;
-        int num3 = Util.GetIntFromObjectByString(gameConfig, "MinFtueBalance");
-        ConfigManager.Instance.MinFtueCredits = (num3 == -1) ? MinFtueCredits : num3;
-        int num4 = Util.GetIntFromObjectByString(gameConfig, "Days");
-        ConfigManager.Instance.FtueDays = (num4 == -1) ? FtueDays : num4;
-        int num5 = Util.GetIntFromObjectByString(gameConfig, "FtueWinCap");
-        ConfigManager.Instance.FtueCap = (num5 == -1) ? FtueCap : num5;
+        int maxFtueSpins = Util.GetIntFromObjectByString(gameConfig, "MaxFtueSpins");
+        MaxFtueSpins = (maxFtueSpins == -1) ? MaxFtueSpins : maxFtueSpins;
+        int maxFtueCredits = Util.GetIntFromObjectByString(gameConfig, "MaxFtueCredits");
+        MaxFtueCredits = (maxFtueCredits == -1) ? MaxFtueCredits : maxFtueCredits;
+        int minFtueBalance = Util.GetIntFromObjectByString(gameConfig, "MinFtueBalance");
+        ConfigManager.Instance.MinFtueCredits = (minFtueBalance == -1) ? MinFtueCredits : minFtueBalance;
+        int ftueDays = Util.GetIntFromObjectByString(gameConfig, "Days");
+        ConfigManager.Instance.FtueDays = (ftueDays == -1) ? FtueDays : ftueDays;
+        int ftueWinCap = Util.GetIntFromObjectByString(gameConfig, "FtueWinCap");
+        ConfigManager.Instance.FtueCap = (ftueWinCap == -1) ? FtueCap : ftueWinCap;
         // A missing or non-dictionary FtueLevelCap clears any earlier cap to null.
         ConfigManager.Instance.FtueLevelCap = gameConfig.ContainsKey("FtueLevelCap") ? (gameConfig["FtueLevelCap"] as Dictionary<string, object>) : null;
-        int num6 = Util.GetIntFromObjectByString(gameConfig, "FtueUserLevel");
-        ConfigManager.Instance.FtueUserLevel = (num6 == -1) ? FtueLevel : num6;
+        int ftueUserLevel = Util.GetIntFromObjectByString(gameConfig, "FtueUserLevel");
+        ConfigManager.Instance.FtueUserLevel = (ftueUserLevel == -1) ? FtueLevel : ftueUserLevel;
     }
 
     private void ParseBlackListTime(Dictionary<string, object> values)
