@@ -61,15 +61,15 @@ public class DailyBonusDialog : DialogView
 		set
 		{
 			this.m_alphaTweenCounter = value;
-			int num = 0;
+			int slot = 0;
 			foreach (tk2dSprite current in this.DaySprites)
 			{
-				if (num < this.m_day)
+				if (slot < this.m_day)
 				{
 					tk2dSprite component = current.GetComponent<tk2dSprite>();
 					component.color = new Color(1f, 1f, 1f, this.m_alphaTweenCounter / 255f);
 				}
-				num++;
+				slot++;
 			}
 		}
 	}
@@ -269,44 +269,42 @@ public class DailyBonusDialog : DialogView
 		HOTween.To(tk2dSprite.transform, 1f, new TweenParms().Prop("localRotation", new Vector3(0f, 0f, 0f)).Delay(1.5f).Ease(EaseType.EaseOutBack));
 	}
 	/// <summary>
-	/// The sprites before slot num fly off and fade out, slot num is left visible and the rest are
-	/// hidden. Day 14, 21 or 30 maps to slots 7, 8 or 9, and any other day to slot 6. DaySprites
-	/// needs more entries than num for the milestone sprite to show.
+	/// The sprites before slot milestoneSlot fly off and fade out, slot milestoneSlot is left
+	/// visible and the rest are hidden. Day 14, 21 or 30 maps to slots 7, 8 or 9, and any other day
+	/// to slot 6. DaySprites needs more entries than milestoneSlot for the milestone sprite to show.
 	/// </summary>
 	private void AnimateMilestones(int day)
 	{
-		int num = 6;
+		int milestoneSlot = 6;
 		switch (day)
 		{
 		case 14:
-			num = 7;
+			milestoneSlot = 7;
 			break;
 		case 21:
-			num = 8;
+			milestoneSlot = 8;
 			break;
 		case 30:
-			num = 9;
+			milestoneSlot = 9;
 			break;
 		}
 		float d = 2f;
-		float num2 = 0.1f;
-		float num3 = 0.175f;
-		float num4 = 0.25f;
+		float flyOffDelay = 0.25f;
 		if (this.Frame != null && this.Frame.gameObject != null)
 		{
 			this.Frame.SetActive(false);
 		}
-		int num5 = 0;
+		int slot = 0;
 		System.Random random = new System.Random();
 		foreach (tk2dSprite current in this.DaySprites)
 		{
-			if (num5 < num)
+			if (slot < milestoneSlot)
 			{
-				HOTween.To(current.transform, d, new TweenParms().Prop("position", new Vector3((float)random.Next(-1200, 1200), (float)random.Next(-1200, 1200), 0f), true).Delay(num4).Ease(EaseType.EaseOutExpo));
-				HOTween.To(current.transform.transform, d, new TweenParms().Prop("localScale", new Vector3((float)random.Next(2, 4), (float)random.Next(2, 4), 0f), true).Delay(num4).Ease(EaseType.EaseOutExpo));
-				HOTween.To(current.transform.transform, d, new TweenParms().Prop("rotation", new Vector3((float)random.Next(0, 480), 0f, (float)random.Next(0, 720)), true).Delay(num4).Ease(EaseType.EaseOutExpo));
+				HOTween.To(current.transform, d, new TweenParms().Prop("position", new Vector3((float)random.Next(-1200, 1200), (float)random.Next(-1200, 1200), 0f), true).Delay(flyOffDelay).Ease(EaseType.EaseOutExpo));
+				HOTween.To(current.transform.transform, d, new TweenParms().Prop("localScale", new Vector3((float)random.Next(2, 4), (float)random.Next(2, 4), 0f), true).Delay(flyOffDelay).Ease(EaseType.EaseOutExpo));
+				HOTween.To(current.transform.transform, d, new TweenParms().Prop("rotation", new Vector3((float)random.Next(0, 480), 0f, (float)random.Next(0, 720)), true).Delay(flyOffDelay).Ease(EaseType.EaseOutExpo));
 			}
-			else if (num5 == num)
+			else if (slot == milestoneSlot)
 			{
 				current.gameObject.SetActive(true);
 			}
@@ -314,13 +312,13 @@ public class DailyBonusDialog : DialogView
 			{
 				current.gameObject.SetActive(false);
 			}
-			num5++;
+			slot++;
 		}
 		// m_day limits the fade in AlphaTweenCounter to the same sprites that fly off, and the
 		// counter is reset to full opacity before it tweens down to 0.
-		this.m_day = num;
+		this.m_day = milestoneSlot;
 		this.m_alphaTweenCounter = 255f;
-		HOTween.To(this, d, new TweenParms().Prop("AlphaTweenCounter", 0).Delay(num4).Ease(EaseType.EaseOutExpo));
+		HOTween.To(this, d, new TweenParms().Prop("AlphaTweenCounter", 0).Delay(flyOffDelay).Ease(EaseType.EaseOutExpo));
 	}
 	private void CollectButton_OnClick()
 	{
