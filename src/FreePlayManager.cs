@@ -145,8 +145,8 @@ public class FreePlayManager
         }
 
         // With MaxActivationsPerDay 0 this is always true, so the entry never fires.
-        double num = UserManager.Instance.User.GetResource("FreePlayActivationCounter").Count;
-        if (num >= freePlayData.MaxActivationsPerDay)
+        double activationsToday = UserManager.Instance.User.GetResource("FreePlayActivationCounter").Count;
+        if (activationsToday >= freePlayData.MaxActivationsPerDay)
         {
             return true;
         }
