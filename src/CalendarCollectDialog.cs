@@ -185,15 +185,15 @@ public class CalendarCollectDialog : DialogView
 	{
 		// Credits are added and saved right away, before the award is logged.
 		base.Close();
-		double num = Convert.ToDouble(((FreeCreditsCalendarItem)this.CalendarItem).Credits);
-		UserManager.Instance.User.Credits += num;
+		double credits = Convert.ToDouble(((FreeCreditsCalendarItem)this.CalendarItem).Credits);
+		UserManager.Instance.User.Credits += credits;
 		UserManager.Instance.Save(true);
 		// The on-screen balance is refreshed only while a slot machine UI is open.
 		if (this.UI.CurrentSlotMachineUI != null)
 		{
 			this.UI.CurrentSlotMachineUI.UpdateCredits(UserManager.Instance.User.Credits, false, false);
 		}
-		this.eventParams["credits"] = num;
+		this.eventParams["credits"] = credits;
 		this.ClaimAward();
 	}
 
