@@ -271,17 +271,17 @@ public class TalvirioWheel70MachineView : SimpleMachineFeature
     {
         User user = UserManager.Instance.User;
         StatsManager.Instance.AppendHeartbeatStatsData("Inflow", this.Root.GetMachineName(), this.TotalReward);
-        double num = this.TotalReward / user.BetAmount;
-        UserManager.Instance.User.Stats.TrackWinMultiplier(this.Root.GetMachineName(), num);
-        if (num >= this.Root.GetSlotConfig().UltraWinThreshold)
+        double winMultiplier = this.TotalReward / user.BetAmount;
+        UserManager.Instance.User.Stats.TrackWinMultiplier(this.Root.GetMachineName(), winMultiplier);
+        if (winMultiplier >= this.Root.GetSlotConfig().UltraWinThreshold)
         {
             StatsManager.Instance.AppendHeartbeatStatsData("EpicWin", string.Empty, 1.0);
         }
-        else if (num >= this.Root.GetSlotConfig().MegaWinThreshold)
+        else if (winMultiplier >= this.Root.GetSlotConfig().MegaWinThreshold)
         {
             StatsManager.Instance.AppendHeartbeatStatsData("MegaWin", string.Empty, 1.0);
         }
-        else if (num >= this.Root.GetSlotConfig().BigWinThreshold)
+        else if (winMultiplier >= this.Root.GetSlotConfig().BigWinThreshold)
         {
             StatsManager.Instance.AppendHeartbeatStatsData("BigWin", string.Empty, 1.0);
         }
