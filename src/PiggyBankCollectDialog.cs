@@ -92,7 +92,7 @@ public class PiggyBankCollectDialog : DialogView
 		Source = source;
 
 
-		StatsManager.Instance.LogEvent("piggyBankView", new Dictionary<string, object>() { { "bank_type", BankToPurchase.Name }, { "bank_quantity", (double)quantity } });
+		StatsManager.Instance.LogEvent("piggyBankView", new Dictionary<string, object>() { { "bank_type", BankToPurchase.Name }, { "bank_quantity", quantity } });
 		if ( UserManager.Instance.GetExperiment("PivDataPipeline") > 0 ) {
 			PivStatManager.Instance.LogEvent ("gameplay", "dialog", new Dictionary<string, object>
 				{
