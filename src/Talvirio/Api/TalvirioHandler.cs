@@ -133,7 +133,7 @@ namespace Talvirio.Api
             else if( responseCode < 0 )
             {
                 string error = "Invalid response code";
-                switch ((int) responseCode)
+                switch (responseCode)
                 {
                     case -1200:
                         error = "Secure Connection Failed";
