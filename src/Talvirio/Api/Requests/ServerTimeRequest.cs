@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using Talvirio.Api.Responses;
 
 namespace Talvirio.Api.Requests
@@ -11,7 +12,7 @@ namespace Talvirio.Api.Requests
         /// </summary>
         public static Dictionary<int, Type> Responses = new Dictionary<int, Type>
         {
-            {200, typeof(ServerTimeResponse)}
+            {(Int32)HttpStatusCode.OK, typeof(ServerTimeResponse)}
         };
     }
 }
