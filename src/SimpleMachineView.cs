@@ -123,7 +123,7 @@ public class SimpleMachineView : SimpleMachineFeature
   protected virtual void Start()
   {
     if (this.Reels == null || this.Reels.Count == 0)
-      Debug.LogError((object) "No Reels defined in SimpleMachineView");
+      Debug.LogError("No Reels defined in SimpleMachineView");
     if (this.Paylines != null)
       this.Paylines.HideAllLines();
     if ((double) this.SpinReelsSpeed == 0.0)
@@ -430,27 +430,27 @@ public class SimpleMachineView : SimpleMachineFeature
     {
       // Each progressive jackpot win gets its own stats event and presentation; when there are
       // several, jackpotWin keeps the last one.
-      if ((object) (winning as WinningProgressiveJackpot) != null)
+      if ((winning as WinningProgressiveJackpot) != null)
       {
         jackpotWin = winning as WinningProgressiveJackpot;
         StatsManager.Instance.LogEvent("ProgressiveJackpotWin", new Dictionary<string, object>()
         {
           {
             "JackpotTier",
-            (object) jackpotWin.JackPotTier
+            jackpotWin.JackPotTier
           },
           {
             "Machine",
-            (object) Root.GetMachineName()
+            Root.GetMachineName()
           },
           {
             "Amount",
-            (object) jackpotWin.Payout.Amount
+            jackpotWin.Payout.Amount
           }
         });
         BuildJackpotWinQueue(jackpotWin);
       }
-      if ((object) (winning as WinningJackpot) != null)
+      if ((winning as WinningJackpot) != null)
       {
         BuildMultiScatterJackpotWinQueue(spin);
       }
@@ -500,9 +500,9 @@ public class SimpleMachineView : SimpleMachineFeature
     {
       DoLockedReelOperations(multiLine);
     }
-    else if ((showBigWinOperation.ShouldShow || showStandardWinOperation.ShouldShow) && (double) replayCount < 1.0)
+    else if ((showBigWinOperation.ShouldShow || showStandardWinOperation.ShouldShow) && replayCount < 1.0)
     {
-      float seconds1 = 0.0f;
+      float winPauseSeconds = 0.0f;
       float seconds2 = 0.0f;
       OperationQueue.Push(new ShowPaylinesOperation(this, Machine.Config.Paylines, AutoCompletePaylineAnimations)
       {
@@ -563,7 +563,7 @@ public class SimpleMachineView : SimpleMachineFeature
           else
             OperationQueue.Append(new ShowWinsOperation(this, seconds2, 0.0, spin.IsPrimaryMachine, true, true));
           if (UXData != null && UXData.SpinBigWinPause > 0)
-            seconds1 = UXData.SpinBigWinPause;
+            winPauseSeconds = UXData.SpinBigWinPause;
         }
         else if (showStandardWinOperation.ShouldShow)
         {
@@ -593,13 +593,13 @@ public class SimpleMachineView : SimpleMachineFeature
           else
             OperationQueue.Append(new ShowWinsOperation(this, 0.0f, 0.0, true, false, false));
           if (UXData != null && UXData.SpinStandardWinPause > 0)
-            seconds1 = UXData.SpinStandardWinPause;
+            winPauseSeconds = UXData.SpinStandardWinPause;
           OperationQueue.Append(new ShowFiveOfAKindToasterOperation(this));
         }
       }
       // The root's extra pause stacks on top of the UX pause.
       if ((double) Root.AdditionalWinPauseTime > 0.0)
-        seconds1 += Root.AdditionalWinPauseTime;
+        winPauseSeconds += Root.AdditionalWinPauseTime;
       if (rwsMultiMech != null && rwsMultiMech.Count > 0)
         OperationQueue.Append(new ShowRandomWildMultiplierOperation(this, rwsMultiMech, LastSpinResult.Spin));
       else
@@ -608,13 +608,13 @@ public class SimpleMachineView : SimpleMachineFeature
       if (!Root.UI.CurrentSlotMachineUI.HasSpecificWinAnimation())
       {
         OperationQueue.Append(new ShowCreditsOperation(this));
-        OperationQueue.Push(new WaitOperation(seconds1));
+        OperationQueue.Push(new WaitOperation(winPauseSeconds));
         OperationQueue.Push(new CompleteCreditsOperation(this));
         OperationQueue.Push(new CompleteWinsOperation(this));
       }
       else
       {
-        Root.UI.CurrentSlotMachineUI.AddWinAnimationToQueue(this, OperationQueue, seconds1);
+        Root.UI.CurrentSlotMachineUI.AddWinAnimationToQueue(this, OperationQueue, winPauseSeconds);
       }
     }
     else if (UXData != null && UXData.SpinLossPause > 0)
@@ -624,8 +624,8 @@ public class SimpleMachineView : SimpleMachineFeature
     {
       // A changed machine other than the primary one means entering a bonus; otherwise the player
       // is returning to the primary machine.
-      bool flag = spin.ChangedMachine != spin.PrimaryMachine;
-      if (flag)
+      bool enteringBonus = spin.ChangedMachine != spin.PrimaryMachine;
+      if (enteringBonus)
         OperationQueue.Push(new PlayBonusWinAudioOperation(BonusWinAudio));
       // When returning with no win animation, the win display is still refreshed once.
       if (!showBigWinOperation.ShouldShow && !showStandardWinOperation.ShouldShow && spin.ChangedMachine == spin.PrimaryMachine)
@@ -652,7 +652,7 @@ public class SimpleMachineView : SimpleMachineFeature
       }
       OperationQueue.Push(new ClearWildBurstVFXInstanceOperation(this));
       OperationQueue.Push(new ClearMegaSymbolVFXInstanceOperation(this));
-      if (flag)
+      if (enteringBonus)
         TransitionIntoSecondaryMachine(spin);
       else
         TransitionInToPrimaryMachine(spin);
@@ -899,23 +899,23 @@ public class SimpleMachineView : SimpleMachineFeature
     // Masks must have one entry per reel; otherwise nothing is masked.
     if (mask.Count != Reels.Count)
     {
-      Debug.LogError((object) string.Format("MachineMask reel count does not match the config. Mask has {0} Config has {1}", mask.Count, Reels.Count));
+      Debug.LogError(string.Format("MachineMask reel count does not match the config. Mask has {0} Config has {1}", mask.Count, Reels.Count));
       return;
     }
-    for (int index1 = 0; index1 < Reels.Count; ++index1)
+    for (int reelIndex = 0; reelIndex < Reels.Count; ++reelIndex)
     {
-      for (int index2 = 0; index2 < Machine.Config.VisibleSymbolsPerReel; ++index2)
+      for (int rowIndex = 0; rowIndex < Machine.Config.VisibleSymbolsPerReel; ++rowIndex)
       {
         // A reel mask shorter than the visible height stops that reel at the first missing row and
         // goes on with the next reel.
-        if (index2 >= mask[index1].Count)
+        if (rowIndex >= mask[reelIndex].Count)
         {
-          Debug.LogError((object) string.Format("Failed to set Symbol Mask on reel index {0} for visible index {1}", index1, index2));
+          Debug.LogError(string.Format("Failed to set Symbol Mask on reel index {0} for visible index {1}", reelIndex, rowIndex));
           break;
         }
-        if (mask[index1][index2])
+        if (mask[reelIndex][rowIndex])
         {
-          SimpleSymbol symbolAtIndex = Reels[index1].GetSymbolAtIndex(index2);
+          SimpleSymbol symbolAtIndex = Reels[reelIndex].GetSymbolAtIndex(rowIndex);
           if (callback != null && (UnityEngine.Object) symbolAtIndex != (UnityEngine.Object) null)
             callback(symbolAtIndex);
         }
@@ -963,7 +963,7 @@ public class SimpleMachineView : SimpleMachineFeature
     }
     else
     {
-      Debug.LogWarning((object) ("One or more of these are null\n 1)multiScatterJackpotConfig: " + (object) multiScatterJackpotConfig + " 2)multiScatterJackpotResult: " + (object) multiscatterJackpotResult + " 3)multiScatterJackpotView: " + (object) featureView));
+      Debug.LogWarning("One or more of these are null\n 1)multiScatterJackpotConfig: " + multiScatterJackpotConfig + " 2)multiScatterJackpotResult: " + multiscatterJackpotResult + " 3)multiScatterJackpotView: " + featureView);
     }
   }
 
@@ -1033,7 +1033,7 @@ public class SimpleMachineView : SimpleMachineFeature
 
   private IEnumerator CoShowBasicFeatureUIAfterDelay(float delaySeconds)
   {
-    yield return (object) new WaitForSeconds(delaySeconds);
+    yield return new WaitForSeconds(delaySeconds);
     ShowBasicFeatureUI();
   }
 
@@ -1044,7 +1044,7 @@ public class SimpleMachineView : SimpleMachineFeature
     // every later reel access works on uninitialised reels.
     if (config.ReelCount != Reels.Count)
     {
-      Debug.LogError((object) string.Format("Reel Config has {0} reels defined but machine prefab has {1}", (object) config.ReelCount, (object) Reels.Count));
+      Debug.LogError(string.Format("Reel Config has {0} reels defined but machine prefab has {1}", config.ReelCount, Reels.Count));
     }
     else
     {
@@ -1106,7 +1106,7 @@ public class SimpleMachineView : SimpleMachineFeature
         // than partly set.
         if (values.Length != config.ReelCount)
         {
-          Debug.LogError((object) string.Format("Reel Config has {0} reels but starting symbols defines {1}. eg. {2}", (object) config.ReelCount, (object) values.Length, (object) config.ReelStartPositions));
+          Debug.LogError(string.Format("Reel Config has {0} reels but starting symbols defines {1}. eg. {2}", config.ReelCount, values.Length, config.ReelStartPositions));
           return;
         }
         for (int reelIndex = 0; reelIndex < config.ReelCount; ++reelIndex)
@@ -1190,7 +1190,7 @@ public class SimpleMachineView : SimpleMachineFeature
     WinningSymbolsWithPosition = new List<SymbolWithPosition>();
     for (int winIndex = 0; winIndex < winnings.Count; winIndex++)
     {
-      if ((object)winnings[winIndex] is WinningLine)
+      if (winnings[winIndex] is WinningLine)
       {
         var symbol = winnings[winIndex] as WinningLine;
         for (int index = 0; index < symbol.Symbols.Count; index++)
@@ -1198,7 +1198,7 @@ public class SimpleMachineView : SimpleMachineFeature
           WinningSymbolsWithPosition.Add(symbol.Symbols[index]);
         }
       }
-      else if ((object)winnings[winIndex] is WinningScatter)
+      else if (winnings[winIndex] is WinningScatter)
       {
         var symbol = winnings[winIndex] as WinningScatter;
         for (int index = 0; index < symbol.Symbols.Count; index++)
@@ -1276,14 +1276,13 @@ public class SimpleMachineView : SimpleMachineFeature
 
   public bool IsSecondaryMachine()
   {
-    bool flag = false;
     // A view counts as secondary when it is registered as any secondary machine's view.
     foreach (SimpleMachineRoot.SecondaryMachine secondaryMachine in Root.SecondaryMachines)
     {
-      if (secondaryMachine.View == (UnityEngine.Object) this)
+      if (secondaryMachine.View == this)
         return true;
     }
-    return flag;
+    return false;
   }
 
   public virtual void UpdateFreespinCount(int count)
