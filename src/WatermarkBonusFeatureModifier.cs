@@ -79,11 +79,11 @@ public class WatermarkBonusFeatureModifier : BaseBonusFeatureModifier
 		foreach (Dictionary<string, object> result in Results)
 		{
 			TotalWeight += Convert.ToInt32(result["Weight"]);
-			int num = Convert.ToInt32(result["Matches"]);
+			int matches = Convert.ToInt32(result["Matches"]);
 			string text = result["Asset"] as string;
-			if (num < LowestMatchCount)
+			if (matches < LowestMatchCount)
 			{
-				LowestMatchCount = num;
+				LowestMatchCount = matches;
 			}
 			// One celebration prefab per distinct Asset; PlayBonusFeature looks it up by the drawn
 			// Asset, so every result needs a matching resource.
@@ -147,7 +147,7 @@ public class WatermarkBonusFeatureModifier : BaseBonusFeatureModifier
 		{
 			winAnim.Increment(winCount, delta: false, 3f);
 		}
-		yield return new WaitForSeconds(4f);
+		yield return new WaitForSeconds(WinAnimationTime);
 	}
 
 	/// <summary>
@@ -178,7 +178,7 @@ public class WatermarkBonusFeatureModifier : BaseBonusFeatureModifier
 				}
 				symbol.Watermark = watermarkLose;
 			}
-			yield return new WaitForSeconds(1f);
+			yield return new WaitForSeconds(LoseAnimationTime);
 		}
 	}
 
@@ -238,26 +238,26 @@ public class WatermarkBonusFeatureModifier : BaseBonusFeatureModifier
 			Hit = true;
 			// Weighted pick: with weights 70 and 30, a roll of 0-69 picks the first and 70-99 the
 			// second, because the roll is reduced by each skipped weight.
-			int num = UnityEngine.Random.Range(0, TotalWeight);
+			int roll = UnityEngine.Random.Range(0, TotalWeight);
 			foreach (Dictionary<string, object> result in Results)
 			{
-				int num2 = Convert.ToInt32(result["Weight"]);
-				if (num < num2)
+				int weight = Convert.ToInt32(result["Weight"]);
+				if (roll < weight)
 				{
 					Matches = Convert.ToInt32(result["Matches"]);
 					Multiplier = Convert.ToInt32(result["Multiplier"]);
 					Assets = result["Asset"] as string;
 					break;
 				}
-				num -= num2;
+				roll -= weight;
 			}
 		}
 		else
 		{
 			// Roll in 0..1 at 0.0001 steps; Random.Range with ints excludes the upper bound, hence
 			// 10001.
-			double num3 = (double)UnityEngine.Random.Range(0, 10001) / 10000.0;
-			if (num3 <= TeaseRate)
+			double roll = (double)UnityEngine.Random.Range(0, 10001) / 10000.0;
+			if (roll <= TeaseRate)
 			{
 				Tease = true;
 			}
@@ -269,35 +269,35 @@ public class WatermarkBonusFeatureModifier : BaseBonusFeatureModifier
 			// to 0. Matches must not exceed ReelCount * VisibleSymbolCount or this never ends.
 			for (int k = 0; k < Matches; k++)
 			{
-				int num5 = UnityEngine.Random.Range(0, ReelCount * VisibleSymbolCount);
-				while (symbolPositions.Contains(num5))
+				int position = UnityEngine.Random.Range(0, ReelCount * VisibleSymbolCount);
+				while (symbolPositions.Contains(position))
 				{
-					num5++;
-					if (num5 >= ReelCount * VisibleSymbolCount)
+					position++;
+					if (position >= ReelCount * VisibleSymbolCount)
 					{
-						num5 = 0;
+						position = 0;
 					}
 				}
-				symbolPositions.Add(num5);
+				symbolPositions.Add(position);
 			}
 		}
 		else if (Tease)
 		{
 			// A tease shows from 1 to LowestMatchCount - 1 marks, always fewer than any win needs;
 			// the int upper bound is exclusive.
-			int num6 = UnityEngine.Random.Range(1, LowestMatchCount);
-			for (int l = 0; l < num6; l++)
+			int teaseCount = UnityEngine.Random.Range(1, LowestMatchCount);
+			for (int l = 0; l < teaseCount; l++)
 			{
-				int num7 = UnityEngine.Random.Range(0, ReelCount * VisibleSymbolCount);
-				while (symbolPositions.Contains(num7))
+				int position = UnityEngine.Random.Range(0, ReelCount * VisibleSymbolCount);
+				while (symbolPositions.Contains(position))
 				{
-					num7++;
-					if (num7 >= ReelCount * VisibleSymbolCount)
+					position++;
+					if (position >= ReelCount * VisibleSymbolCount)
 					{
-						num7 = 0;
+						position = 0;
 					}
 				}
-				symbolPositions.Add(num7);
+				symbolPositions.Add(position);
 			}
 		}
 		// Cell to reel strip index: with 3 visible rows, cell 7 is reel 2, row 1, and strip index
@@ -305,10 +305,10 @@ public class WatermarkBonusFeatureModifier : BaseBonusFeatureModifier
 		foreach (int pos in symbolPositions)
 		{
 			int reelIndex = Convert.ToInt32(Math.Floor((double)pos / (double)VisibleSymbolCount));
-			int num8 = pos % VisibleSymbolCount;
-			int num9 = spin.Result.FinalPositions[reelIndex];
+			int row = pos % VisibleSymbolCount;
+			int finalPosition = spin.Result.FinalPositions[reelIndex];
 			SimpleReelView simpleReelView = view.Reels[reelIndex];
-			FinalWatermarks.Add(new Vector2(reelIndex, (num9 + num8) % simpleReelView.ReelSymbols.Count));
+			FinalWatermarks.Add(new Vector2(reelIndex, (finalPosition + row) % simpleReelView.ReelSymbols.Count));
 		}
 		yield break;
 	}
@@ -328,7 +328,7 @@ public class WatermarkBonusFeatureModifier : BaseBonusFeatureModifier
 	/// </summary>
 	public void AddWatermarkToSymbol(SimpleReelView reel, SimpleSymbol symbol)
 	{
-		int num = reel.ReelIndex;
+		int reelIndex = reel.ReelIndex;
 		if (symbol.Watermark != null)
 		{
 			UnityEngine.Object.Destroy(symbol.Watermark);
@@ -338,8 +338,8 @@ public class WatermarkBonusFeatureModifier : BaseBonusFeatureModifier
 		{
 			// While spinning, marks are random decoration with probability WatermarkPercent and do
 			// not affect the result.
-			double num2 = (double)UnityEngine.Random.Range(0, 10001) / 10000.0;
-			if (num2 <= WatermarkPercent)
+			double roll = (double)UnityEngine.Random.Range(0, 10001) / 10000.0;
+			if (roll <= WatermarkPercent)
 			{
 				GameObject gameObject = Util.InstantiateOnParent(Watermark, symbol.gameObject.transform);
 				gameObject.transform.localPosition = new Vector3(WatermarkX, WatermarkY, -1f);
@@ -352,7 +352,7 @@ public class WatermarkBonusFeatureModifier : BaseBonusFeatureModifier
 		{
 			// After stopping, marks only the symbol whose strip index matches a final mark on this
 			// reel.
-			if ((float)num != finalWatermark.x || (float)reel.ReelSymbols.IndexOf(symbol.WeightedSymbol) != finalWatermark.y)
+			if ((float)reelIndex != finalWatermark.x || (float)reel.ReelSymbols.IndexOf(symbol.WeightedSymbol) != finalWatermark.y)
 			{
 				continue;
 			}
@@ -374,10 +374,10 @@ public class WatermarkBonusFeatureModifier : BaseBonusFeatureModifier
 	/// </summary>
 	public void PlayWatermarkSound(SimpleReelView reelView)
 	{
-		int num = reelView.ReelIndex;
+		int reelIndex = reelView.ReelIndex;
 		foreach (Vector2 finalWatermark in FinalWatermarks)
 		{
-			if ((float)num != finalWatermark.x)
+			if ((float)reelIndex != finalWatermark.x)
 			{
 				continue;
 			}
