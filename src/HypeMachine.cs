@@ -51,7 +51,7 @@ public class HypeMachine : DeluxeMachine
 		this.UI = UnityEngine.Object.FindObjectOfType<UILogic>();
 		// Starts at int.MaxValue so the first bonus payout always lowers it; with no bonus payouts
 		// it stays at int.MaxValue.
-		this.MinBonusTriggerCount = 2147483647;
+		this.MinBonusTriggerCount = int.MaxValue;
 		foreach (Engine.Payout current2 in machine.Config.Payouts)
 		{
 			if (current2.IsBonus)
@@ -142,9 +142,9 @@ public class HypeMachine : DeluxeMachine
 			return;
 		}
 		// Read before base.DoSpin, which may update the spin counts this check depends on.
-		bool flag = base.IsRetriggerAfterUpdateSpinCount(spin.Spin.AllWinnings());
+		bool retriggered = base.IsRetriggerAfterUpdateSpinCount(spin.Spin.AllWinnings());
 		base.DoSpin(spin);
-		if (flag)
+		if (retriggered)
 		{
 			this.UpdateFreeSpinAndBonusGUI(0f);
 		}
@@ -160,8 +160,7 @@ public class HypeMachine : DeluxeMachine
 			DynamicScatterCFState state = this.Root.CFStateContainer.GetState<DynamicScatterCFState>();
 			if (state != null && this.BonusMultiplierText != null)
 			{
-				double num = 0.0;
-				num = state.ScatterValue * (double)UserManager.Instance.User.BetAmount;
+				double num = state.ScatterValue * UserManager.Instance.User.BetAmount;
 				this.OperationQueue.Append(new UpdateBonusCreditOperation(this, num, this.BonusMultiplierText));
 				return;
 			}
@@ -174,7 +173,7 @@ public class HypeMachine : DeluxeMachine
 	{
 		if (this.BonusMultiplierText != null)
 		{
-			string text = Util.CreditFormat((double)UserManager.Instance.User.BetAmount, false, false, Util.DecimalFormat.NoDecimals, false);
+			string text = Util.CreditFormat(UserManager.Instance.User.BetAmount, false, false, Util.DecimalFormat.NoDecimals, false);
 			this.BonusMultiplierText.text = text;
 		}
 	}
@@ -189,7 +188,7 @@ public class HypeMachine : DeluxeMachine
 				// Fires only when this machine is a free-spin machine and the player holds a
 				// positive count of a bonus machine's bet resource; the transition is looked up as
 				// "Enter" plus that resource name.
-				if (current.Config.MachineCategory == Engine.MachineConfig.MACHINE_TYPE_BONUS && UserManager.Instance.User.GetResource(current.Config.BetResource).Count > 0.0 && ((Engine.MachineConfig)this.Machine.Config).MachineCategory == Engine.MachineConfig.MACHINE_TYPE_FREE_SPIN)
+				if (current.Config.MachineCategory == Engine.MachineConfig.MACHINE_TYPE_BONUS && UserManager.Instance.User.GetResource(current.Config.BetResource).Count > 0.0 && this.Machine.Config.MachineCategory == Engine.MachineConfig.MACHINE_TYPE_FREE_SPIN)
 				{
 					var config = this.Root.FindTransition("Enter" + current.Config.BetResource, true);
 					this.OperationQueue.Push(new ShowTransitionOperation(config, null, false));
