@@ -653,7 +653,7 @@ public class SimpleReelView : MonoBehaviour
 			// It's just an aesthetic choice, we don't HAVE to show the superstack before it lands, we can just display a different symbol but the overall win WILL be accurate
 
 			// We'll need to pass in a spin from when it's determined what the result will be, that would make this tons easier.
-			if ((object)LastSpin == null)
+			if (LastSpin == null)
 			{
 				// Show base symbol because we don't know what the result is
 				SymbolSwaps.Add(new SymbolSwapData(weightedSymbol, weightedSymbol.Symbol));
