@@ -139,7 +139,7 @@ public class SlotLoader : MonoBehaviour {
 		// Actually instantiate this sucker
 		AsyncOperation sceneLoader = SceneManager.LoadSceneAsync(machineName);
 
-		if ((object)sceneLoader == null) {
+		if (sceneLoader == null) {
 			Debug.LogError("Found assetBundle but it didnt contain the machine scene. Did you make sure the bundle name matches the filename in bundles.bytes?");
 			SceneManager.LoadScene("LobbyLoader");
 			yield break;
