@@ -286,23 +286,23 @@ public class SpinningGameState : SlotsGameState
         View.UpdateTeaseSwapSymbols();
         if (!string.IsNullOrEmpty(SlotMachine.Config.StickyPattern))
         {
-            List<StickySymbolBuff> metls = new List<StickySymbolBuff>();
+            List<StickySymbolBuff> meltingStickies = new List<StickySymbolBuff>();
 
             List<Buff> buffs = User.BuffManager.GetValidActiveBuffs(SlotMachine.Config.Name, SlotMachine.Config.BetResource);
-            foreach (var kv in buffs)
+            foreach (var buff in buffs)
             {
-                if (kv is MeltingStickySymbolBuff)
+                if (buff is MeltingStickySymbolBuff)
                 {
-                    metls.Add(kv as StickySymbolBuff);
+                    meltingStickies.Add(buff as StickySymbolBuff);
                 }
             }
 
-            if (metls.Count > 0)
+            if (meltingStickies.Count > 0)
             {
                 View.DisplayAnimation(
                     new UpdateStickySymbolsAnimation
                     {
-                        Stickies = metls
+                        Stickies = meltingStickies
                     }
                 );
             }
