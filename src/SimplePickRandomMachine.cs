@@ -228,8 +228,8 @@ public class SimplePickRandomMachine : SimpleMachineFeature
             // The pick item is hidden only when a replacement was spawned, so no empty slot is
             // left behind.
             item.gameObject.SetActive(false);
-            tk2dSprite[] alltudSprites = spawned.GetComponentsInChildren<tk2dSprite>();
-            foreach (var s in alltudSprites)
+            tk2dSprite[] spawnedSprites = spawned.GetComponentsInChildren<tk2dSprite>();
+            foreach (var s in spawnedSprites)
             {
                 s.color = new Color(0.5f, 0.5f, 0.5f);
             }
