@@ -68,8 +68,8 @@ public class CreditView : MonoBehaviour
 
         if (SweepstakesDoggler != null)
         {
-            SweepstakesEvent database = SweepstakesMananger.Instance.GetActiveSweepstakesOrNull();
-            if (database != null && database.AwardTicketsOnPurchaseData != null)
+            SweepstakesEvent activeSweepstakes = SweepstakesMananger.Instance.GetActiveSweepstakesOrNull();
+            if (activeSweepstakes != null && activeSweepstakes.AwardTicketsOnPurchaseData != null)
             {
                 SweepstakesDoggler.gameObject.SetActive(true);
             }
