@@ -741,7 +741,7 @@ public partial class GameLogic : MonoBehaviour {
         }
     }
 
-    #region Execute Actions from Logiv UI events
+    #region Execute Actions from Logic UI events
     public event EventHandler<SlotSelectEventArgs> OnSlotSelected;
     public event EventHandler OnGotoLobby;
     public event EventHandler OnDirectSlotJump;
