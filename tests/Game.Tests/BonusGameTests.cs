@@ -307,7 +307,7 @@ public class BonusGameTests
     /// the first-time experience's balance (25,000) on the Player Data page, where its scripted
     /// wins would stop the reels in place of the seed.
     /// </summary>
-    static void Seed(HostSession game, uint seed, uint last = 0)
+    internal static void Seed(HostSession game, uint seed, uint last = 0)
     {
         if (last == 0)
         {

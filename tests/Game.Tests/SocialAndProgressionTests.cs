@@ -255,9 +255,13 @@ public class SocialAndProgressionTests
         game.Do("wait 10");
         if (spin)
         {
-            // Free spins it may bring play out first.
+            // The game's QA seed: a loss, once the credits are past the first-time experience's
+            // scripted wins (whose draw may land the tiles' pick game).
+            UserManager.Instance.User.Credits += 10000;
+            SlotLogic.OverwriteSeed(12);
             game.Do("click " + MachineUI + "SpinButton");
-            game.Do("wait 60");
+            game.Do("wait 10");
+            SlotLogic.SeedOverwrite = 0;
         }
         game.Do("click " + MachineUI + "MenuButtonSM");
         game.Do("click " + Dialogs + "MenuDialog/LobbyMenuButton");
@@ -319,6 +323,9 @@ public class SocialAndProgressionTests
         game.Wait(15);
         Assert.Equal("1-999", Await(game, Window + "TitleText", t => t != null));
         Assert.Equal("0", game.Text(Window + "PlayerAmount"));
+        // The game's QA seed's plain wins (the first-time experience's draw may land the tiles'
+        // pick game, which takes the next tap).
+        BonusGameTests.Seed(game, 5);
         for (int i = 0; i < 2; i++)
         {
             game.Click(MachineUI + "SpinButton");
