@@ -5,6 +5,7 @@
 using System.Collections;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Engine;
 using Holoville.HOTween.Plugins.Core;
@@ -1661,17 +1662,16 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
         if (modifier != null && modifier.MinJackpotAmount > 0 &&
             modifier.MaxJackpotAmount > 0 && GrandJackpot != null && modifier.MinBets != null)
         {
-            // A sorted copy gives the smallest entry at minBets[0], so the modifier's shared list
-            // keeps the machine order that InitProgressives indexes.
-            List<int> minBets = new List<int>(modifier.MinBets);
-            minBets.Sort();
+            // The smallest entry is read without reordering the modifier's shared list, which keeps
+            // the machine order that InitProgressives indexes.
+            int minBet = modifier.MinBets.Min();
             // Bets below the smallest minimum, or modifiers that are not scaled, keep a scale of
             // 1.
-            if (UserManager.Instance.User.BetAmount >= minBets[0] && modifier.IsScaled)
+            if (UserManager.Instance.User.BetAmount >= minBet && modifier.IsScaled)
             {
-                // The scale is the integer number of minimum bets covered. Example: minBets[0] =
+                // The scale is the integer number of minimum bets covered. Example: minBet =
                 // 500 and a bet of 1,750 gives a scale of 3.
-                int scale = (int)(UserManager.Instance.User.BetAmount / minBets[0]);
+                int scale = (int)(UserManager.Instance.User.BetAmount / minBet);
                 jackpotScale *= scale;
             }
         }

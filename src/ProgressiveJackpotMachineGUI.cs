@@ -1,5 +1,6 @@
 using Engine;
 using Holoville.HOTween;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -70,16 +71,15 @@ public class ProgressiveJackpotMachineGUI : MonoBehaviour
 
         JackpotMachine jackpotMachineModifier = GameEventManager.Instance.GetFirstJackpotFeatureModifierByMachine(slotName);
         // Scaling applies only when the modifier has positive min and max amounts and a list of
-        // minimum bets. Sorting puts the smallest bet at index 0.
+        // minimum bets, of which the smallest sets the scale.
         if (jackpotMachineModifier != null && jackpotMachineModifier.MinJackpotAmount > 0 && jackpotMachineModifier.MaxJackpotAmount > 0 && jackpotMachineModifier.MinBets != null)
         {
-            System.Collections.Generic.List<int> minBets = new System.Collections.Generic.List<int>(jackpotMachineModifier.MinBets);
-            minBets.Sort();
-            if (UserManager.Instance.User.BetAmount >= minBets[0] && jackpotMachineModifier.IsScaled == true)
+            int minBet = jackpotMachineModifier.MinBets.Min();
+            if (UserManager.Instance.User.BetAmount >= minBet && jackpotMachineModifier.IsScaled == true)
             {
                 // Truncating multiplier, for example a bet of 2500 with a smallest minimum bet of
                 // 1000 gives 2, doubling the amount.
-                int difference = (int) (UserManager.Instance.User.BetAmount / minBets[0]);
+                int difference = (int) (UserManager.Instance.User.BetAmount / minBet);
                 jackpotAmount = jackpotAmount * difference;
             }
         }

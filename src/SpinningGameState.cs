@@ -124,14 +124,14 @@ public class SpinningGameState : SlotsGameState
             int jackpotScale = 1;
             if (jackpotMachine.MinBets != null)
             {
-                // This sorts a copy of MinBets, so the shared jackpot object keeps its order and its
-                // indexes still line up with Machines.
-                var sortedMinBets = jackpotMachine.MinBets.OrderBy(b => b).ToList();
-                if (UserManager.Instance.User.BetAmount >= sortedMinBets[0] && jackpotMachine.IsScaled)
+                // Reads the smallest min bet without reordering MinBets, so the shared jackpot
+                // object's indexes still line up with Machines.
+                int minBet = jackpotMachine.MinBets.Min();
+                if (UserManager.Instance.User.BetAmount >= minBet && jackpotMachine.IsScaled)
                 {
                     // Integer scale from the smallest min bet. For example, a bet of 250 with a
                     // smallest min bet of 100 gives a scale of 2.
-                    jackpotScale = (int)(UserManager.Instance.User.BetAmount / sortedMinBets[0]);
+                    jackpotScale = (int)(UserManager.Instance.User.BetAmount / minBet);
                 }
             }
             PJEventSpinOption.ProgressiveJackpotEventScale = jackpotScale;
