@@ -368,7 +368,6 @@ public class StatsManager {
 
 						sessionStats["deepLink"] = url;
 
-					    string[] deepLink = url.Split(new char[] { '?' });
 						// The link is split on '?' and '&'. Index 0 is the base link and
 						// is skipped, and so is a later part without '='.
 						deepLinkStats = url.Split(new char[] { '?', '&' });
@@ -393,7 +392,6 @@ public class StatsManager {
 						if (!string.IsNullOrEmpty(url)) {
 							IncentiveManager.DefferedAppLink = url;
 
-						    string[] defferedResultDeepLink = url.Split(new char[] { '?' });
 							deepLinkStats = url.Split(new char[] { '?', '&' });
 							for (int i = 0; i < deepLinkStats.Length; i++) {
 								if (i > 0 && deepLinkStats[i].Contains("=")) {
