@@ -22,35 +22,23 @@ public class MinGameVersionCondition : Condition
         gameVersionParts = PadParts(gameVersionParts, partCount);
         minVersionParts = PadParts(minVersionParts, partCount);
 
-        // get more precise
-        if (gameVersionParts.Length > minVersionParts.Length)
+        // need to pad the numbers with zeros to do a comparison
+        for (int i = 0; i < minVersionParts.Length; i++)
         {
-            return true;
-        }
-        else if (minVersionParts.Length > gameVersionParts.Length)
-        {
-            return false;
-        }
-        else
-        {
-            // need to pad the numbers with zeros to do a comparison
-            for (int i = 0; i < minVersionParts.Length; i++)
+            if (minVersionParts[i].Length > gameVersionParts[i].Length)
             {
-                if (minVersionParts[i].Length > gameVersionParts[i].Length)
+                int padLength = minVersionParts[i].Length - gameVersionParts[i].Length;
+                for (int j = 0; j < padLength; j++)
                 {
-                    int padLength = minVersionParts[i].Length - gameVersionParts[i].Length;
-                    for (int j = 0; j < padLength; j++)
-                    {
-                        gameVersionParts[i] = "0" + gameVersionParts[i];
-                    }
+                    gameVersionParts[i] = "0" + gameVersionParts[i];
                 }
-                else if (gameVersionParts[i].Length > minVersionParts[i].Length)
+            }
+            else if (gameVersionParts[i].Length > minVersionParts[i].Length)
+            {
+                int padLength = gameVersionParts[i].Length - minVersionParts[i].Length;
+                for (int j = 0; j < padLength; j++)
                 {
-                    int padLength = gameVersionParts[i].Length - minVersionParts[i].Length;
-                    for (int j = 0; j < padLength; j++)
-                    {
-                        minVersionParts[i] = "0" + minVersionParts[i];
-                    }
+                    minVersionParts[i] = "0" + minVersionParts[i];
                 }
             }
         }
