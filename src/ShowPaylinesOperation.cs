@@ -1435,11 +1435,12 @@ public class ShowPaylinesOperation : MachineViewOperation
 
                     // The sprite is only hidden when a cut-off prefab exists, so symbols with no
                     // replacement art stay visible.
-                    if (simpleReelView.GetSymbolAtIndex(index).SymbolName == firstSymbol.SymbolName)
+                    SimpleSymbol piece = simpleReelView.GetSymbolAtIndex(index);
+                    if (piece.SymbolName == firstSymbol.SymbolName)
                     {
-                        if (simpleReelView.GetSymbolAtIndex(index) is GenericSymbol)
+                        if (piece is GenericSymbol)
                         {
-                            (simpleReelView.GetSymbolAtIndex(index) as GenericSymbol).SetOriginalSpriteSymbolVisibility(false);
+                            (piece as GenericSymbol).SetOriginalSpriteSymbolVisibility(false);
                         }
                     }
                 }

@@ -1077,9 +1077,10 @@ public class StopAllReelsOperation : MachineViewOperation
 				// Remove original symbol
 				foreach (int index in foundTallSymbolIndices)
 				{
-					if (reelView.GetSymbolAtIndex(index).SymbolName == tallSymbol.SymbolName)
-						if (reelView.GetSymbolAtIndex(index) is GenericSymbol)
-							((GenericSymbol)reelView.GetSymbolAtIndex(index)).SetOriginalSpriteSymbolVisibility(false);
+					SimpleSymbol piece = reelView.GetSymbolAtIndex(index);
+					if (piece.SymbolName == tallSymbol.SymbolName)
+						if (piece is GenericSymbol)
+							((GenericSymbol)piece).SetOriginalSpriteSymbolVisibility(false);
 				}
 
 				SymbolAnimation symbolAnimation = instance.GetComponent<SymbolAnimation>();
