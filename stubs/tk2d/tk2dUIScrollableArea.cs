@@ -63,7 +63,7 @@ public class tk2dUIScrollableArea : MonoBehaviour
             UpdateContentPosition();
             if (OnPageLanded != null && visibleAreaLength > 0f)
             {
-                OnPageLanded(Mathf.RoundToInt(percent * Mathf.Max(0f, contentLength - visibleAreaLength) / visibleAreaLength));
+                OnPageLanded(Mathf.RoundToInt(ScrolledDistance / visibleAreaLength));
             }
         }
     }
@@ -102,10 +102,16 @@ public class tk2dUIScrollableArea : MonoBehaviour
         }
     }
 
+    // How far the content is scrolled: Value times the hidden length.
+    private float ScrolledDistance
+    {
+        get { return percent * Mathf.Max(0f, contentLength - visibleAreaLength); }
+    }
+
     // A new length keeps the scrolled distance, so Value changes with it.
     private void Resize(float newContentLength, float newVisibleAreaLength)
     {
-        float offset = percent * Mathf.Max(0f, contentLength - visibleAreaLength);
+        float offset = ScrolledDistance;
         contentLength = Mathf.Max(0f, newContentLength);
         visibleAreaLength = Mathf.Max(0f, newVisibleAreaLength);
         float hidden = contentLength - visibleAreaLength;
@@ -120,7 +126,7 @@ public class tk2dUIScrollableArea : MonoBehaviour
         {
             return;
         }
-        float offset = percent * Mathf.Max(0f, contentLength - visibleAreaLength);
+        float offset = ScrolledDistance;
         Vector3 position = contentContainer.transform.localPosition;
         if (scrollAxes == Axes.XAxis)
         {
