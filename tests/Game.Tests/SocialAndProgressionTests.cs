@@ -385,7 +385,7 @@ public class SocialAndProgressionTests
         HostSession.ClosePrompts(global::InProcess.Run);
         double credits = Credits(game.Text("Lobby/CreditView/CreditText"));
 
-        // Half of each bet while the bank holds under 10,000 (free spins may have bet too).
+        // Half of each bet while the bank holds under 10,000.
         game.Do("click Lobby/PiggyBank/Button");
         double bank = Credits(game.Text(Piggy + "DescriptionText"));
         Assert.True(bank >= 50 && bank % 50 == 0);
