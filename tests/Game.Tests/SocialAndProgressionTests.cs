@@ -98,6 +98,9 @@ public class SocialAndProgressionTests
         game.Click(Dialogs + "TimedChallengeDialog/OkButton");
         game.Click(Card);
         game.Wait(10);
+        // The game's QA seed's plain wins (the first-time experience's draw may land the tiles'
+        // pick game, which takes the next tap).
+        BonusGameTests.Seed(game, 5);
         // A spin's progress slides in at the top.
         game.Click(MachineUI + "SpinButton");
         game.Wait(3);
