@@ -257,9 +257,11 @@ public class SlotLogic {
                 }
             }
             
-            // Draws only from lines that span one reel or every reel; with none, the stops are
-            // left as they are.
-            List<int> candidates = Enumerable.Range(0, lines.Count).Where(k => lines[k].Length == 1 || lines[k].Length == Root.UI.CurrentSlotMachineUI.SlotConfig.ReelCount).ToList();
+            // Same exclusive upper bound as Range(0, Count - 1): the last line is not drawn, unless
+            // it is the only one. With no drawable line that spans one reel or every reel, the
+            // stops are left as they are.
+            int drawable = lines.Count > 1 ? lines.Count - 1 : lines.Count;
+            List<int> candidates = Enumerable.Range(0, drawable).Where(k => lines[k].Length == 1 || lines[k].Length == Root.UI.CurrentSlotMachineUI.SlotConfig.ReelCount).ToList();
             if (candidates.Count == 0) {
                 return;
             }
