@@ -202,6 +202,19 @@ public sealed class HostSession : IDisposable
     }
 
     /// <summary>The active objects as `tree` shows them, by path.</summary>
+    /// <summary>
+    /// MatchThree's tile board, which three tiles on a spin open: its tiles picked until it closes
+    /// (a spin without a seed may open it).
+    /// </summary>
+    public void PickTiles()
+    {
+        for (int tile = 1; tile <= 9 && Tree().ContainsKey("MatchThree/Tiles"); tile++)
+        {
+            Do("click MatchThree/Tiles/Item" + tile + "/Tile(Clone)");
+            Wait(1);
+        }
+    }
+
     public Dictionary<string, TreeNode> Tree()
     {
         Dictionary<string, TreeNode> nodes = new Dictionary<string, TreeNode>();

@@ -31,6 +31,7 @@ public class RewardsAdsAndMailTests
         {
             game.Click(MachineUI + "SpinButton");
             game.Wait(7);
+            game.PickTiles();
         }
         // The next tap that is taken (the level-up banner closes on its own; free spins play out;
         // the level's e-mail request is declined).
