@@ -234,17 +234,28 @@ public class SlotLogic {
     
     void FindWinningReel() {
         List<string> paylines = new List<string>();
+        List<WinningLine> wins = new List<WinningLine>();
         if (CurrentMachine is SingleLineSlotMachine) {
             foreach (var bucket in (CurrentMachine as SingleLineSlotMachine).Buckets) {                
                 if (bucket.Payout != null && this.User.BetAmount * bucket.Payout.Payout.Amount <= ConfigManager.Instance.FtueCap) {
                     string s = bucket.Payout.Payout.ToString();
                     paylines.Add(bucket.Payout.Payout.ToString());
+                    wins.Add((WinningLine)bucket.Payout);
                 }
             }
             // Range(0, Count - 1) excludes its max, so the last qualifying payout is never chosen.
-            // The index is stored as a reel stop, not as a payline entry.
+            // Its symbols are stopped on the machine's line, one a reel (a payout of fewer symbols
+            // repeats its last); with none qualifying, the stops are left as they are.
             int randomNumber = UnityEngine.Random.Range(0, paylines.Count - 1);
-            Root.UI.ReelStopSymbols[0] = randomNumber; 
+            if (wins.Count == 0) {
+                return;
+            }
+            List<Symbol> symbols = wins[randomNumber].Payout.GetMatchingSymbols();
+            for (int i = 0; i < Root.UI.CurrentSlotMachineUI.SlotConfig.ReelCount; i++) {
+                List<string> reel = Root.UI.ReelLayouts[i];
+                int stop = reel.IndexOf(symbols[Math.Min(i, symbols.Count - 1)].Name);
+                Root.UI.ReelStopSymbols[i] = (stop - wins[randomNumber].Payline.Rows[i] + reel.Count) % reel.Count;
+            }
         } else {
             List<string[]> lines = new List<string[]>();
             List<int> numAppearances = new List<int>();

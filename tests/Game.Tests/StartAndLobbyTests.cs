@@ -378,6 +378,26 @@ public class StartAndLobbyTests
     // Rules the jobs rest on.
 
     [Fact]
+    public void ANewPlayersFirstSpinOnAMachineOfOneLineLandsItsScriptedWinOnTheLine()
+    {
+        InProcess(run =>
+        {
+            HostSession.Greet(run);
+            run("wait 7");
+            run("click " + Dialogs + "DailyBonusDialog/CollectButton");
+            run("wait 15");
+            run("click " + HostSession.CardInView(run, "Mystery"));
+            run("wait 10");
+            List<Spin> spins = new List<Spin>();
+            UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>().OnSpinObserver += spins.Add;
+            run("click PersistedElements/UICamera/SlotMachineUI/ClassicMachineSpecificUI(Clone)/SpinButton");
+            run("wait 10");
+            Assert.NotNull(spins[0].SpinOptions.FinalPositionsOverride);
+            Assert.True(spins[0].GetCreditsAwarded() > 0);
+        });
+    }
+
+    [Fact]
     public void WithoutTheServersConfigTheGameStartsOnItsOwnAndAMachineWithNoBundleLeavesForTheLobby()
     {
         // A server with none of the game's data: no config, no bundles.
