@@ -416,6 +416,7 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
         if (this.existingChallengeBarGrow != null)
         {
             this.existingChallengeBarGrow.Kill();
+            this.existingChallengeBarGrow = null;
         }
         if (this.existingChallengeBarTween != null)
         {
