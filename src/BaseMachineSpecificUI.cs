@@ -1065,8 +1065,7 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
         // diff is computed here but never used below.
         double diff = value - Credits;
 
-        // When manualTime is zero or less, no tween is created and Credits stays where the
-        // previous tween finished.
+        // When manualTime is zero or less, no tween is created and Credits is set at once.
         if (manualTime > 0)
         {
             CreditTween = Holoville.HOTween.HOTween.To(this, (float)manualTime,
@@ -1074,6 +1073,10 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
                 new Holoville.HOTween.TweenParms().Prop("Credits", new PlugDouble(value)).SpeedBased() :
                 new Holoville.HOTween.TweenParms().Prop("Credits", new PlugDouble(value)).Ease(Holoville.HOTween.EaseType.Linear)
                 );
+        }
+        else
+        {
+            Credits = value;
         }
 
 

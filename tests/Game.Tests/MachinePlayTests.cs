@@ -112,6 +112,20 @@ public class MachinePlayTests
         });
     }
 
+    // A drop of more than 300,000 gives the meter's roll-up no time: it is set at once.
+    [Fact]
+    public void TheCreditMeterFollowsADropTooBigToRollUp()
+    {
+        InProcess("Orchard", () =>
+        {
+            BaseMachineSpecificUI meter = UnityEngine.Object.FindObjectOfType<UILogic>().CurrentSlotMachineUI;
+            meter.UpdateCredits(1000000, true);
+            meter.UpdateCredits(600000);
+            Do("wait 1");
+            Assert.Equal("600,000", GameObject.Find(UI + "CreditDisplay").GetComponent<tk2dTextMesh>().text);
+        });
+    }
+
     // The slot library's rules under a paid spin, through SlotLogic as SimpleMachineRoot calls it.
     [Fact]
     public void ASeededSpinChargesTheBetPaysTheLineAWildCompletesAndAScatterOpensTheFreeSpins()
