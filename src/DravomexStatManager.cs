@@ -631,9 +631,8 @@ public class DravomexStatManager {
             eventDict = new Dictionary<string, object>();
         }
 
-        // contextDict points to the caller's dictionary, not a copy. The context fields are added
-        // directly into the event's own EventDict.
-        Dictionary<string, object> contextDict = eventDict;
+        // A copy of the caller's dictionary: the event kept for a retry holds no context fields.
+        Dictionary<string, object> contextDict = new Dictionary<string, object>(eventDict);
 
         // The common context is added first. Because Dictionary.Add throws on a duplicate key, an
         // eventDict that already holds a key such as "user_id", "wallet_size" or "event_id" makes
@@ -690,8 +689,10 @@ public class DravomexStatManager {
         // Draining stops as soon as the user has no UserID, the user has no Strings map or the
         // tracker is missing. Queued events then wait for a later LogEvent or SessionEnd call to
         // retry. Server time is read here, at send time, so a queued event carries the server time
-        // from when it left the queue.
-        while (EventQueue.Count > 0 && !string.IsNullOrEmpty(UserManager.Instance.User.UserID) &&
+        // from when it left the queue. Each event queued when draining starts is tried once, so one
+        // put back for a retry waits for a later call.
+        int queued = EventQueue.Count;
+        while (queued-- > 0 && !string.IsNullOrEmpty(UserManager.Instance.User.UserID) &&
                     UserManager.Instance.User.Strings != null &&
                     tracker != null) {
             SnowplowEvent spEvent = EventQueue.Dequeue();
