@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Engine;
+using Talvirio.Api;
+using Talvirio.Api.Requests;
+using Talvirio.Api.Responses;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 using static HostSession;
 using static InProcess;
@@ -367,6 +371,29 @@ public class CalendarAndPromotionTests
             Do("wait 30");
             Assert.Equal("Sorry! Something went wrong with your promo code request. Please try again later.", Text(Promo + "FailPage/FailText"));
             Assert.Equal(credits, user.Credits);
+        });
+    }
+
+    [Fact]
+    public void AnAnswerThatCannotBeReadOrNeverCameIsReportedOnceAsAFailure()
+    {
+        InLobby((ui, lobby, user) =>
+        {
+            List<ErrorResponse> errors = new List<ErrorResponse>();
+            TalvirioHandler handler = new TalvirioHandler(response => Assert.Fail("Read as a success"), errors.Add, errors.Add);
+            TalvirioStandardWrapper request = new TalvirioStandardWrapper(TalvirioVerb.Get, null,
+                new Dictionary<int, Type> { { 200, typeof(DeviceRegisterResponse) } }, false, 10f);
+            void Answer()
+            {
+                // A list of names where the device's registration is awaited.
+                using UnityWebRequest connection = UnityWebRequest.Get("http://game/GenericNames.txt");
+                connection.SendWebRequest();
+                handler.OnResponse(request, connection);
+            }
+            Answer();
+            EngineHost.Offline = true;
+            Answer();
+            Assert.Equal(new[] { 200, 0 }, errors.Select(error => error.Code));
         });
     }
 }

@@ -101,6 +101,7 @@ namespace Talvirio.Api
             {
                 var error = new ErrorResponse( 0, "System error." );
                 m_onError(error);
+                return;
             }
 
             // This covers 400 to 499, where the body is expected to be an ErrorResponse from the
@@ -206,7 +207,14 @@ namespace Talvirio.Api
                         // Unlike the error paths, this uses Json.NET's default settings. A type
                         // that does not implement ITalvirioResponse becomes null through the as cast
                         // and is reported as a failed parse.
-                        resultObject = JsonConvert.DeserializeObject( text, responseType ) as ITalvirioResponse;    
+                        try
+                        {
+                            resultObject = JsonConvert.DeserializeObject( text, responseType ) as ITalvirioResponse;
+                        }
+                        catch (JsonException)
+                        {
+                            // A malformed body is reported as a failed parse below.
+                        }
                     }
 
                 }
