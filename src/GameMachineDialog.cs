@@ -83,10 +83,7 @@ public class GameMachineDialog : DialogView
 
     void ActionButton_OnClick()
     {
-        // Close runs twice on this path, once here and once inside OpenMachine, so the cancel
-        // event is logged twice and unsubscribing runs twice.
         OpenMachine();
-        Close();
     }
 
     public override void Open()
