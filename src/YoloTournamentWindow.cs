@@ -529,6 +529,7 @@ public class YoloTournamentWindow : MonoBehaviour
         {
             return;
         }
+        TournamentTime = tournament.Info.DurationSeconds;
 
         var user = UserManager.Instance.User;
         UpdatePlaceDisplay(user, tournament);
