@@ -37,11 +37,17 @@ public class SimpleTransition : MonoBehaviour
         /// </summary>
         public GameObject SpawnedInstance { get; internal set; }
 
+        /// <summary>
+        /// Raised once: the operation that swaps the step's prefab subscribes before each trigger,
+        /// so its handler is let go once it has run.
+        /// </summary>
         internal void RaiseExecute()
         {
-            if (OnExecute != null)
+            Action<TransitionStep> execute = OnExecute;
+            OnExecute = null;
+            if (execute != null)
             {
-                OnExecute(this);
+                execute(this);
             }
         }
     }
