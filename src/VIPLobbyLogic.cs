@@ -36,8 +36,8 @@ public class VIPLobbyLogic : MonoBehaviour
         // An experiment value of 1 shows the lounge button and hides the card button.
         bool vipOut = UserManager.Instance.GetExperiment("VIPLobby") == 1;
         VIPLoungeButton.gameObject.SetActive(vipOut);
-        // When the card button exists it takes priority, so the lounge and top-button branches
-        // below never run.
+        // The card's button shows while the lounge is off; where a top button exists as well, the
+        // last branch below shows that one in its place.
         if (VIPCardView != null && VIPCardView.VIPCardButton != null && VIPCardView.VIPCardButton.gameObject != null)
         {
             VIPCardView.VIPCardButton.gameObject.SetActive(!vipOut);
@@ -46,7 +46,7 @@ public class VIPLobbyLogic : MonoBehaviour
                 VIPCardButtonClick(false);
             };
         }
-        else if (vipOut)
+        if (vipOut)
         {
             VIPLoungeButton.OnClick += delegate
             {
