@@ -243,6 +243,7 @@ public class AdminPlayerDataPage : AdminPage
 
     protected override void Draw()
     {
-        DrawElements(Rows);
+        // Its rows run past the page's area, so they scroll.
+        DrawElements(Rows, true);
     }
 }
